@@ -1,0 +1,608 @@
+using System ;
+using System.Collections.Generic ; 
+using Rhino ;
+using Rhino.Geometry ;
+using ZenviNia.Geometry ; 
+
+   internal class BrepMesher
+  {  
+    internal      double TargetEdgeLength ;
+    internal      double VertexTolerance ;
+    internal      Mesh OutputMesh ;
+    internal      BrepFace NonPlanarFace = null ;
+    internal      double  IntersectionTolerance = 0.000001 ;
+    internal      int VertexCount = 0 ;
+    internal      int ReservedIndex = 0 ;
+    internal      bool IsReady = false ;
+    /// <summary>
+    /// The first argument is stored as the target edge length. The vertex weld tolerance scales
+    /// with the CAD unit factor.
+    /// </summary>
+    internal      BrepMesher(double mMinimumAngle, double tolerance)
+       { OutputMesh = new Mesh() ; TargetEdgeLength = mMinimumAngle ; IntersectionTolerance = tolerance ;
+         double cadScale = ZenviNia.SolviFen.SolviFen.mScaleFromCAD ;
+         VertexTolerance =0.001 * cadScale ; }
+
+   
+      internal      void  MeshBrepFaces(Brep brep, double maximumLength) 
+             {
+                 int num =brep.Faces.Count;
+                 // Shrinking is done on a copy so the caller's brep is left unchanged. Each face
+                 // is then meshed as its own single-face brep.
+                 Brep brep2 = brep.DuplicateBrep();
+                 brep2.Faces.ShrinkFaces();
+                 for (int count = 0; count < num; count++)
+                     addFace(brep2.Faces[count].DuplicateFace(false), maximumLength);
+            }
+
+        private void    addFace(Brep face, double maximumLength)
+            {       
+                        // Only the last non-planar face seen is kept. Later seams are cut against
+                        // it, even for planar faces that follow.
+                        if (face.Faces[0] != null)
+                    if (!face.Faces[0].IsPlanar()) NonPlanarFace = face.Faces[0] ;
+           
+                 if  (face.Edges.Count == 3)
+                 {
+                       Curve bottomLeftCrv =  face.Edges[0].DuplicateCurve() 
+                       ,  bottomRightCrv =   face.Edges[1].DuplicateCurve()
+                       , sideCrv   = face.Edges[2].DuplicateCurve() ;
+                       double bottomLeftLength= bottomLeftCrv.GetLength() , bottomRightLength= bottomRightCrv.GetLength() , sideLength = sideCrv.GetLength() ;
+                       
+                       Curve swap ;
+                       double swapLength ;
+                       // These swaps move the two edges whose lengths are closest into the
+                       // bottomLeft and bottomRight slots. The third edge ends up as sideCrv.
+                       double delta = Math.Abs(bottomLeftLength - bottomRightLength);
+                       double diff = Math.Abs(sideLength - bottomRightLength) ;
+                       if (diff < delta) {
+                                    delta = diff;
+                                    swap = bottomLeftCrv;
+                                    bottomLeftCrv = sideCrv;
+                                    sideCrv = swap;
+                                    swapLength = bottomLeftLength;
+                                    bottomLeftLength = sideLength;
+                                    sideLength = swapLength; }
+                            diff = Math.Abs(sideLength - bottomLeftLength) ;
+                            if (diff < delta) {
+                                    swap = bottomRightCrv;
+                                    bottomRightCrv = sideCrv;
+                                    sideCrv = swap;
+                                    swapLength = bottomRightLength;
+                                    bottomRightLength = sideLength;
+                                    sideLength = swapLength; }
+
+                        // After this swap bottomLeft is never longer than bottomRight.
+                        if (bottomRightLength < bottomLeftLength) {
+                                    swapLength = bottomLeftLength;
+                                    bottomLeftLength = bottomRightLength;
+                                    bottomRightLength = swapLength;
+                                        swap = bottomLeftCrv;
+                                        bottomLeftCrv = bottomRightCrv;
+                                        bottomRightCrv = swap; }
+
+                        double d1 =  bottomLeftCrv.PointAtStart.DistanceTo(bottomRightCrv.PointAtStart)
+							,  d2 = bottomLeftCrv.PointAtStart.DistanceTo(bottomRightCrv.PointAtEnd)
+							,  d3 =	bottomLeftCrv.PointAtEnd.DistanceTo(bottomRightCrv.PointAtStart)
+							,  d4 = bottomLeftCrv.PointAtEnd.DistanceTo(bottomRightCrv.PointAtEnd);
+						      double delta1 = Math.Min(d1, d2);
+						      delta1 = Math.Min(delta1, d3);
+						      delta1 = Math.Min(delta1, d4);
+							// The two bottom curves are flipped so that both start at their shared
+							// corner, which is whichever end pair lies closest.
+							if (delta1 == d2) bottomRightCrv.Reverse();
+							else if (delta1 == d3) bottomLeftCrv.Reverse();
+							else if (delta1 == d4) { bottomLeftCrv.Reverse(); bottomRightCrv.Reverse(); }
+
+                        // The side curve is made to start at the far end of bottomLeft, so the
+                        // rows a, b and c chain around the triangle.
+                        if (bottomLeftCrv.PointAtEnd.DistanceTo(sideCrv.PointAtEnd) < bottomLeftCrv.PointAtEnd.DistanceTo(sideCrv.PointAtStart)) sideCrv.Reverse();
+                        int start = GetOrAddVertex(bottomLeftCrv.PointAtStart);
+                        int end = GetOrAddVertex(bottomLeftCrv.PointAtEnd);
+                        int ll = GetOrAddVertex(bottomRightCrv.PointAtEnd);
+
+                        List<int> a, b, c ;
+                        a = new  List<int>() ; b = new  List<int>() ; c= new List<int>() ;
+                        // Adding 0.5 before the cast rounds the segment count to the nearest whole
+                        // number. For example, a length of 3.4 with a target of 1 gives 3
+                        // segments.
+                        int num = (int)(bottomLeftLength / TargetEdgeLength + 0.5); 
+                        Point3d[] array1, array2 ,array3 ;
+                        array1 = new Point3d[0] ; array2 = new Point3d[0]  ; array3 = new Point3d[0] ;
+                        bottomLeftCrv.DivideByCount( num, false , out array1); 
+                        int num1 = array1.GetUpperBound(0) + 1  ;
+                        a.Add(start) ;
+                        for (int q = 0; q < num1; q++) a.Add(GetOrAddVertex(array1[q])) ;
+                        a.Add(end) ;
+
+                        num = (int)(sideLength / TargetEdgeLength + 0.5); 
+                        sideCrv.DivideByCount( num, false , out array3); 
+                        int num2 = array3.GetUpperBound(0) + 1  ;
+                        for (int q = 0; q < num2; q++) c.Add(GetOrAddVertex(array3[q])) ;
+           
+                        // The count on the longest edge is capped at num1 + num2 interior points.
+                        // This keeps the third row from having more points than the other two rows
+                        // can be stitched to.
+                        num =  Math.Min((int)(bottomRightLength / TargetEdgeLength + 0.5), num1 + num2);
+                        bottomRightCrv.DivideByCount( num, false , out array2); 
+                        int num3 = array2.GetUpperBound(0) + 1  ;
+                        b.Add(start) ;
+                        for (int q = 0; q < num3; q++) b.Add(GetOrAddVertex(array2[q])) ;
+                        b.Add(ll) ;
+                        StitchTriangleBoundaries(a, b, c); 
+                 }
+                 else if (face.Edges.Count == 4) {
+					// sort out crvs;
+					var crvs = new Curve[4];
+					for (int i =0 ; i <4 ;i++) crvs[i] = face.Edges[i].DuplicateCurve() ;
+
+					// Corners are matched with a fixed absolute tolerance of 0.0001, not with
+					// VertexTolerance.
+					var tempTol = 0.0001 ;
+					// check crvs 13 coincident
+					for (int i = 1; i <= 3; i++) {
+						var pt1 = crvs[i-1].PointAtEnd;
+						for (int j = i; j <= 3; j++) {
+							if (pt1.DistanceTo(crvs[j].PointAtStart) < tempTol) {
+								if ( j > i) {
+									var temp = crvs[i] ;
+									crvs[i] = crvs[j];
+									crvs[j] = temp ; 
+								}
+								break ;
+							}
+							if (pt1.DistanceTo(crvs[j].PointAtEnd) < tempTol) {
+								crvs[j].Reverse() ;
+								if (j > i) {
+									var temp = crvs[i] ;
+									crvs[i] = crvs[j];
+									crvs[j] = temp ; 
+								}
+								break ;
+							}
+						}
+					}
+					Curve bottomLeftCrv = crvs[0] , bottomRightCrv = crvs[1] ,  UpperRightCrv = crvs[2] ,  UpperLeftCrv = crvs[3] , swap ;
+
+					double bottomLeftLength = bottomLeftCrv.GetLength();
+					double bottomRightLength = bottomRightCrv.GetLength() ;
+					double upperRightLength = UpperRightCrv.GetLength();
+					double upperLeftLength = UpperLeftCrv.GetLength() ;
+		
+					// The loop is rotated so the longest edge becomes bottomLeftCrv, while the
+					// cyclic order is kept.
+					if (bottomRightLength >= Math.Max(bottomLeftLength, Math.Max(upperRightLength, upperLeftLength))) {
+						swap = bottomLeftCrv;
+						var swapLength = bottomLeftLength ;
+						bottomLeftCrv = bottomRightCrv;
+						bottomRightCrv = UpperRightCrv;
+						UpperRightCrv = UpperLeftCrv ;
+						UpperLeftCrv = swap ;
+						bottomLeftLength = bottomRightLength;
+						bottomRightLength = upperRightLength;
+						upperRightLength = upperLeftLength;
+						upperLeftLength = swapLength;
+					}
+					else if (upperRightLength >= Math.Max(bottomLeftLength, Math.Max(bottomRightLength, upperLeftLength))) {
+						swap = bottomLeftCrv;
+						var swapLength = bottomLeftLength ;
+						bottomLeftCrv = UpperRightCrv;
+						UpperRightCrv = swap;
+						swap = UpperLeftCrv;
+						UpperLeftCrv = bottomRightCrv ;
+						bottomRightCrv = swap;
+	
+						bottomLeftLength = upperRightLength;
+						upperRightLength = swapLength;
+						swapLength = upperLeftLength;
+						upperLeftLength = bottomRightLength;
+						bottomRightLength = swapLength ;
+					}
+					else if (upperLeftLength >= Math.Max(bottomLeftLength, Math.Max(upperRightLength, bottomRightLength))) {
+						swap = bottomLeftCrv;
+						var swapLength = bottomLeftLength ;
+						bottomLeftCrv = UpperLeftCrv;
+						UpperLeftCrv = UpperRightCrv ;
+						UpperRightCrv = bottomRightCrv ;
+						bottomRightCrv = swap ;
+		
+						bottomLeftLength = upperLeftLength;
+						upperLeftLength = upperRightLength;
+						upperRightLength = bottomRightLength;
+						bottomRightLength = swapLength;
+					}
+
+                    int bottomLeft = GetOrAddVertex( bottomLeftCrv.PointAtStart);
+                    int bottomRight = GetOrAddVertex( bottomLeftCrv.PointAtEnd);
+                    int upperRight = GetOrAddVertex( bottomRightCrv.PointAtEnd);
+                    int upperLeft = GetOrAddVertex( UpperRightCrv.PointAtEnd);
+
+                   List<int> bottomRow,rightRow,topRow, leftRow ; 
+                   bottomRow =  new  List<int>() ; rightRow = new  List<int>() ; topRow= new  List<int>() ; leftRow = new List<int>() ;
+ 
+                        int num = (int)(bottomLeftLength / TargetEdgeLength + 0.5);
+                        Point3d[] array1, array2, array3, array4, array5, array6;
+                        array1 = new Point3d[0]; array2 = new Point3d[0]; array3 = new Point3d[0]; array4 = new Point3d[0]; array5 = new Point3d[0]; array6 = new Point3d[0];
+                   
+        
+                   bottomLeftCrv.DivideByCount( num, false , out array1); 
+                   int num1 = array1.GetUpperBound(0) + 1  ;
+                   bottomRow.Add(bottomLeft) ;
+                   for (int i= 0; i < num1; i++) bottomRow.Add(GetOrAddVertex(array1[i])) ;
+                   bottomRow.Add(bottomRight) ;
+
+                   num = (int)(bottomRightLength / TargetEdgeLength + 0.5); 
+                   bottomRightCrv.DivideByCount( num, false , out array2); 
+                   int num2 = array2.GetUpperBound(0) + 1  ;
+                   rightRow.Add(bottomRight) ;
+                   for (int i = 0; i < num2; i++) rightRow.Add(GetOrAddVertex(array2[i])) ;
+                   rightRow.Add(upperRight) ;
+
+                   num = (int)(upperRightLength / TargetEdgeLength + 0.5);
+                   UpperRightCrv.DivideByCount( num, false , out array3); 
+                   // Unlike num1 and num2, this takes GetUpperBound without +1, so one interior
+                   // point fewer is added.
+                   int num3 = array3.GetUpperBound(0);
+                   topRow.Add(upperRight) ;
+                   for (int i = 0; i < num3; i++) topRow.Add(GetOrAddVertex(array3[i])) ;
+                   topRow.Add(upperLeft) ;
+
+                   num = (int)(upperLeftLength / TargetEdgeLength + 0.5);
+                   UpperLeftCrv.DivideByCount( num, false , out array5); 
+                   // This is taken the same way as num3, without +1.
+                   int num5 = array5.GetUpperBound(0);
+                   leftRow.Add(upperLeft) ;
+                   for (int i = 0; i < num5; i++) leftRow.Add(GetOrAddVertex(array5[i])) ;
+                   leftRow.Add(bottomLeft) ;
+                   
+                   StitchQuadBoundaries(bottomRow, rightRow, topRow, leftRow);
+                 }
+            }
+
+        internal    Curve  BuildSeamCurve(Point3d start, Point3d end)
+        {
+            // The mid point of the straight segment is used to pick the face point whose normal
+            // orients the cutting plane.
+            Point3d mid = BasicOpenNurbs.calcMidPoint( start, end) ;
+            Curve temp  = new LineCurve(start, end) ;
+            if (NonPlanarFace != null) 
+                {
+                    double t0 = 0 , t1 =0 ;
+                    NonPlanarFace.ClosestPoint(mid, out t0, out t1);
+                    var normal = NonPlanarFace.NormalAt(t0, t1);
+                    // This plane holds the start, the end and the surface normal, so cutting the
+                    // face with it gives a curve that lies on the face and runs between the two
+                    // points.
+                    Plane plane = new Plane(start, end, start + normal);
+                    Curve[] crvs = new Curve[0] ;
+                    Point3d[] ptArray = new Point3d[0] ;
+                    Rhino.Geometry.Intersect.Intersection.BrepPlane(NonPlanarFace.DuplicateFace(false), plane, IntersectionTolerance, out crvs, out ptArray);
+                    // Only the first intersection curve is taken. A plane that misses the face
+                    // leaves crvs empty.
+                    temp = crvs[0] ; 
+                    temp.ClosestPoint(start , out t1) ;
+                    temp.ClosestPoint(end , out t0) ;
+                    // Trim needs its parameters in increasing order. A failed trim (null) keeps
+                    // the untrimmed curve.
+                    if (t0 < t1 ) temp = temp.Trim(t0, t1) ?? temp ; else temp = temp.Trim(t1 , t0) ?? temp ;
+
+                   // The curve is turned so it always runs from start to end, because callers
+                   // index the divided points in that direction.
+                   if (temp.PointAtEnd.DistanceTo(start) < temp.PointAtStart.DistanceTo(start))
+                   { temp.Reverse(); }
+                }
+           
+            return temp ;
+        }
+        internal    int  GetOrAddVertex(Point3d vert)
+            {
+
+                // This is a linear scan over every stored vertex, so adding n points costs O(n²).
+                // Points closer than VertexTolerance reuse the earlier index, which is how faces
+                // share their boundary points.
+                for (int count = 0; count < VertexCount; count++)
+                    {
+                    Point3d ptAtCount = (Point3d)OutputMesh.Vertices[count];
+                    if (ptAtCount.DistanceTo(vert) < VertexTolerance)
+                        return count;
+                    }
+                // Vertices are only ever appended at VertexCount, so VertexCount always equals the
+                // number of stored vertices that this scan checks.
+                OutputMesh.Vertices.SetVertex(VertexCount, vert);
+
+                return VertexCount++;
+            }
+        
+        internal    List<int> DivideEdgeVertices(int a, int b) 
+                {
+                    Point3d v1  = (Point3d) OutputMesh.Vertices[a]  , v2  = (Point3d) OutputMesh.Vertices[b] ;
+                    Curve crvHL = BuildSeamCurve(v1, v2);
+                    double num = crvHL.GetLength() ;
+                    // The seam is split into segments of about TargetEdgeLength. For example, a
+                    // length of 2.6 with a target of 1 gives 3 segments, and the list becomes a,
+                    // two inner points, b. When len is 0 or 1 only a and b are returned.
+                    int len = (int)(num / TargetEdgeLength + 0.5);
+                    List<int> vertArrayHL = new List<int>(len + 1);
+                    vertArrayHL.Add(a);
+                    if (len > 1) {
+                            double[] params1 = crvHL.DivideByCount(len, false);
+                            // DivideByCount without end points returns len-1 interior parameters.
+                            // Decrementing len makes the loop walk exactly those parameters.
+                            len--;
+                            for (int i = 0; i < (len); i++) vertArrayHL.Add(GetOrAddVertex( crvHL.PointAt(params1[i])));
+                        }
+                        vertArrayHL.Add(b);
+                    return vertArrayHL;
+                }
+   
+        internal    void    StitchTriangleBoundaries(List<int> row0, List<int> row1, List<int> row2)
+            {
+            int count0 = row0.Count, count1 = row1.Count, count2 = row2.Count;
+            int temp = count1;
+           
+            List<int> swapRow = row1;
+
+            // The rows are reordered or reversed so that row0 is the longest, while the three rows
+            // still form one connected loop. Reversed copies are made so the caller's lists are
+            // left unchanged.
+            if (count0 > count1)
+                {     
+                if (count0 > count2)
+                    {
+                    if (count1 > count2)
+                         { count1 = count0; 
+                             row1 = row0; 
+                           count0 = temp; 
+                             row0 = swapRow; 
+                             row2 = new List<int>(row2);
+                             row2.Reverse(); 
+                         }
+                    else {
+                           count1 = count0; 
+                             row1 = new List<int>(row0);
+                             row1.Reverse(); 
+                           count0 = count2; 
+                             row0 = row2; 
+                           count2 = temp; 
+                             row2 = new List<int>(swapRow);
+                             row2.Reverse(); 
+                         }
+                    }
+                else {
+                        row0 = new List<int>(row0);
+                        row0.Reverse(); 
+                      count1 = count2; 
+                        row1 = new List<int>(row2);
+                        row1.Reverse(); 
+                      count2 = temp; 
+                        row2 = new List<int>(swapRow);
+                        row2.Reverse(); 
+                     }  
+                }
+            else if (count1 < count2)
+                {
+                    temp = count0 ;
+                      swapRow = new List<int>(row0) ; 
+                      swapRow.Reverse(); 
+                      row0 = new List<int>(row1) ; 
+                      row0.Reverse(); 
+                    count0 = count1 ; 
+                    count1 = count2 ; 
+                      row1 = new List<int>(row2) ; 
+                      row1.Reverse() ; 
+                    count2 = temp ;
+                      row2 = swapRow ;
+                }
+            else if (count0 < count2)
+                {
+                    temp = count0 ;
+                      swapRow = new List<int>(row0) ; 
+                      swapRow.Reverse(); 
+                    count0 = count2 ; 
+                      row0 = new List<int>(row2) ; 
+                      row0.Reverse(); 
+                    count2 = temp ;
+                      row2 = swapRow ;
+                      row1 = new List<int>(row1) ;
+                      row1.Reverse(); 
+                }
+
+            List<List<int>> together = new List<List<int>>();
+            
+            together.Add(new List<int>(1));
+                  together[0].Add(row0[0]);
+
+            int i ; 
+            // Each interior point of row0 is joined to the matching point of row1 by a seam that
+            // follows the face. This builds parallel strips that AddMesh fills in.
+            for (i = 1; i < count0-1; i++) together.Add(DivideEdgeVertices(row0[i], row1[i]));
+            // If row1 runs out first, row2 closes the strip. Otherwise the leftover corner is
+            // triangulated recursively with a new seam.
+            if ( i >= count1 - 1)   together.Add(row2) ;
+                else 
+                    {
+                    List<int> vertArray2 = DivideEdgeVertices(row2[0], row1[i]) ;
+                    together.Add(vertArray2);
+                    List<int> arrayList2 = new List<int>();
+                    for (int index = i; index < count1; index++)
+                    arrayList2.Add(row1[index]);
+                    StitchTriangleBoundaries(vertArray2, row2, arrayList2);
+                    }
+   
+            var count = together.Count - 1;
+
+            for (i = 0; i < count; i++) AddMesh(together[i], together[i + 1]);
+            }
+
+
+        /// <summary>
+        /// The list with the most points is rotated to the top, and the remaining lists are renamed
+        /// to follow it around the loop.
+        /// </summary>
+        internal    void    StitchQuadBoundaries(List<int> top, List<int> upperRight, List<int> bottom, List<int> UpperLeft)
+                            {
+                                int num1 = top.Count ;
+                                int num2 = upperRight.Count ;
+                                int num3 = bottom.Count  ;
+                                int num4 = UpperLeft.Count;
+                                int num6 = num1;
+                                List<int> topRow = top ;
+                                if (num1 > num2) {
+                                    if (num1 > num3) {
+                                        if (num1 <= num4) {
+                                            num1 = num4;
+                                            top = UpperLeft;
+                                            num4 = num3;
+                                            UpperLeft = bottom;
+                                            num3 = num2;
+                                            bottom = upperRight;
+                                            num2 = num6;
+                                            upperRight = topRow;
+                                            }
+                                    }
+                                    else if (num3 > num4) {
+                                        num1 = num3;
+                                        top = bottom;
+                                        num3 = num6;
+                                        bottom = topRow;
+                                        num6 = num2;
+                                        topRow = upperRight;
+                                        num2 = num4;
+                                        upperRight = UpperLeft;
+                                        num4 = num6;
+                                        UpperLeft = topRow; }
+                                    else {
+                                        num1 = num4;
+                                        top = UpperLeft;
+                                        num4 = num3;
+                                        UpperLeft = bottom;
+                                        num3 = num2;
+                                        bottom = upperRight;
+                                        num2 = num6;
+                                        upperRight = topRow; }
+                                    }
+                                else {
+                                    if (num2 > num3) {
+                                        if (num2 > num4) {
+                                            num1 = num2;
+                                            top = upperRight;
+                                            num2 = num3;
+                                            upperRight = bottom;
+                                            num3 = num4;
+                                            bottom = UpperLeft;
+                                            num4 = num6;
+                                            UpperLeft = topRow; }
+                                        else {
+                                            num1 = num4;
+                                            top = UpperLeft;
+                                            num4 = num3;
+                                            UpperLeft = bottom;
+                                            num3 = num2;
+                                            bottom = upperRight;
+                                            num2 = num6;
+                                            upperRight = topRow; }
+                                        }
+                                    else {
+                                        if (num3 > num4) {
+                                            num1 = num3;
+                                            top = bottom;
+                                            num3 = num6;
+                                            bottom = topRow;
+                                            num6 = num2;
+                                            topRow = upperRight;
+                                            num2 = num4;
+                                            upperRight = UpperLeft;
+                                            num4 = num6;
+                                            UpperLeft = topRow; }
+                                        else {
+                                            num1 = num4;
+                                            top = UpperLeft;
+                                            num4 = num3;
+                                            UpperLeft = bottom;
+                                            num3 = num2;
+                                            bottom = upperRight;
+                                            num2 = num6 ;
+                                            upperRight = topRow; }
+                                        }
+                            }
+
+                        List<List<int>> together  = new List<List<int>>(num3)  ; 
+                        if (num3 == num1)
+                        {
+                            // A strip with no interior points on the sides is filled directly
+                            // between the top row and the reversed bottom row.
+                            if (num2 == 2  && num4 == 2) 
+                            {
+                                bottom = new List<int>(bottom) ;
+                                bottom.Reverse();
+                                AddMesh(top, bottom);
+                            } 
+                            else 
+                            {
+                            together.Add(UpperLeft) ;
+                            // When the top and bottom counts are equal, seams join
+                            // bottom[num3-1-i] to top[i], since the bottom row runs the opposite
+                            // way.
+                            for (int i = 1; i < num1 - 1; i++)
+                                {
+                                    together.Add(DivideEdgeVertices(bottom[num3 - 1 - i], top[i]));
+                                
+                                    }
+                                upperRight = new List<int>(upperRight) ;
+                                upperRight.Reverse();
+                                together.Add(upperRight);
+                                for (int i = 0; i < num1 - 1; i++) AddMesh(together[i], together[i + 1]); 
+                                }
+                        
+
+                        }
+                        else if (num2 == 2  && num4 == 2) 
+                            {
+                                bottom = new List<int>(bottom) ;
+                                bottom.Reverse();
+                                AddMesh(top, bottom);
+                            } 
+                        else {
+                            // The extra top points are split between two triangular end regions,
+                            // with the centre filled by quad strips. For example, a top of 9 and a
+                            // bottom of 5 give tilesLeft = 2.
+                            int tilesLeft = (num1 - num3) / 2 ;
+                            List<int> arrayListLeft = new List<int> ();
+                            for (int i = tilesLeft; i >= 0 ; i-- ) arrayListLeft.Add(top[i]);
+                            List<int> vertArray2 = DivideEdgeVertices(UpperLeft[0], top[tilesLeft]);
+                            if ( tilesLeft > 0)  StitchTriangleBoundaries(vertArray2, UpperLeft, arrayListLeft);
+                            together.Add(vertArray2);
+                            for (int i = 1; i < num3; i++) together.Add(DivideEdgeVertices(bottom[num3 - i - 1], top[tilesLeft+i]));
+                            int num5 = together.Count - 1;
+                            for (int i = 0; i < num5; i++) AddMesh(together[i], together[i + 1]);
+                            List<int> right = new List<int>() ; 
+                            for (int i = tilesLeft+num3 - 1; i < num1 ; i++) right.Add(top[i]);
+                            // This reverses the caller's upperRight list in place.
+                            upperRight.Reverse() ; 
+                            if (num1 - tilesLeft - num3 > 0)  StitchTriangleBoundaries(together[num3-1], upperRight, right);
+                        }
+
+            }
+                 
+        private void       AddMesh(List<int> bottom, List<int> top)
+            {   int count0 = bottom.Count ;
+                int count1 = top.Count ;
+                int num3 = System.Math.Min(count0, count1);
+                int j ;
+                // Each pair of neighbouring points on the two rows becomes one quad, wound
+                // bottom[j], bottom[j-1], top[j-1], top[j] so that all quads face the same way.
+                // With rows of 5 and 3 points this gives 2 quads, then 2 triangles.
+                for (j = 1; j < num3; j++)  OutputMesh.Faces.AddFace(bottom[j], bottom[j - 1], top[j - 1], top[j]);
+                // When one row is longer, its leftover points fan out as triangles to the last
+                // point of the shorter row. An empty row gives num3 of 0 and no faces.
+                if (count0 > num3) {
+                    for (; j < count0; j++) 
+                    {  OutputMesh.Faces.AddFace(bottom[j], bottom[j - 1], top[num3 - 1]); }
+                }
+                else if (count1 > num3) {
+                    for (; j < count1; j++) 
+                    {  OutputMesh.Faces.AddFace(bottom[num3 - 1], top[j - 1], top[j]); }
+                }
+            }
+       
+    }

@@ -1,0 +1,325 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using ZenviNia.Tools.Geodesic;
+using Rhino;
+using Rhino.Commands;
+using Rhino.Display;
+using Rhino.Geometry;
+using Rhino.Input;
+using Rhino.Input.Custom;
+
+internal class GeodesicSettings
+{
+	internal class GeodesicPointGetter : GetPoint
+	{
+		internal Point3d BasePoint = Point3d.Unset;
+
+		internal Point3d MousePoint;
+
+		internal List<Line> Lines = new List<Line>();
+
+		private OptionInteger frequencyOption = null;
+
+		private OptionToggle buckyClassOption = null;
+
+		private OptionToggle buckyOption = null;
+
+		private OptionToggle solidOption = null;
+
+		private int geoTypeIndex = -1;
+
+		private int buckyClassIndex = -1;
+
+		private int buckyIndex = -1;
+
+		private int solidIndex = -1;
+
+		private int frequencyIndex = -1;
+
+		internal static int Frequency = 3;
+
+		internal static BuckyClassTYPE BuckyClassValue = BuckyClassTYPE.ONE;
+
+		internal static bool IsBucky = true;
+
+		internal static bool IsSolid = false;
+
+		internal static GeoTYPE GeoTypeValue = GeoTYPE.ICOSAHEDRON;
+
+		internal GeodesicPointGetter()
+		{
+			string[] listValues = new string[3]
+			{
+				GeoTYPE.ICOSAHEDRON.ToString(),
+				GeoTYPE.OCTAHEDRON.ToString(),
+				GeoTYPE.TETRAHEDRON.ToString()
+			};
+			int listCurrentIndex = (int)GeoTypeValue;
+			geoTypeIndex = AddOptionList(StringTable.nqc(60841), listValues, listCurrentIndex);
+			bool currentValue = BuckyClassValue == BuckyClassTYPE.ONE;
+			if (IsBucky)
+			{
+				buckyClassOption = new OptionToggle(currentValue, BuckyClassTYPE.ONE.ToString(), BuckyClassTYPE.TWO.ToString());
+				buckyClassIndex = AddOptionToggle(StringTable.nqc(60649), ref buckyClassOption);
+			}
+			frequencyOption = new OptionInteger(Frequency);
+			frequencyIndex = AddOptionInteger(StringTable.nqc(60655), ref frequencyOption, StringTable.nqc(60644));
+			buckyOption = new OptionToggle(IsBucky, StringTable.nqc(60663), StringTable.nqc(60557));
+			solidOption = new OptionToggle(IsSolid, StringTable.nqc(60663), StringTable.nqc(60557));
+			buckyIndex = AddOptionToggle(StringTable.nqc(60546), ref buckyOption);
+			solidIndex = AddOptionToggle(StringTable.nqc(60568), ref solidOption);
+			PermitOrthoSnap(boolVal: true);
+			AcceptNumber(acceptNumber: true, acceptUndoRedo: false);
+			if (!BasePoint.IsValid)
+			{
+				SetCommandPrompt(StringTable.nqc(60574));
+			}
+		}
+
+		internal void HandleOption(double atolerance, double angleTolerance)
+		{
+			CommandLineOption commandLineOption = Option();
+			if (commandLineOption.Index == geoTypeIndex)
+			{
+				GeoTypeValue = (GeoTYPE)commandLineOption.CurrentListOptionIndex;
+			}
+			else if (commandLineOption.Index == buckyIndex)
+			{
+				IsBucky = buckyOption.CurrentValue;
+				// The class toggle is registered only once. While BasePoint is still unset the
+				// prompt stays unchanged and this getter is reused. Here the toggle values are
+				// ordered TWO/ONE with current true, which is the reverse of the constructor.
+				if (IsBucky && buckyClassIndex < 0)
+				{
+					buckyClassOption = new OptionToggle(currentValue: true, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());
+					buckyClassIndex = AddOptionToggle(StringTable.nqc(60605), ref buckyClassOption);
+				}
+			}
+			else if (commandLineOption.Index == buckyClassIndex)
+			{
+				BuckyClassValue = (buckyClassOption.CurrentValue ? BuckyClassTYPE.ONE : BuckyClassTYPE.TWO);
+			}
+			else if (commandLineOption.Index == solidIndex)
+			{
+				IsSolid = solidOption.CurrentValue;
+			}
+			else if (commandLineOption.Index == frequencyIndex)
+			{
+				Frequency = frequencyOption.CurrentValue;
+			}
+			// The preview is rebuilt after every option change so the drag shows the new settings.
+			BuildGeometry(drawLine: true, atolerance, angleTolerance);
+		}
+
+		protected override void OnMouseMove(GetPointMouseEventArgs e)
+		{
+			MousePoint = e.Point;
+		}
+
+		protected override void OnDynamicDraw(GetPointDrawEventArgs e)
+		{
+			if (!BasePoint.IsValid)
+			{
+				return;
+			}
+			// The cached Lines were built around BasePoint with unit scale, so scaling about
+			// BasePoint by the cursor distance gives the live radius. Line is a struct, so
+			// transforming the local copy leaves the cache unchanged.
+			Transform transform = Transform.Scale(BasePoint, MousePoint.DistanceTo(BasePoint));
+			for (int i = 0; i < Lines.Count; i++)
+			{
+				Line line = Lines[i];
+				line.Transform(transform);
+				e.Display.DrawLine(line, Color.Red);
+			}
+			base.OnDynamicDraw(e);
+		}
+
+		internal void BuildGeometry(bool drawLine, double atolerance, double angleTolerance)
+		{
+			// Geometry is built at the origin, scaled, then translated. The product transform *
+			// transform2 applies the scale first and then the move to BasePoint.
+			Transform transform = Transform.Translation(BasePoint.X, BasePoint.Y, BasePoint.Z);
+			Transform transform2;
+			if (drawLine)
+			{
+				// The preview keeps unit radius because OnDynamicDraw scales each frame, and
+				// scaling here too would square the radius.
+				transform2 = Transform.Identity;
+			}
+			else
+			{
+				transform2 = Transform.Scale(Point3d.Origin, MousePoint.DistanceTo(BasePoint));
+			}
+			GeodesicMesh geodesicMesh = new GeodesicMesh(new GeodesicSettings(GeoTypeValue, IsBucky, Frequency, BuckyClassValue));
+			geodesicMesh.ComputeFrequencyCounts();
+			geodesicMesh.BuildVertexTable();
+			// This path builds only filtered edges, with no edge or face tables.
+			if (geodesicMesh.skipTriangleCenters)
+			{
+				geodesicMesh.BuildFilteredEdges();
+			}
+			else
+			{
+				geodesicMesh.BuildEdgeTable();
+				geodesicMesh.BuildFaceTable();
+			}
+			List<Line> list = new List<Line>();
+			if (IsBucky)
+			{
+				// Solid output is only added on the final pass. Preview passes always produce
+				// lines.
+				if (!drawLine && IsSolid)
+				{
+					Brep brep = geodesicMesh.CreateSegmentBrep(transform * transform2, atolerance, angleTolerance);
+					RhinoDoc.ActiveDoc.Objects.AddBrep(brep);
+				}
+				else
+				{
+					list = geodesicMesh.GetOrientedSegmentLines(transform * transform2);
+				}
+			}
+			else if (IsSolid && !drawLine)
+			{
+				Brep brep2 = geodesicMesh.CreateJoinedSphereBrep(transform * transform2);
+				RhinoDoc.ActiveDoc.Objects.AddBrep(brep2);
+			}
+			else
+			{
+				list = geodesicMesh.GetSegmentLines(transform * transform2);
+			}
+			int count = list.Count;
+			// The preview just replaces the cached lines. Nothing is added to the document until
+			// the final call with drawLine false.
+			if (drawLine)
+			{
+				Lines = list;
+				return;
+			}
+			for (int i = 0; i < count; i++)
+			{
+				RhinoDoc.ActiveDoc.Objects.AddLine(list[i]);
+			}
+		}
+	}
+
+	internal bool IsEnabled = false;
+
+	internal double Radius = 1.0;
+
+	internal double Ratio = 0.5;
+
+	internal int Frequency = 3;
+
+	internal BuckyClassTYPE BuckyClass = BuckyClassTYPE.ONE;
+
+	internal GeoTYPE GeoType = GeoTYPE.ICOSAHEDRON;
+
+	internal long Divisions = 6L;
+
+	internal string Label = "";
+
+	internal bool IsClosed = false;
+
+	internal bool IsNormalized = true;
+
+	internal bool Triangulate = true;
+
+	internal bool IsPreview = false;
+
+	internal bool IsSelected = false;
+
+	internal double Scale = 1.0;
+
+	internal GeodesicSettings()
+	{
+	}
+
+	internal GeodesicSettings(GeoTYPE geoType, bool buckyClassSwitch, int frequency, BuckyClassTYPE buckyClassType)
+	{
+		GeoType = geoType;
+		BuckyClass = buckyClassType;
+		// The bucky switch from the getter is stored as Triangulate, which is what
+		// NormalizeFrequency tests.
+		Triangulate = buckyClassSwitch;
+		// Clamps zero or negative frequencies to 1 before normalization.
+		Frequency = Math.Max(1, frequency);
+		NormalizeFrequency();
+	}
+
+	internal static Result RunCommand()
+	{
+		double num = 0.0001;
+		double num2 = Math.PI / 180.0;
+		RhinoDoc activeDoc = RhinoDoc.ActiveDoc;
+		if (activeDoc != null)
+		{
+			// Takes the smaller of 0.0001 and the document tolerance. The angle tolerance falls
+			// back to one degree in radians when there is no active document.
+			num = Math.Min(num, activeDoc.ModelAbsoluteTolerance);
+			num2 = activeDoc.ModelAngleToleranceRadians;
+		}
+		GeodesicPointGetter geodesicPointGetter = new GeodesicPointGetter();
+		GetResult getResult = geodesicPointGetter.Get();
+		while (getResult == GetResult.Option)
+		{
+			geodesicPointGetter.HandleOption(num, num2);
+			getResult = geodesicPointGetter.Get();
+		}
+		if (getResult != GetResult.Point)
+		{
+			return Result.Failure;
+		}
+		// The first point picked is the centre. The loop below then treats the second point as
+		// defining the radius.
+		geodesicPointGetter.BasePoint = geodesicPointGetter.Point();
+		geodesicPointGetter.BuildGeometry(drawLine: true, num, num2);
+		geodesicPointGetter.SetCommandPrompt(StringTable.nqc(60803));
+		getResult = geodesicPointGetter.Get();
+		while (getResult == GetResult.Option)
+		{
+			geodesicPointGetter.HandleOption(num, num2);
+			getResult = geodesicPointGetter.Get();
+		}
+		if (getResult != GetResult.Point)
+		{
+			return Result.Failure;
+		}
+		// The final radius is the distance from BasePoint to this second pick.
+		geodesicPointGetter.MousePoint = geodesicPointGetter.Point();
+		geodesicPointGetter.BuildGeometry(drawLine: false, num, num2);
+		RhinoDoc.ActiveDoc.Views.Redraw();
+		return Result.Success;
+	}
+
+	/// <summary>
+	/// Rounds Frequency up so the subdivision stays valid for the chosen mode. With Triangulate on,
+	/// it goes to the next multiple of 3 (4 becomes 6, 6 stays 6) and class is forced to ONE, so
+	/// the class-TWO even step below never runs in that case.
+	/// </summary>
+	internal void NormalizeFrequency()
+	{
+		if (Triangulate)
+		{
+			int num = Frequency % 3;
+			if (num != 0)
+			{
+				Frequency += 3 - num;
+			}
+			IsNormalized = true;
+			BuckyClass = BuckyClassTYPE.ONE;
+		}
+		if (BuckyClass != BuckyClassTYPE.TWO)
+		{
+			return;
+		}
+		// Class TWO needs an even frequency, so an odd one is bumped by one, for example 5 becomes
+		// 6.
+		int num2 = Frequency % 2;
+		if (num2 != 0)
+		{
+			Frequency++;
+		}
+	}
+}
