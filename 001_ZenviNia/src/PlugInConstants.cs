@@ -17,10 +17,10 @@ internal class PlugInConstants
 
     static PlugInConstants()
     {
-        PrimaryKey = StringResourceDecoder.LookupString(12090);
-        SecondaryKey = StringResourceDecoder.LookupString(12056);
-        TertiaryKey = StringResourceDecoder.LookupString(12100);
+        PrimaryKey = StringTable.Get(12090);
+        SecondaryKey = StringTable.Get(12056);
+        TertiaryKey = StringTable.Get(12100);
         // Any lookup that is not a valid GUID string throws here, so the type fails to initialise.
-        PlugInGuid = new Guid(StringResourceDecoder.LookupString(12266));
+        PlugInGuid = new Guid(StringTable.Get(12266));
     }
 }

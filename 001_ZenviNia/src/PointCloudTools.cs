@@ -582,13 +582,13 @@ static class PointCloudTools
     private static string massage(String direction, List<PointObject> ptIds)
     {
         int num = ptIds.Count;
-        string dir = num.ToString() + " " + direction + StringResourceDecoder.LookupString(12810);
+        string dir = num.ToString() + " " + direction + StringTable.Get(12810);
         for (int i = 0; i < ptIds.Count; i++)
         {
             string name = ((RhinoObject)ptIds[i]).Attributes.Name;
             if (name != "")
                 dir = dir + name + " ";
-            else dir += StringResourceDecoder.LookupString(12722);
+            else dir += StringTable.Get(12722);
         }
         return dir;
     }

@@ -43,7 +43,7 @@ class PointReplaceWatcher
             RhinoDoc rdoc = e.Document;
             // The coincidence tolerance is scaled into document units by mScaleToCAD.
             if (opt != null && e != null)
-                PointCloudTools.SymmetrizePointObjects(e.OldRhinoObject, rdoc, opt.Location, npt.Location, AppContext.DrawOptionsHolder.StructureSettings.dcoincPointTol * ZenviNia.SolviFen.SolviFen.mScaleToCAD, m_MarkPlane);
+                PointCloudTools.SymmetrizePointObjects(e.OldRhinoObject, rdoc, opt.Location, npt.Location, DrawOptionsHolder.Instance.DrawOptions.dcoincPointTol * ZenviNia.SolviFen.SolviFen.mScaleToCAD, m_MarkPlane);
         }
         catch (Exception) { }
         SetEnabled(true);

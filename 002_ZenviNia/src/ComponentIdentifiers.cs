@@ -5,6 +5,9 @@ internal static class ComponentIdentifiers
     internal static Guid ComponentGuid;
     internal static string PrimaryName, SecondaryName;
     internal static string DefaultLabel, AlternateLabel, FallbackLabel;
+    // The category that ggGHAssemblyPriority registers, and the subcategory paired with it elsewhere.
+    internal static string Category = "ZenviNia";
+    internal static string SubCategory => AlternateLabel;
     /// <summary>
     /// The primary and secondary names both point to the same relative design data folder. The
     /// default and fallback labels use the same string table entry.

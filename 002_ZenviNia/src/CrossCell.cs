@@ -104,7 +104,7 @@ internal class CrossCell : PatternBuilder
     /// Emits each part whose transformed centre lies inside any given solid. Always returns true,
     /// even when nothing is emitted.
     /// </summary>
-    override protected bool Locate(Transform xf, Transform cs)
+    override protected bool AcceptEnclosed(Transform xf, Transform cs)
     {
         Point3d p = box5.CenterPoint;
         for(int count=0;count<=4; count++)

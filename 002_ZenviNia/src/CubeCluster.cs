@@ -108,7 +108,7 @@ class CubeCluster : PatternBuilder
     /// inside a target brep. Always returns true, even when nothing is emitted. There is no null
     /// guard here, unlike the other two accept methods.
     /// </summary>
-    protected override bool AcceptInside(Rhino.Geometry.Transform pointTransform, Rhino.Geometry.Transform brepTransform)
+    protected override bool AcceptEnclosed(Rhino.Geometry.Transform pointTransform, Rhino.Geometry.Transform brepTransform)
     {
         // CenterPoint is copied into a Point3d value, so transforming centre leaves the solid
         // unchanged.

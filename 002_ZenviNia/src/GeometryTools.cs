@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;
+using Rhino.Geometry.Intersect;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.ApplicationSettings;

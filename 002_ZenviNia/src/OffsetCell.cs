@@ -68,7 +68,7 @@ internal class OffsetCell : PatternBuilder
     /// then never tested. The method returns false when only the second part, or no part, is
     /// emitted.
     /// </summary>
-    override protected bool Locate(Transform xf, Transform cs)
+    override protected bool AcceptEnclosed(Transform xf, Transform cs)
     {
         Point3d p = template.CenterPoint;
         for(int count=0;count<=1; count++)

@@ -73,7 +73,7 @@ class PlaneCluster : PatternBuilder
     /// Keeps each dome whose centre, moved by pointTransform, is inside a target brep. Always
     /// returns true.
     /// </summary>
-    protected override bool AcceptInside(Rhino.Geometry.Transform pointTransform, Rhino.Geometry.Transform brepTransform)
+    protected override bool AcceptEnclosed(Rhino.Geometry.Transform pointTransform, Rhino.Geometry.Transform brepTransform)
     {
         Point3d centre = dome1.CenterPoint;
         centre.Transform(pointTransform);

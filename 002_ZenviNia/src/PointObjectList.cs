@@ -107,6 +107,10 @@ class PointObjectList : List<PointObject>
     return ind;
   }
 
+  // Other names of SortAndCull.
+  internal List<Point3d> GetPoints(double tol) => SortAndCull(tol);
+  internal List<Point3d> GetCulledLocations(double tol) => SortAndCull(tol);
+
   /// <summary>
   /// Корректно со своими точками.
   /// </summary>

@@ -55,9 +55,18 @@ internal class PolyhedronBase
     }
 
     /// <summary>
-    /// The base has no edges; overrides add theirs and then return this false value.
+    /// The base has no edges; overrides add theirs and then return this value. Solids that list
+    /// their edges under the other name, CreateLining, are reached from here.
     /// </summary>
     internal virtual bool BuildEdgeLines()
+    {
+        return CreateLining();
+    }
+
+    /// <summary>
+    /// Second name of the edge step, overridden by the solids in Geometry.cs; the base adds none.
+    /// </summary>
+    internal virtual bool CreateLining()
     {
         return false;
     }

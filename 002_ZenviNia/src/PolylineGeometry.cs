@@ -743,4 +743,15 @@ internal static partial class PolylineGeometry
         }
         return groups;
     }
+    /// <summary>
+    /// Drops each vertex within tol of the vertex kept before it.
+    /// </summary>
+    internal static Polyline CullDuplicatePoints(Polyline pl, double tol)
+    {
+        Polyline culled = new Polyline();
+        foreach (Point3d pt in pl)
+            if (culled.Count == 0 || culled[culled.Count - 1].DistanceTo(pt) > tol)
+                culled.Add(pt);
+        return culled;
+    }
 }

@@ -17,7 +17,7 @@ internal class StructGeoCompound : StructGeomProperties
         // Names shorter than six characters or without the expected prefix leave Segments empty.
         if (a.Length < 6)
             return;
-        if (!a.StartsWith(aca.nqc(7186)))
+        if (!a.StartsWith(StringTable.nqc(7186)))
             return;
         double factor = 1;
         // A bracketed unit after the prefix sets the factor to the inverse of its length factor;
@@ -29,13 +29,13 @@ internal class StructGeoCompound : StructGeomProperties
             Units.Length u = Units.ParseLength(units, 1);
             factor = 1 / Units.getLengthUnitFactor(u);
         }
-        string[] fastlList = a.Split(aca.nqc(7210).ToCharArray());
+        string[] fastlList = a.Split(StringTable.nqc(7210).ToCharArray());
         foreach (string s in fastlList.Skip(1))
         {
-            string trimmed = s.Replace(aca.nqc(7207), "");
+            string trimmed = s.Replace(StringTable.nqc(7207), "");
             // Drops the first and last characters of each item, then expects five numbers: start
             // x, y, end x, y and thickness.
-            string[] dl = trimmed.Substring(1, trimmed.Length - 2).Split(aca.nqc(7225).ToCharArray());
+            string[] dl = trimmed.Substring(1, trimmed.Length - 2).Split(StringTable.nqc(7225).ToCharArray());
             double x = parseDouble(dl[0]), y = parseDouble(dl[1]), xx = parseDouble(dl[2]), yy = parseDouble(dl[3]), scale = parseDouble(dl[4]);
             x *= factor;
             y *= factor;

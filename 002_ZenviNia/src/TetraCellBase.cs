@@ -92,7 +92,7 @@ internal class TetraCellBase : PatternBuilder
     /// If the template's centre is inside, the method returns right away and skips the other three
     /// parts.
     /// </summary>
-    override protected bool Locate(Transform xf, Transform cs)
+    override protected bool AcceptEnclosed(Transform xf, Transform cs)
     {
         Point3d p = template.CenterPoint;
         for(int count=0;count<=3; count++)

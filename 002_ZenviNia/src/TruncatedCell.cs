@@ -165,7 +165,7 @@ internal class TruncatedCell : PatternBuilder
     /// Colours here differ from AcceptAll: parts from index 2 on reuse earlier colours, so the same
     /// part can show a different colour in this mode.
     /// </summary>
-    override protected bool Locate(Transform xf, Transform cs)
+    override protected bool AcceptEnclosed(Transform xf, Transform cs)
     {
         Point3d p = pentBoxBig.CenterPoint;
         for(int count=0;count<=7; count++)

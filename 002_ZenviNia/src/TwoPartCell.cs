@@ -74,7 +74,7 @@ internal class TwoPartCell : PatternBuilder
     /// <summary>
     /// Always returns true, even when neither centre falls inside a solid.
     /// </summary>
-    override protected bool Locate(Transform xf, Transform cs)
+    override protected bool AcceptEnclosed(Transform xf, Transform cs)
     {
         Point3d p = pentaPyr.CenterPoint;
         for(int count=0;count <= 1; count++)

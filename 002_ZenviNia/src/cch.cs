@@ -102,7 +102,7 @@ internal class RotationalSolid : PatternBuilder
     {
         if (ring0 == null)
             return false;
-        Brep[] subbreps = validBreps;
+        Brep[] subbreps = validBreps.ToArray();
         // The envelope is duplicated so that the shared box keeps its untransformed position for
         // the next call.
         Brep transformedBrep = envelope.DuplicateBrep();
@@ -140,7 +140,7 @@ internal class RotationalSolid : PatternBuilder
     /// Each piece is tested on its own: it is emitted only when its centre, moved by xform, lies
     /// inside some brep. This always returns true, even when no piece is emitted.
     /// </summary>
-    protected override bool __nbc07fdc0d074166add6118ab(Transform xform, Transform contourPlane)
+    protected override bool AcceptEnclosed(Transform xform, Transform contourPlane)
     {
         Point3d pt = ring0.CenterPoint;
         Transform t = xform;
@@ -267,7 +267,7 @@ internal class FivePartCube : PatternBuilder
     {
         if (part0 == null)
             return false;
-        Brep[] subbreps = validBreps;
+        Brep[] subbreps = validBreps.ToArray();
         Brep transformedBrep = envelope.DuplicateBrep();
         transformedBrep.Transform(contourPlane);
         for (int i = 0; i < validBrepCount; ++i)
@@ -292,7 +292,7 @@ internal class FivePartCube : PatternBuilder
     /// <summary>
     /// Emits each piece whose transformed centre falls inside any brep. It always returns true.
     /// </summary>
-    protected override bool __nbc07fdc0d074166add6118ab(Transform xform, Transform contourPlane)
+    protected override bool AcceptEnclosed(Transform xform, Transform contourPlane)
     {
         Point3d pt = part0.CenterPoint;
         Transform t = xform;
@@ -391,7 +391,7 @@ internal class SixPartCube : PatternBuilder
     {
         if (part0 == null)
             return false;
-        Brep[] subbreps = validBreps;
+        Brep[] subbreps = validBreps.ToArray();
         Brep transformedBrep = envelope.DuplicateBrep();
         transformedBrep.Transform(contourPlane);
         for (int i = 0; i < validBrepCount; ++i)
@@ -417,7 +417,7 @@ internal class SixPartCube : PatternBuilder
     /// <summary>
     /// Each piece is kept only when its moved centre lies inside a brep. The result is always true.
     /// </summary>
-    protected override bool __nbc07fdc0d074166add6118ab(Transform xform, Transform contourPlane)
+    protected override bool AcceptEnclosed(Transform xform, Transform contourPlane)
     {
         Point3d pt = part0.CenterPoint;
         Transform t = xform;

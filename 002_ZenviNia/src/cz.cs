@@ -11,7 +11,6 @@ using GH_IO.Serialization;
 using ZenviNia;
 using ZenviNia.Structure;
 using ZenviNia.Structure.Elements;
-using ZenviNia.Surface;
 using bullant.Properties;
 using ZenviNia.Tools.PolyHedron;
 using Rhino.Geometry.Intersect;

@@ -17,7 +17,7 @@ namespace ZenviNia
             /// Values are implicit from 0 in declaration order, so inserting or reordering members
             /// changes the number behind every later pattern.
             /// </summary>
-            public enum Polys { WeairePhelan, BitruncatedCubic, CantitruncatedCubic, CantitruncatedAltCubic, TruncatedAlternatedCubic, RegularOctahedron, RegularOctahedronWireDiag,BiSymmetricHendecahedron,SphenoidHendecahedron,RhombicDodecahemioctahedronA,RhombicDodecahemioctahedronB,CuboctahedronOctahedron }
+            public enum Polys { WeairePhelan, BitruncatedCubic, CantitruncatedCubic, CantitruncatedAltCubic, TruncatedAlternatedCubic, RegularOctahedron, RegularOctahedronWireDiag,BiSymmetricHendecahedron,SphenoidHendecahedron,RhombicDodecahemioctahedronA,RhombicDodecahemioctahedronB,CuboctahedronOctahedron, RegularTetrahedron, Original, All }
         } // end of namespace PolyHedron
   } // end of namespace Tools
 } // end of namespace ZenviNia

@@ -44,6 +44,13 @@ namespace ZenviNia
         public static double RADIANS_TO_DEGREES = 360.0 / (2.0 * Math.PI);
         public static double TWOPI = 2.0 * Math.PI;
         public static double HALFPI = 0.5 * Math.PI;
+        // Separators and keywords of section designations and layer paths. Those whose text the sources do
+        // not give come from the hidden string table.
+        public static NumberFormatInfo ni = niDOT;
+        public static string mPlus = "+", mCross = "X", mDegree = "\u00B0", Ast = "*", BackSlash = "\\", pathDelimiter = "::";
+        public static string mMetric = StringTable.Get(nameof(mMetric)), mZ = StringTable.Get(nameof(mZ)), gkh = StringTable.Get(nameof(gkh)),
+            ng = StringTable.Get(nameof(ng)), gl = StringTable.Get(nameof(gl)), he = StringTable.Get(nameof(he)),
+            Delimiter = StringTable.Get(nameof(Delimiter)), pathReplacer = StringTable.Get(nameof(pathReplacer));
         /// <summary>
         /// Returns the format that was active before the switch. Assign it back to
         /// CurrentNumberFormat when done.

@@ -11,21 +11,16 @@ using Rhino.Collections;
 namespace ZenviNia.BullAnt
 {
     /// <summary>
-    /// Static holder of plug-in commands; the constructor also performs the stored-date check and
-    /// stores the latest run date.
+    /// Static holder of plug-in commands.
     /// </summary>
-    public class BullAntUtil
+    public partial class BullAntUtil
     {
-        /// <summary>
-        /// Set by the parameterless constructor, so the most recently constructed instance wins.
-        /// </summary>
-        internal static BullAntUtil Instance;
         internal int Counter = 0;
         internal string Status = "";
         internal DocumentScaleWatcher Worker = null;
 
         /// <summary>
-        /// Runs the date check first through this(), then subscribes to document events; any
+        /// Runs the parameterless constructor first through this(), then subscribes to document events; any
         /// failure while subscribing is swallowed so the plug-in still loads.
         /// </summary>
         public BullAntUtil(PlugIn RhinoPlugin) : this()
@@ -40,442 +35,6 @@ namespace ZenviNia.BullAnt
             }
         }
 
-        /// <summary>
-        /// Order matters: AppContext and License must exist before DrawOptionsHolder and
-        /// License.ValidationState are used below.
-        /// </summary>
-        public BullAntUtil()
-        {
-            Instance = this;
-            new AppContext();
-            new License();
-            DateTime today = DateTime.Today;
-            // The decoded value is expected as yyyyMMdd: four digits of year, two of month, the
-            // rest day. A shorter or non-numeric string throws here and aborts construction.
-            string stored = DateCodec.Decode(AppContext.DrawOptionsHolder.Options.binary);
-            DateTime lastRun = new DateTime(int.Parse(stored.Substring(0, 4)), int.Parse(stored.Substring(4, 2)), int.Parse(stored.Substring(6)));
-            // Only moves the stored date forward; a stored date later than today means the clock
-            // went back, and the state is marked TAMPER instead of saving.
-            if (today.CompareTo(lastRun) >= 0)
-            {
-                // The three parts are padded by format strings and joined, so the result must keep
-                // the same 4+2+2 layout the parse above relies on.
-                string encoded = today.Year.ToString(StringResourceDecoder.LookupString(10462)) + today.Month.ToString(StringResourceDecoder.LookupString(12093)) + today.Day.ToString(StringResourceDecoder.LookupString(12093));
-                AppContext.DrawOptionsHolder.Options.binary = DateCodec.Encode(encoded);
-            }
-            else
-                License.ValidationState = License.VALIDATE.TAMPER;
-        }
-
-        /// <summary>
-        /// Persists the option settings when the plug-in unloads; always reports success.
-        /// </summary>
-        public static bool unload()
-        {
-            ggStructDrawRhinoOptions rhinoOptions = AppContext.DrawOptionsHolder.Options;
-            rhinoOptions.SaveAppSettingsFile("");
-            return true;
-        }
-        /// <summary>
-        /// Colours objects across the Min..Max range. Min and Max are remembered in the persistent
-        /// settings between runs.
-        /// </summary>
-        public static Result contour(PersistentSettings settings)
-        {
-
-            GetOption go = new GetOption();
-            go.SetCommandPrompt("Contour the selected points by single planar/vertical distance?");
-            go.AcceptNothing(true);
-
-            OptionToggle groupContourSets = new OptionToggle(true, ggLanguage.ON, ggLanguage.OFF);
-            int optGroupContourSets = go.AddOptionToggle("Group", ref groupContourSets);
-
-            OptionToggle contourToPlane = new OptionToggle(true, "Plane", "World");
-            int optContourPlane = go.AddOptionToggle("ContourBy", ref contourToPlane);
-
-            double minContourDist = settings.GetDouble("MinContour", 0);
-            double maxContourDist = settings.GetDouble("MaxContour", 1);
-
-            // Both values are limited to the 0..1 range by the option bounds.
-            OptionDouble minContour = new OptionDouble(minContourDist, 0, 1);
-            OptionDouble maxContour = new OptionDouble(maxContourDist, 0, 1);
-            int optValueMin = go.AddOptionDouble("Min", ref minContour, StringResourceDecoder.LookupString(8200));
-            int optValueMax = go.AddOptionDouble("Max", ref maxContour, StringResourceDecoder.LookupString(14912));
-
-            bool bContourByPlane = true;
-            bool bGroupContourSets = true;
-
-            RhinoDoc doc = RhinoDoc.ActiveDoc;
-            GetResult res = go.Get();
-            // Each option pick only updates the local copy; the loop ends on any non-option
-            // result, including Nothing since AcceptNothing is on.
-            while (res == GetResult.Option)
-            {
-                int opt_index = go.Option().Index;
-                if (opt_index == optGroupContourSets)
-                {
-                    bGroupContourSets = groupContourSets.CurrentValue;
-                }
-                else if (opt_index == optContourPlane)
-                {
-                    bContourByPlane = contourToPlane.CurrentValue;
-                }
-                else if (opt_index == optValueMin)
-                {
-                    minContourDist = minContour.CurrentValue;
-                }
-                else if (opt_index == optValueMax)
-                {
-                    maxContourDist = maxContour.CurrentValue;
-                }
-                res = go.Get();
-            }
-            settings.SetDouble("MinContour", minContourDist);
-            settings.SetDouble("MaxContour", maxContourDist);
-
-            // May be zero or negative if Max is set below Min; every object then gets the same or
-            // a reversed colour ramp.
-            double totalDistance = maxContourDist - minContourDist;
-
-            // Grouped mode colours by sub-layer of the current layer and never asks for objects.
-            if (bGroupContourSets)
-            {
-                Layer drawLayer = doc.Layers.CurrentLayer;
-                SolviFen.SolviFen.contourSubLayers(doc, drawLayer, bContourByPlane, minContourDist, totalDistance);
-            }
-            else
-            {
-                GetObject pointsToContour = new GetObject();
-                pointsToContour.SetCommandPrompt("Select Objects to contour");
-                pointsToContour.GetMultiple(1, 0);
-                if (pointsToContour.CommandResult() != Result.Success)
-                    return pointsToContour.CommandResult();
-                if (bContourByPlane)
-                {
-                    for (int i = 0; i < pointsToContour.ObjectCount; i++)
-                    {
-                        RhinoObject ro = pointsToContour.Object(i).Object();
-                        ObjectAttributes oa = ro.Attributes;
-                        // Value steps evenly by selection order, from Min up to but not reaching
-                        // Max. Example: Min 0, Max 1, 4 objects gives 0, 0.25, 0.5, 0.75.
-                        oa.ObjectColor = valleBex.contourColour(minContourDist + (totalDistance * i / pointsToContour.ObjectCount));
-                        oa.ColorSource = ObjectColorSource.ColorFromObject;
-                        doc.Objects.ModifyAttributes(ro.Id, oa, true);
-                    }
-                }
-                else
-                {
-                    for (int i = 0; i < pointsToContour.ObjectCount; i++)
-                    {
-                        RhinoObject ro = pointsToContour.Object(i).Object();
-                        ObjectAttributes oa = ro.Attributes;
-                        oa.ObjectColor = valleBex.contourGrey(minContourDist + (totalDistance * i / pointsToContour.ObjectCount));
-                        oa.ColorSource = ObjectColorSource.ColorFromObject;
-                        doc.Objects.ModifyAttributes(ro.Id, oa, true);
-                    }
-                }
-                doc.Views.Redraw();
-            }
-            return Result.Success;
-        }
-
-        public static Result curveZigZag()
-        {
-            return CurveTools.CurveZigZag(Rhino.RhinoDoc.ActiveDoc);
-        }
-        /// <summary>
-        /// Converts selected polylines into polycurves within an angle and a distance tolerance;
-        /// returns 0 when at least one converted.
-        /// </summary>
-        public static int polylineToPolycurve()
-        {
-            GetObject pointsToContour = new GetObject();
-            pointsToContour.GeometryFilter = Rhino.DocObjects.ObjectType.Curve;
-            pointsToContour.SetCommandPrompt(ggLanguage.commandPrompt);
-            OptionDouble maxDev = new OptionDouble(AppContext.DrawOptionsHolder.Options.dPl2PcAng, true, 0);
-            int optMaxDev = pointsToContour.AddOptionDouble(ggLanguage.maximumAngle, ref maxDev);
-            // The tolerance is stored in internal units and shown in document units, hence the
-            // scale to CAD here and from CAD when stored.
-            OptionDouble spacing = new OptionDouble(AppContext.DrawOptionsHolder.Options.dPl2PCTol * SolviFen.SolviFen.mScaleToCAD, true, 0);
-            int optSpacing = pointsToContour.AddOptionDouble(ggLanguage.tol, ref spacing);
-
-            while (pointsToContour.GetMultiple(1, 0) == GetResult.Option)
-            {
-                if (pointsToContour.OptionIndex() == optMaxDev)
-                    AppContext.DrawOptionsHolder.Options.dPl2PcAng = maxDev.CurrentValue;
-                else if (pointsToContour.OptionIndex() == optSpacing)
-                    AppContext.DrawOptionsHolder.Options.dPl2PCTol = spacing.CurrentValue * SolviFen.SolviFen.mScaleFromCAD;
-                pointsToContour.GetMultiple(1, 0);
-            }
-
-            if (pointsToContour.CommandResult() != Result.Success)
-                return (int)Result.Failure;
-            Polyline pl;
-            int numPolyline = 0;
-            // Stored angle is in degrees; the converter takes radians.
-            double maxDev1 = AppContext.DrawOptionsHolder.Options.dPl2PcAng * valleBex.DEGREES_TO_RADIANS;
-            double tol = AppContext.DrawOptionsHolder.Options.dPl2PCTol * SolviFen.SolviFen.mScaleFromCAD;
-            // A zero tolerance falls back to the document absolute tolerance.
-            if (tol <= 0)
-                tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
-            for (int i = 0; i < pointsToContour.ObjectCount; i++)
-            {
-                Curve c = pointsToContour.Object(i).Curve();
-                if (c != null)
-                {
-                    // Curves that are not polylines are reported by id and skipped.
-                    if (c.TryGetPolyline(out pl))
-                    {
-                        PolyCurve pc = CurveTools.PolylineToPolycurve(pl, maxDev1, tol, tol);
-                        if (pc == null)
-                            valleBex.printMessage(ggLanguage.polylineConversionFail + pointsToContour.Object(i).ObjectId.ToString());
-                        else
-                        {
-                            RhinoDoc.ActiveDoc.Objects.AddCurve(pc);                            
-                            numPolyline++;
-                        }
-                    }
-                    else
-                        valleBex.printMessage(ggLanguage.convertPolylineError + pointsToContour.Object(i).ObjectId.ToString());
-                }
-            }
-            valleBex.printMessage(numPolyline.ToString() + "/" + pointsToContour.ObjectCount.ToString() + " " + ggLanguage.Converted);
-            if (numPolyline > 0)
-                return 0;
-            return (int)Result.Failure;
-        }
-        /// <summary>
-        /// Replaces the picked mesh with a resized copy, keeping its attributes. The copy is made
-        /// first so the original stays intact if resizing fails.
-        /// </summary>
-        public static int meshResize()
-        {
-            GetObject go = new GetObject();
-            go.SetCommandPrompt(ggLanguage.commandMeshResize);
-            go.GeometryFilter = ObjectType.Mesh;
-            GetResult gr = go.Get();
-            while (gr == GetResult.Option)
-                gr = go.Get();
-            if (go.CommandResult() != Result.Success)
-                return (int)go.CommandResult();
-
-            Mesh meshIn = go.Object(0).Mesh().DuplicateMesh();
-            meshIn = MeshTools.Resize(meshIn);
-            if (meshIn == null)
-                return (int)Result.Failure;
-            ObjectAttributes oa = go.Object(0).Object().Attributes;
-            // Delete happens only after a non-null result, so a failed resize leaves the document
-            // unchanged.
-            RhinoDoc.ActiveDoc.Objects.Delete(go.Object(0).ObjectId, true);
-            RhinoDoc.ActiveDoc.Objects.AddMesh(meshIn, oa);
-            return 0;
-        }
-        /// <summary>
-        /// The source object is deleted before relaxation, yet its mesh is still read through the
-        /// object reference afterwards.
-        /// </summary>
-        public static Result meshForceDensityRelax()
-        {
-            GetObject go = new GetObject();
-            go.SetCommandPrompt(ggLanguage.commandMeshFORelax);
-            go.GeometryFilter = ObjectType.Mesh;
-            GetResult gr = go.Get();
-            while (gr == GetResult.Option)
-                gr = go.Get();
-            if (go.CommandResult() != Result.Success)
-                return go.CommandResult();
-
-            ObjectAttributes oa = go.Object(0).Object().Attributes;
-            RhinoDoc.ActiveDoc.Objects.Delete(go.Object(0).ObjectId, true);
-
-            Mesh mesh = MeshTools.ForceDensityRelax(go.Object(0).Mesh(), null);
-
-            RhinoDoc.ActiveDoc.Objects.AddMesh(mesh, oa);
-            return Result.Success;
-        }
-        /// <summary>
-        /// The Obstacles option optionally picks one surface or brep to pass as containment; null
-        /// means none.
-        /// </summary>
-        public static int meshRepelVerts()
-        {
-            GetObject go = new GetObject();
-            go.SetCommandPrompt(ggLanguage.commandMeshRepel);
-            go.GeometryFilter = ObjectType.Mesh;
-            int optObstacles = go.AddOption(ggLanguage.Obstacles);
-            Brep BrepContainment = null;
-            GetResult gr = go.Get();
-            while (gr == GetResult.Option)
-            {
-                CommandLineOption clo = go.Option();
-                if (optObstacles == clo.Index)
-                {
-                    GetObject goContainment = new GetObject();
-                    goContainment.GeometryFilter = Rhino.DocObjects.ObjectType.Surface | Rhino.DocObjects.ObjectType.Brep;
-                    goContainment.SetCommandPrompt(ggLanguage.commandSurfaceErosionContainment);
-                    goContainment.Get();
-                    if (goContainment.CommandResult() == Result.Success)
-                        BrepContainment = goContainment.Object(0).Brep();
-                }
-                gr = go.Get();
-            }
-            if (go.CommandResult() != Result.Success)
-                return (int)go.CommandResult();
-
-            Mesh mesh = MeshTools.RepelVertices(go.Object(0).Mesh(), BrepContainment);
-            RhinoDoc.ActiveDoc.Objects.Replace(go.Object(0).ObjectId, mesh);
-            return 0;
-        }
-        /// <summary>
-        /// Tries to cap each selected mesh into a brep; failed ones are collected and selected so
-        /// the user can find them.
-        /// </summary>
-        public static int meshToBrep()
-        {
-            GetObject go = new GetObject();
-            go.SetCommandPrompt(ggLanguage.commandMeshClose);
-            go.GeometryFilter = ObjectType.Mesh;
-            GetResult gr = go.GetMultiple(1, 0);
-            while (gr == GetResult.Option)
-                gr = go.Get();
-            if (go.CommandResult() != Result.Success)
-                return (int)go.CommandResult();
-            List<Guid> deselect = new List<Guid>();
-            for (int i = 0; i < go.ObjectCount; i++)
-            {
-                ObjRef or = go.Object(i);
-                Mesh m = or.Mesh().DuplicateMesh();
-                // Welds at 30 degrees on a copy before capping; the edge angle passed for capping
-                // is 60 degrees.
-                m.Weld(Math.PI / 6);
-                Brep b = MeshBrepConverter.CapMeshMaxEdge(m, true, false, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, Math.PI / 3);
-                if (b != null)
-                    RhinoDoc.ActiveDoc.Objects.Replace(or, b);
-                else
-                    deselect.Add(or.ObjectId);
-            }
-            if (deselect.Count > 0)
-            {
-                RhinoDoc.ActiveDoc.Objects.Select(deselect);
-                valleBex.printMessage(ggLanguage.meshCloseConversionFailed + deselect.Count.ToString() + ggLanguage.conversionFailedSelected );
-            }
-            return 0;
-        }
-        public static int meshDupEdge()
-        {
-            GetObject go = new GetObject();
-            go.SetCommandPrompt(ggLanguage.commandMeshNaked);
-            go.GeometryFilter = ObjectType.Mesh;
-            GetResult gr = go.Get();
-            while (gr == GetResult.Option)
-                gr = go.Get();
-            if (go.CommandResult() != Result.Success)
-                return (int)go.CommandResult();
-
-            List<LineCurve> meshElement = MeshTools.DuplicateEdges(go.Object(0).Mesh());
-            int numPoint = meshElement.Count;
-            for (int i = 0; i < numPoint; i++)
-                RhinoDoc.ActiveDoc.Objects.AddCurve(meshElement[i]);
-            return 0;
-        }
-        /// <summary>
-        /// Projects mesh vertices onto a chosen surface or brep; the original mesh is replaced only
-        /// when the result is valid.
-        /// </summary>
-        public static int meshProjectVertices(double tol)
-        {
-            GetObject go = new GetObject();
-            go.SetCommandPrompt(ggLanguage.commandMeshProjectEdge);
-            go.GeometryFilter = ObjectType.Mesh;
-            GetResult gr = go.Get();
-            while (gr == GetResult.Option)
-                gr = go.Get();
-            if (go.CommandResult() != Result.Success)
-                return (int)go.CommandResult();
-
-            GetObject goObs = new GetObject();
-            goObs.SetCommandPrompt(ggLanguage.commandMeshProjectEdge);
-            goObs.GeometryFilter = ObjectType.Surface | ObjectType.Brep;
-            goObs.Get();
-            if (goObs.CommandResult() != Result.Success)
-                return (int)goObs.CommandResult();
-
-            Mesh mesh1 = go.Object(0).Mesh().DuplicateMesh();
-            Brep b = goObs.Object(0).Brep();
-            Mesh newMesh = MeshTools.ProjectVertices(mesh1, b, tol);
-            if (newMesh == null || !newMesh.IsValid)
-            {
-                valleBex.printMessage(ggLanguage.commandMeshProjectEdgeProblem);
-                return (int)Result.Failure;
-            }
-            RhinoDoc.ActiveDoc.Objects.Replace(go.Object(0).ObjectId, newMesh);
-            return 0;
-        }
-        public static int meshShowNaked()
-        {
-            GetObject go = new GetObject();
-            go.SetCommandPrompt(ggLanguage.commandmeshShowNaked);
-            go.GeometryFilter = ObjectType.Mesh;
-            GetResult gr = go.Get();
-            while (gr == GetResult.Option)
-                gr = go.Get();
-            if (go.CommandResult() != Result.Success)
-                return (int)go.CommandResult();
-
-            Mesh mesh = go.Object(0).Mesh();
-            MeshTools.NakedEdges(mesh);
-            List<Point3d> meshElement = MeshTools.NakedVertices(mesh);
-            int numPoint = meshElement.Count;
-            for (int i = 0; i < numPoint; i++)
-                RhinoDoc.ActiveDoc.Objects.AddPoint(meshElement[i]);
-            RhinoDoc.ActiveDoc.Views.Redraw();
-            List<LineCurve> meshElement1 = MeshTools.NakedEdges(mesh);
-            numPoint = meshElement1.Count;
-            for (int i = 0; i < numPoint; i++)
-                RhinoDoc.ActiveDoc.Objects.AddCurve(meshElement1[i]);
-            return 0;
-        }
-        /// <summary>
-        /// Inflates a mesh and adds the result as a new object; the original stays. Pressure and
-        /// the draw toggle persist in the options.
-        /// </summary>
-        public static int meshInflate()
-        {
-            int i = 0, n = 0;
-            GetObject go = new GetObject();
-            go.SetCommandPrompt(ggLanguage.Inflate);
-            go.GeometryFilter = ObjectType.Mesh;
-            ggStructDrawRhinoOptions ro = AppContext.DrawOptionsHolder.Options;
-            OptionDouble pres = new OptionDouble(ro.dMeshInflatePressure);
-            i = go.AddOptionDouble("Pressure", ref pres, ggLanguage.InflatePressure);
-            OptionToggle draw = new OptionToggle(ro.bMeshInflateDraw, ggLanguage.Yes, ggLanguage.No);
-            n = go.AddOptionToggle(ggLanguage.drawInterval, ref draw);
-
-            GetResult gr = go.Get();
-            while (gr == GetResult.Option)
-            {
-                int opt = go.Option().Index;
-                if (i == opt)
-                    ro.dMeshInflatePressure = pres.CurrentValue;
-                else if (n == opt)
-                    ro.bMeshInflateDraw = draw.CurrentValue;
-                gr = go.Get();
-            }
-            if (go.CommandResult() != Result.Success)
-                return (int)go.CommandResult();
-
-            Mesh mesh = go.Object(0).Mesh();
-            double dTol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
-            // Fixed run settings: 1000 and 0.25 with a zero value, plus document tolerance for
-            // convergence.
-            MeshInflater inflation = new MeshInflater(mesh, ro.dMeshInflatePressure, 1000, 0.25, 0.0, null, null, null,
-          dTol, ro.bMeshInflateDraw);
-            mesh = inflation.Inflate();
-            if (mesh == null)
-                return (int)Result.Failure;
-            RhinoDoc.ActiveDoc.Objects.AddMesh(mesh);
-            return 0;
-        }
         public static int pointsToCurveSpaced()
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc;
@@ -488,7 +47,7 @@ namespace ZenviNia.BullAnt
             if (pointsToContour.CommandResult() != Result.Success)
                 return (int)pointsToContour.CommandResult();
 
-            ggStructDrawRhinoOptions ro = AppContext.DrawOptionsHolder.Options;
+            ggStructDrawRhinoOptions ro = DrawOptionsHolder.Instance.DrawOptions;
 
             List<Rhino.DocObjects.PointObject> ps = new List<Rhino.DocObjects.PointObject>(pointsToContour.ObjectCount);
             for (int i = 0; i < pointsToContour.ObjectCount; i++)
@@ -511,7 +70,7 @@ namespace ZenviNia.BullAnt
             // dScale.
             double removeduplicates = ro.dcoincPointTol * dScale;
             OptionDouble pointSpacing = new OptionDouble(removeduplicates);
-            int optPointSpacing = go.AddOptionDouble(ggLanguage.pointIgnoreTol, ref pointSpacing, StringResourceDecoder.LookupString(3852));
+            int optPointSpacing = go.AddOptionDouble(ggLanguage.pointIgnoreTol, ref pointSpacing, StringTable.Get(3852));
             GetResult gr = go.Get();
             // A typed number sets the duplicate tolerance directly.
             while (gr == GetResult.Option || gr == GetResult.Number)
@@ -548,7 +107,7 @@ namespace ZenviNia.BullAnt
             if (pointsToContour.CommandResult() != Result.Success)
                 return (int)pointsToContour.CommandResult();
 
-            ggStructDrawRhinoOptions ro = AppContext.DrawOptionsHolder.Options;
+            ggStructDrawRhinoOptions ro = DrawOptionsHolder.Instance.DrawOptions;
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             List<Rhino.DocObjects.PointObject> ps = new List<Rhino.DocObjects.PointObject>(pointsToContour.ObjectCount);
             for (int i = 0; i < pointsToContour.ObjectCount; i++)
@@ -611,7 +170,7 @@ namespace ZenviNia.BullAnt
                     {
                         // Duplicate vertices are culled from polyline sections first so planar
                         // brep creation is not handed zero-length segments.
-                        casI[i] = new PolylineCurve(CurveTools.CullDuplicatePoints(pl, tol));
+                        casI[i] = new PolylineCurve(PolylineGeometry.CullDuplicatePoints(pl, tol));
                     }
                 }
                 Brep[] bs = Brep.CreatePlanarBreps(casI, tol);
@@ -670,7 +229,7 @@ namespace ZenviNia.BullAnt
             if (pointsToContour.CommandResult() != Result.Success)
                 return (int)pointsToContour.CommandResult();
 
-            ggStructDrawRhinoOptions ro = AppContext.DrawOptionsHolder.Options;
+            ggStructDrawRhinoOptions ro = DrawOptionsHolder.Instance.DrawOptions;
             List<Rhino.DocObjects.PointObject> ps = new List<Rhino.DocObjects.PointObject>(pointsToContour.ObjectCount);
             for (int i = 0; i < pointsToContour.ObjectCount; i++)
             {
@@ -720,7 +279,7 @@ namespace ZenviNia.BullAnt
         public static int pointsClosestGap()
         {
             double dScale = SolviFen.SolviFen.mScaleToCAD;
-            ggStructDrawRhinoOptions ro = AppContext.DrawOptionsHolder.Options;
+            ggStructDrawRhinoOptions ro = DrawOptionsHolder.Instance.DrawOptions;
             double dCoinc = (ro.dcoincPointTol * dScale);
             GetObject go = new GetObject();
             go.SetCommandPrompt(ggLanguage.commandPointClosest);
@@ -769,17 +328,17 @@ namespace ZenviNia.BullAnt
         }
         public static int generateLicense()
         {
-            License.GenerateTempLicense();
+            LicenseManager.BuildLicenseRequest(AppInfo.ProductId, AppInfo.ProductVersion);
             return 0;
         }
         public static int openLicenseFolder()
         {
-            License.Current.OpenLicenseFolder();
+            LicenseManager.Instance.OpenDataFolder();
             return 0;
         }
         public static int updateLicense()
         {
-            bool b = License.Current.ValidateLicense();
+            bool b = LicenseManager.Instance.ValidateLicense() == LicenseManager.VALIDATE.VALID;
             if (b)
                 return 0;
             // 3 matches the integer value of Result.Failure used elsewhere in this class.

@@ -17,7 +17,7 @@ namespace ZenviNia.BullAnt
             string[] namesArr = Enum.GetNames(typeof(Tools.PolyHedron.Arrange));
             string[] namesNature = Enum.GetNames(typeof(Tools.PolyHedron.Nature));
 
-            ggStructDrawRhinoOptions options = AppContext.DrawOptionsHolder.Options;
+            ggStructDrawRhinoOptions options = DrawOptionsHolder.Instance.DrawOptions;
 
             Int32 opIdxPoly = options.iPackPoly;
             Rhino.Input.Custom.GetOption go = new Rhino.Input.Custom.GetOption();
@@ -26,9 +26,9 @@ namespace ZenviNia.BullAnt
             int idxSelNature = go.AddOptionList("Nature", namesNature, options.iPackNature);
             bool bBox = options.bPolyBox;
             bool bWorld = options.bPolyWorld;
-            Rhino.Input.Custom.OptionToggle toggleBox = new Rhino.Input.Custom.OptionToggle(bBox, StringResourceDecoder.LookupString(12206), StringResourceDecoder.LookupString(12223));
+            Rhino.Input.Custom.OptionToggle toggleBox = new Rhino.Input.Custom.OptionToggle(bBox, StringTable.Get(12206), StringTable.Get(12223));
             int idxBox = go.AddOptionToggle("PreviewBoundingBox", ref toggleBox);
-            Rhino.Input.Custom.OptionToggle toggleWorld = new Rhino.Input.Custom.OptionToggle(bWorld, StringResourceDecoder.LookupString(12208), StringResourceDecoder.LookupString(11824));
+            Rhino.Input.Custom.OptionToggle toggleWorld = new Rhino.Input.Custom.OptionToggle(bWorld, StringTable.Get(12208), StringTable.Get(11824));
             int idxWorld = go.AddOptionToggle("useWorldPlane", ref toggleWorld);
             double SS = ZenviNia.SolviFen.SolviFen.mScaleToCAD;
             // The stored size is kept in internal units and scaled for display; dividing by SS on
@@ -160,7 +160,7 @@ namespace ZenviNia.BullAnt
             Tools.PolyHedron.Polys pol = (Tools.PolyHedron.Polys)options.iPackPoly;
             List<Line> lines = new List<Line>();
             double absoluteTolerance = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
-            LatticeBase.Attempt(pol, poly, bbox, form, breps, dSize, transCPWorld, absoluteTolerance, ref lines, true);
+            Tools.PolyHedron.PolyPacking.PolyPack.packPolys(pol, poly, bbox, form, breps, dSize, transCPWorld, absoluteTolerance, ref lines, true);
             Rhino.RhinoApp.CommandPrompt = PreviousCommandPrompt;
             return (int)Result.Success;
         }

@@ -14,6 +14,8 @@ namespace ZenviNia.BullAnt
 	public class FenraRix
 	{
 		private static bool mbShowMessage = true;
+		// Name and description prefixes of the older components, from the hidden string table.
+		internal static readonly string ghKeyED = StringTable.Get(nameof(ghKeyED)), ghDescED = StringTable.Get(nameof(ghDescED)), ahuED = StringTable.Get(nameof(ahuED));
 
 		private static void showMessage()
 		{

@@ -11,7 +11,7 @@ using Rhino.Input.Custom;
 
 namespace ZenviNia.BullAnt
 {
-    public class BullAntUtil
+    public partial class BullAntUtil
     {
         internal static BullAntUtil Instance;
         internal int DefaultMode = 0;
@@ -400,6 +400,100 @@ namespace ZenviNia.BullAnt
                 return (int)Rhino.Commands.Result.Failure;
             RhinoDoc.ActiveDoc.Objects.AddMesh(m);
             return 0;
+        }
+
+        /// <summary>
+        /// Picks curves, reading the Offset and Radius options on the way; null when cancelled.
+        /// </summary>
+        private static List<Curve> getCurvesWithFilletOptions(string prompt, out double offset, out double radius)
+        {
+            offset = 0.0;
+            radius = 0.0;
+            GetObject go = new GetObject();
+            go.SetCommandPrompt(prompt);
+            go.GeometryFilter = ObjectType.Curve;
+            OptionDouble optOffset = new OptionDouble(1.0 * SolviFen.SolviFen.mScaleToCAD, true, 0.0);
+            OptionDouble optRadius = new OptionDouble(0.5 * SolviFen.SolviFen.mScaleToCAD, true, 0.0);
+            go.AddOptionDouble("Offset", ref optOffset);
+            go.AddOptionDouble("Radius", ref optRadius);
+            while (go.GetMultiple(1, 0) == GetResult.Option)
+            {
+            }
+            if (go.CommandResult() != Result.Success)
+                return null;
+            offset = optOffset.CurrentValue;
+            radius = optRadius.CurrentValue;
+            List<Curve> curves = new List<Curve>();
+            for (int i = 0; i < go.ObjectCount; i++)
+                curves.Add(go.Object(i).Curve());
+            return curves;
+        }
+
+        public static Result curveNetworkFillet()
+        {
+            double offset, radius;
+            List<Curve> curves = getCurvesWithFilletOptions("Select curve network to fillet", out offset, out radius);
+            if (curves == null)
+                return Result.Cancel;
+            List<Curve> result = FenraRix.curveNetworkFillet(curves, offset, radius, int.MaxValue, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+            if (result == null || result.Count == 0)
+                return Result.Failure;
+            foreach (Curve c in result)
+                RhinoDoc.ActiveDoc.Objects.AddCurve(c);
+            return Result.Success;
+        }
+
+        public static Result curvePolygonFillet()
+        {
+            double offset, radius;
+            List<Curve> curves = getCurvesWithFilletOptions("Select closed polygons to fillet", out offset, out radius);
+            if (curves == null)
+                return Result.Cancel;
+            int added = 0;
+            foreach (Curve curve in curves)
+            {
+                Curve c = FenraRix.cellFillet(curve, offset, radius, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians);
+                if (c == null)
+                    continue;
+                RhinoDoc.ActiveDoc.Objects.AddCurve(c);
+                added++;
+            }
+            return added > 0 ? Result.Success : Result.Failure;
+        }
+
+        /// <summary>
+        /// Chains the picked vector lines into stream lines over the picked mesh, at the spacing option.
+        /// </summary>
+        public static int vectorsToStreamLines()
+        {
+            GetObject go = new GetObject();
+            go.SetCommandPrompt("Select vector lines");
+            go.GeometryFilter = ObjectType.Curve;
+            OptionDouble optSpacing = new OptionDouble(1.0 * SolviFen.SolviFen.mScaleToCAD, true, 0.0);
+            go.AddOptionDouble("Spacing", ref optSpacing);
+            while (go.GetMultiple(1, 0) == GetResult.Option)
+            {
+            }
+            if (go.CommandResult() != Result.Success)
+                return (int)go.CommandResult();
+            List<Line> lines = new List<Line>();
+            for (int i = 0; i < go.ObjectCount; i++)
+            {
+                Curve c = go.Object(i).Curve();
+                if (c != null)
+                    lines.Add(new Line(c.PointAtStart, c.PointAtEnd));
+            }
+            GetObject gm = new GetObject();
+            gm.SetCommandPrompt("Select mesh the stream lines follow");
+            gm.GeometryFilter = ObjectType.Mesh;
+            if (gm.Get() != GetResult.Object)
+                return (int)gm.CommandResult();
+            List<Curve> streams = FenraRix.calcStreamLines(lines, gm.Object(0).Mesh(), optSpacing.CurrentValue);
+            if (streams == null || streams.Count == 0)
+                return (int)Result.Failure;
+            foreach (Curve c in streams)
+                RhinoDoc.ActiveDoc.Objects.AddCurve(c);
+            return (int)Result.Success;
         }
     }
 }

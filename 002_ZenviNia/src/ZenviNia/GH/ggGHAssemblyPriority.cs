@@ -44,7 +44,7 @@ namespace ZenviNia.GH
                 // scale factor.
                 RhinoDoc.DocumentPropertiesChanged += new EventHandler<DocumentEventArgs>(documentWatcher.OnDocumentPropertiesChanged);
                 RhinoDoc.EndOpenDocument += new EventHandler<DocumentOpenEventArgs>(documentWatcher.OnDocumentOpened);
-                BullAnt.BullAntUtil util = new BullAnt.BullAntUtil();
+                ZenviNia.BullAnt.BullAntUtil util = new ZenviNia.BullAnt.BullAntUtil();
                 return GH_LoadingInstruction.Proceed;
             }
             catch (Exception e)

@@ -10,7 +10,7 @@ using Rhino.Geometry;
 using Rhino.DocObjects.Tables;
 using Rhino.Geometry.Intersect;
 using static ZenviNia.Geometry.BasicOpenNurbs;
-using static ZenviNia.Geometry.valleBex;
+using static ZenviNia.valleBex;
 
 namespace ZenviNia.Geometry {
 	public static class BasicOpenNurbs {
@@ -541,7 +541,7 @@ namespace ZenviNia.Geometry {
 			b.Unitize();
 			return b;
 		}
-		public static AXIS identifyAxis(Vector3d v)
+		internal static AXIS identifyAxis(Vector3d v)
 		{
 			double ax = Math.Abs(v.X);
 			double ay = Math.Abs(v.Y);

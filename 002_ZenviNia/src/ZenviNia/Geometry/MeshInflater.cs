@@ -12,7 +12,7 @@ using Grasshopper.Kernel;
 using ZenviNia.Structure;
 using ZenviNia.Analysis;
 using ZenviNia.SolviFen;
-using ZenviNia.Analysis.IsoMemGreen;
+using static ZenviNia.Analysis.IsoMemGreen;
 using Rhino.UI;
 
 namespace ZenviNia.Geometry

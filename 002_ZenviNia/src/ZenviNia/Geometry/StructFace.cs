@@ -884,33 +884,5 @@ internal class StructOcTreeLeaf
     }
 }
 
-/// <summary>
-/// The <c>DispatchBox</c> class is a <see cref="DispatchDefinition"/> that tests containment within a <see cref="Box"/> enlarged by the search distance.
-/// </summary>
-[Serializable]
-internal class DispatchBox : DispatchDefinition
-{
-    internal Box mBox = Box.Unset;
-    internal DispatchBox(Box box, double searchDistance) : base(searchDistance)
-    {
-        // The box is widened by the search distance on each side of each axis, in the box's own
-        // plane. For example, X 0..4 with a distance of 1 becomes -1..5.
-        Interval x = new Interval(box.X.Min - searchDistance, box.X.Max + searchDistance);
-        Interval y = new Interval(box.Y.Min - searchDistance, box.Y.Max + searchDistance);
-        Interval z = new Interval(box.Z.Min - searchDistance, box.Z.Max + searchDistance);
-        mBox = new Box(box.Plane, x, y, z);
-    }
-    private DispatchBox(DispatchBox dispatch, double scale) : base(dispatch, dispatch.mSearchDistance * scale)
-    {
-        // The scaling is about the world origin, not the box centre, so both the box's size and
-        // its position are scaled. The search distance passed to the base is scaled by the same
-        // factor.
-        Box box = dispatch.mBox; box.Transform(Transform.Scale(Point3d.Origin, scale)); mBox = box;
-    }
-    public override bool testPoint(Point3d pt) { return mBox.Contains(pt); }
-    public override bool IsDisjoint(BoundingBox boundingBox, double tol) { return BasicOpenNurbs.IsDisjoint(boundingBox, mBox.BoundingBox, tol); }
-    public override List<Brep> GetBreps(BoundingBox boundingBox) { return new List<Brep>() { mBox.ToBrep() }; }
-    internal override DispatchDefinition ScaledDefinition(double scale) { return new DispatchBox(this, scale); }
-}
 
 }

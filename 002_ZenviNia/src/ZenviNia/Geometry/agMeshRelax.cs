@@ -20,6 +20,13 @@ namespace ZenviNia.Geometry
         internal double limDecay = 0.95;//< damping factor when maxMove is passed 0.05–0.99 (lower = faster convergence, higher = safer)                     
         internal int preflightLoops = 20;//< number of loops before checking for slow-moving points to decay limDecay	
         internal bool restrainEdge = true;//< freeze edge vertices
+        // The names MeshRelaxer reads the same settings by.
+        internal double mTol => tol;
+        internal double mDamping => damping;
+        internal double mMaxMove => maxMove;
+        internal double mLimitationDecay => limDecay;
+        internal int mPreflightLoops => preflightLoops;
+        internal bool mRestrainEdge => restrainEdge;
         public MeshRelaxParams() { }
         public MeshRelaxParams(double tol, double damping, double maxMove, double limDecay, int preflightLoops, bool restrainEdge)
         {

@@ -404,5 +404,498 @@ namespace ZenviNia.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+        
+        internal static System.Drawing.Bitmap TributoryLoad {
+            get {
+                object obj = ResourceManager.GetObject("TributoryLoad", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static string CUSTOM_DESC {
+            get {
+                return ResourceManager.GetString("CUSTOM_DESC", resourceCulture);
+            }
+        }
+        
+        internal static string GROUP_NUM {
+            get {
+                return ResourceManager.GetString("GROUP_NUM", resourceCulture);
+            }
+        }
+        
+        internal static string HDR_GROUP {
+            get {
+                return ResourceManager.GetString("HDR_GROUP", resourceCulture);
+            }
+        }
+        
+        internal static string HDR_OBJ {
+            get {
+                return ResourceManager.GetString("HDR_OBJ", resourceCulture);
+            }
+        }
+        
+        internal static string HDR_OBJS {
+            get {
+                return ResourceManager.GetString("HDR_OBJS", resourceCulture);
+            }
+        }
+        
+        internal static string HDR_OBJ_EXPLICIT {
+            get {
+                return ResourceManager.GetString("HDR_OBJ_EXPLICIT", resourceCulture);
+            }
+        }
+        
+        internal static string HDR_SECS {
+            get {
+                return ResourceManager.GetString("HDR_SECS", resourceCulture);
+            }
+        }
+        
+        internal static string KEY_CAP {
+            get {
+                return ResourceManager.GetString("KEY_CAP", resourceCulture);
+            }
+        }
+        
+        internal static string KEY_GGBREP {
+            get {
+                return ResourceManager.GetString("KEY_GGBREP", resourceCulture);
+            }
+        }
+        
+        internal static string KEY_IK {
+            get {
+                return ResourceManager.GetString("KEY_IK", resourceCulture);
+            }
+        }
+        
+        internal static string KEY_IP {
+            get {
+                return ResourceManager.GetString("KEY_IP", resourceCulture);
+            }
+        }
+        
+        internal static string KEY_MESH {
+            get {
+                return ResourceManager.GetString("KEY_MESH", resourceCulture);
+            }
+        }
+        
+        internal static string NAME_GRP {
+            get {
+                return ResourceManager.GetString("NAME_GRP", resourceCulture);
+            }
+        }
+        
+        internal static string NO_SECP {
+            get {
+                return ResourceManager.GetString("NO_SECP", resourceCulture);
+            }
+        }
+        
+        internal static string PREF_IMPORT {
+            get {
+                return ResourceManager.GetString("PREF_IMPORT", resourceCulture);
+            }
+        }
+        
+        internal static string PREF_TEE {
+            get {
+                return ResourceManager.GetString("PREF_TEE", resourceCulture);
+            }
+        }
+        
+        internal static string m_2 {
+            get {
+                return ResourceManager.GetString("m_2", resourceCulture);
+            }
+        }
+        
+        internal static string m_7 {
+            get {
+                return ResourceManager.GetString("m_7", resourceCulture);
+            }
+        }
+        
+        internal static string m_16 {
+            get {
+                return ResourceManager.GetString("m_16", resourceCulture);
+            }
+        }
+        
+        internal static string m_22 {
+            get {
+                return ResourceManager.GetString("m_22", resourceCulture);
+            }
+        }
+        
+        internal static string m_31 {
+            get {
+                return ResourceManager.GetString("m_31", resourceCulture);
+            }
+        }
+        
+        internal static string m_35 {
+            get {
+                return ResourceManager.GetString("m_35", resourceCulture);
+            }
+        }
+        
+        internal static string m_53 {
+            get {
+                return ResourceManager.GetString("m_53", resourceCulture);
+            }
+        }
+        
+        internal static string m_59 {
+            get {
+                return ResourceManager.GetString("m_59", resourceCulture);
+            }
+        }
+        
+        internal static string m_60 {
+            get {
+                return ResourceManager.GetString("m_60", resourceCulture);
+            }
+        }
+        
+        internal static string m_62 {
+            get {
+                return ResourceManager.GetString("m_62", resourceCulture);
+            }
+        }
+        
+        internal static string m_70 {
+            get {
+                return ResourceManager.GetString("m_70", resourceCulture);
+            }
+        }
+        
+        internal static string m_71 {
+            get {
+                return ResourceManager.GetString("m_71", resourceCulture);
+            }
+        }
+        
+        internal static string m_72 {
+            get {
+                return ResourceManager.GetString("m_72", resourceCulture);
+            }
+        }
+        
+        internal static string m_73 {
+            get {
+                return ResourceManager.GetString("m_73", resourceCulture);
+            }
+        }
+        
+        internal static string m_74 {
+            get {
+                return ResourceManager.GetString("m_74", resourceCulture);
+            }
+        }
+        
+        internal static string m_75 {
+            get {
+                return ResourceManager.GetString("m_75", resourceCulture);
+            }
+        }
+        
+        internal static string m_78 {
+            get {
+                return ResourceManager.GetString("m_78", resourceCulture);
+            }
+        }
+        
+        internal static string s_38 {
+            get {
+                return ResourceManager.GetString("s_38", resourceCulture);
+            }
+        }
+        
+        internal static string s_40 {
+            get {
+                return ResourceManager.GetString("s_40", resourceCulture);
+            }
+        }
+        
+        internal static string v_0 {
+            get {
+                return ResourceManager.GetString("v_0", resourceCulture);
+            }
+        }
+        
+        internal static string v_1 {
+            get {
+                return ResourceManager.GetString("v_1", resourceCulture);
+            }
+        }
+        
+        internal static string v_6 {
+            get {
+                return ResourceManager.GetString("v_6", resourceCulture);
+            }
+        }
+        
+        internal static string v_8 {
+            get {
+                return ResourceManager.GetString("v_8", resourceCulture);
+            }
+        }
+        
+        internal static string v_9 {
+            get {
+                return ResourceManager.GetString("v_9", resourceCulture);
+            }
+        }
+        
+        internal static string v_11 {
+            get {
+                return ResourceManager.GetString("v_11", resourceCulture);
+            }
+        }
+        
+        internal static string v_12 {
+            get {
+                return ResourceManager.GetString("v_12", resourceCulture);
+            }
+        }
+        
+        internal static string v_13 {
+            get {
+                return ResourceManager.GetString("v_13", resourceCulture);
+            }
+        }
+        
+        internal static string v_17 {
+            get {
+                return ResourceManager.GetString("v_17", resourceCulture);
+            }
+        }
+        
+        internal static string v_21 {
+            get {
+                return ResourceManager.GetString("v_21", resourceCulture);
+            }
+        }
+        
+        internal static string v_22 {
+            get {
+                return ResourceManager.GetString("v_22", resourceCulture);
+            }
+        }
+        
+        internal static string v_23 {
+            get {
+                return ResourceManager.GetString("v_23", resourceCulture);
+            }
+        }
+        
+        internal static string v_25 {
+            get {
+                return ResourceManager.GetString("v_25", resourceCulture);
+            }
+        }
+        
+        internal static string v_26 {
+            get {
+                return ResourceManager.GetString("v_26", resourceCulture);
+            }
+        }
+        
+        internal static string v_33 {
+            get {
+                return ResourceManager.GetString("v_33", resourceCulture);
+            }
+        }
+        
+        internal static string v_35 {
+            get {
+                return ResourceManager.GetString("v_35", resourceCulture);
+            }
+        }
+        
+        internal static string v_36 {
+            get {
+                return ResourceManager.GetString("v_36", resourceCulture);
+            }
+        }
+        
+        internal static string v_39 {
+            get {
+                return ResourceManager.GetString("v_39", resourceCulture);
+            }
+        }
+        
+        internal static string v_40 {
+            get {
+                return ResourceManager.GetString("v_40", resourceCulture);
+            }
+        }
+        
+        internal static string v_41 {
+            get {
+                return ResourceManager.GetString("v_41", resourceCulture);
+            }
+        }
+        
+        internal static string v_42 {
+            get {
+                return ResourceManager.GetString("v_42", resourceCulture);
+            }
+        }
+        
+        internal static string v_47 {
+            get {
+                return ResourceManager.GetString("v_47", resourceCulture);
+            }
+        }
+        
+        internal static string v_48 {
+            get {
+                return ResourceManager.GetString("v_48", resourceCulture);
+            }
+        }
+        
+        internal static string v_49 {
+            get {
+                return ResourceManager.GetString("v_49", resourceCulture);
+            }
+        }
+        
+        internal static string v_50 {
+            get {
+                return ResourceManager.GetString("v_50", resourceCulture);
+            }
+        }
+        
+        internal static string v_51 {
+            get {
+                return ResourceManager.GetString("v_51", resourceCulture);
+            }
+        }
+        
+        internal static string v_52 {
+            get {
+                return ResourceManager.GetString("v_52", resourceCulture);
+            }
+        }
+        
+        internal static string v_54 {
+            get {
+                return ResourceManager.GetString("v_54", resourceCulture);
+            }
+        }
+        
+        internal static string v_56 {
+            get {
+                return ResourceManager.GetString("v_56", resourceCulture);
+            }
+        }
+        
+        internal static string v_59 {
+            get {
+                return ResourceManager.GetString("v_59", resourceCulture);
+            }
+        }
+        
+        internal static string v_60 {
+            get {
+                return ResourceManager.GetString("v_60", resourceCulture);
+            }
+        }
+        
+        internal static string v_61 {
+            get {
+                return ResourceManager.GetString("v_61", resourceCulture);
+            }
+        }
+        
+        internal static string v_62 {
+            get {
+                return ResourceManager.GetString("v_62", resourceCulture);
+            }
+        }
+        
+        internal static string v_63 {
+            get {
+                return ResourceManager.GetString("v_63", resourceCulture);
+            }
+        }
+        
+        internal static string v_67 {
+            get {
+                return ResourceManager.GetString("v_67", resourceCulture);
+            }
+        }
+        
+        internal static string v_68 {
+            get {
+                return ResourceManager.GetString("v_68", resourceCulture);
+            }
+        }
+        
+        internal static string v_69 {
+            get {
+                return ResourceManager.GetString("v_69", resourceCulture);
+            }
+        }
+        
+        internal static string v_75 {
+            get {
+                return ResourceManager.GetString("v_75", resourceCulture);
+            }
+        }
+        
+        internal static string v_82 {
+            get {
+                return ResourceManager.GetString("v_82", resourceCulture);
+            }
+        }
+        
+        internal static string v_87 {
+            get {
+                return ResourceManager.GetString("v_87", resourceCulture);
+            }
+        }
+        
+        internal static string v_89 {
+            get {
+                return ResourceManager.GetString("v_89", resourceCulture);
+            }
+        }
+        
+        internal static string v_102 {
+            get {
+                return ResourceManager.GetString("v_102", resourceCulture);
+            }
+        }
+        
+        internal static string v_103 {
+            get {
+                return ResourceManager.GetString("v_103", resourceCulture);
+            }
+        }
+        
+        internal static string v_104 {
+            get {
+                return ResourceManager.GetString("v_104", resourceCulture);
+            }
+        }
+        
+        internal static string v_107 {
+            get {
+                return ResourceManager.GetString("v_107", resourceCulture);
+            }
+        }
+        
+        internal static string v_109 {
+            get {
+                return ResourceManager.GetString("v_109", resourceCulture);
+            }
+        }
     }
 }

@@ -17,6 +17,8 @@ namespace ZenviNia.SolviFen
         public static Transform mXformToCAD = Transform.Identity;
         public static double mScaleToCAD = 1.0;
         public static double mScaleFromCAD = 1.0;
+        // Definition names given to double angle and double channel sections, which are not parsed back.
+        internal const string DOUBLE_ANGLE = nameof(DOUBLE_ANGLE), DOUBLE_CHANNEL = nameof(DOUBLE_CHANNEL);
 
         public static Units.Length ActiveUnits
         { 

@@ -19,7 +19,7 @@ namespace ZenviNia.Structure
         public bool ZZ;
 
         public StructNodeRestraint() { }
-        public StructNodeRestraint(bool X, bool Y, bool Z, bool XX, bool YY, bool ZZ)
+        public StructNodeRestraint(bool X, bool Y, bool Z, bool XX = false, bool YY = false, bool ZZ = false)
         {
             this.X = X;
             this.Y = Y;

@@ -10,6 +10,7 @@ using Rhino;
 using Rhino.Geometry;
 using ZenviNia.Ifc;
 using ZenviNia.Tools;
+using ZenviNia.Properties;
 
 namespace ZenviNia.GH.BullAnt
 {

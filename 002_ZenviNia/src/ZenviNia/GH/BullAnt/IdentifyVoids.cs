@@ -36,7 +36,7 @@ namespace ZenviNia.GH.BullAnt
 			{
 				// The first returned brep is taken as the outer solid and every later one as a
 				// void, so this call must keep the outer shell at index zero.
-				List<Brep> breps = BrepUtilities.identifyVoids(shape.Value, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+				List<Brep> breps = ZenviNia.Geometry.Breps.identifyVoids(shape.Value, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
 				if (breps == null || breps.Count == 0)
 				{
 					// With nothing returned the input shell passes through unchanged as the solid

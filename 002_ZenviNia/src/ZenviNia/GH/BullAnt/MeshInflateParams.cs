@@ -57,7 +57,7 @@ namespace ZenviNia.GH.BullAnt
             catch (Exception)
             {
             }
-            if (u != Units.Stress.Pa)
+            if (u != Units.Stress.Pascal)
                 dFactor = 1 / Units.GetPressureUnitFactor(u);
             // Only decay time is unit scaled; when Verify Results is false the pressure adjustment
             // is multiplied by 16.02, so 0 stays 0.

@@ -9,6 +9,7 @@ using ZenviNia.Ifc;
 using Rhino.Geometry;
 using System.Linq;
 using ZenviNia.Tools;
+using ZenviNia.Properties;
 
 namespace ZenviNia.GH.BullAnt
 {

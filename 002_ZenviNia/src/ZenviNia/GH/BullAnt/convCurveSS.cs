@@ -4,7 +4,7 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 
 using Grasshopper.Kernel.Types;
-using bullant = ZenviNia.BullAnt.FenraRix;
+using BAC = ZenviNia.BullAnt.FenraRix;
 
 namespace ZenviNia.GH.BullAnt
 {
@@ -56,7 +56,7 @@ namespace ZenviNia.GH.BullAnt
                 // Works on a copy so the input curve held by Grasshopper is not changed.
                 Curve inCrv = curve.DuplicateCurve();
 
-                Curve pc = bullant.convSimplePoly(inCrv, tolI, tolA, includeCurve, Min);
+                Curve pc = BAC.convSimplePoly(inCrv, tolI, tolA, includeCurve, Min);
                 if (pc != null)
                 {
                     // The boolean output is set only on success; when simplification returns null
@@ -129,7 +129,7 @@ namespace ZenviNia.GH.BullAnt
                 DA.GetData(2, ref tolA);
                 DA.GetData(3, ref includeCurve);
                 Curve inCrv = curve.DuplicateCurve();
-                Curve pc = bullant.convSimplePoly(inCrv, tolI, tolA, includeCurve, double.NaN);
+                Curve pc = BAC.convSimplePoly(inCrv, tolI, tolA, includeCurve, double.NaN);
                 if (pc != null)
                 {
                     DA.SetData(1, new GH_Boolean(true));
@@ -194,7 +194,7 @@ namespace ZenviNia.GH.BullAnt
                 DA.GetData(2, ref tolH);
                 Curve inCrv = myCurve.Value.DuplicateCurve();
                 // The include flag is always false here.
-                Curve pc = bullant.convSimplePoly(inCrv, tolL.Value, tolH.Value, false, double.NaN);
+                Curve pc = BAC.convSimplePoly(inCrv, tolL.Value, tolH.Value, false, double.NaN);
                 if (pc != null)
                 {
                     DA.SetData(1, new GH_Boolean(true));

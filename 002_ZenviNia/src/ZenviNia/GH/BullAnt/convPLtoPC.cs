@@ -4,7 +4,7 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 
 using Grasshopper.Kernel.Types;
-using bullant = ZenviNia.BullAnt.FenraRix;
+using BAC = ZenviNia.BullAnt.FenraRix;
 
 namespace ZenviNia.GH.BullAnt
 {
@@ -43,7 +43,7 @@ namespace ZenviNia.GH.BullAnt
                 // error and gives no output.
                 if (curve.Value.TryGetPolyline(out pl))
                 {
-                    Curve pc = bullant.convPolyline2PolyCurve(pl, tolL.Value, tolH.Value);
+                    Curve pc = BAC.convPolyline2PolyCurve(pl, tolL.Value, tolH.Value);
                     DA.SetData(0, new GH_Curve(pc));
                 } else
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.nqc(49459));

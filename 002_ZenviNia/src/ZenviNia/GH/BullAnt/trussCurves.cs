@@ -41,7 +41,7 @@ namespace ZenviNia.GH.BullAnt
             pManager.AddIntegerParameter("Bays", "Bays", "Number of Bays to generate in Truss", GH_ParamAccess.item);
             // The Type input lists the TRUSSTYPE enum names, so its integer value is the enum
             // index.
-            string[] names = Enum.GetNames(typeof(Structure.Truss.TRUSSTYPE));
+            string[] names = Enum.GetNames(typeof(ZenviNia.Structure.Truss.TRUSSTYPE));
             // The default of 1 applies when Type is left unconnected.
             pManager.AddIntegerParameter("Truss Type", "Type", "Truss Type\n" + ggGHBasic.JoinIndexed(names), GH_ParamAccess.item, 1);
             ggGHBasic.AddNamedValues(pManager[pManager.ParamCount - 1] as Param_Integer, names);
@@ -68,7 +68,7 @@ namespace ZenviNia.GH.BullAnt
                 if (DA.GetData(0, ref crvTop) && DA.GetData(1, ref crvBot) && DA.GetData(2, ref iBays) && iBays > 1)
                 {
                     int iType = 0;
-                    Structure.Truss.TRUSSTYPE eType = Structure.Truss.TRUSSTYPE.WARREN;
+                    ZenviNia.Structure.Truss.TRUSSTYPE eType = ZenviNia.Structure.Truss.TRUSSTYPE.WARREN;
                     // The GetData result is ignored, so an unresolved value keeps the WARREN
                     // default.
                     DA.GetData(3, ref iType);
@@ -76,7 +76,7 @@ namespace ZenviNia.GH.BullAnt
                     {
                         // An integer outside the named values still casts to the enum without
                         // throwing, so eType can hold an unnamed value.
-                        eType = (Structure.Truss.TRUSSTYPE)iType;
+                        eType = (ZenviNia.Structure.Truss.TRUSSTYPE)iType;
                     }
                     catch (Exception) { }
                     bool bInvert = false;

@@ -27,7 +27,7 @@ namespace ZenviNia.GH.BullAnt
             // Module size is measured from the mid girder, with module 0 at the truss centre.
             pManager.AddNumberParameter("Nodal Length", "Length", "Nodal Length\nModule Size used in truss \\ reference / mid girder (0 mod is in truss centre)", GH_ParamAccess.item);
             pManager.AddNumberParameter("Diagonal Length", "Diag", "Nodal Length\nDiagonal Length", GH_ParamAccess.item);
-            string[] names = Enum.GetNames(typeof(Structure.Truss.TRUSSTYPE));
+            string[] names = Enum.GetNames(typeof(ZenviNia.Structure.Truss.TRUSSTYPE));
             pManager.AddIntegerParameter("Truss Type", "Type", "Truss Type\n" + ggGHBasic.JoinIndexed(names), GH_ParamAccess.item, 1);
             ggGHBasic.AddNamedValues(pManager[pManager.ParamCount - 1] as Param_Integer, names);
             // Marks Diagonal Length optional. Truss Type needs no flag because it has a default of
@@ -62,12 +62,12 @@ namespace ZenviNia.GH.BullAnt
                 if (lengthChild <= 0)
                     return;
                 int iType = 0;
-                Structure.Truss.TRUSSTYPE eType = Structure.Truss.TRUSSTYPE.WARREN;
+                ZenviNia.Structure.Truss.TRUSSTYPE eType = ZenviNia.Structure.Truss.TRUSSTYPE.WARREN;
                 DA.GetData(4, ref iType);
                 try
                 {
                     // An integer outside the named values still casts without throwing.
-                    eType = (Structure.Truss.TRUSSTYPE)iType;
+                    eType = (ZenviNia.Structure.Truss.TRUSSTYPE)iType;
                 }
                 catch (Exception) { }
                 List<Curve> topBranches = new List<Curve>(), bottomBranches = new List<Curve>();

@@ -38,7 +38,7 @@ namespace ZenviNia.GH.BullAnt
             pManager.AddIntegerParameter("Bays", "Bays", "Number of Bays to generate in Truss", GH_ParamAccess.item);
             ParameterTrussType truss = new ParameterTrussType();
             pManager.AddParameter(truss, "Truss Type", "Type", "Truss Type", GH_ParamAccess.item);
-            string[] names = Enum.GetNames(typeof(Structure.Truss.TRUSSTYPE));
+            string[] names = Enum.GetNames(typeof(ZenviNia.Structure.Truss.TRUSSTYPE));
             ggGHBasic.AddNamedValues(truss, names);
             // Only Truss Type is optional. This variant has no Inverted input.
             pManager[pManager.ParamCount - 1].Optional = true;
@@ -62,12 +62,12 @@ namespace ZenviNia.GH.BullAnt
             {
                 int iType = 0;
                 // An unconnected type falls back to PRATT.
-                Structure.Truss.TRUSSTYPE eType = Structure.Truss.TRUSSTYPE.PRATT;
+                ZenviNia.Structure.Truss.TRUSSTYPE eType = ZenviNia.Structure.Truss.TRUSSTYPE.PRATT;
                 if (DA.GetData(3, ref iType))
                 {
                     try
                     {
-                        eType = (Structure.Truss.TRUSSTYPE)iType;
+                        eType = (ZenviNia.Structure.Truss.TRUSSTYPE)iType;
                     }
                     catch (Exception) { }
                 }

@@ -33,7 +33,7 @@ namespace ZenviNia.GH.BullAnt
             // are still attached from the enum.
             ParameterTrussType truss = new ParameterTrussType();
             pManager.AddParameter(truss, "Truss Type", "Type", "Truss Type", GH_ParamAccess.item);
-            string[] names = Enum.GetNames(typeof(Structure.Truss.TRUSSTYPE));
+            string[] names = Enum.GetNames(typeof(ZenviNia.Structure.Truss.TRUSSTYPE));
             ggGHBasic.AddNamedValues(truss, names);
             pManager.AddBooleanParameter("Inverted (V only)", "Inv", "Only relevant for V Truss\nInvert the mesh such that chord ends are at centre of truss", GH_ParamAccess.item, false);
             // Marks Truss Type and Inverted as optional.
@@ -59,13 +59,13 @@ namespace ZenviNia.GH.BullAnt
                 int iType = 0;
                 // The default differs from trussCurves: an unconnected type gives PRATT here, not
                 // WARREN.
-                Structure.Truss.TRUSSTYPE eType = Structure.Truss.TRUSSTYPE.PRATT;
+                ZenviNia.Structure.Truss.TRUSSTYPE eType = ZenviNia.Structure.Truss.TRUSSTYPE.PRATT;
                 // The cast runs only when a type value was actually supplied.
                 if (DA.GetData(3, ref iType))
                 {
                     try
                     {
-                        eType = (Structure.Truss.TRUSSTYPE)iType;
+                        eType = (ZenviNia.Structure.Truss.TRUSSTYPE)iType;
                     }
                     catch (Exception) { }
                 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZenviNia.Geometry;
-using ZenviNia.Geometry.Curves;
+using static ZenviNia.Geometry.Curves;
 using Grasshopper.Kernel;
 using Rhino;
 using Rhino.Geometry;

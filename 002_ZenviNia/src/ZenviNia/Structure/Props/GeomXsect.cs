@@ -221,7 +221,7 @@ namespace ZenviNia.Structure.Props
                 plainSectionBrep = createPlanarBrep(crvs6, tol);
                 if (plainSectionBrep != null)
                 {
-                    cappedBrep = BrepUtilities.bee(plainSectionBrep, Vector3d.YAxis, true, tol);
+                    cappedBrep = BrepUtilities.ExtrudeFaces(plainSectionBrep, Vector3d.YAxis, true, tol);
                     cappedBrep.Transform(trFromWorldYZ);
                 }
                 else

@@ -79,29 +79,29 @@ namespace ZenviNia.Structure.Props
          Curve extWebProfile = getCurve(true);
          // Return values of the transforms are not checked; a failed transform leaves the curve in
          // place.
-         bool wok = extWebProfile.Transform(Transform.Mirror(Plane.WorldXY));
-         bool ok = extWebProfile.Transform(Transform.Translation(new Vector3d(0, LocalCentroidV / 2,  0)));
+         bool wok = extWebProfile.Transform(Rhino.Geometry.Transform.Mirror(Plane.WorldXY));
+         bool ok = extWebProfile.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, LocalCentroidV / 2,  0)));
          Curve c = extWebProfile.DuplicateCurve();
-         c.Transform(Transform.Mirror(Plane.WorldZX));
+         c.Transform(Rhino.Geometry.Transform.Mirror(Plane.WorldZX));
          // Each angle moves half the spacing away from the ZX plane, so the total gap equals
          // Spacing.
          if (Spacing != 0)
          {
-            extWebProfile.Transform(Transform.Translation(new Vector3d(0, Spacing / 2, 0)));
-            c.Transform(Transform.Translation(new Vector3d(0, -Spacing / 2, 0)));
+            extWebProfile.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, Spacing / 2, 0)));
+            c.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, -Spacing / 2, 0)));
          }
          // Captures the first pair before extWebProfile and c are reassigned to the second pair
          // below.
          List<Curve> extWebProfiles = new List<Curve>(new Curve[] { extWebProfile, c });
          extWebProfile = getCurve(false);
-         extWebProfile.Transform(Transform.Mirror(Plane.WorldXY));
-         extWebProfile.Transform(Transform.Translation(new Vector3d(0, LocalCentroidV / 2, 0)));
+         extWebProfile.Transform(Rhino.Geometry.Transform.Mirror(Plane.WorldXY));
+         extWebProfile.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, LocalCentroidV / 2, 0)));
          c = extWebProfile.DuplicateCurve();
-         c.Transform(Transform.Mirror(Plane.WorldZX));
+         c.Transform(Rhino.Geometry.Transform.Mirror(Plane.WorldZX));
          if(Spacing != 0)
          {
-            extWebProfile.Transform(Transform.Translation(new Vector3d(0, Spacing / 2, 0)));
-            c.Transform(Transform.Translation(new Vector3d(0, -Spacing / 2, 0)));
+            extWebProfile.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, Spacing / 2, 0)));
+            c.Transform(Rhino.Geometry.Transform.Translation(new Vector3d(0, -Spacing / 2, 0)));
          }
          mGeom = calcXSectFromCurve(extWebProfiles, new List<Curve>(new Curve[] { extWebProfile, c }), forceSecCentroid, tol);
       }

@@ -42,6 +42,9 @@ namespace ZenviNia.Structure.Props
         internal double WebThick;
         internal double mtf;
         public double FlangeThickness { get { return mtf; } }
+        // The subclasses name the flange thickness field FlangeThick or cmd.
+        internal double FlangeThick { get { return mtf; } set { mtf = value; } }
+        internal double cmd { get { return mtf; } set { mtf = value; } }
         public double WebThickness { get { return WebThick; } }
 
         public StructBasePropertiesTypPerim(string name) : base(name) { }

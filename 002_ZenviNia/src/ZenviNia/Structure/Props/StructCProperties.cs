@@ -14,6 +14,7 @@ namespace ZenviNia.Structure.Props
     public class StructCProperties : StructChannelProperties
     {
         internal double Girth = 0;
+        internal double r => FilletRadius;
         public StructCProperties(StructCProperties p) : base(p)
         {
             Girth = p.Girth;

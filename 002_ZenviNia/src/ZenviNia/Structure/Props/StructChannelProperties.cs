@@ -214,7 +214,7 @@ namespace ZenviNia.Structure.Props
                 Point3d rotPt = new Point3d(0, PivotY, -LocalCentroidU / 2 + FlangeThickness);
                 // The rotation is negative so that a positive angle tilts the inner flange face
                 // toward the open side.
-                web.Transform(Transform.Rotation(-FlangeAngle * Math.PI / 180, Vector3d.XAxis, rotPt));
+                web.Transform(Rhino.Geometry.Transform.Rotation(-FlangeAngle * Math.PI / 180, Vector3d.XAxis, rotPt));
                 double webt, flanget;
                 Plane p = new Plane();
                 // The rest of the outline is added only if a toe fillet is found; if not, the
@@ -236,7 +236,7 @@ namespace ZenviNia.Structure.Props
                     poly.Append(arcInv);
                     // Mirroring in WorldXY (Z=0) copies the bottom-flange half onto the top
                     // flange, in reverse order, to keep one continuous path.
-                    Transform mirror = Transform.Mirror(Plane.WorldXY);
+                    Rhino.Geometry.Transform mirror = Rhino.Geometry.Transform.Mirror(Plane.WorldXY);
 
                     Line line4 = new Line(centre2, new Point3d(0, centre2.Y, -centre2.Z));
                     poly.Append(line4);

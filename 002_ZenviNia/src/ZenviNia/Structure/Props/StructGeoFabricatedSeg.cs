@@ -40,7 +40,7 @@ namespace ZenviNia.Structure.Props
                     int index = def.IndexOf(')');
                     // The unit text runs from index 6 up to the first ')' in the string.
                     string unityTemp = def.Substring(6, index - 6);
-                    Units.Length lenthUnitTemp = Units.parseLength(unityTemp, 1);
+                    Units.Length lenthUnitTemp = Units.ParseLength(unityTemp, 1);
                     // Coordinates are multiplied by the inverse of the unit factor, so a factor of
                     // 1000 gives a scale of 0.001.
                     scale = 1 / Units.getLengthUnitFactor(lenthUnitTemp);
@@ -82,7 +82,7 @@ namespace ZenviNia.Structure.Props
             else
                 return 0;
         }
-        internal override IfcProfileDef getIFC(DatabaseIfc db, string name, double scale, List<int> genData)
+        internal override IfcProfileDef BuildIfcProfile(DatabaseIfc db, string name, double scale, List<int> genData)
         {
             List<IfcProfileDef> profiles = new List<IfcProfileDef>();
             foreach(UPFabricatedSeg seg in mSegments)
@@ -98,10 +98,10 @@ namespace ZenviNia.Structure.Props
                 IfcCompositeProfileDef ifcProfile = new IfcCompositeProfileDef(name, profiles);
                 // Every created entity's step id is recorded in genData, in creation order.
                 genData.Add(ifcProfile.StepId);
-                setProperties(ifcProfile, scale, genData);
+                AddStepProperties(ifcProfile, scale, genData);
                 return ifcProfile;
             }
-            return base.getIFC(db,name,scale,genData);
+            return base.BuildIfcProfile(db,name,scale,genData);
         }
         internal class UPFabricatedSeg
         {

@@ -38,7 +38,7 @@ namespace ZenviNia.Structure.Props
             {
                 if (!string.IsNullOrEmpty(mName))
                 {
-                    string[] fields = mName.Split(aca.nqc(7563).ToCharArray());
+                    string[] fields = mName.Split(StringTable.nqc(7563).ToCharArray());
                     // A name with only one field is not parsed and leaves mGeom null.
                     if (fields.Length > 1)
                         generateFromName(tol);
@@ -81,10 +81,10 @@ namespace ZenviNia.Structure.Props
         }
         private void generateFromName(double tol)
         {
-            string[] fields = mName.Split(aca.nqc(7588).ToCharArray());
+            string[] fields = mName.Split(StringTable.nqc(7588).ToCharArray());
             List<Point3d> pts = new List<Point3d>();
             double factor = 1;
-            string[] coords = fields[2].Split(aca.nqc(7609).ToCharArray());
+            string[] coords = fields[2].Split(StringTable.nqc(7609).ToCharArray());
             // Coordinates start at field index 2 and use sub-fields 1 and 2; Y is negated when
             // mapped to the section plane, X is always zero.
             pts.Add(new Point3d(0, -double.Parse(coords[1], valleBex.niDOT) * factor, double.Parse(coords[2], valleBex.niDOT) * factor));
@@ -92,10 +92,10 @@ namespace ZenviNia.Structure.Props
             {
                 if (string.IsNullOrEmpty(fields[i]))
                     break;
-                coords = fields[i].Split(aca.nqc(7609).ToCharArray());
+                coords = fields[i].Split(StringTable.nqc(7609).ToCharArray());
                 // A field whose first letter matches the stop marker ends the point list, as does
                 // an empty field.
-                if (string.Compare(coords[0].Substring(0, 1), aca.nqc(7497), true) == 0)
+                if (string.Compare(coords[0].Substring(0, 1), StringTable.nqc(7497), true) == 0)
                     break;
                 pts.Add(new Point3d(0, -double.Parse(coords[1], valleBex.niDOT) * factor, double.Parse(coords[2], valleBex.niDOT) * factor));
             }
@@ -112,7 +112,7 @@ namespace ZenviNia.Structure.Props
 
         internal override IfcProfileDef BuildIfcProfile(DatabaseIfc m, string name, double unit, List<int> m_ls)
         {
-            string[] fields = mName.Split(aca.nqc(984).ToCharArray());
+            string[] fields = mName.Split(StringTable.nqc(984).ToCharArray());
             // At least four fields are required; fewer gives no profile.
             if (fields.Length < 4)
                 return null;
@@ -120,7 +120,7 @@ namespace ZenviNia.Structure.Props
             {
                 List<Polyline> polylines = new List<Polyline>();
                 Polyline current = new Polyline();
-                char[] separators = aca.nqc(989).ToCharArray();
+                char[] separators = StringTable.nqc(989).ToCharArray();
                 string field = fields[2];
                 double x = 0, y = 0;
                 // Each field is cut from its third character up to, but not including, its last
@@ -148,7 +148,7 @@ namespace ZenviNia.Structure.Props
                 // All rings are moved by the centre of the first ring's bounding box, so the outer
                 // ring ends up centred on the origin.
                 BoundingBox bb = polylines[0].BoundingBox;
-                Transform translation = Transform.Translation(-bb.Center.X, -bb.Center.Y, 0);
+                Rhino.Geometry.Transform translation = Rhino.Geometry.Transform.Translation(-bb.Center.X, -bb.Center.Y, 0);
                 List<IfcPolyline> rings = new List<IfcPolyline>();
                 foreach (Polyline p in polylines)
                 {

@@ -30,13 +30,13 @@ namespace ZenviNia.Structure.Props
         protected StructProp(int ID, string name, string material) : base(ID, name) { }
         protected virtual string genName(int prefixLength)
         {
-            string strPrefix = aca.nqc(972);
+            string strPrefix = StringTable.nqc(972);
             // Pads the number with filler tokens to the prefix length; with prefixLength 3 and
             // objectId 5 the loop runs four times, and objectId 0 makes Log10 negative infinity so
             // the loop never ends.
             for (int i = 0; i < prefixLength - Math.Floor(Math.Log10(objectId)); i++)
-                strPrefix += aca.nqc(961);
-            return strPrefix + objectId.ToString() + aca.nqc(963) + label;
+                strPrefix += StringTable.nqc(961);
+            return strPrefix + objectId.ToString() + StringTable.nqc(963) + label;
         }
     }
 }

@@ -98,6 +98,8 @@ namespace ZenviNia.Structure.Props
         internal bool parseDefinition = true;
         internal string definition = "";
         private IfcCardinalPointReference mLoc = IfcCardinalPointReference.DEFAULT;
+        // FenraRix names the cardinal point IP.
+        internal IfcCardinalPointReference IP { get { return mLoc; } set { mLoc = value; } }
         public IfcCardinalPointReference CardinalPoint
         {
             get { return mLoc; }

@@ -9,6 +9,7 @@ namespace ZenviNia.Structure.Props
     public class StructTapIProperties : StructBasePropertiesTypPerim
     {
         internal double TopWidth, BottomWidth, WebThickTop, WebThickBot, BottomFlangeThickness, TopFlangeThickness;
+        internal double cnt => WebThickBot;
         public StructTapIProperties(StructTapIProperties p) : base(p)
         {
             TopWidth = p.TopWidth; BottomWidth = p.BottomWidth; WebThickTop = p.WebThickTop; WebThickBot = p.WebThickBot; BottomFlangeThickness = p.BottomFlangeThickness; TopFlangeThickness = p.TopFlangeThickness;

@@ -7,7 +7,7 @@ using Grasshopper.Kernel.Types;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 using ZenviNia.SolviFen;
-using static ZenviNia.Tools.Geodesic.valleBex;
+using static ZenviNia.valleBex;
 
 
 namespace ZenviNia.Tools.Geodesic

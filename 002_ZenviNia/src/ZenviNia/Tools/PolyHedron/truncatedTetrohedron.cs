@@ -60,7 +60,7 @@ namespace ZenviNia.Tools.PolyHedron
         /// again to close the polyline. Returns null when no planar Brep can be made, for example
         /// when the tolerance is too tight.
         /// </summary>
-        protected Brep createPlanarFace(int[] indices)
+        protected Brep createPlanarFace(params int[] indices)
         {
             int num = indices.GetUpperBound(0) + 1;
             List<Point3d> pts = new List<Point3d>(num);

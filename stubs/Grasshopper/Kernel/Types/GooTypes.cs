@@ -1,0 +1,1194 @@
+// Stand-in for the add-on's built-in data wrappers (numbers, text, points, curves, breps, meshes ...) and their casts.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using GH_IO.Serialization;
+using Rhino;
+using Rhino.DocObjects;
+using Rhino.Geometry;
+using Grasshopper.Kernel;
+
+namespace Grasshopper.Kernel.Types
+{
+    internal static class GooCast
+    {
+        /// Hands out make() when a V can be assigned to Q; make is only called when the types fit.
+        internal static bool Give<Q, V>(ref Q target, Func<V> make)
+        {
+            if (!typeof(Q).IsAssignableFrom(typeof(V)))
+                return false;
+            V v = make();
+            if (v == null)
+                return false;
+            target = (Q)(object)v;
+            return true;
+        }
+
+        internal static bool Wants<Q, V>() => typeof(Q).IsAssignableFrom(typeof(V));
+
+        internal static object Unwrap(object source)
+        {
+            while (source is IGH_Goo goo)
+            {
+                object inner = goo.ScriptVariable();
+                if (ReferenceEquals(inner, source))
+                    break;
+                source = inner;
+            }
+            return source;
+        }
+
+        internal static bool ToDouble(object source, out double value)
+        {
+            source = Unwrap(source);
+            value = 0;
+            switch (source)
+            {
+                case double d: value = d; return true;
+                case float f: value = f; return true;
+                case int i: value = i; return true;
+                case long l: value = l; return true;
+                case short s: value = s; return true;
+                case byte b: value = b; return true;
+                case decimal m: value = (double)m; return true;
+                case bool flag: value = flag ? 1 : 0; return true;
+                case string text: return double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+                case Enum e: value = Convert.ToDouble(e, CultureInfo.InvariantCulture); return true;
+            }
+            return false;
+        }
+
+        internal static bool ToInt(object source, out int value)
+        {
+            value = 0;
+            if (!ToDouble(source, out double d) || double.IsNaN(d) || Math.Abs(d) > int.MaxValue)
+                return false;
+            value = (int)Math.Round(d, MidpointRounding.AwayFromZero);
+            return true;
+        }
+
+        internal static bool ToBool(object source, out bool value)
+        {
+            source = Unwrap(source);
+            value = false;
+            if (source is bool b)
+            {
+                value = b;
+                return true;
+            }
+            if (source is string text)
+            {
+                switch (text.Trim().ToLowerInvariant())
+                {
+                    case "true": case "yes": case "y": case "on": value = true; return true;
+                    case "false": case "no": case "n": case "off": value = false; return true;
+                }
+            }
+            if (ToDouble(source, out double d))
+            {
+                value = d != 0;
+                return true;
+            }
+            return false;
+        }
+
+        internal static bool ToPoint(object source, out Point3d point)
+        {
+            source = Unwrap(source);
+            point = Point3d.Unset;
+            switch (source)
+            {
+                case Point3d p: point = p; return true;
+                case Point3f pf: point = new Point3d(pf); return true;
+                case Rhino.Geometry.Point pg: point = pg.Location; return true;
+                case Vector3d v: point = new Point3d(v.X, v.Y, v.Z); return true;
+                case Plane pl: point = pl.Origin; return true;
+                case string text: return ParseCoordinates(text, out point);
+            }
+            return false;
+        }
+
+        internal static bool ParseCoordinates(string text, out Point3d point)
+        {
+            point = Point3d.Unset;
+            string[] parts = text.Trim().TrimStart('{', '(').TrimEnd('}', ')').Split(',');
+            if (parts.Length < 2 || parts.Length > 3)
+                return false;
+            var v = new double[3];
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (!double.TryParse(parts[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out v[i]))
+                    return false;
+            }
+            point = new Point3d(v[0], v[1], v[2]);
+            return true;
+        }
+
+        internal static Curve ToCurve(object source)
+        {
+            source = Unwrap(source);
+            switch (source)
+            {
+                case Curve c: return c.DuplicateCurve();
+                case Line l: return l.IsValid ? new LineCurve(l) : null;
+                case Polyline pl: return pl.Count > 1 ? new PolylineCurve(pl) : null;
+                case Circle ci: return new ArcCurve(ci);
+                case Arc a: return new ArcCurve(a);
+            }
+            return null;
+        }
+
+        internal static Brep ToBrep(object source)
+        {
+            source = Unwrap(source);
+            switch (source)
+            {
+                case Brep b: return b.DuplicateBrep();
+                case Surface s: return Brep.CreateFromSurface(s);
+                case Box box: return box.IsValid ? box.ToBrep() : null;
+                case BoundingBox bb: return bb.IsValid ? bb.ToBrep() : null;
+            }
+            return null;
+        }
+
+        internal static Mesh ToMesh(object source)
+        {
+            source = Unwrap(source);
+            if (source is Mesh m)
+                return m.DuplicateMesh();
+            Brep brep = ToBrep(source);
+            if (brep == null)
+                return null;
+            Mesh[] parts = Mesh.CreateFromBrep(brep, MeshingParameters.Default);
+            if (parts == null || parts.Length == 0)
+                return null;
+            var mesh = new Mesh();
+            mesh.Append(parts);
+            return mesh;
+        }
+
+        internal static BoundingBox Box(IEnumerable<Point3d> points) => new BoundingBox(new List<Point3d>(points));
+
+        internal static BoundingBox Transformed(GeometryBase geometry, Transform xform, Func<GeometryBase, BoundingBox> box)
+        {
+            if (geometry == null)
+                return BoundingBox.Empty;
+            if (!xform.IsValid)
+                return box(geometry);
+            GeometryBase copy = geometry.Duplicate();
+            copy.Transform(xform);
+            return box(copy);
+        }
+
+        internal static string F(double v) => v.ToString(CultureInfo.InvariantCulture);
+        internal static string F(Point3d p) => "{" + F(p.X) + ", " + F(p.Y) + ", " + F(p.Z) + "}";
+        internal static string F(Vector3d v) => "{" + F(v.X) + ", " + F(v.Y) + ", " + F(v.Z) + "}";
+
+        internal static bool Bake(RhinoDoc doc, ObjectAttributes att, GeometryBase geometry, out Guid id)
+        {
+            id = Guid.Empty;
+            if (doc == null || geometry == null)
+                return false;
+            id = doc.Objects.Add(geometry, att ?? doc.CreateDefaultAttributes());
+            return id != Guid.Empty;
+        }
+    }
+
+    public class GH_Number : GH_Goo<double>
+    {
+        public GH_Number() { }
+        public GH_Number(double number) : base(number) { }
+        public GH_Number(GH_Number other) : base(other) { }
+
+        public override bool IsValid => !double.IsNaN(m_value) && !double.IsInfinity(m_value);
+        public override string TypeName => "Number";
+        public override string TypeDescription => "A double precision floating point number";
+        public override IGH_Goo Duplicate() => new GH_Number(m_value);
+        public override string ToString() => GooCast.F(m_value);
+
+        public override bool CastFrom(object source)
+        {
+            if (!GooCast.ToDouble(source, out double d))
+                return false;
+            m_value = d;
+            return true;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            double v = m_value;
+            return base.CastTo(ref target)
+                || GooCast.Give(ref target, () => (int)Math.Round(v, MidpointRounding.AwayFromZero))
+                || GooCast.Give(ref target, () => v != 0)
+                || GooCast.Give(ref target, () => (float)v)
+                || GooCast.Give(ref target, () => GooCast.F(v))
+                || GooCast.Give(ref target, () => new GH_Integer((int)Math.Round(v, MidpointRounding.AwayFromZero)))
+                || GooCast.Give(ref target, () => new GH_Boolean(v != 0))
+                || GooCast.Give(ref target, () => new GH_String(GooCast.F(v)))
+                || GooCast.Give(ref target, () => new Interval(v, v))
+                || GooCast.Give(ref target, () => new GH_Interval(new Interval(v, v)));
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            writer.SetDouble("number", m_value);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = reader.GetDouble("number");
+            return true;
+        }
+    }
+
+    public class GH_Integer : GH_Goo<int>
+    {
+        public GH_Integer() { }
+        public GH_Integer(int number) : base(number) { }
+        public GH_Integer(GH_Integer other) : base(other) { }
+
+        public override bool IsValid => true;
+        public override string TypeName => "Integer";
+        public override string TypeDescription => "A 32-bit signed integer";
+        public override IGH_Goo Duplicate() => new GH_Integer(m_value);
+        public override string ToString() => m_value.ToString(CultureInfo.InvariantCulture);
+
+        public override bool CastFrom(object source)
+        {
+            if (!GooCast.ToInt(source, out int i))
+                return false;
+            m_value = i;
+            return true;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            int v = m_value;
+            return base.CastTo(ref target)
+                || GooCast.Give(ref target, () => (double)v)
+                || GooCast.Give(ref target, () => (long)v)
+                || GooCast.Give(ref target, () => (short)v)
+                || GooCast.Give(ref target, () => v != 0)
+                || GooCast.Give(ref target, () => v.ToString(CultureInfo.InvariantCulture))
+                || GooCast.Give(ref target, () => new GH_Number(v))
+                || GooCast.Give(ref target, () => new GH_Boolean(v != 0))
+                || GooCast.Give(ref target, () => new GH_String(v.ToString(CultureInfo.InvariantCulture)));
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            writer.SetInt32("number", m_value);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = reader.GetInt32("number");
+            return true;
+        }
+    }
+
+    public class GH_Boolean : GH_Goo<bool>
+    {
+        public GH_Boolean() { }
+        public GH_Boolean(bool value) : base(value) { }
+        public GH_Boolean(GH_Boolean other) : base(other) { }
+
+        public override bool IsValid => true;
+        public override string TypeName => "Boolean";
+        public override string TypeDescription => "A boolean value (True or False)";
+        public override IGH_Goo Duplicate() => new GH_Boolean(m_value);
+        public override string ToString() => m_value ? "True" : "False";
+
+        public override bool CastFrom(object source)
+        {
+            if (!GooCast.ToBool(source, out bool b))
+                return false;
+            m_value = b;
+            return true;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            bool v = m_value;
+            return base.CastTo(ref target)
+                || GooCast.Give(ref target, () => v ? 1 : 0)
+                || GooCast.Give(ref target, () => v ? 1.0 : 0.0)
+                || GooCast.Give(ref target, () => v ? "True" : "False")
+                || GooCast.Give(ref target, () => new GH_Integer(v ? 1 : 0))
+                || GooCast.Give(ref target, () => new GH_Number(v ? 1 : 0))
+                || GooCast.Give(ref target, () => new GH_String(v ? "True" : "False"));
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            writer.SetBoolean("boolean", m_value);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = reader.GetBoolean("boolean");
+            return true;
+        }
+    }
+
+    public class GH_String : GH_Goo<string>
+    {
+        public GH_String() { }
+        public GH_String(string text) : base(text) { }
+        public GH_String(GH_String other) : base(other) { }
+
+        public override string TypeName => "Text";
+        public override string TypeDescription => "A text string";
+        public override IGH_Goo Duplicate() => new GH_String(m_value);
+        public override string ToString() => m_value ?? "";
+
+        public override bool CastFrom(object source)
+        {
+            object value = GooCast.Unwrap(source);
+            switch (value)
+            {
+                case null: return false;
+                case string s: m_value = s; return true;
+                case double d: m_value = GooCast.F(d); return true;
+                case Point3d p: m_value = GooCast.F(p); return true;
+                case Vector3d v: m_value = GooCast.F(v); return true;
+                case IConvertible c when !(value is Enum): m_value = c.ToString(CultureInfo.InvariantCulture); return true;
+                case Enum e: m_value = e.ToString(); return true;
+                case Guid g: m_value = g.ToString(); return true;
+            }
+            m_value = source is IGH_Goo goo ? goo.ToString() : value.ToString();
+            return true;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            string v = m_value ?? "";
+            return base.CastTo(ref target)
+                || (GooCast.ToDouble(v, out double d) && (GooCast.Give(ref target, () => d) || GooCast.Give(ref target, () => new GH_Number(d))))
+                || (GooCast.ToInt(v, out int i) && (GooCast.Give(ref target, () => i) || GooCast.Give(ref target, () => new GH_Integer(i))))
+                || (GooCast.ToBool(v, out bool b) && (GooCast.Give(ref target, () => b) || GooCast.Give(ref target, () => new GH_Boolean(b))))
+                || (Guid.TryParse(v, out Guid g) && (GooCast.Give(ref target, () => g) || GooCast.Give(ref target, () => new GH_Guid(g))))
+                || (GooCast.ParseCoordinates(v, out Point3d p) && (GooCast.Give(ref target, () => p) || GooCast.Give(ref target, () => new GH_Point(p))));
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            writer.SetString("string", m_value);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = reader.GetString("string");
+            return true;
+        }
+    }
+
+    public class GH_Guid : GH_Goo<Guid>
+    {
+        public GH_Guid() { }
+        public GH_Guid(Guid id) : base(id) { }
+        public GH_Guid(GH_Guid other) : base(other) { }
+
+        public override bool IsValid => m_value != Guid.Empty;
+        public override string TypeName => "Guid";
+        public override string TypeDescription => "A globally unique identifier";
+        public override IGH_Goo Duplicate() => new GH_Guid(m_value);
+        public override string ToString() => m_value.ToString();
+
+        public override bool CastFrom(object source)
+        {
+            object value = GooCast.Unwrap(source);
+            if (value is Guid g)
+            {
+                m_value = g;
+                return true;
+            }
+            return value is string s && Guid.TryParse(s.Trim(), out m_value);
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            Guid v = m_value;
+            return base.CastTo(ref target)
+                || GooCast.Give(ref target, () => v.ToString())
+                || GooCast.Give(ref target, () => new GH_String(v.ToString()));
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            writer.SetGuid("guid", m_value);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = reader.GetGuid("guid");
+            return true;
+        }
+    }
+
+    public class GH_Colour : GH_Goo<Color>
+    {
+        public GH_Colour() { }
+        public GH_Colour(Color colour) : base(colour) { }
+        public GH_Colour(GH_Colour other) : base(other) { }
+
+        public override bool IsValid => true;
+        public override string TypeName => "Colour";
+        public override string TypeDescription => "An ARGB colour";
+        public override IGH_Goo Duplicate() => new GH_Colour(m_value);
+        public override string ToString() => m_value.A + "," + m_value.R + "," + m_value.G + "," + m_value.B;
+
+        public override bool CastFrom(object source)
+        {
+            object value = GooCast.Unwrap(source);
+            if (value is Color c)
+            {
+                m_value = c;
+                return true;
+            }
+            if (value is string s)
+            {
+                string[] parts = s.Split(',');
+                if (parts.Length == 3 || parts.Length == 4)
+                {
+                    var v = new int[parts.Length];
+                    for (int i = 0; i < parts.Length; i++)
+                    {
+                        if (!int.TryParse(parts[i].Trim(), out v[i]))
+                            return false;
+                    }
+                    m_value = parts.Length == 3 ? Color.FromArgb(v[0], v[1], v[2]) : Color.FromArgb(v[0], v[1], v[2], v[3]);
+                    return true;
+                }
+                Color named = Color.FromName(s.Trim());
+                if (!named.IsKnownColor)
+                    return false;
+                m_value = named;
+                return true;
+            }
+            if (GooCast.ToInt(value, out int argb))
+            {
+                m_value = Color.FromArgb(argb);
+                return true;
+            }
+            return false;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            Color v = m_value;
+            return base.CastTo(ref target)
+                || GooCast.Give(ref target, () => v.ToArgb())
+                || GooCast.Give(ref target, () => ToString());
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            writer.SetInt32("argb", m_value.ToArgb());
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = Color.FromArgb(reader.GetInt32("argb"));
+            return true;
+        }
+    }
+
+    public class GH_Interval : GH_Goo<Interval>
+    {
+        public GH_Interval() { }
+        public GH_Interval(Interval domain) : base(domain) { }
+        public GH_Interval(GH_Interval other) : base(other) { }
+
+        public override bool IsValid => m_value.IsValid;
+        public override string TypeName => "Domain";
+        public override string TypeDescription => "A numeric interval";
+        public override IGH_Goo Duplicate() => new GH_Interval(m_value);
+        public override string ToString() => GooCast.F(m_value[0]) + " To " + GooCast.F(m_value[1]);
+
+        public override bool CastFrom(object source)
+        {
+            object value = GooCast.Unwrap(source);
+            if (value is Interval i)
+            {
+                m_value = i;
+                return true;
+            }
+            if (value is string s)
+            {
+                string[] parts = s.ToLowerInvariant().Split(new[] { " to ", ",", ";" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length == 2 && GooCast.ToDouble(parts[0], out double a) && GooCast.ToDouble(parts[1], out double b))
+                {
+                    m_value = new Interval(a, b);
+                    return true;
+                }
+            }
+            if (GooCast.ToDouble(value, out double d))
+            {
+                m_value = new Interval(Math.Min(0, d), Math.Max(0, d));
+                return true;
+            }
+            return false;
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            writer.SetDouble("t0", m_value[0]);
+            writer.SetDouble("t1", m_value[1]);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = new Interval(reader.GetDouble("t0"), reader.GetDouble("t1"));
+            return true;
+        }
+    }
+
+    public class GH_Vector : GH_Goo<Vector3d>
+    {
+        public GH_Vector() { }
+        public GH_Vector(Vector3d vector) : base(vector) { }
+        public GH_Vector(GH_Vector other) : base(other) { }
+
+        public override bool IsValid => m_value.IsValid;
+        public override string TypeName => "Vector";
+        public override string TypeDescription => "A 3D vector";
+        public override IGH_Goo Duplicate() => new GH_Vector(m_value);
+        public override string ToString() => GooCast.F(m_value);
+
+        public override bool CastFrom(object source)
+        {
+            object value = GooCast.Unwrap(source);
+            if (value is Vector3d v)
+            {
+                m_value = v;
+                return true;
+            }
+            if (value is Vector3f vf)
+            {
+                m_value = new Vector3d(vf.X, vf.Y, vf.Z);
+                return true;
+            }
+            if (value is Line l)
+            {
+                m_value = l.Direction;
+                return true;
+            }
+            if (!(value is Plane) && GooCast.ToPoint(value, out Point3d p))
+            {
+                m_value = new Vector3d(p);
+                return true;
+            }
+            return false;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            Vector3d v = m_value;
+            return base.CastTo(ref target)
+                || GooCast.Give(ref target, () => new Point3d(v.X, v.Y, v.Z))
+                || GooCast.Give(ref target, () => new GH_Point(new Point3d(v.X, v.Y, v.Z)));
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            writer.SetDouble("x", m_value.X);
+            writer.SetDouble("y", m_value.Y);
+            writer.SetDouble("z", m_value.Z);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = new Vector3d(reader.GetDouble("x"), reader.GetDouble("y"), reader.GetDouble("z"));
+            return true;
+        }
+    }
+
+    public class GH_ObjectWrapper : GH_Goo<object>
+    {
+        public GH_ObjectWrapper() { }
+        public GH_ObjectWrapper(object value) : base(value) { }
+        public GH_ObjectWrapper(GH_ObjectWrapper other) : base(other) { }
+
+        public override string TypeName => m_value == null ? "Null" : m_value.GetType().Name;
+        public override string TypeDescription => "A wrapper around " + TypeName;
+        public override IGH_Goo Duplicate() => new GH_ObjectWrapper(m_value);
+
+        public override bool CastFrom(object source)
+        {
+            m_value = source is GH_ObjectWrapper w ? w.m_value : source;
+            return true;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            if (base.CastTo(ref target))
+                return true;
+            if (m_value is IGH_Goo goo && goo.CastTo(out Q inner))
+            {
+                target = inner;
+                return true;
+            }
+            IGH_Goo wrapped = GH_Convert.ToGoo(m_value);
+            if (wrapped != null && !(wrapped is GH_ObjectWrapper) && wrapped.CastTo(out Q converted))
+            {
+                target = converted;
+                return true;
+            }
+            return false;
+        }
+    }
+
+    public class GH_Point : GH_GeometricGoo<Point3d>, IGH_BakeAwareData
+    {
+        public GH_Point() { m_value = Point3d.Unset; }
+        public GH_Point(Point3d point) : base(point) { }
+        public GH_Point(GH_Point other) : base(other) { }
+
+        public override bool IsValid => m_value.IsValid;
+        public override string TypeName => "Point";
+        public override string TypeDescription => "A 3D point";
+        public override string ToString() => GooCast.F(m_value);
+        public override BoundingBox Boundingbox => new BoundingBox(m_value, m_value);
+
+        public override BoundingBox GetBoundingBox(Transform xform)
+        {
+            Point3d p = m_value;
+            if (xform.IsValid)
+                p.Transform(xform);
+            return new BoundingBox(p, p);
+        }
+
+        public override IGH_GeometricGoo DuplicateGeometry() => new GH_Point(this);
+
+        public override IGH_GeometricGoo Transform(Transform xform)
+        {
+            Point3d p = m_value;
+            p.Transform(xform);
+            return new GH_Point(p);
+        }
+
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph) => new GH_Point(xmorph.MorphPoint(m_value));
+
+        public override bool CastFrom(object source)
+        {
+            if (!GooCast.ToPoint(source, out Point3d p))
+                return false;
+            m_value = p;
+            return true;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            Point3d v = m_value;
+            return base.CastTo(ref target)
+                || GooCast.Give(ref target, () => new Rhino.Geometry.Point(v))
+                || GooCast.Give(ref target, () => new Vector3d(v))
+                || GooCast.Give(ref target, () => new GH_Vector(new Vector3d(v)))
+                || GooCast.Give(ref target, () => new Plane(v, Vector3d.ZAxis))
+                || GooCast.Give(ref target, () => new GH_Plane(new Plane(v, Vector3d.ZAxis)))
+                || GooCast.Give(ref target, () => new GH_String(GooCast.F(v)));
+        }
+
+        public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid)
+        {
+            obj_guid = doc == null ? Guid.Empty : doc.Objects.AddPoint(m_value, att ?? doc.CreateDefaultAttributes());
+            return obj_guid != Guid.Empty;
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            writer.SetDouble("x", m_value.X);
+            writer.SetDouble("y", m_value.Y);
+            writer.SetDouble("z", m_value.Z);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = new Point3d(reader.GetDouble("x"), reader.GetDouble("y"), reader.GetDouble("z"));
+            return true;
+        }
+    }
+
+    public class GH_Plane : GH_GeometricGoo<Plane>
+    {
+        public GH_Plane() { m_value = Plane.WorldXY; }
+        public GH_Plane(Plane plane) : base(plane) { }
+        public GH_Plane(GH_Plane other) : base(other) { }
+
+        public override bool IsValid => m_value.IsValid;
+        public override string TypeName => "Plane";
+        public override string TypeDescription => "A 3D plane";
+        public override string ToString() => "O:" + GooCast.F(m_value.Origin) + " Z:" + GooCast.F(m_value.ZAxis);
+
+        private IEnumerable<Point3d> Corners(Plane p)
+        {
+            yield return p.Origin + p.XAxis + p.YAxis;
+            yield return p.Origin - p.XAxis + p.YAxis;
+            yield return p.Origin - p.XAxis - p.YAxis;
+            yield return p.Origin + p.XAxis - p.YAxis;
+        }
+
+        public override BoundingBox Boundingbox => GooCast.Box(Corners(m_value));
+
+        public override BoundingBox GetBoundingBox(Transform xform)
+        {
+            Plane p = m_value;
+            if (xform.IsValid)
+                p.Transform(xform);
+            return GooCast.Box(Corners(p));
+        }
+
+        public override IGH_GeometricGoo DuplicateGeometry() => new GH_Plane(this);
+
+        public override IGH_GeometricGoo Transform(Transform xform)
+        {
+            Plane p = m_value;
+            p.Transform(xform);
+            return new GH_Plane(p);
+        }
+
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
+        {
+            Plane p = m_value;
+            return new GH_Plane(new Plane(xmorph.MorphPoint(p.Origin), xmorph.MorphPoint(p.Origin + p.XAxis), xmorph.MorphPoint(p.Origin + p.YAxis)));
+        }
+
+        public override bool CastFrom(object source)
+        {
+            object value = GooCast.Unwrap(source);
+            if (value is Plane pl)
+            {
+                m_value = pl;
+                return true;
+            }
+            if (value is Curve c && c.TryGetPlane(out Plane cp))
+            {
+                m_value = cp;
+                return true;
+            }
+            if (GooCast.ToPoint(value, out Point3d p))
+            {
+                m_value = new Plane(p, Vector3d.ZAxis);
+                return true;
+            }
+            return false;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            Plane v = m_value;
+            return base.CastTo(ref target)
+                || GooCast.Give(ref target, () => v.Origin)
+                || GooCast.Give(ref target, () => new GH_Point(v.Origin));
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            double[] v = { m_value.Origin.X, m_value.Origin.Y, m_value.Origin.Z, m_value.XAxis.X, m_value.XAxis.Y, m_value.XAxis.Z, m_value.YAxis.X, m_value.YAxis.Y, m_value.YAxis.Z };
+            for (int i = 0; i < v.Length; i++)
+                writer.SetDouble("plane", i, v[i]);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            var v = new double[9];
+            for (int i = 0; i < v.Length; i++)
+                v[i] = reader.GetDouble("plane", i);
+            m_value = new Plane(new Point3d(v[0], v[1], v[2]), new Vector3d(v[3], v[4], v[5]), new Vector3d(v[6], v[7], v[8]));
+            return true;
+        }
+    }
+
+    public class GH_Line : GH_GeometricGoo<Line>, IGH_BakeAwareData
+    {
+        public GH_Line() { m_value = Line.Unset; }
+        public GH_Line(Line line) : base(line) { }
+        public GH_Line(GH_Line other) : base(other) { }
+
+        public override bool IsValid => m_value.IsValid;
+        public override string TypeName => "Line";
+        public override string TypeDescription => "A line segment";
+        public override string ToString() => "Line (L:" + GooCast.F(m_value.Length) + ")";
+        public override BoundingBox Boundingbox => GooCast.Box(new[] { m_value.From, m_value.To });
+
+        public override BoundingBox GetBoundingBox(Transform xform)
+        {
+            Line l = m_value;
+            if (xform.IsValid)
+                l.Transform(xform);
+            return GooCast.Box(new[] { l.From, l.To });
+        }
+
+        public override IGH_GeometricGoo DuplicateGeometry() => new GH_Line(this);
+
+        public override IGH_GeometricGoo Transform(Transform xform)
+        {
+            Line l = m_value;
+            l.Transform(xform);
+            return new GH_Line(l);
+        }
+
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
+        {
+            var c = new LineCurve(m_value);
+            xmorph.Morph(c);
+            return new GH_Curve(c);
+        }
+
+        public override bool CastFrom(object source)
+        {
+            object value = GooCast.Unwrap(source);
+            if (value is Line l)
+            {
+                m_value = l;
+                return true;
+            }
+            if (value is Curve c && c.IsLinear())
+            {
+                m_value = new Line(c.PointAtStart, c.PointAtEnd);
+                return true;
+            }
+            if (value is Polyline pl && pl.Count == 2)
+            {
+                m_value = new Line(pl[0], pl[1]);
+                return true;
+            }
+            return false;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            Line v = m_value;
+            return base.CastTo(ref target)
+                || GooCast.Give(ref target, () => new LineCurve(v))
+                || GooCast.Give(ref target, () => new GH_Curve(new LineCurve(v)))
+                || GooCast.Give(ref target, () => new Vector3d(v.Direction))
+                || GooCast.Give(ref target, () => new GH_Vector(v.Direction));
+        }
+
+        public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid)
+        {
+            obj_guid = doc == null ? Guid.Empty : doc.Objects.AddLine(m_value.From, m_value.To, att ?? doc.CreateDefaultAttributes());
+            return obj_guid != Guid.Empty;
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            double[] v = { m_value.From.X, m_value.From.Y, m_value.From.Z, m_value.To.X, m_value.To.Y, m_value.To.Z };
+            for (int i = 0; i < v.Length; i++)
+                writer.SetDouble("line", i, v[i]);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            var v = new double[6];
+            for (int i = 0; i < v.Length; i++)
+                v[i] = reader.GetDouble("line", i);
+            m_value = new Line(v[0], v[1], v[2], v[3], v[4], v[5]);
+            return true;
+        }
+    }
+
+    public class GH_Box : GH_GeometricGoo<Box>, IGH_BakeAwareData
+    {
+        public GH_Box() { m_value = Box.Unset; }
+        public GH_Box(Box box) : base(box) { }
+        public GH_Box(BoundingBox box) : base(new Box(Plane.WorldXY, new Interval(box.Min.X, box.Max.X), new Interval(box.Min.Y, box.Max.Y), new Interval(box.Min.Z, box.Max.Z))) { }
+        public GH_Box(GH_Box other) : base(other) { }
+
+        public override bool IsValid => m_value.IsValid;
+        public override string TypeName => "Box";
+        public override string TypeDescription => "An oriented box";
+        public override string ToString() => "Box " + GooCast.F(m_value.X.Length) + " x " + GooCast.F(m_value.Y.Length) + " x " + GooCast.F(m_value.Z.Length);
+        public override BoundingBox Boundingbox => m_value.BoundingBox;
+
+        public override BoundingBox GetBoundingBox(Transform xform)
+        {
+            Box b = m_value;
+            if (xform.IsValid)
+                b.Transform(xform);
+            return GooCast.Box(b.GetCorners());
+        }
+
+        public override IGH_GeometricGoo DuplicateGeometry() => new GH_Box(this);
+
+        public override IGH_GeometricGoo Transform(Transform xform)
+        {
+            Box b = m_value;
+            b.Transform(xform);
+            return new GH_Box(b);
+        }
+
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
+        {
+            Brep brep = m_value.ToBrep();
+            xmorph.Morph(brep);
+            return new GH_Brep(brep);
+        }
+
+        public override bool CastFrom(object source)
+        {
+            object value = GooCast.Unwrap(source);
+            switch (value)
+            {
+                case Box b: m_value = b; return true;
+                case BoundingBox bb when bb.IsValid: m_value = new GH_Box(bb).m_value; return true;
+            }
+            return false;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            Box v = m_value;
+            return base.CastTo(ref target)
+                || GooCast.Give(ref target, () => v.BoundingBox)
+                || GooCast.Give(ref target, () => v.ToBrep())
+                || GooCast.Give(ref target, () => new GH_Brep(v.ToBrep()));
+        }
+
+        public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid) => GooCast.Bake(doc, att, m_value.ToBrep(), out obj_guid);
+    }
+
+    public class GH_Curve : GH_GeometricGoo<Curve>, IGH_BakeAwareData
+    {
+        public GH_Curve() { }
+        public GH_Curve(Curve curve) : base(curve) { }
+        public GH_Curve(GH_Curve other) : base(other) { }
+
+        public override bool IsValid => m_value != null && m_value.IsValid;
+        public override string TypeName => "Curve";
+        public override string TypeDescription => "A curve";
+
+        public override string ToString()
+        {
+            if (m_value == null)
+                return "Null Curve";
+            string kind = m_value.IsLinear() ? "Line-like Curve" : m_value.IsPolyline() ? "Polyline Curve" : m_value.IsClosed ? "Closed Curve" : "Curve";
+            return kind + " (L:" + GooCast.F(Math.Round(m_value.GetLength(), 6)) + ")";
+        }
+
+        public override BoundingBox Boundingbox => m_value == null ? BoundingBox.Empty : m_value.GetBoundingBox(true);
+        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform, g => ((Curve)g).GetBoundingBox(true));
+        public override IGH_GeometricGoo DuplicateGeometry() => new GH_Curve(m_value?.DuplicateCurve()) { ReferenceID = ReferenceID };
+
+        public override IGH_GeometricGoo Transform(Transform xform)
+        {
+            Curve c = m_value.DuplicateCurve();
+            c.Transform(xform);
+            return new GH_Curve(c);
+        }
+
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
+        {
+            Curve c = m_value.DuplicateCurve();
+            xmorph.Morph(c);
+            return new GH_Curve(c);
+        }
+
+        public override bool CastFrom(object source)
+        {
+            if (source is BrepEdge edge)
+            {
+                m_value = edge.DuplicateCurve();
+                return true;
+            }
+            Curve c = GooCast.ToCurve(source);
+            if (c == null)
+                return false;
+            m_value = c;
+            return true;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            Curve v = m_value;
+            if (base.CastTo(ref target))
+                return true;
+            if (v == null)
+                return false;
+            if (GooCast.Wants<Q, Line>() || GooCast.Wants<Q, GH_Line>())
+            {
+                if (!v.IsLinear())
+                    return false;
+                var line = new Line(v.PointAtStart, v.PointAtEnd);
+                return GooCast.Give(ref target, () => line) || GooCast.Give(ref target, () => new GH_Line(line));
+            }
+            if (GooCast.Wants<Q, Polyline>())
+                return v.TryGetPolyline(out Polyline pl) && GooCast.Give(ref target, () => pl);
+            if (GooCast.Wants<Q, Brep>() || GooCast.Wants<Q, GH_Brep>())
+            {
+                Brep brep = v.IsClosed && v.IsPlanar() ? FirstPlanar(v) : null;
+                return brep != null && (GooCast.Give(ref target, () => brep) || GooCast.Give(ref target, () => new GH_Brep(brep)));
+            }
+            return GooCast.Give(ref target, () => v.ToNurbsCurve());
+        }
+
+        private static Brep FirstPlanar(Curve c)
+        {
+            Brep[] breps = Brep.CreatePlanarBreps(c, RhinoDoc.ActiveDoc == null ? 0.001 : RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+            return breps == null || breps.Length == 0 ? null : breps[0];
+        }
+
+        public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid) => GooCast.Bake(doc, att, m_value, out obj_guid);
+    }
+
+    public class GH_Surface : GH_GeometricGoo<Brep>, IGH_BakeAwareData
+    {
+        public GH_Surface() { }
+        public GH_Surface(Surface surface) : base(surface == null ? null : Brep.CreateFromSurface(surface)) { }
+        public GH_Surface(Brep brep) : base(brep) { }
+        public GH_Surface(GH_Surface other) : base(other) { }
+
+        public override bool IsValid => m_value != null && m_value.IsValid && m_value.Faces.Count == 1;
+        public override string TypeName => "Surface";
+        public override string TypeDescription => "A single-face surface";
+        public override string ToString() => m_value == null ? "Null Surface" : m_value.Faces.Count == 1 ? "Surface" : "Polysurface";
+        public override BoundingBox Boundingbox => m_value == null ? BoundingBox.Empty : m_value.GetBoundingBox(true);
+        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform, g => ((Brep)g).GetBoundingBox(true));
+        public override IGH_GeometricGoo DuplicateGeometry() => new GH_Surface(m_value?.DuplicateBrep()) { ReferenceID = ReferenceID };
+
+        public override IGH_GeometricGoo Transform(Transform xform)
+        {
+            Brep b = m_value.DuplicateBrep();
+            b.Transform(xform);
+            return new GH_Surface(b);
+        }
+
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
+        {
+            Brep b = m_value.DuplicateBrep();
+            xmorph.Morph(b);
+            return new GH_Surface(b);
+        }
+
+        public override bool CastFrom(object source)
+        {
+            Brep b = GooCast.ToBrep(source);
+            if (b == null || b.Faces.Count != 1)
+                return false;
+            m_value = b;
+            return true;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            Brep v = m_value;
+            return base.CastTo(ref target)
+                || (v != null && (GooCast.Give(ref target, () => new GH_Brep(v.DuplicateBrep()))
+                    || GooCast.Give(ref target, () => v.Faces[0].UnderlyingSurface())
+                    || GooCast.Give(ref target, () => GooCast.ToMesh(v))
+                    || GooCast.Give(ref target, () => new GH_Mesh(GooCast.ToMesh(v)))));
+        }
+
+        public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid) => GooCast.Bake(doc, att, m_value, out obj_guid);
+    }
+
+    public class GH_Brep : GH_GeometricGoo<Brep>, IGH_BakeAwareData
+    {
+        public GH_Brep() { }
+        public GH_Brep(Brep brep) : base(brep) { }
+        public GH_Brep(GH_Brep other) : base(other) { }
+
+        public override bool IsValid => m_value != null && m_value.IsValid;
+        public override string TypeName => "Brep";
+        public override string TypeDescription => "A boundary representation (faces, edges, vertices)";
+
+        public override string ToString()
+        {
+            if (m_value == null)
+                return "Null Brep";
+            int n = m_value.Faces.Count;
+            return (m_value.IsSolid ? "Closed Brep" : "Open Brep") + " (" + n + (n == 1 ? " face)" : " faces)");
+        }
+
+        public override BoundingBox Boundingbox => m_value == null ? BoundingBox.Empty : m_value.GetBoundingBox(true);
+        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform, g => ((Brep)g).GetBoundingBox(true));
+        public override IGH_GeometricGoo DuplicateGeometry() => new GH_Brep(m_value?.DuplicateBrep()) { ReferenceID = ReferenceID };
+
+        public override IGH_GeometricGoo Transform(Transform xform)
+        {
+            Brep b = m_value.DuplicateBrep();
+            b.Transform(xform);
+            return new GH_Brep(b);
+        }
+
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
+        {
+            Brep b = m_value.DuplicateBrep();
+            xmorph.Morph(b);
+            return new GH_Brep(b);
+        }
+
+        public override bool CastFrom(object source)
+        {
+            Brep b = GooCast.ToBrep(source);
+            if (b == null)
+                return false;
+            m_value = b;
+            return true;
+        }
+
+        public override bool CastTo<Q>(ref Q target)
+        {
+            Brep v = m_value;
+            return base.CastTo(ref target)
+                || (v != null && v.Faces.Count == 1 && (GooCast.Give(ref target, () => new GH_Surface(v.DuplicateBrep())) || GooCast.Give(ref target, () => v.Faces[0].UnderlyingSurface())))
+                || (v != null && (GooCast.Give(ref target, () => GooCast.ToMesh(v)) || GooCast.Give(ref target, () => new GH_Mesh(GooCast.ToMesh(v)))));
+        }
+
+        public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid) => GooCast.Bake(doc, att, m_value, out obj_guid);
+    }
+
+    public class GH_Mesh : GH_GeometricGoo<Mesh>, IGH_BakeAwareData
+    {
+        public GH_Mesh() { }
+        public GH_Mesh(Mesh mesh) : base(mesh) { }
+        public GH_Mesh(GH_Mesh other) : base(other) { }
+
+        public override bool IsValid => m_value != null && m_value.IsValid;
+        public override string TypeName => "Mesh";
+        public override string TypeDescription => "A polygon mesh";
+        public override string ToString() => m_value == null ? "Null Mesh" : "Mesh (V:" + m_value.Vertices.Count + " F:" + m_value.Faces.Count + ")";
+        public override BoundingBox Boundingbox => m_value == null ? BoundingBox.Empty : m_value.GetBoundingBox(true);
+        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform, g => ((Mesh)g).GetBoundingBox(true));
+        public override IGH_GeometricGoo DuplicateGeometry() => new GH_Mesh(m_value?.DuplicateMesh()) { ReferenceID = ReferenceID };
+
+        public override IGH_GeometricGoo Transform(Transform xform)
+        {
+            Mesh m = m_value.DuplicateMesh();
+            m.Transform(xform);
+            return new GH_Mesh(m);
+        }
+
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
+        {
+            Mesh m = m_value.DuplicateMesh();
+            xmorph.Morph(m);
+            return new GH_Mesh(m);
+        }
+
+        public override bool CastFrom(object source)
+        {
+            Mesh m = GooCast.ToMesh(source);
+            if (m == null)
+                return false;
+            m_value = m;
+            return true;
+        }
+
+        public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid) => GooCast.Bake(doc, att, m_value, out obj_guid);
+    }
+}

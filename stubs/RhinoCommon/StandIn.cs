@@ -1,0 +1,1 @@
+namespace Rhino { internal static class StandInInfo { } }
