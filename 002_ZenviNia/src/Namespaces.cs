@@ -1,5 +1,4 @@
-// Project code: namespaces that files import with `using` but take nothing from; each holds one
-// empty marker type so that the directive resolves.
+// Project code: namespaces that files import with `using` but take nothing from, one empty marker type each.
 
 namespace ZenviNia.Extract { internal static class ExtractNamespace { } }
 namespace ZenviNia.Exchange { internal static class ExchangeNamespace { } }

@@ -15,8 +15,16 @@ internal class StructureIndex
     internal string Remarks = "";
     internal StructureModel Model = null;
     internal StructureArray<ZenviNia.Structure.Elements.StructElem> Elements = null;
+    // Older and obfuscated names of the element array, node array and tolerance used by callers.
+    internal StructureArray<ZenviNia.Structure.Elements.StructElem> mArrElements => Elements;
+    internal StructureArray<ZenviNia.Structure.Elements.StructElem> chb => Elements;
     internal double PointTolerance = 0.001;
+    internal double mNodeTol { get => PointTolerance; set => PointTolerance = value; }
+    internal double Settings { get => PointTolerance; set => PointTolerance = value; }
     internal StructureArrayAdvanced<StructNode> Nodes = null;
+    internal StructureArrayAdvanced<StructNode> mArrNodes => Nodes;
+    internal StructureArrayAdvanced<StructNode> mNodes => Nodes;
+    internal StructureArrayAdvanced<StructNode> chd => Nodes;
     internal StructureArray<StructLine> Lines = null;
     internal StructureArray<StructNode> SupportNodes = null;
 
@@ -73,6 +81,8 @@ internal class StructureIndex
         }
         return ret;
     }
+    internal StructNode findOrCreateNode(Point3d pt, ref int num, out bool isNewNode) { return FindOrCreateNode(pt, ref num, out isNewNode); }
+    internal StructNode chk(Point3d pt, ref int num, out bool isNewNode) { return FindOrCreateNode(pt, ref num, out isNewNode); }
     /// <summary>
     /// A negative tolerance skips the search, so a new node is always created even on top of an
     /// existing one.
@@ -235,6 +245,8 @@ internal class StructureIndex
         }
         return this.Elements.Add(elem);
     }
+    internal bool addElement(ZenviNia.Structure.Elements.StructElem elem) { return AddElement(elem); }
+    internal bool chu(ZenviNia.Structure.Elements.StructElem elem) { return AddElement(elem); }
     /// <summary>
     /// If the slot is taken, the new node takes over the old node's reservations, elements and
     /// lines, and the old one leaves the spatial index before the new one goes in.
@@ -333,6 +345,8 @@ internal class StructureIndex
         }
         return false;
     }
+    internal bool setTrees(double newTol) { return SetTolerance(newTol); }
+    internal bool cib(double newTol) { return SetTolerance(newTol); }
 
     /// <summary>
     /// Lowers the use count and removes the node only when no element, reservation or line refers

@@ -54,5 +54,7 @@ namespace ZenviNia
         /// Hard-coded version string, independent of the assembly version that ggVersion prints.
         /// </summary>
         internal static string mVersion = "26.9.18.8";
+        internal static string Version => mVersion;
+        internal static string mName => AppInfo.ProductId;
     }
 }

@@ -105,11 +105,6 @@ namespace Rhino.Collections
             return m_items.RemoveAll(match);
         }
 
-        public int RemoveNulls()
-        {
-            return m_items.RemoveAll(x => x == null);
-        }
-
         public void Clear()
         {
             m_items.Clear();
@@ -143,11 +138,6 @@ namespace Rhino.Collections
         public bool Exists(Predicate<T> match)
         {
             return m_items.Exists(match);
-        }
-
-        public void ForEach(Action<T> action)
-        {
-            m_items.ForEach(action);
         }
 
         public void Reverse()
@@ -302,36 +292,6 @@ namespace Rhino.Collections
             }
         }
 
-        public void SetAllX(double x)
-        {
-            for (int i = 0; i < m_items.Count; i++)
-            {
-                Point3d p = m_items[i];
-                p.X = x;
-                m_items[i] = p;
-            }
-        }
-
-        public void SetAllY(double y)
-        {
-            for (int i = 0; i < m_items.Count; i++)
-            {
-                Point3d p = m_items[i];
-                p.Y = y;
-                m_items[i] = p;
-            }
-        }
-
-        public void SetAllZ(double z)
-        {
-            for (int i = 0; i < m_items.Count; i++)
-            {
-                Point3d p = m_items[i];
-                p.Z = z;
-                m_items[i] = p;
-            }
-        }
-
         public static int ClosestIndexInList(IList<Point3d> list, Point3d testPoint)
         {
             int best = -1;
@@ -348,17 +308,6 @@ namespace Rhino.Collections
             return best;
         }
 
-        public static Point3d ClosestPointInList(IEnumerable<Point3d> list, Point3d testPoint)
-        {
-            List<Point3d> l = list.ToList();
-            int i = ClosestIndexInList(l, testPoint);
-            return i < 0 ? Point3d.Unset : l[i];
-        }
-
-        public Point3d[] XYZ()
-        {
-            return m_items.ToArray();
-        }
     }
 
     public class CurveList : RhinoList<Curve>

@@ -41,11 +41,14 @@ namespace Rhino.StandIn
         }
 
         // Prints the prompt, reads one answer and echoes it, so a replayed session reads like a typed one.
+        // (A person typing at a terminal sees the answer already, so it is not echoed then.)
         public static string Ask(string prompt)
         {
             Console.Write(prompt + ": ");
+            bool typed = s_pushed.Count == 0 && s_in == null && !Console.IsInputRedirected;
             string line = ReadLine();
-            Console.WriteLine(line ?? "");
+            if (!typed || line == null)
+                Console.WriteLine(line ?? "");
             return line;
         }
 

@@ -139,9 +139,9 @@ namespace Rhino.Input.Custom
 
     public class OptionToggle
     {
-        public OptionToggle(bool initialValue, string offValue, string onValue)
+        public OptionToggle(bool currentValue, string offValue, string onValue)
         {
-            CurrentValue = initialValue;
+            CurrentValue = currentValue;
             OffValue = offValue;
             OnValue = onValue;
         }
@@ -261,9 +261,9 @@ namespace Rhino.Input.Custom
             m_acceptNothing = enable;
         }
 
-        public void AcceptNumber(bool enable, bool acceptZero)
+        public void AcceptNumber(bool acceptNumber, bool acceptUndoRedo)
         {
-            m_acceptNumber = enable;
+            m_acceptNumber = acceptNumber;
         }
 
         public void SetDefaultNumber(double defaultNumber)
@@ -605,7 +605,7 @@ namespace Rhino.Input.Custom
             m_basePoint = startPoint;
         }
 
-        public void PermitOrthoSnap(bool permit)
+        public void PermitOrthoSnap(bool boolVal)
         {
         }
 

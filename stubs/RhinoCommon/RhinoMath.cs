@@ -58,16 +58,10 @@ namespace Rhino
         public const double ZeroTolerance = 2.3283064365386962890625e-10;
         public const double SqrtEpsilon = 1.490116119385000000e-8;
         public const double DefaultAngleTolerance = Math.PI / 180.0;
-        public const double Epsilon = 2.2204460492503131e-16;
 
         public static double ToRadians(double degrees)
         {
             return degrees * Math.PI / 180.0;
-        }
-
-        public static double ToDegrees(double radians)
-        {
-            return radians * 180.0 / Math.PI;
         }
 
         public static bool IsValidDouble(double x)
@@ -88,11 +82,6 @@ namespace Rhino
         public static int Clamp(int value, int min, int max)
         {
             return value < min ? min : (value > max ? max : value);
-        }
-
-        public static bool EpsilonEquals(double a, double b, double epsilon)
-        {
-            return Math.Abs(a - b) <= epsilon;
         }
 
         // Length of one unit in meters (0 when the unit has no fixed length).

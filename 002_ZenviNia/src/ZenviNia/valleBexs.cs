@@ -110,7 +110,7 @@ namespace ZenviNia
         /// Produces the same layout parseSSIDate reads: eight date digits, then an optional space
         /// and four time digits. Month, day, hour and minute are zero-padded to two digits.
         /// </summary>
-        public static string ggDateToString(DateTime ggDate, bool incTime)
+        public static string ggDateToString(DateTime ggDate, bool incTime = false)
         {
             string mstr = "";
             if (ggDate.Month < 10)

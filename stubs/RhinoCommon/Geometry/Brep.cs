@@ -515,6 +515,8 @@ namespace Rhino.Geometry
         internal bool Untrimmed;
         internal readonly List<int> LoopIdx = new List<int>();
         internal Mesh Cache;
+        private Mesh triangleSource;
+        private List<Point3d[]> triangles;
 
         internal BrepFace(Brep owner, int index, Surface srf)
         {
@@ -830,10 +832,23 @@ namespace Rhino.Geometry
             return Cache;
         }
 
+        internal BoundingBox Bounds()
+        {
+            return FacetMath.Bounds(Tessellation(null).V);
+        }
+
         internal List<Point3d[]> Triangles(MeshingParameters mp)
         {
             Mesh m = Tessellation(mp);
-            return m.Triangles().Select(t => new[] { m.V[t[0]], m.V[t[1]], m.V[t[2]] }).ToList();
+            if (mp == null && triangleSource == m)
+                return triangles;
+            List<Point3d[]> r = m.Triangles().Select(t => new[] { m.V[t[0]], m.V[t[1]], m.V[t[2]] }).ToList();
+            if (mp == null)
+            {
+                triangleSource = m;
+                triangles = r;
+            }
+            return r;
         }
 
         public bool ShrinkFace(ShrinkDisableSide disableSide)
@@ -935,7 +950,7 @@ namespace Rhino.Geometry
         }
     }
 
-    public class BrepLoop : GeometryBase
+    public class BrepLoop
     {
         internal readonly Brep Owner;
         internal int FaceIdx;
@@ -990,22 +1005,6 @@ namespace Rhino.Geometry
             foreach (Curve c in parts)
                 pc.Append(c);
             return pc;
-        }
-
-        public override GeometryBase Duplicate()
-        {
-            return To3dCurve();
-        }
-
-        public override bool Transform(Transform xform)
-        {
-            return false;
-        }
-
-        public override BoundingBox GetBoundingBox(bool accurate)
-        {
-            Curve c = To3dCurve();
-            return c == null ? BoundingBox.Empty : c.GetBoundingBox(accurate);
         }
     }
 

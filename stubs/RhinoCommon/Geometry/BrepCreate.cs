@@ -726,7 +726,8 @@ namespace Rhino.Geometry
                     tan[i] = FacetMath.Unit(ahead);
                 double cosHalf = FacetMath.Dot(FacetMath.Unit(ahead), tan[i]);
                 Vector3d bend = FacetMath.Unit(FacetMath.Unit(ahead) - FacetMath.Unit(back));
-                factor[i] = cosHalf > 1e-3 && bend.Length > 0.5 ? 1 / cosHalf : 1;
+                bool kink = Math.Acos(Math.Max(-1, Math.Min(1, FacetMath.Dot(FacetMath.Unit(ahead), FacetMath.Unit(back))))) > AngleToleranceRadians;
+                factor[i] = MiterType != 0 && kink && cosHalf > 1e-3 && bend.Length > 0.5 ? 1 / cosHalf : 1;
                 stretch[i] = bend;
             }
             Plane[] frames = new Plane[m];
@@ -787,6 +788,9 @@ namespace Rhino.Geometry
                 }).ToArray()));
             }
             keys.Sort((a, b) => a.at.CompareTo(b.at));
+            double[] along = new double[m];
+            for (int i = 1; i < m; i++)
+                along[i] = along[i - 1] + rp[i].DistanceTo(rp[i - 1]);
             int rows = closed || ClosedSweep ? m + 1 : m;
             Point3d[,] net = new Point3d[n, rows];
             for (int r = 0; r < rows; r++)
@@ -802,7 +806,9 @@ namespace Rhino.Geometry
                     int k = 0;
                     while (keys[k + 1].at < i)
                         k++;
-                    double w = (double)(i - keys[k].at) / (keys[k + 1].at - keys[k].at);
+                    double w = GlobalShapeBlending ? (along[i] - along[keys[k].at]) / Math.Max(1e-12, along[keys[k + 1].at] - along[keys[k].at]) : (double)(i - keys[k].at) / (keys[k + 1].at - keys[k].at);
+                    if (!GlobalShapeBlending)
+                        w = w * w * (3 - 2 * w);
                     local = keys[k].local.Select((v, j) => v * (1 - w) + keys[k + 1].local[j] * w).ToArray();
                 }
                 Plane f = frames[i];

@@ -12,8 +12,10 @@ namespace Rhino.Geometry
             cp = Point3d.Unset;
             faceIndex = -1;
             double best = double.MaxValue;
-            foreach (BrepFace f in F)
+            foreach (BrepFace f in F.OrderBy(x => BoxDistance(x.Bounds(), p)))
             {
+                if (BoxDistance(f.Bounds(), p) > best)
+                    break;
                 foreach (Point3d[] t in f.Triangles(null))
                 {
                     Point3d q = FacetMath.ClosestOnTriangle(p, t[0], t[1], t[2]);
@@ -37,6 +39,16 @@ namespace Rhino.Geometry
                     cp = q;
             }
             return true;
+        }
+
+        private static double BoxDistance(BoundingBox b, Point3d p)
+        {
+            if (!b.IsValid)
+                return double.MaxValue;
+            double dx = Math.Max(0, Math.Max(b.Min.X - p.X, p.X - b.Max.X));
+            double dy = Math.Max(0, Math.Max(b.Min.Y - p.Y, p.Y - b.Max.Y));
+            double dz = Math.Max(0, Math.Max(b.Min.Z - p.Z, p.Z - b.Max.Z));
+            return Math.Sqrt(dx * dx + dy * dy + dz * dz);
         }
 
         public Point3d ClosestPoint(Point3d testPoint)

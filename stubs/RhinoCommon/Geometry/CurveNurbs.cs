@@ -70,11 +70,6 @@ namespace Rhino.Geometry
             get { return m_degree; }
         }
 
-        public int Order
-        {
-            get { return m_degree + 1; }
-        }
-
         public bool IsRational
         {
             get { return m_cv.Any(c => Math.Abs(c[3] - 1.0) > 1e-14); }
@@ -439,25 +434,6 @@ namespace Rhino.Geometry
             return new NurbsCurve(this);
         }
 
-        public bool IncreaseDegree(int desiredDegree)
-        {
-            if (desiredDegree < m_degree)
-            {
-                return false;
-            }
-            if (desiredDegree == m_degree)
-            {
-                return true;
-            }
-            NurbsCurve r = Concatenate(new List<NurbsCurve> { this }, desiredDegree);
-            Interval d = Domain;
-            m_degree = r.m_degree;
-            m_cv = r.m_cv;
-            m_knots = r.m_knots;
-            Domain = d;
-            return true;
-        }
-
         // ----- construction -----
 
         public static NurbsCurve Create(bool periodic, int degree, IEnumerable<Point3d> points)
@@ -503,21 +479,6 @@ namespace Rhino.Geometry
                 c.m_knots.Add(i - (pp - 1));
             }
             return c;
-        }
-
-        public static NurbsCurve CreateFromLine(Line line)
-        {
-            return line.ToNurbsCurve();
-        }
-
-        public static NurbsCurve CreateFromArc(Arc arc)
-        {
-            return arc.ToNurbsCurve();
-        }
-
-        public static NurbsCurve CreateFromCircle(Circle circle)
-        {
-            return circle.ToNurbsCurve();
         }
 
         // Basis function values N[0..p] on span k at t (full knot vector u).
@@ -816,16 +777,6 @@ namespace Rhino.Geometry.Collections
             set { m_curve.m_knots[index] = value; }
         }
 
-        public bool IsClampedStart
-        {
-            get { int p = m_curve.m_degree; return m_curve.m_knots[0] == m_curve.m_knots[p - 1]; }
-        }
-
-        public bool IsClampedEnd
-        {
-            get { int p = m_curve.m_degree, n = Count; return m_curve.m_knots[n - 1] == m_curve.m_knots[n - p]; }
-        }
-
         public int KnotMultiplicity(int index)
         {
             double k = m_curve.m_knots[index];
@@ -851,25 +802,6 @@ namespace Rhino.Geometry.Collections
             }
             m_curve.m_knots = u.GetRange(1, u.Count - 2);
             return true;
-        }
-
-        public bool CreateUniformKnots(double knotSpacing)
-        {
-            for (int i = 0; i < Count; i++)
-            {
-                m_curve.m_knots[i] = i * knotSpacing;
-            }
-            return true;
-        }
-
-        public bool ClampEnd(CurveEnd end)
-        {
-            return true;
-        }
-
-        public double SuperfluousKnot(bool start)
-        {
-            return start ? m_curve.m_knots[0] : m_curve.m_knots[Count - 1];
         }
 
         public IEnumerator<double> GetEnumerator()
@@ -943,21 +875,6 @@ namespace Rhino.Geometry.Collections
         {
             point = this[index].Location;
             return true;
-        }
-
-        public double GetWeight(int index)
-        {
-            return this[index].Weight;
-        }
-
-        public bool SetWeight(int index, double weight)
-        {
-            return SetPoint(index, this[index].Location, weight);
-        }
-
-        public Polyline ControlPolygon()
-        {
-            return new Polyline(this.Select(c => c.Location));
         }
 
         public IEnumerator<ControlPoint> GetEnumerator()

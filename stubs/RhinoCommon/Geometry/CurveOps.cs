@@ -296,11 +296,6 @@ namespace Rhino.Geometry
             return ExtendToGeometry(side, CurveExtensionStyle.Line, geometry);
         }
 
-        public Curve ExtendByArc(CurveEnd side, IEnumerable<GeometryBase> geometry)
-        {
-            return ExtendToGeometry(side, CurveExtensionStyle.Arc, geometry);
-        }
-
         // Extends the chosen end(s) up to the nearest hit with the boundary objects; null when nothing is hit.
         Curve ExtendToGeometry(CurveEnd side, CurveExtensionStyle style, IEnumerable<GeometryBase> geometry)
         {

@@ -508,24 +508,9 @@ namespace Rhino.Geometry
             get { return m_arc; }
         }
 
-        public bool IsCompleteCircle
-        {
-            get { return m_arc.IsCircle; }
-        }
-
         public double Radius
         {
             get { return m_arc.Radius; }
-        }
-
-        public double AngleRadians
-        {
-            get { return m_arc.Angle; }
-        }
-
-        public double AngleDegrees
-        {
-            get { return m_arc.AngleDegrees; }
         }
 
         public override Interval Domain
@@ -714,21 +699,6 @@ namespace Rhino.Geometry
             get { return m_segs.Any(s => s is PolyCurve); }
         }
 
-        public bool HasGap
-        {
-            get
-            {
-                for (int i = 1; i < m_segs.Count; i++)
-                {
-                    if (m_segs[i - 1].PointAtEnd.DistanceTo(m_segs[i].PointAtStart) > RhinoMath.ZeroTolerance)
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
-        }
-
         public Curve SegmentCurve(int index)
         {
             return index >= 0 && index < m_segs.Count ? m_segs[index] : null;
@@ -737,22 +707,6 @@ namespace Rhino.Geometry
         public Interval SegmentDomain(int segmentIndex)
         {
             return new Interval(m_t[segmentIndex], m_t[segmentIndex + 1]);
-        }
-
-        public int SegmentIndex(double polycurveParameter)
-        {
-            return SegmentAt(polycurveParameter);
-        }
-
-        public double SegmentCurveParameter(double polycurveParameter)
-        {
-            int i = SegmentAt(polycurveParameter);
-            return ToSegment(i, polycurveParameter);
-        }
-
-        public double PolyCurveParameter(int segmentIndex, double segmentCurveParameter)
-        {
-            return FromSegment(segmentIndex, segmentCurveParameter);
         }
 
         public override Interval Domain
@@ -963,21 +917,6 @@ namespace Rhino.Geometry
         public bool Append(Arc arc)
         {
             return Append(new ArcCurve(arc));
-        }
-
-        public bool AppendSegments(Curve curve)
-        {
-            PolyCurve pc = curve as PolyCurve;
-            if (pc == null)
-            {
-                return Append(curve);
-            }
-            bool ok = true;
-            foreach (Curve s in pc.m_segs)
-            {
-                ok &= Append(s);
-            }
-            return ok;
         }
 
         public Curve[] Explode()

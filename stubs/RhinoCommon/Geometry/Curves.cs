@@ -130,11 +130,6 @@ namespace Rhino.Geometry
             return IsDeformable;
         }
 
-        public int Dimension
-        {
-            get { return 3; }
-        }
-
         public override bool IsValid
         {
             get { return Domain.IsIncreasing && PointAtStart.IsValid && PointAtEnd.IsValid; }
@@ -472,25 +467,6 @@ namespace Rhino.Geometry
             return r.ToArray();
         }
 
-        public Point3d[] DivideEquidistant(double distance)
-        {
-            List<Point3d> pts = new List<Point3d> { PointAtStart };
-            List<double> ts, lens;
-            LengthTable(out ts, out lens);
-            double step = distance / 20;
-            double s = 0, total = lens[lens.Count - 1];
-            while (s < total)
-            {
-                s = Math.Min(total, s + step);
-                Point3d p = PointAt(ParameterAtLength(ts, lens, s));
-                if (p.DistanceTo(pts[pts.Count - 1]) >= distance)
-                {
-                    pts.Add(p);
-                }
-            }
-            return pts.ToArray();
-        }
-
         // ----- closest point -----
 
         public bool ClosestPoint(Point3d testPoint, out double t)
@@ -565,13 +541,6 @@ namespace Rhino.Geometry
             return dm <= bestD ? tm : bestT;
         }
 
-        public Point3d ClosestPointTo(Point3d testPoint)
-        {
-            double t;
-            ClosestPoint(testPoint, out t);
-            return PointAt(t);
-        }
-
         // ----- shape queries -----
 
         public virtual bool TryGetPolyline(out Polyline polyline)
@@ -625,16 +594,6 @@ namespace Rhino.Geometry
         {
             Plane p;
             return TryGetPlane(out p, tolerance);
-        }
-
-        public bool IsInPlane(Plane testPlane, double tolerance)
-        {
-            return SamplePoints().All(p => Math.Abs(testPlane.DistanceTo(p)) <= tolerance);
-        }
-
-        public bool IsInPlane(Plane testPlane)
-        {
-            return IsInPlane(testPlane, RhinoMath.ZeroTolerance);
         }
 
         public bool TryGetPlane(out Plane plane)
@@ -785,18 +744,6 @@ namespace Rhino.Geometry
         public bool IsCircle()
         {
             return IsCircle(RhinoMath.ZeroTolerance);
-        }
-
-        public bool TryGetEllipse(out Ellipse ellipse)
-        {
-            ellipse = new Ellipse();
-            Circle c;
-            if (TryGetCircle(out c))
-            {
-                ellipse = new Ellipse(c.Plane, c.Radius, c.Radius);
-                return true;
-            }
-            return false;
         }
 
         // ----- orientation / containment -----
@@ -1066,11 +1013,6 @@ namespace Rhino.Geometry
             return false;
         }
 
-        public bool ChangeDimension(int desiredDimension)
-        {
-            return desiredDimension == 3;
-        }
-
         // ----- discontinuities -----
 
         public bool GetNextDiscontinuity(Continuity continuityType, double t0, double t1, out double t)
@@ -1265,11 +1207,6 @@ namespace Rhino.Geometry
         {
             get { return m_curve; }
             set { m_curve = value; }
-        }
-
-        public bool ProxyCurveIsReversed
-        {
-            get { return false; }
         }
 
         public override Interval Domain

@@ -30,11 +30,6 @@ namespace Rhino.Geometry
 
         public abstract GeometryBase Duplicate();
 
-        public bool IsDocumentControlled
-        {
-            get { return false; }
-        }
-
         public virtual BoundingBox GetBoundingBox(Transform xform)
         {
             GeometryBase g = Duplicate();
@@ -171,8 +166,6 @@ namespace Rhino.Geometry
     public abstract class SpaceMorph
     {
         public double Tolerance { get; set; }
-        public bool QuickPreview { get; set; }
-        public bool PreserveStructure { get; set; }
 
         public abstract Point3d MorphPoint(Point3d point);
 

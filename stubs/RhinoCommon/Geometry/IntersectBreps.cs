@@ -21,9 +21,13 @@ namespace Rhino.Geometry.Intersect
                 return x;
             }).ToList();
             List<FacetMath.Seg> segs = new List<FacetMath.Seg>();
+            BoundingBox all = FacetMath.Bounds(b.SelectMany(t => t));
+            all.Inflate(tol);
             foreach (Point3d[] ta in a)
             {
                 BoundingBox ab = FacetMath.Bounds(ta);
+                if (!Brep.Overlap(ab, all))
+                    continue;
                 for (int j = 0; j < b.Count; j++)
                 {
                     if (!Brep.Overlap(ab, bb[j]))

@@ -27,13 +27,6 @@ namespace Rhino.Geometry.Intersect
         Overlap = 3
     }
 
-    public enum PlaneSphereIntersection
-    {
-        None = 0,
-        Point = 1,
-        Circle = 2
-    }
-
     public class IntersectionEvent
     {
         internal IntersectionEventType m_type = IntersectionEventType.Point;
@@ -51,13 +44,10 @@ namespace Rhino.Geometry.Intersect
         }
 
         public Point3d PointA { get { return m_pA; } }
-        public Point3d PointA2 { get { return m_pA2; } }
         public Point3d PointB { get { return m_pB; } }
-        public Point3d PointB2 { get { return m_pB2; } }
         public double ParameterA { get { return m_a0; } }
         public double ParameterB { get { return m_b0; } }
         public Interval OverlapA { get { return new Interval(m_a0, m_a1); } }
-        public Interval OverlapB { get { return new Interval(m_b0, m_b1); } }
 
         public override string ToString()
         {
@@ -193,38 +183,6 @@ namespace Rhino.Geometry.Intersect
             return true;
         }
 
-        public static bool PlanePlane(Plane planeA, Plane planeB, out Line intersectionLine)
-        {
-            Vector3d dir = Vector3d.CrossProduct(planeA.ZAxis, planeB.ZAxis);
-            intersectionLine = Line.Unset;
-            if (!dir.Unitize())
-            {
-                return false;
-            }
-            Vector3d inA = Vector3d.CrossProduct(planeA.ZAxis, dir);
-            double t;
-            if (!LinePlane(new Line(planeA.Origin, inA), planeB, out t))
-            {
-                return false;
-            }
-            Point3d p = planeA.Origin + inA * t;
-            intersectionLine = new Line(p, p + dir);
-            return true;
-        }
-
-        public static bool PlanePlanePlane(Plane planeA, Plane planeB, Plane planeC, out Point3d intersectionPoint)
-        {
-            Line l;
-            intersectionPoint = Point3d.Unset;
-            double t;
-            if (!PlanePlane(planeA, planeB, out l) || !LinePlane(l, planeC, out t))
-            {
-                return false;
-            }
-            intersectionPoint = l.PointAt(t);
-            return true;
-        }
-
         // Line (taken as infinite) through a box: the parameter chord inside it.
         public static bool LineBox(Line line, BoundingBox box, double tolerance, out Interval lineParameters)
         {
@@ -331,28 +289,7 @@ namespace Rhino.Geometry.Intersect
             return SphereSphereIntersection.Circle;
         }
 
-        public static PlaneSphereIntersection PlaneSphere(Plane plane, Sphere sphere, out Circle intersectionCircle)
-        {
-            double h = plane.DistanceTo(sphere.Center);
-            Point3d c = sphere.Center - plane.ZAxis * h;
-            intersectionCircle = Circle.Unset;
-            double r2 = sphere.Radius * sphere.Radius - h * h;
-            if (r2 < -RhinoMath.ZeroTolerance)
-            {
-                return PlaneSphereIntersection.None;
-            }
-            Plane p = plane;
-            p.Origin = c;
-            intersectionCircle = new Circle(p, Math.Sqrt(Math.Max(0, r2)));
-            return r2 <= RhinoMath.ZeroTolerance ? PlaneSphereIntersection.Point : PlaneSphereIntersection.Circle;
-        }
-
         // ----- curves -----
-
-        public static CurveIntersections CurveLine(Curve curve, Line line, double tolerance, double overlapTolerance)
-        {
-            return CurveCurve(curve, new LineCurve(line, 0, 1), tolerance, overlapTolerance);
-        }
 
         public static CurveIntersections CurveCurve(Curve curveA, Curve curveB, double tolerance, double overlapTolerance)
         {

@@ -852,6 +852,11 @@ namespace Rhino.Geometry.Collections
             return true;
         }
 
+        public bool SetFace(int index, int vertex1, int vertex2, int vertex3)
+        {
+            return SetFace(index, new MeshFace(vertex1, vertex2, vertex3));
+        }
+
         public bool SetFace(int index, int vertex1, int vertex2, int vertex3, int vertex4)
         {
             return SetFace(index, new MeshFace(vertex1, vertex2, vertex3, vertex4));

@@ -63,10 +63,6 @@ namespace Rhino.Geometry
             get { return new ComponentIndex(ComponentIndexType.InvalidType, -1); }
         }
 
-        public bool IsUnset()
-        {
-            return ComponentIndexType == ComponentIndexType.InvalidType && Index == -1;
-        }
     }
 
     public struct Point2d
@@ -384,22 +380,11 @@ namespace Rhino.Geometry
             this = xform.Apply(this);
         }
 
-        public bool EpsilonEquals(Point3d other, double epsilon)
-        {
-            return Math.Abs(m_x - other.m_x) <= epsilon && Math.Abs(m_y - other.m_y) <= epsilon && Math.Abs(m_z - other.m_z) <= epsilon;
-        }
-
         public static Point3d Add(Point3d p, Vector3d v) { return p + v; }
-        public static Vector3d Subtract(Point3d a, Point3d b) { return a - b; }
 
         public static Point3d Interpolate(Point3d a, Point3d b, double t)
         {
             return new Point3d(a.m_x + (b.m_x - a.m_x) * t, a.m_y + (b.m_y - a.m_y) * t, a.m_z + (b.m_z - a.m_z) * t);
-        }
-
-        public static Point3d FromPoint3f(Point3f p)
-        {
-            return new Point3d(p);
         }
 
         // Removes points closer than tolerance to a kept point; the result is sorted by x, then y, then z.
@@ -549,11 +534,6 @@ namespace Rhino.Geometry
             get { return m_x == 0.0 && m_y == 0.0 && m_z == 0.0; }
         }
 
-        public bool IsUnitVector
-        {
-            get { return Math.Abs(Length - 1.0) <= RhinoMath.SqrtEpsilon; }
-        }
-
         public double Length
         {
             get { return Math.Sqrt(m_x * m_x + m_y * m_y + m_z * m_z); }
@@ -668,11 +648,6 @@ namespace Rhino.Geometry
             return IsPerpendicularTo(other, RhinoMath.DefaultAngleTolerance);
         }
 
-        public bool EpsilonEquals(Vector3d other, double epsilon)
-        {
-            return Math.Abs(m_x - other.m_x) <= epsilon && Math.Abs(m_y - other.m_y) <= epsilon && Math.Abs(m_z - other.m_z) <= epsilon;
-        }
-
         public static Vector3d CrossProduct(Vector3d a, Vector3d b)
         {
             return new Vector3d(a.m_y * b.m_z - a.m_z * b.m_y, a.m_z * b.m_x - a.m_x * b.m_z, a.m_x * b.m_y - a.m_y * b.m_x);
@@ -689,8 +664,6 @@ namespace Rhino.Geometry
         }
 
         public static Vector3d Add(Vector3d a, Vector3d b) { return a + b; }
-        public static Vector3d Subtract(Vector3d a, Vector3d b) { return a - b; }
-        public static Vector3d Negate(Vector3d a) { return -a; }
 
         public static double VectorAngle(Vector3d a, Vector3d b)
         {
@@ -820,8 +793,6 @@ namespace Rhino.Geometry
         public double Length { get { return m_t1 - m_t0; } }
         public bool IsValid { get { return RhinoMath.IsValidDouble(m_t0) && RhinoMath.IsValidDouble(m_t1); } }
         public bool IsIncreasing { get { return IsValid && m_t0 < m_t1; } }
-        public bool IsDecreasing { get { return IsValid && m_t0 > m_t1; } }
-        public bool IsSingleton { get { return IsValid && m_t0 == m_t1; } }
 
         public double ParameterAt(double normalizedParameter)
         {
@@ -844,26 +815,6 @@ namespace Rhino.Geometry
             return strict ? (t > Min && t < Max) : IncludesParameter(t);
         }
 
-        public bool IncludesInterval(Interval other)
-        {
-            return IncludesParameter(other.Min) && IncludesParameter(other.Max);
-        }
-
-        public void Swap()
-        {
-            double t = m_t0;
-            m_t0 = m_t1;
-            m_t1 = t;
-        }
-
-        public void MakeIncreasing()
-        {
-            if (m_t0 > m_t1)
-            {
-                Swap();
-            }
-        }
-
         public void Grow(double value)
         {
             if (!IsValid)
@@ -881,17 +832,6 @@ namespace Rhino.Geometry
                 if (value > m_t0) m_t0 = value;
                 if (value < m_t1) m_t1 = value;
             }
-        }
-
-        public static Interval FromUnion(Interval a, Interval b)
-        {
-            return new Interval(Math.Min(a.Min, b.Min), Math.Max(a.Max, b.Max));
-        }
-
-        public static Interval FromIntersection(Interval a, Interval b)
-        {
-            double lo = Math.Max(a.Min, b.Min), hi = Math.Min(a.Max, b.Max);
-            return lo <= hi ? new Interval(lo, hi) : Unset;
         }
 
         public static bool operator ==(Interval a, Interval b) { return a.m_t0 == b.m_t0 && a.m_t1 == b.m_t1; }
@@ -1025,11 +965,6 @@ namespace Rhino.Geometry
                 }
                 return true;
             }
-        }
-
-        public bool IsIdentity
-        {
-            get { return this == Identity; }
         }
 
         public double Determinant
@@ -1285,15 +1220,6 @@ namespace Rhino.Geometry
             return LocalToWorld(plane1) * WorldToLocal(plane0);
         }
 
-        public static Transform Shear(Plane plane, Vector3d x, Vector3d y, Vector3d z)
-        {
-            Transform s = Identity;
-            s.M00 = x.X; s.M01 = y.X; s.M02 = z.X;
-            s.M10 = x.Y; s.M11 = y.Y; s.M12 = z.Y;
-            s.M20 = x.Z; s.M21 = y.Z; s.M22 = z.Z;
-            return LocalToWorld(plane) * s * WorldToLocal(plane);
-        }
-
         public static Transform Multiply(Transform a, Transform b)
         {
             Transform r = new Transform();
@@ -1397,19 +1323,6 @@ namespace Rhino.Geometry
             }
             inverseTransform = res;
             return true;
-        }
-
-        public Transform Transpose()
-        {
-            Transform r = new Transform();
-            for (int i = 0; i < 4; i++)
-            {
-                for (int j = 0; j < 4; j++)
-                {
-                    r[i, j] = this[j, i];
-                }
-            }
-            return r;
         }
 
         public bool Equals(Transform other)
@@ -1568,16 +1481,6 @@ namespace Rhino.Geometry
             return (testPoint - m_origin) * m_z;
         }
 
-        public double ValueAt(Point3d p)
-        {
-            return DistanceTo(p);
-        }
-
-        public double[] GetPlaneEquation()
-        {
-            return new double[] { m_z.X, m_z.Y, m_z.Z, -(m_z * new Vector3d(m_origin)) };
-        }
-
         public bool RemapToPlaneSpace(Point3d ptSample, out Point3d ptPlane)
         {
             Vector3d d = ptSample - m_origin;
@@ -1688,11 +1591,6 @@ namespace Rhino.Geometry
             return PlaneFitResult.Success;
         }
 
-        public static Plane CreateFromNormal(Point3d origin, Vector3d normal)
-        {
-            return new Plane(origin, normal);
-        }
-
         public static bool operator ==(Plane a, Plane b)
         {
             return a.m_origin == b.m_origin && a.m_x == b.m_x && a.m_y == b.m_y && a.m_z == b.m_z;
@@ -1701,11 +1599,6 @@ namespace Rhino.Geometry
         public static bool operator !=(Plane a, Plane b)
         {
             return !(a == b);
-        }
-
-        public bool EpsilonEquals(Plane other, double epsilon)
-        {
-            return m_origin.EpsilonEquals(other.m_origin, epsilon) && m_x.EpsilonEquals(other.m_x, epsilon) && m_y.EpsilonEquals(other.m_y, epsilon) && m_z.EpsilonEquals(other.m_z, epsilon);
         }
 
         public Plane Clone()
@@ -1863,12 +1756,6 @@ namespace Rhino.Geometry
 
         public Point3d From { get { return m_from; } set { m_from = value; } }
         public Point3d To { get { return m_to; } set { m_to = value; } }
-        public double FromX { get { return m_from.X; } set { m_from.X = value; } }
-        public double FromY { get { return m_from.Y; } set { m_from.Y = value; } }
-        public double FromZ { get { return m_from.Z; } set { m_from.Z = value; } }
-        public double ToX { get { return m_to.X; } set { m_to.X = value; } }
-        public double ToY { get { return m_to.Y; } set { m_to.Y = value; } }
-        public double ToZ { get { return m_to.Z; } set { m_to.Z = value; } }
 
         public static Line Unset
         {
@@ -1938,18 +1825,6 @@ namespace Rhino.Geometry
             return ClosestPoint(testPoint, limitToFiniteSegment).DistanceTo(testPoint);
         }
 
-        public double MinimumDistanceTo(Point3d testPoint)
-        {
-            return DistanceTo(testPoint, true);
-        }
-
-        public double MinimumDistanceTo(Line other)
-        {
-            double a, b;
-            Intersect.Intersection.LineLine(this, other, out a, out b, 0.0, true);
-            return PointAt(a).DistanceTo(other.PointAt(b));
-        }
-
         public bool Extend(double startLength, double endLength)
         {
             Vector3d d = UnitTangent;
@@ -1975,11 +1850,6 @@ namespace Rhino.Geometry
             m_from = xform.Apply(m_from);
             m_to = xform.Apply(m_to);
             return true;
-        }
-
-        public LineCurve ToNurbsCurveLine()
-        {
-            return new LineCurve(this);
         }
 
         public NurbsCurve ToNurbsCurve()
@@ -2027,11 +1897,6 @@ namespace Rhino.Geometry
         public double Area
         {
             get { return 0.5 * Vector3d.CrossProduct(B - A, C - A).Length; }
-        }
-
-        public Point3d AreaCenter
-        {
-            get { return (A + B + C) / 3.0; }
         }
 
         public bool IsValid
@@ -2238,21 +2103,6 @@ namespace Rhino.Geometry
             };
         }
 
-        public Line[] GetEdges()
-        {
-            Point3d[] c = GetCorners();
-            if (c == null)
-            {
-                return null;
-            }
-            return new[]
-            {
-                new Line(c[0], c[1]), new Line(c[1], c[2]), new Line(c[2], c[3]), new Line(c[3], c[0]),
-                new Line(c[4], c[5]), new Line(c[5], c[6]), new Line(c[6], c[7]), new Line(c[7], c[4]),
-                new Line(c[0], c[4]), new Line(c[1], c[5]), new Line(c[2], c[6]), new Line(c[3], c[7])
-            };
-        }
-
         public Point3d PointAt(double tx, double ty, double tz)
         {
             return new Point3d(m_min.X + tx * (m_max.X - m_min.X), m_min.Y + ty * (m_max.Y - m_min.Y), m_min.Z + tz * (m_max.Z - m_min.Z));
@@ -2276,14 +2126,6 @@ namespace Rhino.Geometry
             }
             m_min = new Point3d(m_min.X - xAmount, m_min.Y - yAmount, m_min.Z - zAmount);
             m_max = new Point3d(m_max.X + xAmount, m_max.Y + yAmount, m_max.Z + zAmount);
-        }
-
-        public bool MakeValid()
-        {
-            Point3d a = m_min, b = m_max;
-            m_min = new Point3d(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
-            m_max = new Point3d(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z));
-            return IsValid;
         }
 
         public bool Transform(Transform xform)
@@ -2610,7 +2452,6 @@ namespace Rhino.Geometry
         public double Diameter { get { return 2 * m_radius; } set { m_radius = 0.5 * value; } }
         public Point3d Center { get { return m_plane.Origin; } set { m_plane.Origin = value; } }
         public Vector3d Normal { get { return m_plane.ZAxis; } }
-        public double Circumference { get { return 2 * Math.PI * Math.Abs(m_radius); } }
 
         public static Circle Unset
         {
@@ -2811,11 +2652,7 @@ namespace Rhino.Geometry
         public double EndAngle { get { return m_angle.T1; } set { m_angle.T1 = value; } }
         public Interval AngleDomain { get { return m_angle; } set { m_angle = value; } }
         public double Angle { get { return m_angle.Length; } set { m_angle.T1 = m_angle.T0 + value; } }
-        public double StartAngleDegrees { get { return RhinoMath.ToDegrees(StartAngle); } }
-        public double EndAngleDegrees { get { return RhinoMath.ToDegrees(EndAngle); } }
-        public double AngleDegrees { get { return RhinoMath.ToDegrees(Angle); } }
         public double Length { get { return Math.Abs(m_angle.Length * m_radius); } }
-        public double Circumference { get { return 2 * Math.PI * Math.Abs(m_radius); } }
         public Point3d StartPoint { get { return PointAt(m_angle.T0); } }
         public Point3d MidPoint { get { return PointAt(m_angle.Mid); } }
         public Point3d EndPoint { get { return PointAt(m_angle.T1); } }
@@ -3026,7 +2863,6 @@ namespace Rhino.Geometry
         public double Width { get { return Math.Abs(m_x.Length); } }
         public double Height { get { return Math.Abs(m_y.Length); } }
         public double Area { get { return Width * Height; } }
-        public double Circumference { get { return 2 * (Width + Height); } }
         public Point3d Center { get { return m_plane.PointAt(m_x.Mid, m_y.Mid); } }
 
         public static Rectangle3d Unset
@@ -3201,16 +3037,6 @@ namespace Rhino.Geometry
             return new Line(m_items[index], m_items[index + 1]);
         }
 
-        public Line[] GetSegments()
-        {
-            Line[] r = new Line[SegmentCount];
-            for (int i = 0; i < r.Length; i++)
-            {
-                r[i] = SegmentAt(i);
-            }
-            return r;
-        }
-
         public Point3d PointAt(double t)
         {
             if (Count == 0)
@@ -3304,32 +3130,6 @@ namespace Rhino.Geometry
             return before - Count;
         }
 
-        public int DeleteShortSegments(double tolerance)
-        {
-            return CollapseShortSegments(tolerance);
-        }
-
-        public int RemoveNullSegments()
-        {
-            return CollapseShortSegments(0.0);
-        }
-
-        public int MergeColinearSegments(double angleTolerance, bool includeSeam)
-        {
-            int before = Count;
-            List<Point3d> pts = new List<Point3d>(m_items);
-            for (int i = pts.Count - 2; i >= 1; i--)
-            {
-                Vector3d a = pts[i] - pts[i - 1], b = pts[i + 1] - pts[i];
-                if (a.IsParallelTo(b, angleTolerance) == 1)
-                {
-                    pts.RemoveAt(i);
-                }
-            }
-            m_items = pts;
-            return before - Count;
-        }
-
         public Polyline Duplicate()
         {
             return new Polyline(m_items);
@@ -3343,40 +3143,6 @@ namespace Rhino.Geometry
         public NurbsCurve ToNurbsCurve()
         {
             return NurbsCurve.Create(false, 1, m_items);
-        }
-
-        public Polyline[] BreakAtAngles(double angle)
-        {
-            List<Polyline> r = new List<Polyline>();
-            Polyline cur = new Polyline();
-            for (int i = 0; i < Count; i++)
-            {
-                cur.Add(m_items[i]);
-                if (i > 0 && i < Count - 1)
-                {
-                    double a = Vector3d.VectorAngle(m_items[i] - m_items[i - 1], m_items[i + 1] - m_items[i]);
-                    if (a > angle)
-                    {
-                        r.Add(cur);
-                        cur = new Polyline { m_items[i] };
-                    }
-                }
-            }
-            if (cur.Count > 1)
-            {
-                r.Add(cur);
-            }
-            return r.ToArray();
-        }
-
-        public static Polyline CreateInscribedPolygon(Circle circle, int sideCount)
-        {
-            Polyline p = new Polyline();
-            for (int i = 0; i <= sideCount; i++)
-            {
-                p.Add(circle.PointAt(2 * Math.PI * (i % sideCount) / sideCount));
-            }
-            return p;
         }
 
         public override string ToString()

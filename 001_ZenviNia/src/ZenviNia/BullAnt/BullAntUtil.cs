@@ -352,19 +352,19 @@ namespace ZenviNia.BullAnt
         }
         public static int selectIntersectManyWithSingle(RhinoDoc doc)
         {
-            return (int)SurfaceIntersections.SelectIntersectOnTarget(doc);
+            return (int)BrepEdgeEditing.SelectIntersectingBreps(doc);
         }
         public static int intersectManySrfWithSingle(RhinoDoc doc)
         {
-            return (int)SurfaceIntersections.IntersectOnTarget(doc);
+            return (int)BrepEdgeEditing.ExtractIntersectionCurves(doc);
         }
         public static int splitBrepEdgesByBreps(RhinoDoc doc)
         {
-            return (int)SurfaceIntersections.SplitBrepEdgesBySurface(doc);
+            return (int)BrepEdgeEditing.SplitBrepEdges(doc);
         }
         public static int alignEdge(RhinoDoc doc)
         {
-            return (int)SurfaceIntersections.AlignEdgeToTarget(doc);
+            return (int)BrepEdgeEditing.CloseFaceAlongEdge(doc);
         }
 
         /// <summary>
@@ -543,7 +543,7 @@ namespace ZenviNia.BullAnt
         }
         public static Result GenerateGeodesicDome()
         {
-            return DomeGenerator.CreateShell();
+            return GeodesicSettings.RunCommand();
         }
         /// <summary>
         /// Builds a three-triangle strip A-B-pt, B-ptTest-pt, B-C-ptTest where every edge length
@@ -649,7 +649,7 @@ namespace ZenviNia.BullAnt
         /// </summary>
         public static Result convertExtrusions(RhinoDoc doc)
         {
-            int numberExtrusions = ExtrusionConverter.ConvertExtrusions(doc);
+            int numberExtrusions = BrepUtilities.ConvertToExtrusions(doc);
             if (numberExtrusions > 0)
                 return Result.Success;
             return Result.Failure;

@@ -26,8 +26,8 @@ namespace ZenviNia.Forms
             // below fires the handlers that rebind the next combo box, and the saved index then
             // overrides their choice.
             comboBoxCatRegion.DataSource = StructureModel.mCatalogue.list;
-            if (AppContext.bmPlugIn != null)
-                activeOptions = AppContext.bmPlugIn.mDRO;
+            if (DrawOptionsHolder.Instance != null)
+                activeOptions = DrawOptionsHolder.Instance.DrawOptions;
             int iRegion = (activeOptions == null ? 0 : (activeOptions.lastUsed == null ? 0 : activeOptions.lastUsed.regIndex));
             // A saved index can exceed the current catalogue's item count, so out-of-range values
             // fall back to the first item.

@@ -229,10 +229,10 @@ namespace ZenviNia.Geometry
             getOption.SetCommandPrompt("Resize Options");
             getOption.AcceptNothing(true);
 
-            double size = ggCore.Instance.mOptions.dMeshEdgeSize * dCADToCurrent;
+            double size = DrawOptionsHolder.Instance.DrawOptions.dMeshEdgeSize * dCADToCurrent;
             OptionDouble optDouble = new OptionDouble(size);
             int optSpacingIndex = getOption.AddOptionDouble("TargetEdgeLength", ref optDouble, "Target mesh edge length");
-            int maxLoops = ggCore.Instance.mOptions.iMeshResizeLoops;
+            int maxLoops = DrawOptionsHolder.Instance.DrawOptions.iMeshResizeLoops;
             OptionInteger optInteger = new OptionInteger(maxLoops);
             int optLoopIndex = getOption.AddOptionInteger("MaxLoops", ref optInteger, "Stop after how many loops:");
 
@@ -243,19 +243,19 @@ namespace ZenviNia.Geometry
                 if (indexCommandEntered == optLoopIndex)
                 {
                     maxLoops = optInteger.CurrentValue;
-                    ggCore.Instance.mOptions.iMeshResizeLoops = maxLoops;
+                    DrawOptionsHolder.Instance.DrawOptions.iMeshResizeLoops = maxLoops;
                 }
                 else //Only one left
                 {
                     size = optDouble.CurrentValue;
-                    ggCore.Instance.mOptions.dMeshEdgeSize = size / dCADToCurrent;
+                    DrawOptionsHolder.Instance.DrawOptions.dMeshEdgeSize = size / dCADToCurrent;
                 }
                 get_rc = getOption.Get();
             }
             if (getOption.CommandResult() != Rhino.Commands.Result.Success)
                 return null;
 
-            ggCore.Instance.mOptions.dMeshEdgeSize = size / dCADToCurrent;
+            DrawOptionsHolder.Instance.DrawOptions.dMeshEdgeSize = size / dCADToCurrent;
             Mesh modMesh = resizeMesh(mesh, size, maxLoops);
             valleBex.printMessage(maxLoops.ToString() + " loops applied of resizing.  Run the command again if you wish to continue...\n");
             return modMesh;
@@ -482,18 +482,18 @@ namespace ZenviNia.Geometry
             getOption.SetCommandPrompt("Select Mesh to equalize vertices for");
             getOption.AcceptNothing(true);
 
-            double ratio = ggCore.Instance.mOptions.dMeshSmoothEdgeRatio;
+            double ratio = DrawOptionsHolder.Instance.DrawOptions.dMeshSmoothEdgeRatio;
             OptionDouble optionDouble = new OptionDouble(ratio);
             int optEdgeRatioIndex = getOption.AddOptionDouble("EdgeRatio", ref optionDouble, "Ratio of Movement");
-            int loops = ggCore.Instance.mOptions.iMeshSmoothLoop;
+            int loops = DrawOptionsHolder.Instance.DrawOptions.iMeshSmoothLoop;
             OptionInteger optionInt = new OptionInteger(loops);
             int optLoopsIndex = getOption.AddOptionInteger("NumLoops", ref optionInt, "Number of times to loopmesh");
-            OptionToggle freedom = new OptionToggle(ggCore.Instance.mOptions.bMeshSmoothLocal, "All", "VertLocalPlane");
-            bool local = ggCore.Instance.mOptions.bMeshSmoothLocal;
+            OptionToggle freedom = new OptionToggle(DrawOptionsHolder.Instance.DrawOptions.bMeshSmoothLocal, "All", "VertLocalPlane");
+            bool local = DrawOptionsHolder.Instance.DrawOptions.bMeshSmoothLocal;
             int optFreedomIndex = -5;
             if (target == null)
                 optFreedomIndex = getOption.AddOptionToggle("Freedom", ref freedom);
-            bool balance = ggCore.Instance.mOptions.bMeshSmoothEqLengths;
+            bool balance = DrawOptionsHolder.Instance.DrawOptions.bMeshSmoothEqLengths;
             OptionToggle balanceOpt = new OptionToggle(balance, "BalanceForce", "EqLengthEdge");
             int optBalanceIndex = getOption.AddOptionToggle("Resolve", ref balanceOpt);
             Rhino.Input.GetResult res = getOption.Get();
@@ -513,10 +513,10 @@ namespace ZenviNia.Geometry
             if (getOption.CommandResult() != Rhino.Commands.Result.Success)
                 return null;
 
-            ggCore.Instance.mOptions.iMeshSmoothLoop = loops;
-            ggCore.Instance.mOptions.dMeshSmoothEdgeRatio = ratio;
-            ggCore.Instance.mOptions.bMeshSmoothLocal = local;
-            ggCore.Instance.mOptions.bMeshSmoothEqLengths = balance;
+            DrawOptionsHolder.Instance.DrawOptions.iMeshSmoothLoop = loops;
+            DrawOptionsHolder.Instance.DrawOptions.dMeshSmoothEdgeRatio = ratio;
+            DrawOptionsHolder.Instance.DrawOptions.bMeshSmoothLocal = local;
+            DrawOptionsHolder.Instance.DrawOptions.bMeshSmoothEqLengths = balance;
             return repelVertices(mesh, (float)ratio, local, loops, balance, target);
         }
         /// <summary>

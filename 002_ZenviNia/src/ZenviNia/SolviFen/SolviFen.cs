@@ -478,7 +478,7 @@ namespace ZenviNia.SolviFen
         private static void assignLayerParameters(Layer layer, Color col, bool visible, Guid guid)
         {
             // An empty colour means the application's default layer colour.
-            layer.Color = col.IsEmpty ? ApplicationSettings.AppearanceSettings.DefaultLayerColor : col;
+            layer.Color = col.IsEmpty ? Rhino.ApplicationSettings.AppearanceSettings.DefaultLayerColor : col;
             layer.IsVisible = visible;
             // Guid.Empty leaves the layer's existing id unchanged.
             if (guid != Guid.Empty)

@@ -25,6 +25,7 @@ namespace ZenviNia.Structure
         internal StructNodeSupport SupportData;
         internal int ConstraintAxis;
         internal HashSet<StructLine> Lines = new HashSet<StructLine>();
+        internal HashSet<StructLine> mCurvesConnected => Lines;
         #endregion
         #region Properties
 
@@ -48,13 +49,20 @@ namespace ZenviNia.Structure
         /// </summary>
         internal bool AddLine(StructLine a)
         { return Lines.Add(a); }
+        internal bool connectCurve(StructLine a) { return AddLine(a); }
         internal bool RemoveLine(StructLine a)
         { return Lines.Remove(a); }
+        internal bool disconnectCurve(StructLine a) { return RemoveLine(a); }
 
         internal int SpringProperty = 0;
         internal List<int> ElementIds = new List<int>();
+        internal List<int> mElementsConnected => ElementIds;
+        // Ids of elements oriented by this node.
         internal List<int> ReservedIds = new List<int>();
+        internal List<int> mElementsOriented => ReservedIds;
         internal int Status2 = 0;
+        // Reference count of the node (older name).
+        internal int mGHRefs { get => Status2; set => Status2 = value; }
         internal bool IsLocked2 = false;
 
         /// <summary>Point of Node</summary>
@@ -67,9 +75,13 @@ namespace ZenviNia.Structure
         }
         protected Point3d mPt = new Point3d();
         internal virtual Point3d Coordinates { get { return mPt; } set { mPt = value; } }
+        // Older name of Coordinates (model units).
+        internal Point3d mPoint { get => Coordinates; set => Coordinates = value; }
+        internal StructureModel mModel { get => model; set => model = value; }
 
         /// <summary>Restraint of node</summary>
         public StructNodeRestraint Restraint { get { return RestraintData; } set { RestraintData = value; } }
+        internal StructNodeRestraint mRestraint { get => RestraintData; set => RestraintData = value; }
         /// <summary>Support Stiffness of node</summary>
         public StructNodeSupport Support { get { return SupportData; } set { SupportData = value; } }
         #endregion
@@ -196,6 +208,7 @@ namespace ZenviNia.Structure
                 return false;
             return true;
         }
+        internal bool connectElement(int a) { return AddElementId(a); }
         internal bool RemoveElementId(int a)
         { return ElementIds.Remove(a); }
 
@@ -215,5 +228,6 @@ namespace ZenviNia.Structure
             }
             return null;
         }
+        internal Elements.StructElem isConnectedTo(int otherNodeId) { return FindElement(otherNodeId); }
     }
 }

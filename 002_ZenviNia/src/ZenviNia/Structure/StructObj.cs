@@ -112,6 +112,9 @@ namespace ZenviNia.Structure
 
         internal int objectId;
         public int ID { get => objectId; set => objectId = value; }
+        // Older and obfuscated names of the id used by callers.
+        internal int mID { get => objectId; set => objectId = value; }
+        internal int cjj { get => objectId; set => objectId = value; }
         internal int group = 1;
         public int GroupID { get => group; set => group = value; }
         internal string label = "";
@@ -125,6 +128,7 @@ namespace ZenviNia.Structure
         private Guid guid = Guid.NewGuid();
         public Guid Guid { get => guid; set => guid = value; }
         public bool Dummy { get => dummyFlag; set => dummyFlag = value; }
+        internal bool mDummy { get => dummyFlag; set => dummyFlag = value; }
         internal bool dummyFlag = false;
         public System.Drawing.Color Color { get => colour; set => colour = value; }
         internal System.Drawing.Color colour = System.Drawing.Color.Empty;

@@ -5,6 +5,9 @@ namespace ZenviNia.Structure
         internal StructureArrayAdvanced(StructureModel m, int capacity) : base(m, capacity)
         {
         }
+        internal StructureArrayAdvanced(StructureModel m) : base(m)
+        {
+        }
         internal StructureArrayAdvanced(int capacity) : base(capacity)
         {
         }

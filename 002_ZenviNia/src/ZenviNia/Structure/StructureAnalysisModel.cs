@@ -39,6 +39,7 @@ namespace ZenviNia.Structure
             public string JobNumber { get => mJobNumber; set => mJobNumber = value; }
         }
         internal ModelInformation Information = new ModelInformation();
+        internal StructureIndex cfi => Database;
         internal bool IsEnabled = true;
         internal bool IsDirty = false;
         internal int ElementCounter = 1;
@@ -122,6 +123,7 @@ namespace ZenviNia.Structure
             }
             return true;
         }
+        internal bool addElemsFromCurves(List<Curve> crv, bool bKeepDuplicate, double dblTol) { return ImportCurves(crv, bKeepDuplicate, dblTol); }
     }
 
     #endregion

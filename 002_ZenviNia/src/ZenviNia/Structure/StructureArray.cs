@@ -118,6 +118,9 @@ namespace ZenviNia.Structure
             // that is larger.
             return Math.Max(lastID + 1, nextID);
         }
+        // Older and obfuscated names of FindFreeSlot.
+        internal int nextBlank(int nextID) { return FindFreeSlot(nextID); }
+        internal int cbf(int nextID) { return FindFreeSlot(nextID); }
         public T establishByID(int ID, T newObj)
         {
             T obj = getByID(ID);
@@ -175,6 +178,7 @@ namespace ZenviNia.Structure
             objs[idx] = null;
             return s;
         }
+        internal T Remove(int idx, bool deleteObjs) { return RemoveByID(idx, deleteObjs); }
         public int Count
         {
             get

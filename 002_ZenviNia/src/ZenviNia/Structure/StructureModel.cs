@@ -39,6 +39,7 @@ namespace ZenviNia.Structure
         }
         internal ScaleFactors Scale;
         internal StructureIndex Database;
+        internal StructureIndex mDatabase => Database;
         private static ZenviNia.SectionCatalogue.StructCatalogueCollection catalogue;
         public static void resetCatalogue()
         { catalogue = new SectionCatalogue.StructCatalogueCollection(); }

@@ -22,7 +22,9 @@ namespace ZenviNia.Structure
         public Curve CentLine { get { return null; } }
         internal ZenviNia.Structure.Elements.LineAttributes Attributes = new ZenviNia.Structure.Elements.LineAttributes();
         internal LINETYPE LineType = LINETYPE.LINE;
+        internal LINETYPE mLineType { get => LineType; set => LineType = value; }
         internal int[] EndpointIndices = null;
+        internal int[] mArrTopologyIDs { get => EndpointIndices; set => EndpointIndices = value; }
         internal int Index = 0;
         internal Rhino.Geometry.Vector3d StartDirection = new Vector3d();
         internal Rhino.Geometry.Vector3d EndDirection = new Vector3d();

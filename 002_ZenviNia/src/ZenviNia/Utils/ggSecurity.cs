@@ -165,7 +165,7 @@ namespace ZenviNia.Utils
             DateTime dtExp = dtNow.AddDays(32);
             if (mins > 0)
                 dtExp = dtNow.AddMinutes(mins);
-            XmlElement dateNode = doc.CreateElement(Encryption.Decrypt("e"));
+            XmlElement dateNode = doc.CreateElement(StringEncryption.Decrypt("e"));
             dateNode.InnerText = valleBex.ggDateToString(dtNow);
             root.AppendChild(dateNode);
             XmlTextWriter xr;
@@ -548,7 +548,7 @@ namespace ZenviNia.Utils
         }
         internal string trustedPath()
         {
-            string ret = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Encryption.Decrypt("[[[p\\leuauq\rnr"));
+            string ret = System.IO.Path.Combine(System.IO.Path.GetTempPath(), StringEncryption.Decrypt("[[[p\\leuauq\rnr"));
             return ret;
         }
         internal bool isRunningOnTrustedService()
@@ -873,7 +873,7 @@ namespace ZenviNia.Utils
             {
                 string appName = string.IsNullOrEmpty(appname) ? ggAssemblyInfo.mName : appname;
                 DateTime dateTest = DateTime.UtcNow;
-                string noLicFile = "Unlicensed!!! To activate full functionality please request a trial license by running command " + ggPluginBasic.mLicRequest + "\r\n";
+                string noLicFile = "Unlicensed!!! To activate full functionality please request a trial license by running command " + ZenviNia.JalroRel.Plugin.cmdReqLicenseStructDraw.mCmdName + "\r\n";
 
                 if (mChecked == VALIDATE.VALID)
                 {
@@ -998,7 +998,7 @@ namespace ZenviNia.Utils
                                                     }
                                                 }
                                             }
-                                            ggCore.Instance.mOptions.daysLicenceLeft = leftDays;
+                                            DrawOptionsHolder.Instance.DrawOptions.daysLicenceLeft = leftDays;
                                             mExpiry = DateTime.UtcNow.AddMinutes(25);
                                             mChecked = VALIDATE.VALID;
                                             return VALIDATE.VALID;
@@ -1010,7 +1010,7 @@ namespace ZenviNia.Utils
                                             {
                                                 mMsgBox = true;
                                             }
-                                            ggCore.Instance.mOptions.daysLicenceLeft = leftDays;
+                                            DrawOptionsHolder.Instance.DrawOptions.daysLicenceLeft = leftDays;
                                             return VALIDATE.EXPIRED;
                                         }
                                     }
@@ -1021,7 +1021,7 @@ namespace ZenviNia.Utils
 
                         }
                     }
-                    valleBex.printMessage("No matching MAC address matching license file.\r\nLicense files are validated to individual computers where license was requested.\r\nPlease run "+ ggPluginBasic.mLicRequest + " or contact Alex for more information");
+                    valleBex.printMessage("No matching MAC address matching license file.\r\nLicense files are validated to individual computers where license was requested.\r\nPlease run "+ ZenviNia.JalroRel.Plugin.cmdReqLicenseStructDraw.mCmdName + " or contact Alex for more information");
                     return VALIDATE.INVALID;
                 }
             }

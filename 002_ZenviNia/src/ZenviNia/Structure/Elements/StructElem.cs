@@ -135,6 +135,7 @@ namespace ZenviNia.Structure.Elements
         {
             return ElementType == StructElem.ELEMTYPE.CURVE ? true : false;
         }
+        internal bool isCurveElement() { return IsCurve(); }
 
         internal bool IsArea()
         {
@@ -192,6 +193,11 @@ namespace ZenviNia.Structure.Elements
         /// Uses property 1 and the node ids -1 and -2.
         /// </summary>
         internal static StructElem createBeam(int id) { return new StructElem(id, 1, -1, -2); }
+        internal static StructElem cwr(int id) { return createBeam(id); }
+        /// <summary>
+        /// Property id of the wire-frame members (the same default section as MemberType.Beam).
+        /// </summary>
+        internal static class eLineDist { internal const int Chord = global::MemberType.Beam; }
 
         /// <summary>
         /// Assumes at least two node ids.
@@ -287,6 +293,7 @@ namespace ZenviNia.Structure.Elements
             return false;
         }
         internal virtual string[] GetFieldNames() { return null; }
+        internal List<int> getConnectedNodes(int id) { return GetNeighbourNodes(id); }
         internal List<int> GetNeighbourNodes(int id)
         {
             if (IsVolume())

@@ -31,8 +31,12 @@ namespace ZenviNia.Structure.Elements
 
         internal int propId = 0;
         internal int orientation = 0;
+        internal int mOrientNodeID { get => orientation; set => orientation = value; }
 
         internal int[] nodeIds = new int[2];
+        // Older and obfuscated names of the node id array used by callers.
+        internal int[] mArrTopologyIDs { get => nodeIds; set => nodeIds = value; }
+        internal int[] cvx { get => nodeIds; set => nodeIds = value; }
         internal virtual double RotationStore { get { return mDoubleOrientation; } set { mDoubleOrientation = value; } }
         private double mDoubleOrientation;
         internal bool isEnabled = true;
