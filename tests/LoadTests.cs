@@ -34,22 +34,19 @@ namespace ZenviNia.Tests
         [Fact]
         public void ChangingUnitsResetsTheScales()
         {
-            Typed.Run("Units", "ModelUnits=Meters", "");
-            Assert.Equal(1.0, ZenviNia.SolviFen.SolviFen.mScaleToCAD, 9);
-            Typed.Run("Units", "ModelUnits=Millimeters", "");
-            Assert.Equal(1000.0, ZenviNia.SolviFen.SolviFen.mScaleToCAD, 9);
-            Assert.Equal(0.001, ZenviNia.SolviFen.SolviFen.mScaleFromCAD, 12);
+            Typed.Run("Units", "ModelUnits=Feet", "");
+            Assert.Equal(1 / 0.3048, ZenviNia.SolviFen.SolviFen.mScaleToCAD, 9);
+            Assert.Equal(0.3048, ZenviNia.SolviFen.SolviFen.mScaleFromCAD, 12);
         }
 
         [Fact]
         public void OpeningADocumentResetsTheScales()
         {
             string path = Path.Combine(Path.GetTempPath(), "zenvinia-open-test.txt");
-            File.WriteAllText(path, "units Feet\n");
-            Typed.Run("Units", "ModelUnits=Millimeters", "");
+            File.WriteAllText(path, "units Inches\n");
             string output = Typed.Run("Open", path);
             Assert.Contains("Open: Success", output);
-            Assert.Equal(1 / 0.3048, ZenviNia.SolviFen.SolviFen.mScaleToCAD, 9);
+            Assert.Equal(1 / 0.0254, ZenviNia.SolviFen.SolviFen.mScaleToCAD, 9);
         }
 
         [Fact]

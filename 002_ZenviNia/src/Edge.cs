@@ -22,11 +22,11 @@ internal class Edge
         Segment = new Line(n1.Point, n2.Point);
         int s = 0, e = 0;
         Key = ComputeKey(Start, End, ref s, ref e);
-        if (face != null && face.Node != null)
+        if (face != null && face.Parent != null)
         {
-            // Registered by key, so a later edge with the same vertex pair replaces this one in
-            // the map.
-            face.Node.EdgesByKey[this.Key] = this;
+            // Registered by key in the face's graph, so a later edge with the same vertex pair
+            // replaces this one in the map.
+            face.Parent.Edges[this.Key] = this;
         }
     }
 

@@ -37,9 +37,24 @@ namespace Grasshopper.Kernel
         {
             Type = type;
             IGH_DocumentObject prototype = CreateInstance();
-            Guid = prototype.ComponentGuid;
+            Guid = IdOf(prototype);
             Exposure = prototype.Exposure;
             Desc = new GH_InstanceDescription(prototype);
+        }
+
+        // An id read from the plug-in's hidden string table is only a placeholder, not a Guid: such a class is
+        // keyed by a Guid made from its full name instead.
+        private static Guid IdOf(IGH_DocumentObject prototype)
+        {
+            try
+            {
+                return prototype.ComponentGuid;
+            }
+            catch (FormatException)
+            {
+                using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+                    return new Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(prototype.GetType().FullName)));
+            }
         }
 
         public Guid Guid { get; }

@@ -534,7 +534,7 @@ namespace ZenviNia
                     // Parsing is done under a different culture, so the old one is saved here to
                     // be put back afterwards.
                     CultureInfo prevCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
-                    System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo(typeof(int).FullName);
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
 
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.Load(filePath);
@@ -688,7 +688,7 @@ namespace ZenviNia
             if(xmlString!="")
             { 
                 CultureInfo prevCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
-                System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo(typeof(int).FullName);
+                System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
 
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.LoadXml(xmlString);

@@ -19,6 +19,7 @@ namespace ZenviNia.Geometry
         /// The Node Location
         /// </summary>
         internal TLocation Location;
+        internal TLocation mLocation { get => Location; set => Location = value; }
 
         /// <summary>
         /// Parameterless constructor leaves Item and Location at their defaults, so ZoneOf and

@@ -265,6 +265,7 @@ namespace ZenviNia.Geometry
         /// Holds the largest id passed to AddPoint, and AddPoints draws new ids from it.
         /// </summary>
         internal int NextPointId = 0;
+        internal int mHighest { get => NextPointId; set => NextPointId = value; }
 
         public NodeOctree(double tol) : base(tol) { }
         public NodeOctree(double tol, BoundingBox bb) : base(tol, bb) { }
@@ -282,6 +283,15 @@ namespace ZenviNia.Geometry
             AddNode(tn);
             return tn;
         }
+        // Older names of AddPoint, AddNode, FindPoint, AddPoints, GetAllPoints, GetPointsInBox and GetBoxes.
+        internal TreeNode<int, PointLocation> Insert(int id, Point3d pt) { return AddPoint(id, pt); }
+        internal void Insert(TreeNode<int, PointLocation> node) { AddNode(node); }
+        internal TreeNode<int, PointLocation> Find(Point3d pt) { return FindPoint(pt); }
+        internal void AddRange(IEnumerable<Point3d> points) { AddPoints(points); }
+        internal List<Point3d> Points() { return GetAllPoints(); }
+        internal List<Point3d> IncludedPoints(BoundingBox bb) { return GetPointsInBox(bb); }
+        internal List<Box> ReportAllBoxes(ref List<int> counts, bool always) { return GetBoxes(ref counts, always); }
+        internal List<Box> getLeaves(ref List<int> counts, bool always) { return GetBoxes(ref counts, always); }
 
         internal TreeNode<int, PointLocation> FindPoint(Point3d pt)
         {

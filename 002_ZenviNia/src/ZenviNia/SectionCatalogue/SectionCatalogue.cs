@@ -14,6 +14,7 @@ namespace ZenviNia.SectionCatalogue
     public class StructRegCollection
     {
         public string mStrTitle;
+        public string Title => mStrTitle;
         public override string ToString()
         {
             return mStrTitle;

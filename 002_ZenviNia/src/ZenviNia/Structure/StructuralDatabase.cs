@@ -290,16 +290,16 @@ namespace ZenviNia.Structure
     }
 
     /// <summary>
-    /// Sets the tolerance of both trees through the owner's database. Returns false, changing
-    /// nothing, when the node tree does not exist yet.
+    /// Sets the tolerance of both trees. Returns false, changing nothing, when the node tree does
+    /// not exist yet.
     /// </summary>
     internal bool setTrees(double tol)
     {
       if (mNodeTree != null)
       {
-        mOwner.mDatabase.mNodeTree.mTol = tol;
+        mNodeTree.mTol = tol;
         if (mPointTree != null)
-          mOwner.mDatabase.mPointTree.mTol = tol;
+          mPointTree.mTol = tol;
         return true;
       }
       return false;

@@ -581,6 +581,8 @@ namespace ZenviNia.Structure.Elements
                 return Point3d.Unset;
             return model.Database.mNodes[nodeIds[index]].Coordinates;
         }
+        // Axis curve in model space, under its older name.
+        internal Curve SweepAxis => GeometryCurve;
         internal virtual Curve GeometryCurve
         {
             get
