@@ -6,7 +6,9 @@ using Grasshopper.Kernel;
 
 using Grasshopper.Kernel.Types;
 
+using ZenviNia.GH.Structure;
 using ZenviNia.Structure;
+using ZenviNia.Structure.Props;
 namespace ZenviNia
 {
 	/// <summary>
@@ -47,6 +49,56 @@ namespace ZenviNia
 		protected override void RegisterOutputParams(GH_OutputParamManager pManager)
 		{
 			pManager.AddGenericParameter("Section Property", "sect", "SectionProperty created.", GH_ParamAccess.item);
+		}
+
+		protected override void SolveInstance(IGH_DataAccess DA)
+		{
+			IGH_Goo goo = null;
+			if (!DA.GetData(0, ref goo) || goo == null)
+				return;
+			string material = "", title = "NonHollow Thin";
+			DA.GetData(1, ref material);
+			DA.GetData(2, ref title);
+
+			StructBaseProperties bp;
+			if (goo is StructObjGoo og && og.Value is StructPropSec sec)
+			{
+				sec.initSection(false);
+				bp = sec.sectionProperties;
+				if (string.IsNullOrEmpty(material))
+					material = sec.Description;
+			}
+			else
+				bp = ggCreateSectionProperty.SectionShapeOf(goo);
+			if (bp == null)
+			{
+				AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Section Property (" + goo.TypeName + ") not recognised");
+				return;
+			}
+			if (bp is StructRHSProperties || bp is StructCHSProperties)
+			{
+				AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Section Property " + bp.Title + " is hollow");
+				return;
+			}
+			if (string.IsNullOrEmpty(material))
+				material = "Steel";
+			if (bp.mGeom == null)
+				bp.genGeomXSect(false, 0.0001);
+			bp.computeAttributes();
+			// Bending free: the shell carries membrane stress only, through the lesser (inner)
+			// dimension of the section.
+			double thickness = Math.Min(bp.getDepth(), bp.getWidth());
+			if (!(thickness > 0))
+			{
+				AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Section Property " + bp.Title + " has no thickness");
+				return;
+			}
+			Struct2DProp prop = new Struct2DProp(0, title, StructMaterial.MapStandardName(material), thickness);
+			prop.Type = Struct2DProp.PROP2DTYPE.STRESS;
+			prop.IsMembrane = true;
+			prop.IsShell = prop.IsPlate = prop.IsCurved = false;
+			prop.Area = bp.CrossSectionArea;
+			DA.SetData(0, new GH_StructProp(prop));
 		}
 
 		/// <summary>
