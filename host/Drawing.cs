@@ -398,7 +398,20 @@ public class OpenCommand : Command
         RhinoDoc.RaiseBeginOpenDocument(opened, opened.Path, false, false);
         opened.ModelUnitSystem = model.Settings.ModelUnitSystem;
         opened.ModelAbsoluteTolerance = model.Settings.ModelAbsoluteTolerance;
-        List<int> layerIndices = model.Layers.Select(l => opened.Layers.Find(l.Name, true) >= 0 ? opened.Layers.Find(l.Name, true) : opened.Layers.Add(l.Name, l.Color)).ToList();
+        // Parents come before their sub-layers in the model; each layer joins (or reuses) its namesake under the same parent.
+        List<int> layerIndices = new List<int>();
+        foreach (Layer l in model.Layers)
+        {
+            int parent = model.Layers.ToList().FindIndex(p => p.Id == l.ParentLayerId);
+            Layer layer = new Layer();
+            layer.Name = l.Name;
+            layer.Color = l.Color;
+            layer.ParentLayerId = parent < 0 ? Guid.Empty : opened.Layers[layerIndices[parent]].Id;
+            Layer existing = opened.Layers.FirstOrDefault(e => e.ParentLayerId == layer.ParentLayerId && string.Equals(e.Name, l.Name, StringComparison.OrdinalIgnoreCase));
+            layerIndices.Add(existing != null ? existing.LayerIndex : opened.Layers.Add(layer));
+        }
+        if (model.CurrentLayerIndex >= 0)
+            opened.Layers.SetCurrentLayerIndex(layerIndices[model.CurrentLayerIndex], true);
         foreach (File3dmObject o in model.Objects)
         {
             ObjectAttributes attributes = o.Attributes.Duplicate();

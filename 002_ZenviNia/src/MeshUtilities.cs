@@ -292,10 +292,15 @@ internal static class MeshUtilities
             //1) Splits every edge longer than x ! must be done before collapse or other wise lines will be invalid
             for (int i = 0; i < length; i++)
             {
-                IndexPair vertexIndices = wMesh.TopologyEdges.GetTopologyVertices(i);//Get an edges node pointer
-                if (vertices[vertexIndices.I].DistanceTo(vertices[vertexIndices.J]) > minLength)
+                // The edge's ends from the topology taken before this pass (the mesh's own changes with each split).
+                int[] ends = MTEL.edgeVertices[i];
+                if (vertices[ends[0]].DistanceTo(vertices[ends[1]]) > minLength)
                     MTEL.InsertMidpoint(i);
             }
+
+            // The midpoints just added join the snapshot, so the new edges can be measured too.
+            for (int i = vertices.Count; i < wMesh.Vertices.Count; i++)
+                vertices.Add(wMesh.Vertices[i]);
 
             //2) Collapse every line shorter than x into its midpoint
             MTEL = new MeshTopology(wMesh);

@@ -45,9 +45,10 @@ namespace Rhino.FileIO
     }
 
     // Model file records (words separated by spaces, '#' starts a comment):
-    //   units Millimeters | tolerance 0.01 | layer Name
+    //   units Millimeters | tolerance 0.01 | layer Name | current Layer
     //   point Layer ObjectName x,y,z | polyline Layer ObjectName x,y,z x,y,z ...
-    // Names are single words. A file that is not in this form cannot be read (Read returns null).
+    // Names are single words; a layer given as a full path Parent::Child is a sub-layer (parents made as needed);
+    // `current` names the current layer. A file that is not in this form cannot be read (Read returns null).
     public class File3dm : IDisposable
     {
         private readonly List<Layer> m_layers = new List<Layer>();
@@ -55,17 +56,28 @@ namespace Rhino.FileIO
         public File3dmSettings Settings { get; } = new File3dmSettings();
         public File3dmObjectTable Objects { get; } = new File3dmObjectTable();
         public IList<Layer> Layers => m_layers;
+        // Index in Layers of the layer saved as current, -1 when the file names none.
+        public int CurrentLayerIndex { get; private set; } = -1;
 
-        private int LayerIndex(string name)
+        private int LayerIndex(string path)
         {
-            int index = m_layers.FindIndex(l => string.Equals(l.Name, name, StringComparison.OrdinalIgnoreCase));
-            if (index >= 0)
-                return index;
-            Layer layer = new Layer();
-            layer.Name = name;
-            layer.LayerIndex = m_layers.Count;
-            m_layers.Add(layer);
-            return layer.LayerIndex;
+            Guid parentId = Guid.Empty;
+            int index = -1;
+            foreach (string name in path.Split(new[] { "::" }, StringSplitOptions.None))
+            {
+                index = m_layers.FindIndex(l => l.ParentLayerId == parentId && string.Equals(l.Name, name, StringComparison.OrdinalIgnoreCase));
+                if (index < 0)
+                {
+                    Layer layer = new Layer();
+                    layer.Name = name;
+                    layer.ParentLayerId = parentId;
+                    layer.LayerIndex = m_layers.Count;
+                    m_layers.Add(layer);
+                    index = layer.LayerIndex;
+                }
+                parentId = m_layers[index].Id;
+            }
+            return index;
         }
 
         public static File3dm Read(string path)
@@ -92,6 +104,10 @@ namespace Rhino.FileIO
                 else if (kind == "layer" && words.Length == 2)
                 {
                     model.LayerIndex(words[1]);
+                }
+                else if (kind == "current" && words.Length == 2)
+                {
+                    model.CurrentLayerIndex = model.LayerIndex(words[1]);
                 }
                 else if ((kind == "point" || kind == "polyline") && words.Length >= 4)
                 {

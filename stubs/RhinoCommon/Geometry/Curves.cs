@@ -1117,7 +1117,7 @@ namespace Rhino.Geometry
                         for (int k = i + 1; k < j && ok; k++)
                         {
                             Point3d p = PointAt(ts[k]);
-                            ok = arc.ClosestPoint(p).DistanceTo(p) <= tolerance;
+                            ok = arc.ClosestPoint(p).DistanceTo(p) <= tolerance && TurnAngle(ts[k - 1], ts[k], ts[k + 1]) <= Math.Max(angleTolerance, RhinoMath.ToRadians(1));
                         }
                         if (ok)
                         {
@@ -1135,6 +1135,15 @@ namespace Rhino.Geometry
                 i = best;
             }
             return pc;
+        }
+
+        // Angle the curve turns through at t, between the directions just before and just after it (a kink gives its corner angle).
+        private double TurnAngle(double tPrev, double t, double tNext)
+        {
+            double d = 1e-4 * Math.Min(t - tPrev, tNext - t);
+            Point3d p = PointAt(t);
+            Vector3d before = p - PointAt(t - d), after = PointAt(t + d) - p;
+            return before.IsZero || after.IsZero ? 0 : Vector3d.VectorAngle(before, after);
         }
 
         // Merges straight runs into lines and arc-like runs into arcs.

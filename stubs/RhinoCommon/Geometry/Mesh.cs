@@ -763,9 +763,13 @@ namespace Rhino.Geometry.Collections
 
         public bool SetVertex(int index, Point3d vertex)
         {
-            if (index < 0 || index >= mesh.V.Count)
+            // Index == Count appends, as the SDK does.
+            if (index < 0 || index > mesh.V.Count)
                 return false;
-            mesh.V[index] = vertex;
+            if (index == mesh.V.Count)
+                mesh.V.Add(vertex);
+            else
+                mesh.V[index] = vertex;
             mesh.Changed();
             return true;
         }
@@ -844,9 +848,12 @@ namespace Rhino.Geometry.Collections
 
         public bool SetFace(int index, MeshFace face)
         {
-            if (index < 0 || index >= mesh.F.Count)
+            if (index < 0 || index > mesh.F.Count)
                 return false;
-            mesh.F[index] = face;
+            if (index == mesh.F.Count)
+                mesh.F.Add(face);
+            else
+                mesh.F[index] = face;
             mesh.FN.Clear();
             mesh.Changed();
             return true;

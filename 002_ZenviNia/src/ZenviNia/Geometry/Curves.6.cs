@@ -396,7 +396,7 @@ namespace ZenviNia.Geometry
         internal static double getMaxDist(Polyline first, Polyline second, double tol)
         {
             double dist = 0, t0 = 0, t1 = 0, t2 = 0, t3 = 0, t4 = 0, t5 = 0;
-            if (Curve.GetDistancesBetweenCurves(new PolylineCurve(first), new PolylineCurve(second), tol, out dist, out t0, out t1, out t2, out t3, out t4))
+            if (Curve.GetDistancesBetweenCurves(new PolylineCurve(first), new PolylineCurve(second), tol, out dist, out t0, out t1, out t2, out t3, out t4, out t5))
                 return dist;
             double max = 0;
             foreach (Point3d pt in first)
@@ -418,7 +418,7 @@ namespace ZenviNia.Geometry
         internal static double getMaxDist(Curve first, Curve second, double tol)
         {
             double dist = 0, maxDist = 0, t0 = 0, t1 = 0, t2 = 0, t3 = 0, t4 = 0, t5 = 0;
-            if (Curve.GetDistancesBetweenCurves(first, second, tol, out maxDist, out t0, out t1, out t2, out t3, out t4))
+            if (Curve.GetDistancesBetweenCurves(first, second, tol, out maxDist, out t0, out t1, out t2, out t3, out t4, out t5))
                 return maxDist;
             // Segment matching for two polycurves: each segment of pcB must pair with an unused,
             // same-kind segment of pcA, in either direction. Used segments are removed so they
