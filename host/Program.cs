@@ -52,6 +52,7 @@ public sealed class HostSession
     {
         RhinoDoc.Create(null);
         DrawingCommands.Register();
+        HostEtoPlatform.Start();
         if (s_plugIn == null)
             LoadPlugIn(plugInPath);
         if (!s_addOnLoaded && s_assembly != null)
@@ -102,7 +103,7 @@ public sealed class HostSession
             try
             {
                 Command command = (Command)Activator.CreateInstance(t, true);
-                if (Command.Find(command.EnglishName) != null)
+                if (s_plugInCommands.Any(c => string.Equals(c.EnglishName, command.EnglishName, StringComparison.OrdinalIgnoreCase)))
                     Console.WriteLine("Command name " + command.EnglishName + " is taken; " + t.FullName + " replaces it");
                 Command.Register(command);
                 s_plugInCommands.RemoveAll(c => string.Equals(c.EnglishName, command.EnglishName, StringComparison.OrdinalIgnoreCase));
@@ -124,7 +125,7 @@ public sealed class HostSession
             message += Inner(e).Message;
         }
         Console.WriteLine("Plug-in " + s_plugIn.Name + " " + s_plugIn.Version + " load: " + s_loadResult + (string.IsNullOrEmpty(message) ? "" : " (" + message + ")"));
-        Console.WriteLine(s_plugInCommands.Count + " commands: " + string.Join(" ", s_plugInCommands.Select(c => c.EnglishName)));
+        Console.WriteLine(s_plugInCommands.Count + " commands: " + string.Join(" ", s_plugInCommands.Select(c => c.EnglishName).OrderBy(n => n, StringComparer.OrdinalIgnoreCase)));
     }
 
     private static Exception Inner(Exception e)

@@ -59,6 +59,31 @@ namespace ZenviNia.Tests
         [Fact] public void Y_Breps() => Call("PolylineGeometry+CurveBrepBuilder", "CreateStructureBreps", Net(), 0.5, 0.3, 0.0, 10, 0.0, 0.001, 0.01);
         [Fact] public void Y_Geo() => Call("PolylineGeometry+CurveBrepBuilder", "CreateStructureGeometry", Net(), 10, false, true, 0.001);
         [Fact] public void Y_GeoC() => Call("PolylineGeometry+CurveBrepBuilder", "CreateStructureGeometry", Net(), 10, false, false, 0.001);
+        private static string Z(object o) => o is GH_Mesh gm ? Z(gm.Value) : o is Mesh m ? "zmax=" + m.Vertices.Max(v => v.Z) + " zmin=" + m.Vertices.Min(v => v.Z) + " V" + m.Vertices.Count : o is Surface sf ? "srf z(mid)=" + sf.PointAt(sf.Domain(0).Mid, sf.Domain(1).Mid).Z : o is Brep b ? "brep z=" + b.GetBoundingBox(true).Max.Z : "" + o;
+        private static void Q(GH_Component c) { for (int i = 0; i < c.Params.Output.Count; i++) Console.Error.WriteLine("Q " + c.GetType().Name + " " + string.Join(" | ", Solve.Out(c, i).Select(Z))); foreach (string m in c.RuntimeMessages(GH_RuntimeMessageLevel.Error)) Console.Error.WriteLine("Q err " + m); }
+        private static List<Point3d> Field() { var l = new List<Point3d>(); for (int i = 0; i < 5; i++) for (int j = 0; j < 5; j++) l.Add(new Point3d(i * 2 + 0.5, j * 2 + 0.5, 0)); return l; }
+        [Fact] public void Q_Streams() => Q(Solve.Run(new vectorStreams(), Field(), Field().Select(p => new Vector3d(1, 0.2, 0)).ToList(), Grid(), 2.0));
+        [Fact] public void Q_MeshSurface() => Q(Solve.Run(new MeshSurface(), new PlaneSurface(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4)).ToBrep(), 1.0));
+        [Fact] public void Q_Patch() => Q(Solve.Run(new CurveNetworkPatch(), Net(), null, null, 6));
+        [Fact] public void Q_PatchC() => Q(Solve.Run(new CurveNetworkPatch(), Net(), null, false, 6));
+        [Fact] public void Q_Inflate() => Q(Solve.Run(new inflateMesh(), Grid(), 2.0));
+        [Fact] public void Q_InflateS() => Q(Solve.Run(new inflateSurface(), new PlaneSurface(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10)), 2.0));
+        [Fact] public void Q_InflateH() => Q(Solve.Run(new inflateMeshHeight(), Grid(), 10.0, null, null, 2.0));
+        [Fact] public void Q_MinShape() { var m = Grid(); m.Vertices.SetVertex(24, new Point3d(5, 5, 3)); Q(Solve.Run(new minShapeMesh(), m)); }
+        private static Brep Pocket()
+        {
+            Curve outer = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0), new Point3d(0, 10, 0), new Point3d(0, 0, 0) });
+            Curve hole = new ArcCurve(new Circle(new Point3d(5, 5, 0), 2));
+            Brep top = Brep.CreatePlanarBreps(new[] { outer, hole }, 0.001)[0];
+            Brep wall = Surface.CreateExtrusion(hole, new Vector3d(0, 0, -3)).ToBrep();
+            Brep[] j = Brep.JoinBreps(new[] { top, wall }, 0.01);
+            Console.Error.WriteLine("Pocket joined " + j.Length + " faces " + j[0].Faces.Count + " manifold " + j[0].IsManifold + " loops " + string.Join(",", j[0].Faces.Select(f => f.Loops.Count)));
+            return j[0];
+        }
+        [Fact] public void Q_Voids() => Q(Solve.Run(new IdentifyVoids(), Pocket()));
+        [Fact] public void Q_Band() { var l = new List<Curve>(); for (int i = 0; i < 4; i++) { l.Add(new LineCurve(new Point3d(3 * i, -1, 0), new Point3d(3 * i, 10, 0))); } var k = new List<Curve>(); for (int i = 0; i < 4; i++) k.Add(new LineCurve(new Point3d(-1, 3 * i, 0), new Point3d(10, 3 * i, 0))); Q(Solve.Run(new CurveBandBrep(), l, k)); }
+        [Fact] public void Q_Unroll() { var c = Solve.Run(new Unroll(), Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4), new Interval(0, 4))), new List<Curve> { new LineCurve(new Point3d(1, 1, 4), new Point3d(3, 3, 4)) }, new List<Point3d> { new Point3d(2, 0, 2) }); var b = (Brep)Solve.Out(c, 0)[0]; var bb = b.GetBoundingBox(true); Console.Error.WriteLine("Q unroll bbox " + bb.Min + " " + bb.Max + " area " + AreaMassProperties.Compute(b).Area + " crv " + string.Join(";", Solve.Out(c, 1)) + " pts " + string.Join(";", Solve.Out(c, 2))); }
+        [Fact] public void Q_Conform() { Typed.Run(); NurbsSurface n = new PlaneSurface(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10)).ToNurbsSurface(); Console.Error.WriteLine("Q conf in " + n.Points.CountU + "x" + n.Points.CountV); var r = ZenviNia.BullAnt.FenraRix.inflateSurface(n, 2.0, new List<GeometryBase>(), 0.001, false); Console.Error.WriteLine("Q conf " + r.Points.CountU + "x" + r.Points.CountV + " cp z max " + Enumerable.Range(0, r.Points.CountU).SelectMany(i => Enumerable.Range(0, r.Points.CountV).Select(j => r.Points.GetControlPoint(i, j).Location.Z)).Max() + " mid " + r.PointAt(r.Domain(0).Mid, r.Domain(1).Mid) + " brep " + r.ToBrep().GetBoundingBox(true).Max); }
         [Fact] public void P_RelaxParams() => Dump(Solve.Run(new MeshRelaxParams()));
         [Fact] public void P_RelaxParamsOld() => Dump(Solve.Run(new MeshRelaxParamsSS_OBSOLETE()));
         [Fact] public void P_ForceDensity() => Dump(Solve.Run(new curveNetworkForceDensity(), Net()));

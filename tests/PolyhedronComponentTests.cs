@@ -52,7 +52,7 @@ namespace ZenviNia.Tests
         public void ExploreTess()
         {
             Brep box = new Box(Plane.WorldXY, new Interval(0, 3), new Interval(0, 3), new Interval(0, 3)).ToBrep();
-            foreach (int t in Enumerable.Range(0, 15))
+            foreach (int t in Enumerable.Range(12, 3))
             foreach (int nat in new[] { 2, 0 })
             {
                 var sw = System.Diagnostics.Stopwatch.StartNew();
@@ -64,6 +64,56 @@ namespace ZenviNia.Tests
                 W($"t={(Polys)t} nat={nat}: n={o.Count} types={string.Join(",", o.Select(x => x?.GetType().Name).Distinct())} vol={vol:F3} bb={bb.Min}..{bb.Max} ms={sw.ElapsedMilliseconds} err={string.Join(";", c.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error))}");
                 } catch (Exception e) { W($"t={(Polys)t} nat={nat}: EXC {e.GetType().Name} {e.Message}"); }
             }
+        }
+
+        [Fact]
+        public void ExploreT()
+        {
+            var c = Solve.Run(new GeodesicDome(), new Point3d(0, 0, 0), 2.0, 2, true, 3, true, 1);
+            foreach (LineCurve l in Solve.Out(c, 0)) W(l.Line.From + " -> " + l.Line.To);
+        }
+
+        [Fact]
+        public void ExploreO()
+        {
+            var c1 = Solve.Run(new GeodesicDomeSS_OBSOLETE(), new Point3d(0, 0, 0), 2.0, 0, false, 1);
+            W("SS: " + Solve.Out(c1, 0).Count + " " + string.Join(",", Solve.Out(c1, 0).Select(x => x.GetType().Name).Distinct()));
+            var c2 = Solve.Run(new GeodesicDomeSS2_OBSOLETE(), new Point3d(0, 0, 0), 2.0, 0, false, 2, true);
+            var o2 = Solve.Out(c2, 0);
+            W("SS2: " + o2.Count + " " + string.Join(",", o2.Select(x => x.GetType().Name)) + " " + string.Join(";", c2.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)));
+            if (o2.Count > 0 && o2[0] is Brep b2) W($"  F={b2.Faces.Count} solid={b2.IsSolid} vol={VolumeMassProperties.Compute(b2)?.Volume} bb={b2.GetBoundingBox(true).Min}..{b2.GetBoundingBox(true).Max}");
+            var c2b = Solve.Run(new GeodesicDomeSS2_OBSOLETE(), new Point3d(0, 0, 0), 2.0, 0, true, 3, true);
+            var o2b = Solve.Out(c2b, 0);
+            W("SS2b: " + o2b.Count + " " + string.Join(",", o2b.Select(x => x.GetType().Name)) + " " + string.Join(";", c2b.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)));
+            if (o2b.Count > 0 && o2b[0] is Brep b2b) W($"  F={b2b.Faces.Count} solid={b2b.IsSolid} bb={b2b.GetBoundingBox(true).Min}..{b2b.GetBoundingBox(true).Max}");
+            var c3 = Solve.Run(new GeodesicDomeSS3_OBSOLETE(), new Point3d(0, 0, 0), 2.0, 0, false, 2, true, 1);
+            W("SS3: " + Solve.Out(c3, 0).Count + " " + string.Join(",", Solve.Out(c3, 0).Select(x => x.GetType().Name).Distinct()) + string.Join(";", c3.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)));
+            Brep box = new Box(Plane.WorldXY, new Interval(0, 2), new Interval(0, 2), new Interval(0, 2)).ToBrep();
+            var t1 = Solve.Run(new Tessellation_OBSOLETE(), new List<Brep> { box }, 1.0);
+            W("T1: " + Solve.Out(t1, 0).Count + string.Join(";", t1.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)));
+            var t2 = Solve.Run(new TessellationSS_OBSOLETE(), new List<Brep> { box }, 1.0);
+            W("T2: " + Solve.Out(t2, 0).Count + string.Join(";", t2.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)));
+            var t3 = Solve.Run(new Tessellation(), new List<Brep> { box }, 1.0, 0, 0, 2);
+            W("T3: " + Solve.Out(t3, 0).Count);
+            foreach (int t in new[] { 5, 11, 0 })
+            {
+                var te = Solve.Run(new Tessellation(), new List<Brep> { box }, 1.0, t, 3, 2);
+                var oe = Solve.Out(te, 0).OfType<Brep>().ToList();
+                W($"Enc t={t}: {oe.Count} centroids: " + string.Join(" ", oe.Select(b => VolumeMassProperties.Compute(b).Centroid.ToString())));
+                var ti = Solve.Run(new Tessellation(), new List<Brep> { box }, 1.0, t, 4, 2);
+                W($"Int t={t}: {Solve.Out(ti, 0).Count}");
+            }
+            foreach (var comp in new Grasshopper.Kernel.GH_Component[] { new Polyhedron_OBSOLETE(), new Tessellation_OBSOLETE(), new TessellationSS_OBSOLETE(), new GeodesicDomeSS_OBSOLETE(), new GeodesicDomeSS2_OBSOLETE(), new GeodesicDomeSS3_OBSOLETE(), new ssiPolyHedronType(), new ssiTessellationType(), new ssiTessellationArrange(), new ssiTessellationNature(), new ssiGeoDomeType() })
+                W(comp.GetType().Name + " " + comp.Exposure + " reg=" + Grasshopper.Instances.ComponentServer.ObjectProxies.Any(p => p.Type == comp.GetType()) + " name='" + comp.Name + "'");
+        }
+
+        [Fact]
+        public void ExploreS()
+        {
+            Typed.Run();
+            var lc = new List<Curve>(); Brep b = null;
+            try { ZenviNia.BullAnt.FenraRix.geodesicDome(Point3d.Origin, 2.0, ZenviNia.Tools.Geodesic.GeoTYPE.ICOSAHEDRON, true, 3, true, ZenviNia.Tools.Geodesic.BuckyClassTYPE.ONE, ref lc, ref b); W("ok " + b); }
+            catch (Exception e) { W(e.ToString()); }
         }
     }
 }

@@ -1765,9 +1765,8 @@ class GeodesicMesh {
 				// The swap copy is taken before any reassignment, because to is overwritten first
 				// in the branches below.
 				Rhino.Geometry.Point3d swap = new Rhino.Geometry.Point3d ( to.X, to.Y, to.Z );
-				// The two ends are ordered by untransformed X, then Y, then Z. Every copy of a
-				// shared edge therefore runs the same way, and the duplicate test below needs to
-				// compare only From with From and To with To.
+				// The two ends are ordered by untransformed X, then Y, then Z, so copies of a shared
+				// edge mostly run the same way.
 				if ( start.X > end.X ) {
 					to = from;
 					from = swap;
@@ -1783,7 +1782,8 @@ class GeodesicMesh {
 				from.Transform( transform );
 				to.Transform( transform );
 				Rhino.Geometry.Line line = new Rhino.Geometry.Line( from, to );
-				// skip lines that duplicate an existing one
+				// skip lines that duplicate an existing one; ends equal in X or Y up to rounding can
+				// still come out in either order, so the reversed copy is tested too
 				for ( index = 0; index < lineCount; index++ ) {
 					double distance = lines[ index ].From.DistanceTo( from );
 					if ( distance < tolerance ) {
@@ -1791,6 +1791,8 @@ class GeodesicMesh {
 						if ( distance < tolerance )
 							break;
 					}
+					if ( lines[ index ].To.DistanceTo( from ) < tolerance && lines[ index ].From.DistanceTo( to ) < tolerance )
+						break;
 				}
 				if ( index >= lineCount ) {
 					lines.Add( line );

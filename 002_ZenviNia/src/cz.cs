@@ -50,13 +50,14 @@ internal class PatternBuilder {
     protected virtual void Prepare() { }
 
     /// <summary>
-    /// Returns null for SphenoidHendecahedron. Any type with no case leaves r null, so the call to
-    /// BuildPattern below would fail for it.
+    /// Returns null for SphenoidHendecahedron. All returns every pattern's cells together.
     /// </summary>
     internal static List<Brep> CreatePattern(Polys polyType, Arrange arrange, BoundingBox bounds, Nature natureType, List<Brep> boundaries, double size, Transform transform, double tol, ref List<Line> lines, bool addToDocument) {
         PatternBuilder r = null;
         bakeToDocument = addToDocument;
         switch (polyType) {
+            // Original is the first pattern, the one the Type input defaults to (value 0).
+            case Polys.Original:
             case Polys.WeairePhelan:
                 r = new WeairePhelanPattern(size, tol); break;
             case Polys.CantitruncatedCubic:
@@ -67,6 +68,8 @@ internal class PatternBuilder {
                 r = new CubeCluster(size, tol); break;
             case Polys.BitruncatedCubic:
                 r = new OffsetCell(size, tol); break;
+            // Octahedra and regular tetrahedra share one honeycomb: the tetrahedra are its gaps.
+            case Polys.RegularTetrahedron:
             case Polys.RegularOctahedron:
                 r = new TetraCellBase(size, tol); break;
             case Polys.RegularOctahedronWireDiag:
@@ -81,6 +84,11 @@ internal class PatternBuilder {
                 r = new FivePartCube(size, tol); break;
             case Polys.CuboctahedronOctahedron:
                 r = new TwoPartCell(size, tol); break;
+            case Polys.All:
+                List<Brep> all = new List<Brep>();
+                for (Polys p = Polys.WeairePhelan; p < Polys.RegularTetrahedron; p++)
+                    all.AddRange(CreatePattern(p, arrange, bounds, natureType, boundaries, size, transform, tol, ref lines, addToDocument) ?? new List<Brep>());
+                return all;
         }
         // Only a warning is printed; the build still goes ahead for every type.
         if (polyType != Polys.RegularTetrahedron && polyType != Polys.RegularOctahedron) { valleBex.printMessage("Not regular tetra or octa");

@@ -343,7 +343,7 @@ namespace Rhino.Input.Custom
         // "Prompt <default> ( Opt=Value  Opt2 )"
         protected string FullPrompt()
         {
-            string text = m_prompt;
+            string text = m_prompt.TrimEnd(' ', ':');
             if (!string.IsNullOrEmpty(DefaultText))
                 text += " <" + DefaultText + ">";
             else if (m_hasDefaultNumber)

@@ -113,8 +113,7 @@ namespace Rhino.DocObjects.Tables
                 return false;
             obj.IsDeleted = true;
             obj.IsSelectedState = false;
-            if (!quiet)
-                Console.WriteLine("#" + obj.RuntimeSerialNumber + " deleted");
+            Console.WriteLine("#" + obj.RuntimeSerialNumber + " deleted");
             return true;
         }
 

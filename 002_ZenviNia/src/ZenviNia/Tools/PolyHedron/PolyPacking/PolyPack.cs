@@ -65,8 +65,7 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
         protected virtual void initPolygons()
         { }
         /// <summary>
-        /// Returns null for SphenoidHendecahedron. Any Polys value not covered by the switch leaves
-        /// polypack null, and the call at the end would then throw.
+        /// Returns null for SphenoidHendecahedron. All returns every pattern's cells together.
         /// </summary>
         internal static List<Brep> packPolys(Polys polyType, Arrange arr, BoundingBox bbox, Nature nature, List<Brep> objs, double size, Transform orient, double tol, ref List<Line> lines, bool documentAdd)
         {
@@ -76,6 +75,8 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
 
             switch (polyType)
             {
+                // Original is the first pattern, the one the Type input defaults to (value 0).
+                case Polys.Original:
                 case Polys.WeairePhelan:
                     polypack = new WeairePhelan(size, tol);
                     break;
@@ -91,6 +92,8 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
                 case Polys.BitruncatedCubic:
                     polypack = new BitruncatedCubic(size, tol);
                     break;
+                // Octahedra and regular tetrahedra share one honeycomb: the tetrahedra are its gaps.
+                case Polys.RegularTetrahedron:
                 case Polys.RegularOctahedron:
                     polypack = new RegularOctohedronPack(size, tol);
                     break;
@@ -111,6 +114,11 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
                 case Polys.CuboctahedronOctahedron:
                     polypack= new CuboctahedronOctahedron(size, tol);
                     break;
+                case Polys.All:
+                    List<Brep> all = new List<Brep>();
+                    for (Polys p = Polys.WeairePhelan; p < Polys.RegularTetrahedron; p++)
+                        all.AddRange(packPolys(p, arr, bbox, nature, objs, size, orient, tol, ref lines, documentAdd) ?? new List<Brep>());
+                    return all;
             }
             if (polyType != Polys.WeairePhelan && polyType != Polys.RegularOctahedron)
             {
