@@ -1,123 +1,396 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GH_IO.Serialization;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Xunit;
-using Xunit.Abstractions;
 using ZenviNia.GH.BullAnt;
 
 namespace ZenviNia.Tests
 {
+    /// <summary>
+    /// The mesh and form-finding components: relax and form finding, inflation, mesh utilities, curve networks,
+    /// voids and unroll, with their hidden twins and goo types.
+    /// </summary>
     public class ComponentMeshTests
     {
-        private readonly ITestOutputHelper log;
-        public ComponentMeshTests(ITestOutputHelper log) { this.log = log; }
-
         private static Mesh Grid(int n = 6, double size = 10) =>
             Mesh.CreateFromPlane(Plane.WorldXY, new Interval(0, size), new Interval(0, size), n, n);
 
-        // A square grid of n x n cells as separate line segments (the networks are graphs of segments).
-        private static List<Curve> Net(int n = 3, double size = 9)
+        // A square grid of n x n cells as separate segments (the networks are graphs of segments);
+        // the interior node at (h, h) can be moved to `moved`.
+        private static List<Curve> Net(int n = 3, double size = 9, Point3d? moved = null)
         {
-            var c = new List<Curve>();
             double h = size / n;
+            Point3d P(double x, double y) => moved.HasValue && x == h && y == h ? moved.Value : new Point3d(x, y, 0);
+            var c = new List<Curve>();
             for (int i = 0; i <= n; i++)
                 for (int j = 0; j < n; j++)
                 {
-                    c.Add(new LineCurve(new Point3d(i * h, j * h, 0), new Point3d(i * h, (j + 1) * h, 0)));
-                    c.Add(new LineCurve(new Point3d(j * h, i * h, 0), new Point3d((j + 1) * h, i * h, 0)));
+                    c.Add(new LineCurve(P(i * h, j * h), P(i * h, (j + 1) * h)));
+                    c.Add(new LineCurve(P(j * h, i * h), P((j + 1) * h, i * h)));
                 }
             return c;
         }
 
-        private void Dump(GH_Component c)
+        private static PolylineCurve Square(double size = 4) => new PolylineCurve(new[]
+            { new Point3d(0, 0, 0), new Point3d(size, 0, 0), new Point3d(size, size, 0), new Point3d(0, size, 0), new Point3d(0, 0, 0) });
+
+        private static T First<T>(GH_Component c, int output = 0) => Solve.Out(c, output).OfType<T>().First();
+
+        private static IEnumerable<Point3d> Ends(IEnumerable<object> curves) =>
+            curves.Cast<Curve>().SelectMany(c => new[] { c.PointAtStart, c.PointAtEnd });
+
+        private static double Nearest(IEnumerable<Point3d> points, Point3d to) => points.Min(p => p.DistanceTo(to));
+
+        private static bool OnBoundary(Point3d p, double size) =>
+            Math.Abs(p.X) < 1e-6 || Math.Abs(p.Y) < 1e-6 || Math.Abs(p.X - size) < 1e-6 || Math.Abs(p.Y - size) < 1e-6;
+
+        private static double Area(GeometryBase g)
         {
-            foreach (GH_RuntimeMessageLevel l in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
-                foreach (string m in c.RuntimeMessages(l))
-                    Console.Error.WriteLine(l + ": " + m);
-            for (int i = 0; i < c.Params.Output.Count; i++)
-                Console.Error.WriteLine(c.GetType().Name+" "+c.Params.Output[i].Name + ": " + string.Join(" | ", Solve.Out(c, i).Select(o => o == null ? "<null>" : o.ToString())));
+            if (!(g is Mesh m))
+                return AreaMassProperties.Compute((Brep)g).Area;
+            double a = 0;
+            foreach (MeshFace f in m.Faces)
+            {
+                Point3d p0 = m.Vertices[f.A], p1 = m.Vertices[f.B], p2 = m.Vertices[f.C], p3 = m.Vertices[f.D];
+                a += Vector3d.CrossProduct(p1 - p0, p2 - p0).Length / 2;
+                if (f.IsQuad)
+                    a += Vector3d.CrossProduct(p2 - p0, p3 - p0).Length / 2;
+            }
+            return a;
         }
 
-        [Fact] public void X_Resize() { Typed.Run(); try { ZenviNia.BullAnt.FenraRix.resizeMesh(Grid(2), 2.0, 1); } catch (Exception e) { Console.Error.WriteLine(e); } }
-        [Fact] public void X_EqLength() { Typed.Run(); try { var l = new List<Line>(); var p = new List<Point3d>(); ZenviNia.BullAnt.FenraRix.CurveNetworkForceEqLength(Net(), 10, null, 10, 0.1, false, false, 0, false, ref l, 0.001, ref p); } catch (Exception e) { Console.Error.WriteLine(e); } }
-        private static void Call(string type, string method, params object[] args)
+        [Fact]
+        public void ZZ_Probe()
         {
-            Typed.Run();
-            Type t = typeof(ZenviNia.BullAnt.FenraRix).Assembly.GetTypes().First(x => x.FullName == type);
-            var m = t.GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).First(x => x.Name == method && x.GetParameters().Length == args.Length);
-            try { object r = m.Invoke(null, args); Console.Error.WriteLine(method + " => " + (r is System.Collections.IList l ? l.Count + " items: " + string.Join(" | ", l.Cast<object>()) : r)); }
-            catch (Exception e) { Console.Error.WriteLine(method + " threw " + (e.InnerException ?? e)); }
+            Mesh m = Grid();
+            m.Vertices.SetVertex(24, new Point3d(6.2, 6.1, 0));
+            Mesh r = First<Mesh>(Solve.Run(new meshRepel(), m));
+            Console.Error.WriteLine("REPEL " + string.Join(" ", r.Vertices.Select(v => v.X.ToString("0.00") + "," + v.Y.ToString("0.00"))));
+            Mesh z = First<Mesh>(Solve.Run(new meshResize(), Grid(2), 2.0));
+            Console.Error.WriteLine("RESIZE " + string.Join(" ", Enumerable.Range(0, z.TopologyEdges.Count).Select(i => z.TopologyEdges.EdgeLine(i).Length.ToString("0.00"))));
+            m = Grid();
+            m.Vertices.SetVertex(24, new Point3d(5, 5, 3));
+            Mesh q = First<Mesh>(Solve.Run(new minShapeMesh(), m));
+            Console.Error.WriteLine("MIN " + string.Join(" ", q.Vertices.Select(v => v.X.ToString("0.00") + "," + v.Y.ToString("0.00") + "," + v.Z.ToString("0.00"))));
         }
-        private static Curve Square() => new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 4, 0), new Point3d(0, 4, 0), new Point3d(0, 0, 0) });
-        [Fact] public void Y_Closed() => Call("PolylineGeometry+CurveBrepBuilder", "BuildClosedCurve", Square(), 0.5, 0.3, 0.0, 0.0, 0.01);
-        [Fact] public void Y_Closed2() => Call("PolylineGeometry+CurveBrepBuilder", "BuildClosedCurve", Square(), 0.5, 0.3, 0.001, 0.0, 0.01);
-        [Fact] public void Y_BrepFromCurve() => Call("PolylineGeometry+CurveBrepBuilder", "BuildBrepFromCurve", Square(), 0.5, 0.3, 0.2, 0.0, 0.0, 0.01);
-        [Fact] public void Y_Scaled() => Call("PolylineGeometry+CurveBrepBuilder", "CreateScaledStructureCurves", Net(), 0.5, 0.3, 10, 0.0, 0.001, 0.01);
-        [Fact] public void Y_Breps() => Call("PolylineGeometry+CurveBrepBuilder", "CreateStructureBreps", Net(), 0.5, 0.3, 0.0, 10, 0.0, 0.001, 0.01);
-        [Fact] public void Y_Geo() => Call("PolylineGeometry+CurveBrepBuilder", "CreateStructureGeometry", Net(), 10, false, true, 0.001);
-        [Fact] public void Y_GeoC() => Call("PolylineGeometry+CurveBrepBuilder", "CreateStructureGeometry", Net(), 10, false, false, 0.001);
-        private static string Z(object o) => o is GH_Mesh gm ? Z(gm.Value) : o is Mesh m ? "zmax=" + m.Vertices.Max(v => v.Z) + " zmin=" + m.Vertices.Min(v => v.Z) + " V" + m.Vertices.Count : o is Surface sf ? "srf z(mid)=" + sf.PointAt(sf.Domain(0).Mid, sf.Domain(1).Mid).Z : o is Brep b ? "brep z=" + b.GetBoundingBox(true).Max.Z : "" + o;
-        private static void Q(GH_Component c) { for (int i = 0; i < c.Params.Output.Count; i++) Console.Error.WriteLine("Q " + c.GetType().Name + " " + string.Join(" | ", Solve.Out(c, i).Select(Z))); foreach (string m in c.RuntimeMessages(GH_RuntimeMessageLevel.Error)) Console.Error.WriteLine("Q err " + m); }
-        private static List<Point3d> Field() { var l = new List<Point3d>(); for (int i = 0; i < 5; i++) for (int j = 0; j < 5; j++) l.Add(new Point3d(i * 2 + 0.5, j * 2 + 0.5, 0)); return l; }
-        [Fact] public void Q_Streams() => Q(Solve.Run(new vectorStreams(), Field(), Field().Select(p => new Vector3d(1, 0.2, 0)).ToList(), Grid(), 2.0));
-        [Fact] public void Q_MeshSurface() => Q(Solve.Run(new MeshSurface(), new PlaneSurface(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4)).ToBrep(), 1.0));
-        [Fact] public void Q_Patch() => Q(Solve.Run(new CurveNetworkPatch(), Net(), null, null, 6));
-        [Fact] public void Q_PatchC() => Q(Solve.Run(new CurveNetworkPatch(), Net(), null, false, 6));
-        [Fact] public void Q_Inflate() => Q(Solve.Run(new inflateMesh(), Grid(), 2.0));
-        [Fact] public void Q_InflateS() => Q(Solve.Run(new inflateSurface(), new PlaneSurface(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10)), 2.0));
-        [Fact] public void Q_InflateH() => Q(Solve.Run(new inflateMeshHeight(), Grid(), 10.0, null, null, 2.0));
-        [Fact] public void Q_MinShape() { var m = Grid(); m.Vertices.SetVertex(24, new Point3d(5, 5, 3)); Q(Solve.Run(new minShapeMesh(), m)); }
-        private static Brep Pocket()
+
+        // ---- relax and form finding ----
+
+        [Fact]
+        public void MeshRelaxParams_FeedsTheRelaxerThroughItsGoo()
         {
-            Curve outer = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0), new Point3d(0, 10, 0), new Point3d(0, 0, 0) });
+            // Verify Results is the relaxer's "freeze edge" flag: off lets the boundary move too.
+            var free = Solve.Run(new MeshRelaxParams(), null, null, null, null, 50, false);
+            var goo = First<ZenviNia.Geometry.MeshRelaxParams>(free);
+            Mesh m = Grid();
+            m.Vertices.SetVertex(0, new Point3d(-2, -2, 0));
+            var relaxed = First<Mesh>(Solve.Run(new minShapeMesh(), m, null, null, null, null, null, null, new ZenviNia.GH_MeshRelaxParams(goo)));
+            Assert.True(relaxed.Vertices[0].DistanceTo(new Point3f(-2, -2, 0)) > 0.01);
+            var kept = First<Mesh>(Solve.Run(new minShapeMesh(), m));
+            Assert.Equal(new Point3f(-2, -2, 0), kept.Vertices[0]);
+        }
+
+        [Fact]
+        public void MeshRelaxParamsSS_OBSOLETE_GivesParamsAndIsHidden()
+        {
+            var c = Solve.Run(new MeshRelaxParamsSS_OBSOLETE());
+            Assert.IsType<ZenviNia.GH_MeshRelaxParams>(c.Params.Output[0].VolatileData.AllData(true).Single());
+            Assert.Equal(GH_Exposure.hidden, c.Exposure);
+        }
+
+        [Fact]
+        public void curveNetworkForceDensity_PullsAMovedNodeBackAndKeepsTheBoundary()
+        {
+            var c = Solve.Run(new curveNetworkForceDensity(), Net(moved: new Point3d(4.5, 4.2, 0)));
+            var ends = Ends(Solve.Out(c, 0)).ToList();
+            Assert.Equal(24, Solve.Out(c, 0).Count);
+            Assert.True(Nearest(ends, new Point3d(3, 3, 0)) < new Point3d(4.5, 4.2, 0).DistanceTo(new Point3d(3, 3, 0)) / 2);
+            Assert.True(Nearest(ends, new Point3d(9, 9, 0)) < 1e-9 && Nearest(ends, new Point3d(0, 6, 0)) < 1e-9);
+        }
+
+        [Fact]
+        public void curveNetworkForceEqLength_EvensTheLengths()
+        {
+            double Spread(IEnumerable<object> curves) { var l = curves.Cast<Curve>().Select(x => x.GetLength()).ToList(); return l.Max() - l.Min(); }
+            List<Curve> input = Net(moved: new Point3d(4.5, 4.2, 0));
+            var c = Solve.Run(new curveNetworkForceEqLength(), input);
+            Assert.Equal(24, Solve.Out(c, 0).Count);
+            Assert.True(Spread(Solve.Out(c, 0)) < Spread(input));
+            var old = Solve.Run(new curveNetworkForceEqLengthSS_OBSOLETE(), input);
+            Assert.Equal(24, Solve.Out(old, 0).Count);
+        }
+
+        [Fact]
+        public void curveNetworkForceDensity_NeedsFourCurves()
+        {
+            var c = Solve.Run(new curveNetworkForceDensity(), Net().Take(3).ToList());
+            Assert.Empty(Solve.Out(c, 0));
+        }
+
+        [Fact]
+        public void minShapeMesh_FlattensARaisedVertexWithinAFixedBoundary()
+        {
+            Mesh m = Grid();
+            m.Vertices.SetVertex(24, new Point3d(5, 5, 3));
+            foreach (GH_Component c in new GH_Component[] { Solve.Run(new minShapeMesh(), m), Solve.Run(new minShapeMeshSS_OBSOLETE(), m), Solve.Run(new minShapeMeshSS2_OBSOLETE(), m) })
+            {
+                Mesh r = First<Mesh>(c);
+                Assert.True(Math.Abs(r.Vertices[24].Z) < 0.05);
+                for (int i = 0; i < m.Vertices.Count; i++)
+                    if (OnBoundary(m.Vertices[i], 10))
+                        Assert.Equal(m.Vertices[i], r.Vertices[i]);
+            }
+        }
+
+        // ---- inflation ----
+
+        [Fact]
+        public void MeshInflateParams_UnitScalesTheDecayTimeAndRoundTrips()
+        {
+            // Through the Transform input of inflateMesh: E = 1000 / 1000 (kPa) inflates far more than E = 1000.
+            var p = Solve.Run(new MeshInflateParams());
+            IGH_Goo goo = p.Params.Output[0].VolatileData.AllData(true).Single();
+            Assert.Equal("IParams", goo.TypeName);
+            Mesh soft = First<Mesh>(Solve.Run(new inflateMesh(), Grid(), 2.0, null, null, null, null, goo));
+            Mesh stiff = First<Mesh>(Solve.Run(new inflateMesh(), Grid(), 2.0));
+            Assert.NotEqual(soft.Vertices.Max(v => v.Z), stiff.Vertices.Max(v => v.Z), 3);
+
+            // The chosen pressure unit is kept when the component is written and read back.
+            var first = new MeshInflateParams();
+            var unit = (Grasshopper.Kernel.Parameters.Param_Integer)first.Params.Input[3];
+            unit.PersistentData.Clear();
+            unit.SetPersistentData(0);
+            var archive = new GH_Archive();
+            Assert.True(archive.AppendObject(first, "c"));
+            var second = new MeshInflateParams();
+            Assert.True(archive.ExtractObject(second, "c"));
+            Assert.Equal(0, ((GH_Integer)((Grasshopper.Kernel.Parameters.Param_Integer)second.Params.Input[3]).PersistentData.AllData(true).Single()).Value);
+        }
+
+        [Fact]
+        public void inflateMesh_RaisesTheMiddleAndKeepsTheNakedEdges()
+        {
+            Mesh m = First<Mesh>(Solve.Run(new inflateMesh(), Grid(), 2.0));
+            Assert.True(m.Vertices[24].Z > 0.3);
+            for (int i = 0; i < m.Vertices.Count; i++)
+                if (OnBoundary(m.Vertices[i], 10))
+                    Assert.Equal(0, m.Vertices[i].Z, 9);
+        }
+
+        [Fact]
+        public void inflateMesh_ZeroPressureStaysFlat()
+        {
+            Mesh m = First<Mesh>(Solve.Run(new inflateMesh(), Grid(), 0.0));
+            Assert.All(m.Vertices, v => Assert.Equal(0, v.Z, 6));
+        }
+
+        [Fact]
+        public void inflateMesh_AClosedMeshWithNoRestraintGivesNothing()
+        {
+            Mesh box = Mesh.CreateFromBrep(Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4), new Interval(0, 4))), MeshingParameters.Default)
+                .Aggregate(new Mesh(), (a, b) => { a.Append(b); return a; });
+            var c = Solve.Run(new inflateMesh(), box, 2.0);
+            Assert.Empty(Solve.Out(c, 0));
+        }
+
+        [Fact]
+        public void inflateSurface_BendsTheMiddleAndKeepsTheEdges()
+        {
+            var c = Solve.Run(new inflateSurface(), new PlaneSurface(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10)), 2.0);
+            Surface s = First<Surface>(c);
+            Assert.True(Math.Abs(s.PointAt(s.Domain(0).Mid, s.Domain(1).Mid).Z) > 0.3);
+            Assert.Equal(0, s.PointAt(s.Domain(0).Min, s.Domain(1).Mid).Z, 6);
+        }
+
+        [Fact]
+        public void inflateMeshHeight_ReachesTheLevel()
+        {
+            // Height Factor 10 is the first pressure; Level 2 the height to reach within the plane deviation.
+            foreach (GH_Component c in new GH_Component[] { Solve.Run(new inflateMeshHeight(), Grid(), 10.0, null, null, 2.0), Solve.Run(new inflateMeshHeight2_OBSOLETE(), Grid(), 10.0, null, null, 2.0) })
+            {
+                Mesh m = First<Mesh>(c);
+                Assert.Equal(2.0, m.Vertices.Max(v => v.Z), 2);
+                Assert.True(First<double>(c, 1) > 10);
+            }
+            Mesh older = First<Mesh>(Solve.Run(new inflateMesh3_OBSOLETE(), Grid(), 2.0));
+            Assert.True(older.Vertices[24].Z > 0.3);
+        }
+
+        // ---- mesh ----
+
+        [Fact]
+        public void MeshPaths_TracesTheGridLines()
+        {
+            var curves = Solve.Out(Solve.Run(new MeshPaths(), Grid()), 0).Cast<Curve>().ToList();
+            Assert.Equal(14, curves.Count);
+            Assert.All(curves, c => Assert.Equal(10, c.GetLength(), 6));
+        }
+
+        [Fact]
+        public void MeshSurface_MeshesAFourSidedPatchAtTheEdgeLength()
+        {
+            var c = Solve.Run(new MeshSurface(), new PlaneSurface(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4)).ToBrep(), 1.0);
+            Mesh m = First<Mesh>(c);
+            Assert.Equal(25, m.Vertices.Count);
+            Assert.Equal(16, Area(m), 6);
+            var box = Solve.Run(new MeshSurface(), Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4), new Interval(0, 4))), 1.0);
+            Assert.Empty(Solve.Out(box, 0));
+        }
+
+        [Fact]
+        public void falseColorMesh_ColoursEachVertexByItsValue()
+        {
+            var values = Enumerable.Range(0, 9).Select(i => (double)i).ToList();
+            Mesh m = First<Mesh>(Solve.Run(new falseColorMesh(), Grid(2), values));
+            Assert.Equal(9, m.VertexColors.Count);
+            Assert.NotEqual(m.VertexColors[0], m.VertexColors[8]);
+            Assert.Equal(ZenviNia.valleBex.contourColour(0.5), m.VertexColors[4]);
+            // All values equal: no range to map, no output.
+            Assert.Empty(Solve.Out(Solve.Run(new falseColorMesh(), Grid(2), values.Select(v => 1.0).ToList()), 0));
+        }
+
+        [Fact]
+        public void meshRepel_MovesAnOffsetVertexAndKeepsTheBoundary()
+        {
+            Mesh m = Grid();
+            m.Vertices.SetVertex(24, new Point3d(6.2, 6.1, 0));
+            Mesh r = First<Mesh>(Solve.Run(new meshRepel(), m));
+            Assert.Equal(m.Vertices.Count, r.Vertices.Count);
+            Assert.True(r.Vertices[24].DistanceTo(new Point3f(5, 5, 0)) < m.Vertices[24].DistanceTo(new Point3f(5, 5, 0)));
+            for (int i = 0; i < m.Vertices.Count; i++)
+                if (OnBoundary(m.Vertices[i], 10))
+                    Assert.Equal(m.Vertices[i], r.Vertices[i]);
+        }
+
+        [Fact]
+        public void meshResize_SplitsLongEdgesAndKeepsTheArea()
+        {
+            Mesh m = First<Mesh>(Solve.Run(new meshResize(), Grid(2), 2.0));
+            Assert.True(m.Faces.Count > 4);
+            Assert.Equal(100, Area(m), 6);
+            for (int i = 0; i < m.TopologyEdges.Count; i++)
+                Assert.True(m.TopologyEdges.EdgeLine(i).Length <= 4 + 1e-9);
+        }
+
+        [Fact]
+        public void meshToBrep_GivesABrepOfTheSameArea()
+        {
+            Brep b = First<Brep>(Solve.Run(new meshToBrep(), Grid(2)));
+            Assert.Equal(100, Area(b), 6);
+        }
+
+        [Fact]
+        public void vectorStreams_FollowsTheField()
+        {
+            var pts = new List<Point3d>();
+            for (int i = 0; i < 5; i++)
+                for (int j = 0; j < 5; j++)
+                    pts.Add(new Point3d(i * 2 + 0.5, j * 2 + 0.5, 0));
+            var vecs = pts.Select(p => new Vector3d(1, 0, 0)).ToList();
+            var curves = Solve.Out(Solve.Run(new vectorStreams(), pts, vecs, Grid(), 2.0), 0).Cast<Curve>().ToList();
+            Assert.NotEmpty(curves);
+            Assert.Contains(curves, c => c.PointAtEnd.X - c.PointAtStart.X > 1);
+            Assert.All(curves, c => Assert.True(Math.Abs(c.PointAtEnd.Y - c.PointAtStart.Y) < 1e-6));
+        }
+
+        // ---- curve networks ----
+
+        [Fact]
+        public void CurveBandBrep_PatchesTheCellsOfEachBand()
+        {
+            var u = Enumerable.Range(0, 4).Select(i => (Curve)new LineCurve(new Point3d(3 * i, -1, 0), new Point3d(3 * i, 10, 0))).ToList();
+            var v = Enumerable.Range(0, 4).Select(i => (Curve)new LineCurve(new Point3d(-1, 3 * i, 0), new Point3d(10, 3 * i, 0))).ToList();
+            var breps = Solve.Out(Solve.Run(new CurveBandBrep(), u, v), 0).Cast<Brep>().ToList();
+            // Curve pairs (0,1) and (2,3) make two bands of three 3 x 3 cells.
+            Assert.Equal(6, breps.Count);
+            Assert.All(breps, b => Assert.Equal(9, Area(b), 3));
+        }
+
+        [Fact]
+        public void CurveNetworkPatch_PatchesAlternateCells()
+        {
+            var c = Solve.Run(new CurveNetworkPatch(), Net(), null, null, 6);
+            var breps = Solve.Out(c, 0).Cast<Brep>().ToList();
+            Assert.Equal(4, breps.Count);
+            Assert.All(breps, b => Assert.Equal(9, Area(b), 3));
+            var curves = Solve.Out(Solve.Run(new CurveNetworkPatchSS_OBSOLETE(), Net(), null, 6), 0).Cast<Curve>().ToList();
+            Assert.Equal(4, curves.Count);
+            Assert.All(curves, x => Assert.True(x.IsClosed));
+        }
+
+        [Fact]
+        public void CurveNetworkPatch_DefaultDivisionsTakeNoCell()
+        {
+            Assert.Empty(Solve.Out(Solve.Run(new CurveNetworkPatch(), Net()), 0));
+        }
+
+        [Fact]
+        public void CurveNetworkPolygon_ClosesEveryCell()
+        {
+            var curves = Solve.Out(Solve.Run(new CurveNetworkPolygon(), Net()), 0).Cast<Curve>().ToList();
+            Assert.Equal(9, curves.Count);
+            Assert.All(curves, x => Assert.True(x.IsClosed && Math.Abs(x.GetLength() - 12) < 1e-6));
+        }
+
+        [Fact]
+        public void CurveNetworkToMesh_OneFacePerCell()
+        {
+            Mesh m = First<Mesh>(Solve.Run(new CurveNetworkToMesh(), Net()));
+            Assert.Equal(9, m.Faces.Count);
+            Assert.Equal(16, m.Vertices.Count);
+            Assert.Equal(81, Area(m), 6);
+        }
+
+        // ---- breps ----
+
+        [Fact]
+        public void IdentifyVoids_CapsThePocketAsAVoid()
+        {
+            Curve outer = Square(10);
             Curve hole = new ArcCurve(new Circle(new Point3d(5, 5, 0), 2));
             Brep top = Brep.CreatePlanarBreps(new[] { outer, hole }, 0.001)[0];
             Brep wall = Surface.CreateExtrusion(hole, new Vector3d(0, 0, -3)).ToBrep();
-            Brep[] j = Brep.JoinBreps(new[] { top, wall }, 0.01);
-            Console.Error.WriteLine("Pocket joined " + j.Length + " faces " + j[0].Faces.Count + " manifold " + j[0].IsManifold + " loops " + string.Join(",", j[0].Faces.Select(f => f.Loops.Count)));
-            return j[0];
+            Brep pocket = Brep.JoinBreps(new[] { top, wall }, 0.01)[0];
+            var c = Solve.Run(new IdentifyVoids(), pocket);
+            Brep solid = First<Brep>(c);
+            Brep voidShell = Solve.Out(c, 1).Cast<Brep>().Single();
+            Assert.True(voidShell.IsSolid);
+            Assert.Equal(Math.PI * 4 * 3, Math.Abs(VolumeMassProperties.Compute(voidShell).Volume), 0);
+            Assert.Equal(100, Area(solid.Faces[0].DuplicateFace(false)), 3);
         }
-        [Fact] public void Q_Voids() => Q(Solve.Run(new IdentifyVoids(), Pocket()));
-        [Fact] public void Q_Band() { var l = new List<Curve>(); for (int i = 0; i < 4; i++) { l.Add(new LineCurve(new Point3d(3 * i, -1, 0), new Point3d(3 * i, 10, 0))); } var k = new List<Curve>(); for (int i = 0; i < 4; i++) k.Add(new LineCurve(new Point3d(-1, 3 * i, 0), new Point3d(10, 3 * i, 0))); Q(Solve.Run(new CurveBandBrep(), l, k)); }
-        [Fact] public void Q_Unroll() { var c = Solve.Run(new Unroll(), Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4), new Interval(0, 4))), new List<Curve> { new LineCurve(new Point3d(1, 1, 4), new Point3d(3, 3, 4)) }, new List<Point3d> { new Point3d(2, 0, 2) }); var b = (Brep)Solve.Out(c, 0)[0]; var bb = b.GetBoundingBox(true); Console.Error.WriteLine("Q unroll bbox " + bb.Min + " " + bb.Max + " area " + AreaMassProperties.Compute(b).Area + " crv " + string.Join(";", Solve.Out(c, 1)) + " pts " + string.Join(";", Solve.Out(c, 2))); }
-        [Fact] public void Q_Conform() { Typed.Run(); NurbsSurface n = new PlaneSurface(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10)).ToNurbsSurface(); Console.Error.WriteLine("Q conf in " + n.Points.CountU + "x" + n.Points.CountV); var r = ZenviNia.BullAnt.FenraRix.inflateSurface(n, 2.0, new List<GeometryBase>(), 0.001, false); Console.Error.WriteLine("Q conf " + r.Points.CountU + "x" + r.Points.CountV + " cp z max " + Enumerable.Range(0, r.Points.CountU).SelectMany(i => Enumerable.Range(0, r.Points.CountV).Select(j => r.Points.GetControlPoint(i, j).Location.Z)).Max() + " mid " + r.PointAt(r.Domain(0).Mid, r.Domain(1).Mid) + " brep " + r.ToBrep().GetBoundingBox(true).Max); }
-        [Fact] public void P_RelaxParams() => Dump(Solve.Run(new MeshRelaxParams()));
-        [Fact] public void P_RelaxParamsOld() => Dump(Solve.Run(new MeshRelaxParamsSS_OBSOLETE()));
-        [Fact] public void P_ForceDensity() => Dump(Solve.Run(new curveNetworkForceDensity(), Net()));
-        [Fact] public void P_EqLength() => Dump(Solve.Run(new curveNetworkForceEqLength(), Net()));
-        [Fact] public void P_EqLengthOld() => Dump(Solve.Run(new curveNetworkForceEqLengthSS_OBSOLETE(), Net()));
-        [Fact] public void P_MinShape() => Dump(Solve.Run(new minShapeMesh(), Grid()));
-        [Fact] public void P_MinShapeOld() => Dump(Solve.Run(new minShapeMeshSS_OBSOLETE(), Grid()));
-        [Fact] public void P_MinShapeOld2() => Dump(Solve.Run(new minShapeMeshSS2_OBSOLETE(), Grid()));
-        [Fact] public void P_InflateParams() => Dump(Solve.Run(new MeshInflateParams()));
-        [Fact] public void P_InflateSurface() => Dump(Solve.Run(new inflateSurface(), new PlaneSurface(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10)), 2.0));
-        [Fact] public void P_InflateMesh() => Dump(Solve.Run(new inflateMesh(), Grid(), 2.0));
-        [Fact] public void P_InflateMeshHeight() => Dump(Solve.Run(new inflateMeshHeight(), Grid(), 10.0, null, null, 2.0));
-        [Fact] public void P_InflateMeshHeight2() => Dump(Solve.Run(new inflateMeshHeight2_OBSOLETE(), Grid(), 10.0, null, null, 2.0));
-        [Fact] public void P_InflateMesh3() => Dump(Solve.Run(new inflateMesh3_OBSOLETE(), Grid(), 10.0));
-        [Fact] public void P_MeshPaths() => Dump(Solve.Run(new MeshPaths(), Grid()));
-        [Fact] public void P_MeshSurface() => Dump(Solve.Run(new MeshSurface(), Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4), new Interval(0, 4))), 1.0));
-        [Fact] public void P_FalseColor() => Dump(Solve.Run(new falseColorMesh(), Grid(2), new List<double> { 0, 1, 2, 3, 4, 5, 6, 7, 8 }));
-        [Fact] public void P_Repel() => Dump(Solve.Run(new meshRepel(), Grid()));
-        [Fact] public void P_Resize() => Dump(Solve.Run(new meshResize(), Grid(2), 2.0));
-        [Fact] public void P_MeshToBrep() => Dump(Solve.Run(new meshToBrep(), Grid(2)));
-        [Fact] public void P_Streams() => Dump(Solve.Run(new vectorStreams(), new List<Point3d> { new Point3d(1, 1, 0) }, new List<Vector3d> { new Vector3d(1, 0.5, 0) }, Grid(), 0.5));
-        [Fact] public void P_BandBrep() => Dump(Solve.Run(new CurveBandBrep(), Net().Where((c, i) => i % 2 == 0).ToList(), Net().Where((c, i) => i % 2 == 1).ToList()));
-        [Fact] public void P_Patch() => Dump(Solve.Run(new CurveNetworkPatch(), Net()));
-        [Fact] public void P_PatchOld() => Dump(Solve.Run(new CurveNetworkPatchSS_OBSOLETE(), Net()));
-        [Fact] public void P_Polygon() => Dump(Solve.Run(new CurveNetworkPolygon(), Net()));
-        [Fact] public void P_Fillet() => Dump(Solve.Run(new CurveNetworkFillet(), Net(), 0.5, 0.3));
-        [Fact] public void P_FilletRound() => Dump(Solve.Run(new CurveNetworkFillet(), Net(), 0.5, 0.3, true));
-        [Fact] public void P_FilletOld2() => Dump(Solve.Run(new CurveNetworkFilletSS2_OBSOLETE(), Net(), 0.5, 0.3));
-        [Fact] public void P_FilletOld() => Dump(Solve.Run(new CurveNetworkFilletSS_OBSOLETE(), Net(), 0.5, 0.3));
-        [Fact] public void P_CellFillet() => Dump(Solve.Run(new CellFillet(), new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 4, 0), new Point3d(0, 4, 0), new Point3d(0, 0, 0) }), 0.5, 0.3, true));
-        [Fact] public void P_CellFilletBrep() => Dump(Solve.Run(new CellFillet(), new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 4, 0), new Point3d(0, 4, 0), new Point3d(0, 0, 0) }), 0.5, 0.3, false, 0.2));
-        [Fact] public void P_CellFilletOld() => Dump(Solve.Run(new CellFilletSS_OBSOLETE(), new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 4, 0), new Point3d(0, 4, 0), new Point3d(0, 0, 0) }), 0.5, 0.3, true));
-        [Fact] public void P_NetMesh() => Dump(Solve.Run(new CurveNetworkToMesh(), Net()));
-        [Fact] public void P_Voids() => Dump(Solve.Run(new IdentifyVoids(), Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4), new Interval(0, 4)))));
-        [Fact] public void P_Unroll() => Dump(Solve.Run(new Unroll(), Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4), new Interval(0, 4)))));
+
+        [Fact]
+        public void Unroll_FlattensABoxWithItsCurvesAndPoints()
+        {
+            Brep box = Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4), new Interval(0, 4)));
+            var c = Solve.Run(new Unroll(), box, new List<Curve> { new LineCurve(new Point3d(1, 1, 4), new Point3d(3, 3, 4)) }, new List<Point3d> { new Point3d(2, 0, 2) });
+            Brep flat = First<Brep>(c);
+            BoundingBox bb = flat.GetBoundingBox(true);
+            Assert.Equal(0, bb.Max.Z - bb.Min.Z, 9);
+            Assert.Equal(96, Area(flat), 6);
+            Assert.Equal(Math.Sqrt(8), First<Curve>(c, 1).GetLength(), 6);
+            Assert.Single(Solve.Out(c, 2));
+        }
+
+        // ---- the hidden twins are registered but not listed ----
+
+        [Fact]
+        public void ObsoleteTwinsAreRegisteredHidden()
+        {
+            Typed.Run();
+            var proxies = Grasshopper.Instances.ComponentServer.ObjectProxies;
+            foreach (Type t in new[] { typeof(MeshRelaxParamsSS_OBSOLETE), typeof(minShapeMeshSS_OBSOLETE), typeof(minShapeMeshSS2_OBSOLETE), typeof(curveNetworkForceEqLengthSS_OBSOLETE),
+                typeof(inflateMesh3_OBSOLETE), typeof(inflateMeshHeight2_OBSOLETE), typeof(CurveNetworkPatchSS_OBSOLETE), typeof(CurveNetworkFilletSS_OBSOLETE),
+                typeof(CurveNetworkFilletSS2_OBSOLETE), typeof(CellFilletSS_OBSOLETE) })
+            {
+                IGH_ObjectProxy p = proxies.Single(x => x.Type == t);
+                Assert.True((p.Exposure & GH_Exposure.hidden) == GH_Exposure.hidden, t.Name);
+            }
+        }
     }
 }

@@ -40,6 +40,23 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void Explore3()
+        {
+            var search = Solve.Run(new ggCatalogueProfileSearch(), "EuroProfile", "IPE300");
+            var sp = (GH_StructProfile)search.Params.Output[0].VolatileData.AllData(true).First();
+            W("curve " + sp.mCurve?.GetType().Name + " closed=" + sp.mCurve?.IsClosed + " planar=" + sp.mCurve?.IsPlanar() + " area=" + AreaMassProperties.Compute(sp.mCurve)?.Area);
+            if (sp.mCurve is PolyCurve pc) W(" segs " + string.Join(",", pc.Explode().Select(x => x.GetType().Name)));
+            W("brep faces=" + sp.mBrep?.Faces.Count + " area=" + AreaMassProperties.Compute(sp.mBrep)?.Area);
+            var e = new Extrusion();
+            var c = sp.mCurve.DuplicateCurve();
+            e.SetOuterProfile(c, true);
+            e.SetPathAndUp(Point3d.Origin, new Point3d(0, 0, 1), Vector3d.YAxis);
+            var b = e.ToBrep();
+            W("extr faces=" + b.Faces.Count + " solid=" + b.IsSolid + " vol=" + VolumeMassProperties.Compute(b)?.Volume);
+            W("planar=" + Brep.CreatePlanarBreps(new[] { sp.mCurve }, 0.001)?.Length);
+        }
+
+        [Fact]
         public void Explore2()
         {
             R(new GenerateRHSSS_OBSOLETE(), 200.0, 100.0, 8.0, 12.0, 4.0);

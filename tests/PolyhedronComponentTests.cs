@@ -1,119 +1,225 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
+using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Xunit;
-using Xunit.Abstractions;
 using ZenviNia.GH.BullAnt;
 using ZenviNia.Tools.PolyHedron;
 
 namespace ZenviNia.Tests
 {
+    /// <summary>
+    /// The polyhedron, tessellation and geodesic dome components with their type selectors and hidden
+    /// older twins: solids of the right shape and size, packings that fill the given box, dome struts on
+    /// the sphere.
+    /// </summary>
     public class PolyhedronComponentTests
     {
-        private readonly ITestOutputHelper log;
-        public PolyhedronComponentTests(ITestOutputHelper log) { this.log = log; }
+        private static Brep Box(double size) =>
+            new Box(Plane.WorldXY, new Interval(0, size), new Interval(0, size), new Interval(0, size)).ToBrep();
 
-        [Fact]
-        public void ExploreP()
+        private static List<Brep> Breps(GH_Component c) => Solve.Out(c, 0).OfType<Brep>().ToList();
+
+        private static double Volume(Brep b) => VolumeMassProperties.Compute(b).Volume;
+
+        private static List<Line> Struts(GH_Component c) => Solve.Out(c, 0).Cast<Curve>().Select(s => new Line(s.PointAtStart, s.PointAtEnd)).ToList();
+
+        private static List<Point3d> Distinct(IEnumerable<Point3d> points)
         {
-            foreach (PolyHedronTYPE t in Enum.GetValues(typeof(PolyHedronTYPE)))
-            {
-                var c = Solve.Run(new Polyhedron(), (int)t, 1.0);
-                var outs = Solve.Out(c, 0);
-                var b = outs.Count > 0 ? outs[0] as Brep : null;
-                var w = Solve.Out(Solve.Run(new Polyhedron(), (int)t, 1.0, null, false), 0);
-                if (b == null) { System.IO.File.AppendAllText("/tmp/gh9x/out.txt", t + " null " + string.Join(";", c.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)) + "\n"); continue; }
-                var pts = new List<Point3d>();
-                foreach (var e in b.Edges) { foreach (var p in new[] { e.PointAtStart, e.PointAtEnd }) if (!pts.Any(q => q.DistanceTo(p) < 1e-6)) pts.Add(p); }
-                var vm = VolumeMassProperties.Compute(b);
-                System.IO.File.AppendAllText("/tmp/gh9x/out.txt", $"{t}: F={b.Faces.Count} E={b.Edges.Count} V={pts.Count} solid={b.IsSolid} vol={vm?.Volume} wire={w.Count} bbox={b.GetBoundingBox(true).Min}..{b.GetBoundingBox(true).Max}" + "\n");
-            }
+            var result = new List<Point3d>();
+            foreach (Point3d p in points)
+                if (!result.Any(q => q.DistanceTo(p) < 1e-6))
+                    result.Add(p);
+            return result;
         }
 
-        static void W(string s) { System.IO.File.AppendAllText("/tmp/gh9x/out.txt", s + "\n"); }
-        [Fact]
-        public void ExploreD()
-        {
-            foreach (int gt in new[] { 0, 1, 2 })
-            foreach (bool bucky in new[] { false, true })
-            foreach (int f in new[] { 1, 2, 3 })
-            foreach (bool bb in new[] { false, true })
-            {
-                var c = Solve.Run(new GeodesicDome(), new Point3d(0, 0, 0), 2.0, gt, bucky, f, bb, 1);
-                var o = Solve.Out(c, 0);
-                var pts = new List<Point3d>(); double minLen = 1e9, maxLen = 0, maxR = 0, minR = 1e9;
-                foreach (Curve cu in o.OfType<Curve>()) { foreach (var p in new[] { cu.PointAtStart, cu.PointAtEnd }) { if (!pts.Any(q => q.DistanceTo(p) < 1e-6)) pts.Add(p); maxR = Math.Max(maxR, p.DistanceTo(Point3d.Origin)); minR = Math.Min(minR, p.DistanceTo(Point3d.Origin)); } minLen = Math.Min(minLen, cu.GetLength()); maxLen = Math.Max(maxLen, cu.GetLength()); }
-                W($"gt={gt} bucky={bucky} f={f} bb={bb}: n={o.Count} types={string.Join(",", o.Select(x => x?.GetType().Name).Distinct())} V={pts.Count} len={minLen:F3}..{maxLen:F3} R={minR:F3}..{maxR:F3} err={string.Join(";", c.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error))}");
-            }
-        }
+        private static int DistinctLines(List<Line> lines) =>
+            lines.Where((l, i) => !lines.Take(i).Any(m => m.From.DistanceTo(l.From) + m.To.DistanceTo(l.To) < 1e-6 || m.From.DistanceTo(l.To) + m.To.DistanceTo(l.From) < 1e-6)).Count();
 
-        [Fact]
-        public void ExploreTess()
+        [Theory]
+        [InlineData(PolyHedronTYPE.Cube, 6, 12)]
+        [InlineData(PolyHedronTYPE.Cuboctahedron, 14, 24)]
+        [InlineData(PolyHedronTYPE.DiPyramid, 6, 9)]
+        [InlineData(PolyHedronTYPE.Dodecahedron, 12, 30)]
+        [InlineData(PolyHedronTYPE.Tetrahedron, 4, 6)]
+        [InlineData(PolyHedronTYPE.Tetrakaidecahedron, 14, 36)]
+        [InlineData(PolyHedronTYPE.TruncatedCube, 14, 36)]
+        [InlineData(PolyHedronTYPE.TruncatedTetrahedron, 8, 18)]
+        [InlineData(PolyHedronTYPE.TruncatedOctahedron, 14, 36)]
+        [InlineData(PolyHedronTYPE.TruncatedCuboctahedron, 26, 72)]
+        [InlineData(PolyHedronTYPE.RegularOctohedron, 8, 12)]
+        [InlineData(PolyHedronTYPE.BiSymmetricHendecahedron, 11, 20)]
+        [InlineData(PolyHedronTYPE.SphenoidHendecahedron, 11, 20)]
+        [InlineData(PolyHedronTYPE.RhombicDodecahemioctahedron, 20, 32)]
+        public void PolyhedronGivesAClosedSolidWithItsFacesAndTheSameEdgesAsWireframe(PolyHedronTYPE type, int faces, int edges)
         {
-            Brep box = new Box(Plane.WorldXY, new Interval(0, 3), new Interval(0, 3), new Interval(0, 3)).ToBrep();
-            foreach (int t in Enumerable.Range(12, 3))
-            foreach (int nat in new[] { 2, 0 })
-            {
-                var sw = System.Diagnostics.Stopwatch.StartNew();
-                try {
-                var c = Solve.Run(new Tessellation(), new List<Brep> { box }, 1.0, t, 0, nat);
-                var o = Solve.Out(c, 0);
-                BoundingBox bb = BoundingBox.Empty; foreach (var g in o.OfType<GeometryBase>()) bb.Union(g.GetBoundingBox(true)); foreach (var l in o.OfType<Line>()) bb.Union(l.BoundingBox);
-                double vol = o.OfType<Brep>().Sum(b => VolumeMassProperties.Compute(b)?.Volume ?? 0);
-                W($"t={(Polys)t} nat={nat}: n={o.Count} types={string.Join(",", o.Select(x => x?.GetType().Name).Distinct())} vol={vol:F3} bb={bb.Min}..{bb.Max} ms={sw.ElapsedMilliseconds} err={string.Join(";", c.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error))}");
-                } catch (Exception e) { W($"t={(Polys)t} nat={nat}: EXC {e.GetType().Name} {e.Message}"); }
-            }
+            Brep solid = Breps(Solve.Run(new Polyhedron(), (int)type, 1.0)).Single();
+            Assert.True(solid.IsSolid);
+            Assert.Equal(faces, solid.Faces.Count);
+            Assert.Equal(edges, solid.Edges.Count);
+            List<Line> wire = Solve.Out(Solve.Run(new Polyhedron(), (int)type, 1.0, null, false), 0).Cast<Line>().ToList();
+            Assert.Equal(edges, DistinctLines(wire));
         }
 
         [Fact]
-        public void ExploreT()
+        public void PolyhedronScalesWithTheRadiusAndSitsOnThePlane()
         {
-            var c = Solve.Run(new GeodesicDome(), new Point3d(0, 0, 0), 2.0, 2, true, 3, true, 1);
-            foreach (LineCurve l in Solve.Out(c, 0)) W(l.Line.From + " -> " + l.Line.To);
+            Plane plane = new Plane(new Point3d(10, 0, 0), Vector3d.ZAxis);
+            Brep cube = Breps(Solve.Run(new Polyhedron(), (int)PolyHedronTYPE.Cube, 2.0, plane)).Single();
+            Assert.Equal(8, Volume(cube), 6);
+            Assert.Equal(0, cube.GetBoundingBox(true).Center.DistanceTo(plane.Origin), 9);
+            // The two Weaire-Phelan cells have equal volume: eight of them fill a cube of the size.
+            Assert.Equal(1, Volume(Breps(Solve.Run(new Polyhedron(), (int)PolyHedronTYPE.Dodecahedron, 2.0)).Single()), 4);
+            Assert.Equal(1, Volume(Breps(Solve.Run(new Polyhedron(), (int)PolyHedronTYPE.Tetrakaidecahedron, 2.0)).Single()), 4);
         }
 
         [Fact]
-        public void ExploreO()
+        public void PolyhedronWithAnUnlistedTypeGivesNothing()
         {
-            var c1 = Solve.Run(new GeodesicDomeSS_OBSOLETE(), new Point3d(0, 0, 0), 2.0, 0, false, 1);
-            W("SS: " + Solve.Out(c1, 0).Count + " " + string.Join(",", Solve.Out(c1, 0).Select(x => x.GetType().Name).Distinct()));
-            var c2 = Solve.Run(new GeodesicDomeSS2_OBSOLETE(), new Point3d(0, 0, 0), 2.0, 0, false, 2, true);
-            var o2 = Solve.Out(c2, 0);
-            W("SS2: " + o2.Count + " " + string.Join(",", o2.Select(x => x.GetType().Name)) + " " + string.Join(";", c2.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)));
-            if (o2.Count > 0 && o2[0] is Brep b2) W($"  F={b2.Faces.Count} solid={b2.IsSolid} vol={VolumeMassProperties.Compute(b2)?.Volume} bb={b2.GetBoundingBox(true).Min}..{b2.GetBoundingBox(true).Max}");
-            var c2b = Solve.Run(new GeodesicDomeSS2_OBSOLETE(), new Point3d(0, 0, 0), 2.0, 0, true, 3, true);
-            var o2b = Solve.Out(c2b, 0);
-            W("SS2b: " + o2b.Count + " " + string.Join(",", o2b.Select(x => x.GetType().Name)) + " " + string.Join(";", c2b.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)));
-            if (o2b.Count > 0 && o2b[0] is Brep b2b) W($"  F={b2b.Faces.Count} solid={b2b.IsSolid} bb={b2b.GetBoundingBox(true).Min}..{b2b.GetBoundingBox(true).Max}");
-            var c3 = Solve.Run(new GeodesicDomeSS3_OBSOLETE(), new Point3d(0, 0, 0), 2.0, 0, false, 2, true, 1);
-            W("SS3: " + Solve.Out(c3, 0).Count + " " + string.Join(",", Solve.Out(c3, 0).Select(x => x.GetType().Name).Distinct()) + string.Join(";", c3.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)));
-            Brep box = new Box(Plane.WorldXY, new Interval(0, 2), new Interval(0, 2), new Interval(0, 2)).ToBrep();
-            var t1 = Solve.Run(new Tessellation_OBSOLETE(), new List<Brep> { box }, 1.0);
-            W("T1: " + Solve.Out(t1, 0).Count + string.Join(";", t1.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)));
-            var t2 = Solve.Run(new TessellationSS_OBSOLETE(), new List<Brep> { box }, 1.0);
-            W("T2: " + Solve.Out(t2, 0).Count + string.Join(";", t2.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error)));
-            var t3 = Solve.Run(new Tessellation(), new List<Brep> { box }, 1.0, 0, 0, 2);
-            W("T3: " + Solve.Out(t3, 0).Count);
-            foreach (int t in new[] { 5, 11, 0 })
-            {
-                var te = Solve.Run(new Tessellation(), new List<Brep> { box }, 1.0, t, 3, 2);
-                var oe = Solve.Out(te, 0).OfType<Brep>().ToList();
-                W($"Enc t={t}: {oe.Count} centroids: " + string.Join(" ", oe.Select(b => VolumeMassProperties.Compute(b).Centroid.ToString())));
-                var ti = Solve.Run(new Tessellation(), new List<Brep> { box }, 1.0, t, 4, 2);
-                W($"Int t={t}: {Solve.Out(ti, 0).Count}");
-            }
-            foreach (var comp in new Grasshopper.Kernel.GH_Component[] { new Polyhedron_OBSOLETE(), new Tessellation_OBSOLETE(), new TessellationSS_OBSOLETE(), new GeodesicDomeSS_OBSOLETE(), new GeodesicDomeSS2_OBSOLETE(), new GeodesicDomeSS3_OBSOLETE(), new ssiPolyHedronType(), new ssiTessellationType(), new ssiTessellationArrange(), new ssiTessellationNature(), new ssiGeoDomeType() })
-                W(comp.GetType().Name + " " + comp.Exposure + " reg=" + Grasshopper.Instances.ComponentServer.ObjectProxies.Any(p => p.Type == comp.GetType()) + " name='" + comp.Name + "'");
+            Assert.Empty(Solve.Out(Solve.Run(new Polyhedron(), 30, 1.0), 0));
         }
 
         [Fact]
-        public void ExploreS()
+        public void PolyhedronObsoleteGivesTheSameSolid()
+        {
+            Brep solid = Breps(Solve.Run(new Polyhedron_OBSOLETE(), (int)PolyHedronTYPE.TruncatedOctahedron, 1.0)).Single();
+            Assert.Equal(14, solid.Faces.Count);
+            Assert.Equal(0.5, Volume(solid), 6);
+        }
+
+        [Fact]
+        public void PolyhedronFromTheGrasshopperCommand()
+        {
+            string output = Typed.Run("Grasshopper", "PolyHedron", "TruncatedTetrahedron", "1", "", "", "");
+            Assert.Contains("Closed Brep (8 faces)", output);
+            Assert.Contains("Brep 8 faces 18 edges closed", output);
+        }
+
+        [Fact]
+        public void TypeSelectorsPassTheirIntegerOn()
+        {
+            Assert.Equal(7, Solve.Out(Solve.Run(new ssiPolyHedronType(), 7), 0).Single());
+            Assert.Equal(11, Solve.Out(Solve.Run(new ssiTessellationType(), 11), 0).Single());
+            Assert.Equal(3, Solve.Out(Solve.Run(new ssiTessellationArrange(), 3), 0).Single());
+            Assert.Equal(2, Solve.Out(Solve.Run(new ssiTessellationNature(), 2), 0).Single());
+            Assert.Equal(1, Solve.Out(Solve.Run(new ssiGeoDomeType(), 1), 0).Single());
+        }
+
+        [Fact]
+        public void TessellationFillsTheBoxWithWholeCells()
+        {
+            // Grid positions run half a cell beyond a 3-unit box: 5 x 5 x 5 units of volume 1.
+            List<Brep> cells = Breps(Solve.Run(new Tessellation(), new List<Brep> { Box(3) }, 1.0, (int)Polys.CuboctahedronOctahedron, (int)Arrange.Grid, (int)Nature.Planar));
+            Assert.Equal(250, cells.Count);
+            Assert.Equal(125, cells.Sum(Volume), 6);
+            BoundingBox all = BoundingBox.Empty;
+            cells.ForEach(c => all.Union(c.GetBoundingBox(true)));
+            Assert.True(all.Contains(Box(3).GetBoundingBox(true)));
+        }
+
+        [Fact]
+        public void TessellationEnclosingKeepsOnlyCellsCentredInTheShape()
+        {
+            BoundingBox box = new BoundingBox(new Point3d(-1e-6, -1e-6, -1e-6), new Point3d(2 + 1e-6, 2 + 1e-6, 2 + 1e-6));
+            int grid = Breps(Solve.Run(new Tessellation(), new List<Brep> { Box(2) }, 1.0, (int)Polys.CuboctahedronOctahedron, (int)Arrange.Grid, (int)Nature.Planar)).Count;
+            List<Brep> kept = Breps(Solve.Run(new Tessellation(), new List<Brep> { Box(2) }, 1.0, (int)Polys.CuboctahedronOctahedron, (int)Arrange.Enclosing, (int)Nature.Planar));
+            Assert.InRange(kept.Count, 1, grid - 1);
+            Assert.All(kept, c => Assert.True(box.Contains(VolumeMassProperties.Compute(c).Centroid)));
+        }
+
+        [Fact]
+        public void TessellationWireFrameGivesSharedEdgesOnce()
+        {
+            List<Brep> cells = Breps(Solve.Run(new Tessellation(), new List<Brep> { Box(1) }, 1.0, (int)Polys.RegularOctahedron, (int)Arrange.Grid, (int)Nature.Planar));
+            List<Line> lines = Solve.Out(Solve.Run(new Tessellation(), new List<Brep> { Box(1) }, 1.0, (int)Polys.RegularOctahedron, (int)Arrange.Grid, (int)Nature.WireFrame), 0).Cast<Line>().ToList();
+            Assert.Equal(lines.Count, DistinctLines(lines));
+            Assert.InRange(lines.Count, 1, 12 * cells.Count - 1);
+        }
+
+        [Fact]
+        public void TessellationOriginalTetrahedronAndAllTakeTheirPatterns()
+        {
+            int Count(Polys type) => Breps(Solve.Run(new Tessellation(), new List<Brep> { Box(1) }, 1.0, (int)type, (int)Arrange.Grid, (int)Nature.Planar)).Count;
+            Assert.Equal(Count(Polys.WeairePhelan), Count(Polys.Original));
+            Assert.Equal(Count(Polys.RegularOctahedron), Count(Polys.RegularTetrahedron));
+            int sum = 0;
+            for (Polys p = Polys.WeairePhelan; p < Polys.RegularTetrahedron; p++)
+                sum += p == Polys.SphenoidHendecahedron ? 0 : Count(p);
+            Assert.Equal(sum, Count(Polys.All));
+        }
+
+        [Fact]
+        public void TessellationObsoleteTwinsDefaultToTheOriginalPattern()
+        {
+            int current = Breps(Solve.Run(new Tessellation(), new List<Brep> { Box(2) }, 1.0, (int)Polys.WeairePhelan, (int)Arrange.Hexagonal, (int)Nature.Planar)).Count;
+            Assert.Equal(512, current);
+            Assert.Equal(current, Breps(Solve.Run(new Tessellation_OBSOLETE(), new List<Brep> { Box(2) }, 1.0)).Count);
+            Assert.Equal(current, Breps(Solve.Run(new TessellationSS_OBSOLETE(), new List<Brep> { Box(2) }, 1.0)).Count);
+        }
+
+        [Fact]
+        public void TessellationWithoutShapesGivesNothing()
+        {
+            Tessellation c = Solve.Run(new Tessellation(), new List<Brep>(), 1.0);
+            Assert.Empty(Solve.Out(c, 0));
+        }
+
+        [Fact]
+        public void GeodesicDomeStrutsLieOnTheSphere()
+        {
+            Point3d centre = new Point3d(1, 2, 3);
+            List<Line> struts = Struts(Solve.Run(new GeodesicDome(), centre, 2.0, 0, false, 3, true));
+            Assert.Equal(270, struts.Count);
+            List<Point3d> nodes = Distinct(struts.SelectMany(l => new[] { l.From, l.To }));
+            Assert.Equal(92, nodes.Count);
+            Assert.All(nodes, p => Assert.Equal(2, p.DistanceTo(centre), 6));
+        }
+
+        [Theory]
+        [InlineData(0, 90, 60)]
+        [InlineData(1, 36, 24)]
+        [InlineData(2, 18, 12)]
+        public void GeodesicDomeBuckyBallIsTheTruncatedBaseSolid(int geoType, int struts, int nodes)
+        {
+            List<Line> lines = Struts(Solve.Run(new GeodesicDome(), Point3d.Origin, 2.0, geoType, true, 3, true));
+            Assert.Equal(struts, lines.Count);
+            Assert.Equal(nodes, Distinct(lines.SelectMany(l => new[] { l.From, l.To })).Count);
+        }
+
+        [Fact]
+        public void GeodesicDomeCurvesAreTheFaceOutlines()
+        {
+            List<Curve> faces = Solve.Out(Solve.Run(new GeodesicDome(), Point3d.Origin, 2.0, 0, false, 1), 0).Cast<Curve>().ToList();
+            Assert.Equal(20, faces.Count);
+            Assert.All(faces, f => Assert.True(f.IsClosed));
+            Assert.All(faces, f => Assert.Equal(faces[0].GetLength(), f.GetLength(), 6));
+        }
+
+        [Fact]
+        public void GeodesicDomeWithoutARadiusGivesNothing()
+        {
+            Assert.Empty(Solve.Out(Solve.Run(new GeodesicDome(), Point3d.Origin, 0.0), 0));
+        }
+
+        [Fact]
+        public void GeodesicDomeObsoleteTwins()
+        {
+            Assert.Equal(30, Solve.Out(Solve.Run(new GeodesicDomeSS_OBSOLETE(), Point3d.Origin, 2.0, 0, false, 1), 0).Count);
+            Assert.Equal(120, Solve.Out(Solve.Run(new GeodesicDomeSS3_OBSOLETE(), Point3d.Origin, 2.0, 0, false, 2, true, 1), 0).Count);
+            Brep body = Breps(Solve.Run(new GeodesicDomeSS2_OBSOLETE(), Point3d.Origin, 2.0, 0, false, 2, true)).Single();
+            Assert.True(body.IsSolid);
+            Assert.Equal(80, body.Faces.Count);
+            Brep bucky = Breps(Solve.Run(new GeodesicDomeSS2_OBSOLETE(), Point3d.Origin, 2.0, 0, true, 3, true)).Single();
+            Assert.True(bucky.IsSolid);
+            Assert.Equal(32, bucky.Faces.Count);
+        }
+
+        [Fact]
+        public void ObsoleteTwinsAreRegisteredHidden()
         {
             Typed.Run();
-            var lc = new List<Curve>(); Brep b = null;
-            try { ZenviNia.BullAnt.FenraRix.geodesicDome(Point3d.Origin, 2.0, ZenviNia.Tools.Geodesic.GeoTYPE.ICOSAHEDRON, true, 3, true, ZenviNia.Tools.Geodesic.BuckyClassTYPE.ONE, ref lc, ref b); W("ok " + b); }
-            catch (Exception e) { W(e.ToString()); }
+            foreach (System.Type t in new[] { typeof(Polyhedron_OBSOLETE), typeof(Tessellation_OBSOLETE), typeof(TessellationSS_OBSOLETE), typeof(GeodesicDomeSS_OBSOLETE), typeof(GeodesicDomeSS2_OBSOLETE), typeof(GeodesicDomeSS3_OBSOLETE) })
+                Assert.Contains(Grasshopper.Instances.ComponentServer.ObjectProxies, p => p.Type == t && p.Exposure == GH_Exposure.hidden);
         }
     }
 }

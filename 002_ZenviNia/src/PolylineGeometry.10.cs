@@ -683,7 +683,7 @@ internal static partial class PolylineGeometry
         internal static List<Brep> CreateStructureBreps(List<Curve> stringCurves, double size, double connection, double scale, int cycles, double creap, double tol, double atol)
         {
             StructureAnalysisModel AnalysisModel = new StructureAnalysisModel();
-            AnalysisModel.ImportCurves(stringCurves, true, 0);
+            AnalysisModel.ImportCurves(stringCurves, true, tol);
             PanelSurfaceBuilder toolkit = new PanelSurfaceBuilder(AnalysisModel, false, true, false, cycles);
             return toolkit.ExtractSurfaces(size, connection, scale, creap, tol, atol);
         }

@@ -307,10 +307,10 @@ namespace Rhino.Input.Custom
         {
             switch (m_result)
             {
+                // Enter on a getter that accepts nothing is a successful answer (the plug-in's option
+                // loops end on it and go on only when CommandResult() is Success).
                 case GetResult.Cancel:
                     return Commands.Result.Cancel;
-                case GetResult.Nothing:
-                    return Commands.Result.Nothing;
                 case GetResult.NoResult:
                     return Commands.Result.Failure;
                 case GetResult.ExitRhino:

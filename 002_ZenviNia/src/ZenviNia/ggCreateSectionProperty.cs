@@ -147,7 +147,12 @@ namespace ZenviNia
                 StructBaseProperties bp = StructBaseProperties.FromIfcProfile(gi.Value as IfcProfileDef);
                 if (bp == null)
                     return null;
-                return bp.scale(ZenviNia.SolviFen.SolviFen.mScaleFromCAD) ?? bp;
+                // Scaling makes a new, unnamed shape: it keeps the profile's name.
+                StructBaseProperties scaled = bp.scale(ZenviNia.SolviFen.SolviFen.mScaleFromCAD);
+                if (scaled == null)
+                    return bp;
+                scaled.Title = bp.Title;
+                return scaled;
             }
             if (goo is GH_String str)
                 return StructBaseProperties.Parse(str.Value);

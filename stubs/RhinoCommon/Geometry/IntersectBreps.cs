@@ -74,9 +74,11 @@ namespace Rhino.Geometry.Intersect
             Brep brep = surface == null ? null : Brep.CreateFromSurface(surface);
             if (curve == null || brep == null || !CurveBrep(curve, brep, tolerance, out Curve[] overlaps, out Point3d[] points))
                 return new CurveIntersections(events);
-            foreach (Point3d p in points)
+            foreach (Point3d hit in points)
             {
-                curve.ClosestPoint(p, out double t);
+                curve.ClosestPoint(hit, out double t);
+                t = RefineCrossing(curve, surface, t);
+                Point3d p = curve.PointAt(t);
                 surface.ClosestPoint(p, out double u, out double v);
                 events.Add(new IntersectionEvent { m_pA = p, m_pA2 = p, m_pB = surface.PointAt(u, v), m_pB2 = surface.PointAt(u, v), m_a0 = t, m_a1 = t, m_b0 = u, m_b1 = v });
             }
@@ -89,6 +91,41 @@ namespace Rhino.Geometry.Intersect
             }
             events.Sort((a, b) => a.m_a0.CompareTo(b.m_a0));
             return new CurveIntersections(events);
+        }
+
+        // Moves a crossing found on the facets onto the true surface: bisection on the curve parameter of the signed distance
+        // to the surface, within a bracket of the curve's sample spacing; the facet answer stays when no sign change is found.
+        private static double RefineCrossing(Curve curve, Surface surface, double t)
+        {
+            Func<double, double> g = x =>
+            {
+                Point3d c = curve.PointAt(x);
+                surface.ClosestPoint(c, out double u, out double v);
+                return FacetMath.Dot(c - surface.PointAt(u, v), surface.NormalAt(u, v));
+            };
+            Interval dom = curve.Domain;
+            double h = dom.Length / 64, g0 = g(t);
+            if (g0 == 0)
+                return t;
+            foreach (double other in new[] { t - h, t + h })
+            {
+                double a = t, b = Math.Max(dom.Min, Math.Min(dom.Max, other)), ga = g0;
+                if (a == b || ga * g(b) > 0)
+                    continue;
+                for (int i = 0; i < 60; i++)
+                {
+                    double m = 0.5 * (a + b), gm = g(m);
+                    if (ga * gm <= 0)
+                        b = m;
+                    else
+                    {
+                        a = m;
+                        ga = gm;
+                    }
+                }
+                return 0.5 * (a + b);
+            }
+            return t;
         }
 
         // Crossing points of a sampled curve with the brep facets, and the stretches of the curve lying on the brep.

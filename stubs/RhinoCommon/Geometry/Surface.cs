@@ -686,12 +686,24 @@ namespace Rhino.Geometry
 
         public override Brep ToBrep()
         {
+            Brep result = ToBrep(false);
+            // Caps meet curved sides only approximately: when they do not close the solid, the
+            // profiles are taken as their fine polylines, whose sides and caps share edges.
+            if (result != null && cap && !result.IsSolid)
+                result = ToBrep(true) ?? result;
+            return result;
+        }
+
+        private Brep ToBrep(bool faceted)
+        {
             if (outer == null)
                 return null;
             Vector3d dir = pathEnd - pathStart;
             List<Brep> parts = new List<Brep>();
             List<Curve> profiles = new List<Curve> { Profile3d(outer) };
             profiles.AddRange(inner.Select(Profile3d));
+            if (faceted)
+                profiles = profiles.Select(c => c.TryGetPolyline(out Polyline _) ? c : new PolylineCurve(FacetMath.Sample(c, 360))).ToList();
             foreach (Curve p in profiles)
                 parts.Add(Brep.CreateFromSurface(CreateExtrusion(p, dir)));
             if (cap)

@@ -590,7 +590,7 @@ namespace ZenviNia.BullAnt
                         double parTemp;
                         C1.ClosestParameter(gr.Point(), out parTemp);
                         double parTemp2;
-                        C2.ClosestParameter(tapBack.Point(), out parTemp2);
+                        C1.ClosestParameter(tapBack.Point(), out parTemp2);
                         double d1 = C2.ClosestPoint(gr.Point()).DistanceTo(gr.Point());
                         double d2 = C2.ClosestPoint(tapBack.Point()).DistanceTo(tapBack.Point());
                         if (d2 < d || d1 > d) // d1>point to sphere
