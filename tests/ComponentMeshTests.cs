@@ -71,8 +71,10 @@ namespace ZenviNia.Tests
             m.Vertices.SetVertex(24, new Point3d(6.2, 6.1, 0));
             Mesh r = First<Mesh>(Solve.Run(new meshRepel(), m));
             Console.Error.WriteLine("REPEL " + string.Join(" ", r.Vertices.Select(v => v.X.ToString("0.00") + "," + v.Y.ToString("0.00"))));
-            Mesh z = First<Mesh>(Solve.Run(new meshResize(), Grid(2), 2.0));
-            Console.Error.WriteLine("RESIZE " + string.Join(" ", Enumerable.Range(0, z.TopologyEdges.Count).Select(i => z.TopologyEdges.EdgeLine(i).Length.ToString("0.00"))));
+            for (int k = 1; k < 6; k++) { Mesh z = First<Mesh>(Solve.Run(new meshResize(), Grid(2), 2.0, k));
+            Console.Error.WriteLine("RESIZE " + k + " f=" + z.Faces.Count + " a=" + Area(z) + " max=" + Enumerable.Range(0, z.TopologyEdges.Count).Max(i => z.TopologyEdges.EdgeLine(i).Length) + " min=" + Enumerable.Range(0, z.TopologyEdges.Count).Min(i => z.TopologyEdges.EdgeLine(i).Length)); }
+            Mesh r1 = First<Mesh>(Solve.Run(new meshRepel(), Grid(), null, null, null, null, 1));
+            Console.Error.WriteLine("REPEL1 " + r1.Vertices[0] + " " + r1.Vertices[1]);
             m = Grid();
             m.Vertices.SetVertex(24, new Point3d(5, 5, 3));
             Mesh q = First<Mesh>(Solve.Run(new minShapeMesh(), m));

@@ -703,7 +703,7 @@ namespace Rhino.Geometry
             List<Curve> profiles = new List<Curve> { Profile3d(outer) };
             profiles.AddRange(inner.Select(Profile3d));
             if (faceted)
-                profiles = profiles.Select(c => c.TryGetPolyline(out Polyline _) ? c : new PolylineCurve(FacetMath.Sample(c, 360))).ToList();
+                profiles = profiles.Select(c => c.TryGetPolyline(out Polyline _) ? c : new PolylineCurve(FacetMath.Sample(c, 180))).ToList();
             foreach (Curve p in profiles)
                 parts.Add(Brep.CreateFromSurface(CreateExtrusion(p, dir)));
             if (cap)
