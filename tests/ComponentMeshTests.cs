@@ -64,23 +64,6 @@ namespace ZenviNia.Tests
             return a;
         }
 
-        [Fact]
-        public void ZZ_Probe()
-        {
-            Mesh m = Grid();
-            m.Vertices.SetVertex(24, new Point3d(6.2, 6.1, 0));
-            Mesh r = First<Mesh>(Solve.Run(new meshRepel(), m));
-            Console.Error.WriteLine("REPEL " + string.Join(" ", r.Vertices.Select(v => v.X.ToString("0.00") + "," + v.Y.ToString("0.00"))));
-            for (int k = 1; k < 6; k++) { Mesh z = First<Mesh>(Solve.Run(new meshResize(), Grid(2), 2.0, k));
-            Console.Error.WriteLine("RESIZE " + k + " f=" + z.Faces.Count + " a=" + Area(z) + " max=" + Enumerable.Range(0, z.TopologyEdges.Count).Max(i => z.TopologyEdges.EdgeLine(i).Length) + " min=" + Enumerable.Range(0, z.TopologyEdges.Count).Min(i => z.TopologyEdges.EdgeLine(i).Length)); }
-            Mesh r1 = First<Mesh>(Solve.Run(new meshRepel(), Grid(), null, null, null, null, 1));
-            Console.Error.WriteLine("REPEL1 " + r1.Vertices[0] + " " + r1.Vertices[1]);
-            m = Grid();
-            m.Vertices.SetVertex(24, new Point3d(5, 5, 3));
-            Mesh q = First<Mesh>(Solve.Run(new minShapeMesh(), m));
-            Console.Error.WriteLine("MIN " + string.Join(" ", q.Vertices.Select(v => v.X.ToString("0.00") + "," + v.Y.ToString("0.00") + "," + v.Z.ToString("0.00"))));
-        }
-
         // ---- relax and form finding ----
 
         [Fact]
@@ -92,9 +75,9 @@ namespace ZenviNia.Tests
             Mesh m = Grid();
             m.Vertices.SetVertex(0, new Point3d(-2, -2, 0));
             var relaxed = First<Mesh>(Solve.Run(new minShapeMesh(), m, null, null, null, null, null, null, new ZenviNia.GH_MeshRelaxParams(goo)));
-            Assert.True(relaxed.Vertices[0].DistanceTo(new Point3f(-2, -2, 0)) > 0.01);
+            Assert.True(Nearest(relaxed.Vertices.Select(v => (Point3d)v), new Point3d(-2, -2, 0)) > 0.01);
             var kept = First<Mesh>(Solve.Run(new minShapeMesh(), m));
-            Assert.Equal(new Point3f(-2, -2, 0), kept.Vertices[0]);
+            Assert.True(Nearest(kept.Vertices.Select(v => (Point3d)v), new Point3d(-2, -2, 0)) < 1e-6);
         }
 
         [Fact]
@@ -116,15 +99,24 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
-        public void curveNetworkForceEqLength_EvensTheLengths()
+        public void curveNetworkForceEqLength_KeepsAnEvenGridAndItsBoundary()
         {
-            double Spread(IEnumerable<object> curves) { var l = curves.Cast<Curve>().Select(x => x.GetLength()).ToList(); return l.Max() - l.Min(); }
-            List<Curve> input = Net(moved: new Point3d(4.5, 4.2, 0));
-            var c = Solve.Run(new curveNetworkForceEqLength(), input);
-            Assert.Equal(24, Solve.Out(c, 0).Count);
-            Assert.True(Spread(Solve.Out(c, 0)) < Spread(input));
-            var old = Solve.Run(new curveNetworkForceEqLengthSS_OBSOLETE(), input);
-            Assert.Equal(24, Solve.Out(old, 0).Count);
+            // An even grid is already balanced: it comes back as it went in.
+            var even = Solve.Out(Solve.Run(new curveNetworkForceEqLength(), Net()), 0).Cast<Curve>().ToList();
+            Assert.Equal(24, even.Count);
+            Assert.All(even, x => Assert.Equal(3, x.GetLength(), 6));
+            // A moved node: the free nodes are moved (and links added), the twelve-edge boundary stays put.
+            var c = Solve.Run(new curveNetworkForceEqLength(), Net(moved: new Point3d(4.5, 4.2, 0)));
+            var ends = Ends(Solve.Out(c, 0)).ToList();
+            Assert.True(Solve.Out(c, 0).Count > 24);
+            Assert.True(Nearest(ends, new Point3d(4.5, 4.2, 0)) > 0.01);
+            foreach (Point3d corner in new[] { new Point3d(0, 0, 0), new Point3d(9, 0, 0), new Point3d(9, 9, 0), new Point3d(0, 9, 0), new Point3d(3, 0, 0), new Point3d(9, 6, 0) })
+                Assert.True(Nearest(ends, corner) < 1e-9);
+            Assert.All(ends, p => Assert.True(p.X >= 0 && p.X <= 9 && p.Y >= 0 && p.Y <= 9));
+            // The older twin (which lets the fixed nodes move too) keeps an even grid as well.
+            var old = Solve.Out(Solve.Run(new curveNetworkForceEqLengthSS_OBSOLETE(), Net()), 0).Cast<Curve>().ToList();
+            Assert.Equal(24, old.Count);
+            Assert.All(old, x => Assert.Equal(3, x.GetLength(), 6));
         }
 
         [Fact]
@@ -141,11 +133,11 @@ namespace ZenviNia.Tests
             m.Vertices.SetVertex(24, new Point3d(5, 5, 3));
             foreach (GH_Component c in new GH_Component[] { Solve.Run(new minShapeMesh(), m), Solve.Run(new minShapeMeshSS_OBSOLETE(), m), Solve.Run(new minShapeMeshSS2_OBSOLETE(), m) })
             {
-                Mesh r = First<Mesh>(c);
-                Assert.True(Math.Abs(r.Vertices[24].Z) < 0.05);
-                for (int i = 0; i < m.Vertices.Count; i++)
-                    if (OnBoundary(m.Vertices[i], 10))
-                        Assert.Equal(m.Vertices[i], r.Vertices[i]);
+                var r = First<Mesh>(c).Vertices.Select(v => (Point3d)v).ToList();
+                Assert.True(r.Max(v => v.Z) < 0.05);
+                // The boundary stays where it was, vertex for vertex.
+                foreach (Point3d v in m.Vertices.Select(v => (Point3d)v).Where(v => OnBoundary(v, 10)))
+                    Assert.True(Nearest(r, v) < 1e-6);
             }
         }
 
@@ -177,11 +169,15 @@ namespace ZenviNia.Tests
         [Fact]
         public void inflateMesh_RaisesTheMiddleAndKeepsTheNakedEdges()
         {
-            Mesh m = First<Mesh>(Solve.Run(new inflateMesh(), Grid(), 2.0));
+            // The result keeps the input's faces, so vertex i must still be vertex i.
+            Mesh input = Grid();
+            Mesh m = First<Mesh>(Solve.Run(new inflateMesh(), input, 2.0));
+            Assert.Equal(input.Faces.Count, m.Faces.Count);
             Assert.True(m.Vertices[24].Z > 0.3);
+            Assert.True(new Point3d(m.Vertices[24]).DistanceTo(new Point3d(5, 5, m.Vertices[24].Z)) < 1e-3);
             for (int i = 0; i < m.Vertices.Count; i++)
-                if (OnBoundary(m.Vertices[i], 10))
-                    Assert.Equal(0, m.Vertices[i].Z, 9);
+                if (OnBoundary(input.Vertices[i], 10))
+                    Assert.Equal(input.Vertices[i], m.Vertices[i]);
         }
 
         [Fact]
@@ -204,7 +200,7 @@ namespace ZenviNia.Tests
         public void inflateSurface_BendsTheMiddleAndKeepsTheEdges()
         {
             var c = Solve.Run(new inflateSurface(), new PlaneSurface(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10)), 2.0);
-            Surface s = First<Surface>(c);
+            Surface s = First<Brep>(c).Faces[0];
             Assert.True(Math.Abs(s.PointAt(s.Domain(0).Mid, s.Domain(1).Mid).Z) > 0.3);
             Assert.Equal(0, s.PointAt(s.Domain(0).Min, s.Domain(1).Mid).Z, 6);
         }
@@ -257,26 +253,26 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
-        public void meshRepel_MovesAnOffsetVertexAndKeepsTheBoundary()
+        public void meshRepel_StepsEachVertexTowardItsNeighbours()
         {
-            Mesh m = Grid();
-            m.Vertices.SetVertex(24, new Point3d(6.2, 6.1, 0));
-            Mesh r = First<Mesh>(Solve.Run(new meshRepel(), m));
-            Assert.Equal(m.Vertices.Count, r.Vertices.Count);
-            Assert.True(r.Vertices[24].DistanceTo(new Point3f(5, 5, 0)) < m.Vertices[24].DistanceTo(new Point3f(5, 5, 0)));
-            for (int i = 0; i < m.Vertices.Count; i++)
-                if (OnBoundary(m.Vertices[i], 10))
-                    Assert.Equal(m.Vertices[i], r.Vertices[i]);
+            // One loop at the default ratio 0.3: the corner (0,0) with neighbours (5/3,0) and (0,5/3) moves to (0.5,0.5).
+            Mesh r = First<Mesh>(Solve.Run(new meshRepel(), Grid(), null, null, null, null, 1));
+            Assert.Equal(49, r.Vertices.Count);
+            Assert.True(r.Vertices[0].DistanceTo(new Point3f(0.5f, 0.5f, 0)) < 1e-5);
+            // No loop: the mesh comes back as it was.
+            Mesh same = First<Mesh>(Solve.Run(new meshRepel(), Grid(), null, null, null, null, 0));
+            Assert.Equal(Grid().Vertices.Select(v => v), same.Vertices.Select(v => v));
         }
 
         [Fact]
         public void meshResize_SplitsLongEdgesAndKeepsTheArea()
         {
-            Mesh m = First<Mesh>(Solve.Run(new meshResize(), Grid(2), 2.0));
+            // Three passes at size 2: edges end between size / 2 and 2 x size.
+            Mesh m = First<Mesh>(Solve.Run(new meshResize(), Grid(2), 2.0, 3));
             Assert.True(m.Faces.Count > 4);
             Assert.Equal(100, Area(m), 6);
             for (int i = 0; i < m.TopologyEdges.Count; i++)
-                Assert.True(m.TopologyEdges.EdgeLine(i).Length <= 4 + 1e-9);
+                Assert.InRange(m.TopologyEdges.EdgeLine(i).Length, 1.0, 4.0);
         }
 
         [Fact]

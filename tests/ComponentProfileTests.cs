@@ -5,127 +5,307 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Xunit;
+using ZenviNia.GH.BullAnt;
 using ZenviNia.GH.IFC;
 using ZenviNia.Ifc;
 
 namespace ZenviNia.Tests
 {
+    /// <summary>
+    /// The structural components: IFC profiles from dimensions, the section catalogue, section properties, sweeps
+    /// and trusses, each solved in a document.
+    /// </summary>
     public class ComponentProfileTests
     {
-        static void W(string s) { System.IO.File.AppendAllText("/tmp/gh8x/out.txt", s + "\n"); }
-        static void Dump(GH_Component c)
+        private static IGH_Goo Goo(GH_Component c, int output = 0) => c.Params.Output[output].VolatileData.AllData(true).FirstOrDefault();
+
+        // The profile a component made: a real entity of a database, with its STEP line and outline curves.
+        private static IfcProfileDef Profile(GH_Component c)
         {
-            foreach (GH_RuntimeMessageLevel l in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
-                foreach (string m in c.RuntimeMessages(l))
-                    W("  " + l + ": " + m);
-            for (int i = 0; i < c.Params.Output.Count; i++)
-                foreach (var g in c.Params.Output[i].VolatileData.AllData(true))
-                {
-                    W("  " + c.GetType().Name + " " + c.Params.Output[i].Name + ": " + g.GetType().Name + " " + g);
-                    if (g is GH_IFCProfileDef p)
-                        foreach (Curve cu in ((IfcProfileDef)p.Value).Curves(null, null))
-                        {
-                            var am = AreaMassProperties.Compute(cu);
-                            W("    curve closed=" + cu.IsClosed + " len=" + cu.GetLength() + " area=" + am?.Area + " bbox=" + cu.GetBoundingBox(true).Min + ".." + cu.GetBoundingBox(true).Max);
-                        }
-                    object sv = g.ScriptVariable();
-                    if (sv is GeometryBase gb)
-                        W("    bbox=" + gb.GetBoundingBox(true).Min + ".." + gb.GetBoundingBox(true).Max + (gb is Brep b ? " vol=" + VolumeMassProperties.Compute(b)?.Volume + " faces=" + b.Faces.Count + " solid=" + b.IsSolid : "") + (gb is Curve cc ? " len=" + cc.GetLength() : ""));
-                }
+            var p = Assert.IsAssignableFrom<IfcProfileDef>(Assert.Single(Solve.Out(c, 0)));
+            Assert.NotNull(p.Database);
+            Assert.True(p.StepId > 0);
+            return p;
         }
-        static void R(GH_Component c, params object[] inputs)
+
+        // Area inside the outer curve less the inner ones.
+        private static double Area(IfcProfileDef p)
         {
-            W(c.GetType().Name + " (" + string.Join(", ", inputs.Select(x => x == null ? "null" : x.ToString())) + ")");
-            try { Solve.Run(c, inputs); Dump(c); } catch (Exception e) { W("  threw " + e); }
+            List<Curve> curves = p.Curves(null, null);
+            Assert.All(curves, c => Assert.True(c.IsClosed));
+            return curves.Select((c, i) => (i == 0 ? 1 : -1) * AreaMassProperties.Compute(c).Area).Sum();
+        }
+
+        private static string Errors(GH_Component c) => string.Join("|", c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+
+        private static LineCurve Beam() => new LineCurve(new Point3d(0, 0, 0), new Point3d(3000, 0, 0));
+
+        [Fact]
+        public void GenerateCHS()
+        {
+            IfcProfileDef p = Profile(Solve.Run(new GenerateCHS(), "CHS", 168.3, 7.1));
+            Assert.Equal("#" + p.StepId + "=IFCCIRCLEHOLLOWPROFILEDEF(.AREA.,'CHS',$,84.15,7.1);", p.StringSTEP());
+            Assert.Equal(Math.PI * (84.15 * 84.15 - 77.05 * 77.05), Area(p), 0);
+            // Without a wall thickness the section is solid.
+            Assert.IsType<IfcCircleProfileDef>(Profile(Solve.Run(new GenerateCHS(), "C", 100.0)));
         }
 
         [Fact]
-        public void Explore3()
+        public void GenerateRHS()
         {
-            var search = Solve.Run(new ggCatalogueProfileSearch(), "EuroProfile", "IPE300");
-            var sp = (GH_StructProfile)search.Params.Output[0].VolatileData.AllData(true).First();
-            W("curve " + sp.mCurve?.GetType().Name + " closed=" + sp.mCurve?.IsClosed + " planar=" + sp.mCurve?.IsPlanar() + " area=" + AreaMassProperties.Compute(sp.mCurve)?.Area);
-            if (sp.mCurve is PolyCurve pc) W(" segs " + string.Join(",", pc.Explode().Select(x => x.GetType().Name)));
-            W("brep faces=" + sp.mBrep?.Faces.Count + " area=" + AreaMassProperties.Compute(sp.mBrep)?.Area);
-            var e = new Extrusion();
-            var c = sp.mCurve.DuplicateCurve();
-            e.SetOuterProfile(c, true);
-            e.SetPathAndUp(Point3d.Origin, new Point3d(0, 0, 1), Vector3d.YAxis);
-            var b = e.ToBrep();
-            W("extr faces=" + b.Faces.Count + " solid=" + b.IsSolid + " vol=" + VolumeMassProperties.Compute(b)?.Volume);
-            W("planar=" + Brep.CreatePlanarBreps(new[] { sp.mCurve }, 0.001)?.Length);
+            IfcProfileDef p = Profile(Solve.Run(new GenerateRHS(), "RHS", 200.0, 100.0, 8.0));
+            Assert.Contains("IFCRECTANGLEHOLLOWPROFILEDEF(.AREA.,'RHS',$,200.,100.,8.,", p.StringSTEP());
+            Assert.Equal(200 * 100 - 184 * 84, Area(p), 6);
+            // An outer radius without an inner one gives the inner as outer less the wall.
+            Assert.EndsWith(",8.,4.,12.);", Profile(Solve.Run(new GenerateRHS(), "R", 200.0, 100.0, 8.0, 12.0)).StringSTEP());
         }
 
         [Fact]
-        public void Explore2()
+        public void GenerateRect()
         {
-            R(new GenerateRHSSS_OBSOLETE(), 200.0, 100.0, 8.0, 12.0, 4.0);
-            R(new GenerateRHSSS2_OBSOLETE(), 200.0, 100.0, 8.0, 12.0, 4.0);
-            R(new GenerateCHSSS_OBSOLETE(), 100.0, 10.0);
-            R(new GenerateCHSSS2_OBSOLETE(), 100.0, 10.0);
-            R(new GenerateChannelCurveSS_OBSOLETE(), 200.0, 75.0, 8.0, 5.0, 2.0, true);
-            R(new GenerateChannelCurveSS_OBSOLETE(), 200.0, 75.0, 8.0, 5.0, 2.0, false);
-            R(new GenerateICurveSS_OBSOLETE(), 300.0, 150.0, 7.0, 10.0, 8.0, true);
-            R(new GenerateICurveSS2_OBSOLETE(), 300.0, 150.0, 7.0, 10.0, 8.0);
-            R(new GenerateAngleCurveSS_OBSOLETE(), 100.0, 80.0, 8.0, 5.0, 2.0, true);
-            R(new GenerateAngleCurveSS2_OBSOLETE(), 100.0, 80.0, 8.0, 5.0, 2.0);
-            R(new ggCatalogueProfileSearch_OBSOLETE(), "HE");
-            var search = Solve.Run(new ggCatalogueProfileSearch(), "EuroProfile", "IPE300");
-            var sp = search.Params.Output[0].VolatileData.AllData(true).First();
-            W("search goo " + sp.GetType().Name + " " + sp);
-            var line = new LineCurve(new Point3d(0, 0, 0), new Point3d(3000, 0, 0));
-            R(new SweepProfile(), line, sp);
-            R(new ggCreateSectionProperty(), sp, "Steel", "B1");
-            var secp = Solve.Run(new ggCreateSectionProperty(), sp, "Steel", "B1");
-            var sec = secp.Params.Output[0].VolatileData.AllData(true).First();
-            W("sec goo " + sec.GetType().Name + " " + sec + " sv=" + sec.ScriptVariable());
-            R(new SweepProfile(), line, sec);
-            R(new ProfileOnCurve(), sec, line, 0.0);
-            R(new ggCreateSectionPropertySS_OBSOLETE(), sec, "Concrete", "C1");
-            var ifc = Solve.Run(new GenerateRHS(), "R", 200.0, 100.0, 8.0).Params.Output[0].VolatileData.AllData(true).First();
-            R(new SweepProfile(), line, ifc);
-            R(new ProfileOnCurve(), ifc, line, 0.0);
-            R(new ggCreateSectionProperty(), ifc, "Steel", "");
-            R(new ggCreateSectionProperty(), ifc, "Steel", "X");
-            R(new ggCreateSectionProperty(), "UB305x165x40", "Steel", "X");
-            R(new ggCreateSectionProperty(), "nonsense", "Steel", "X");
-            var sq = new PolylineCurve(new[] { new Point3d(-50, -100, 0), new Point3d(50, -100, 0), new Point3d(50, 100, 0), new Point3d(-50, 100, 0), new Point3d(-50, -100, 0) });
-            R(new ggCreateSectionProperty(), sq, "Steel", "X");
-            R(new SweepProfile(), line, sq);
-            R(new SweepProfileSS_OBSOLETE(), line, sq);
-            R(new SweepProfileSS2_OBSOLETE(), line, sq);
-            R(new SweepProfile_OBSOLETE(), line, sq);
-            R(new ProfileOnCurve(), sq, line, 0.0);
-            R(new baInsertPoint(), 10);
-            R(new baInsertPoint(), 11);
-            var p = new GH_SDRCatalogueProfile();
-            var d = new GH_Document(); d.AddObject(p, false); d.NewSolution(false); W("param " + string.Join(";", p.VolatileData.AllData(true).Select(x => x.ToString())));
+            IfcProfileDef p = Profile(Solve.Run(new GenerateRect(), "R", 200.0, 100.0));
+            Assert.EndsWith("=IFCRECTANGLEPROFILEDEF(.AREA.,'R',$,200.,100.);", p.StringSTEP());
+            BoundingBox box = p.Curve(null, null).GetBoundingBox(true);
+            Assert.Equal(200, box.Max.X - box.Min.X, 9);
+            Assert.Equal(20000, Area(p), 6);
         }
 
         [Fact]
-        public void Explore()
+        public void GenerateCirc()
         {
-            R(new GenerateCHS(), "C", 100.0, 60.0);
-            R(new GenerateCHS(), "C", 100.0, 5.0);
-            R(new GenerateCHS(), "C", 100.0);
-            R(new GenerateRHS(), "R", 200.0, 100.0, 8.0, 12.0);
-            R(new GenerateRHS(), "R", 200.0, 100.0, 60.0);
-            R(new GenerateRHS(), "R", 200.0, 100.0);
-            R(new GenerateRect(), "R", 200.0, 100.0);
-            R(new GenerateCirc(), "R", 50.0);
-            R(new GenerateChannel(), "U", 200.0, 75.0, 8.0);
-            R(new GenerateChannel(), "U", 200.0, 75.0, 120.0);
-            R(new GenerateICurve(), "I", 150.0, 300.0, 7.0, 10.0, 8.0);
-            R(new GenerateICurve(), "I", 150.0, 300.0, 7.0, 200.0);
-            R(new GenerateAngle(), "L", 100.0, 80.0, 8.0, 5.0, 2.0);
-            R(new GenerateAngle(), "L", 100.0, 80.0, 90.0);
-            R(new GenerateAsymmetricI(), "A", 300.0, 7.0, 150.0, 10.0, 200.0, 12.0, 5.0);
-            R(new GenerateAsymmetricI(), "A", 300.0, 7.0, 150.0, 10.0);
-            foreach (Type t in typeof(GenerateCHS).Assembly.GetTypes().Where(t => t.Name.Contains("OBSOLETE") && (t.Name.StartsWith("Generate") || t.Name.StartsWith("gg") || t.Name.StartsWith("Sweep") || t.Name.StartsWith("truss"))))
+            IfcProfileDef p = Profile(Solve.Run(new GenerateCirc(), "C", 50.0));
+            Assert.EndsWith("=IFCCIRCLEPROFILEDEF(.AREA.,'C',$,25.);", p.StringSTEP());
+            Assert.Equal(Math.PI * 625, Area(p), 0);
+        }
+
+        [Fact]
+        public void GenerateChannel()
+        {
+            IfcProfileDef p = Profile(Solve.Run(new GenerateChannel(), "U", 200.0, 75.0, 8.0));
+            // The height is the depth: the web stands 200 high and the flanges reach 75.
+            Assert.Contains("IFCUSHAPEPROFILEDEF(.AREA.,'U',$,200.,75.,8.,8.,", p.StringSTEP());
+            BoundingBox box = p.Curve(null, null).GetBoundingBox(true);
+            Assert.Equal(200, box.Max.Y - box.Min.Y, 9);
+            Assert.Equal(2 * 75 * 8 + 184 * 8, Area(p), 6);
+        }
+
+        [Fact]
+        public void GenerateICurve()
+        {
+            IfcProfileDef p = Profile(Solve.Run(new GenerateICurve(), "I", 150.0, 300.0, 7.0, 10.0));
+            Assert.Contains("IFCISHAPEPROFILEDEF(.AREA.,'I',$,150.,300.,7.,10.,", p.StringSTEP());
+            Assert.Equal(2 * 150 * 10 + 280 * 7, Area(p), 6);
+        }
+
+        [Fact]
+        public void GenerateAngle()
+        {
+            IfcProfileDef p = Profile(Solve.Run(new GenerateAngle(), "L", 100.0, 80.0, 8.0));
+            Assert.Contains("IFCLSHAPEPROFILEDEF(.AREA.,'L',$,100.,80.,8.,", p.StringSTEP());
+            Assert.Equal((100 + 80 - 8) * 8, Area(p), 6);
+        }
+
+        [Fact]
+        public void GenerateAsymmetricI()
+        {
+            // Inputs: label, depth, web, flange width and thickness, second flange width and thickness.
+            IfcProfileDef p = Profile(Solve.Run(new GenerateAsymmetricI(), "A", 300.0, 7.0, 150.0, 10.0, 200.0, 12.0));
+            Assert.Contains("IFCASYMMETRICISHAPEPROFILEDEF(.AREA.,'A',$,200.,300.,7.,12.,", p.StringSTEP());
+            Assert.Equal(150 * 10 + 200 * 12 + 278 * 7, Area(p), 6);
+            // Equal flanges make a plain I section.
+            Assert.IsType<IfcIShapeProfileDef>(Profile(Solve.Run(new GenerateAsymmetricI(), "A", 300.0, 7.0, 150.0, 10.0)));
+        }
+
+        [Fact]
+        public void ThicknessThatFillsTheSectionIsAnError()
+        {
+            var cases = new GH_Component[]
             {
-                var c = (GH_Component)Activator.CreateInstance(t);
-                W(t.Name + " exposure=" + c.Exposure + " inputs=" + string.Join(",", c.Params.Input.Select(p => p.Name + ":" + p.TypeName)));
+                Solve.Run(new GenerateCHS(), "C", 100.0, 60.0),
+                Solve.Run(new GenerateRHS(), "R", 200.0, 100.0, 50.0),
+                Solve.Run(new GenerateChannel(), "U", 200.0, 75.0, 120.0),
+                Solve.Run(new GenerateICurve(), "I", 150.0, 300.0, 7.0, 150.0),
+                Solve.Run(new GenerateAngle(), "L", 100.0, 80.0, 90.0),
+            };
+            foreach (GH_Component c in cases)
+            {
+                Assert.Contains("must be less than", Errors(c));
+                Assert.Empty(Solve.Out(c, 0));
             }
+        }
+
+        [Fact]
+        public void ObsoleteTwinsAreHiddenAndStillWork()
+        {
+            Typed.Run();
+            string[] twins = { "GenerateAngleCurveSS2_OBSOLETE", "GenerateAngleCurveSS_OBSOLETE", "GenerateCHSSS2_OBSOLETE", "GenerateCHSSS_OBSOLETE",
+                "GenerateChannelCurveSS_OBSOLETE", "GenerateICurveSS2_OBSOLETE", "GenerateICurveSS_OBSOLETE", "GenerateRHSSS2_OBSOLETE", "GenerateRHSSS_OBSOLETE",
+                "ggCatalogueProfileSearch_OBSOLETE", "ggCreateSectionPropertySS_OBSOLETE", "SweepProfileSS2_OBSOLETE", "SweepProfileSS_OBSOLETE",
+                "SweepProfile_OBSOLETE", "trussCurvesDistSS_OBSOLETE", "trussCurvesSS2_OBSOLETE", "trussCurvesSS3_OBSOLETE", "trussCurvesSS_OBSOLETE" };
+            foreach (string name in twins)
+                Assert.Contains(Grasshopper.Instances.ComponentServer.ObjectProxies, p => p.Type.Name == name && p.Exposure == GH_Exposure.hidden);
+            // The RHS face from StructRHSProperties: the ring between the outer and inner rectangles.
+            var face = Assert.IsType<Brep>(Assert.Single(Solve.Out(Solve.Run(new GenerateRHSSS_OBSOLETE(), 200.0, 100.0, 8.0), 0)));
+            Assert.Equal(200 * 100 - 184 * 84, AreaMassProperties.Compute(face).Area, 3);
+            Assert.EndsWith("=IFCCIRCLEHOLLOWPROFILEDEF(.AREA.,$,$,50.,10.);", Profile(Solve.Run(new GenerateCHSSS2_OBSOLETE(), 100.0, 10.0)).StringSTEP());
+        }
+
+        [Fact]
+        public void ggCatalogueProfileCatalogRegionTitles()
+        {
+            List<object> regions = Solve.Out(Solve.Run(new ggCatalogueProfileCatalogRegionTitles()), 0);
+            Assert.Contains("EuroProfile", regions);
+            Assert.Contains("British", regions);
+        }
+
+        [Fact]
+        public void ggCatalogueProfileSearch()
+        {
+            var c = Solve.Run(new ggCatalogueProfileSearch(), "EuroProfile", "IPE");
+            Assert.Equal(new[] { "IPE200", "IPE240", "IPE300", "IPE400" }, Solve.Out(c, 0).Select(x => x.ToString()));
+            // IPE300: 53.8 cm2 as the tables give it.
+            var ipe = (GH_StructProfile)c.Params.Output[0].VolatileData.AllData(true).ElementAt(2);
+            Assert.Equal(5381, AreaMassProperties.Compute(ipe.mBrep).Area, 0);
+            // An empty region searches them all.
+            Assert.Equal(new[] { "UB305x165x40", "UB356x171x51" }, Solve.Out(Solve.Run(new ggCatalogueProfileSearch(), "", "UB3"), 0).Select(x => x.ToString()));
+        }
+
+        [Fact]
+        public void SearchWithoutMatchOrRegionGivesNothing()
+        {
+            var none = Solve.Run(new ggCatalogueProfileSearch(), "British", "XYZ");
+            Assert.Empty(Solve.Out(none, 0));
+            Assert.Equal("", Errors(none));
+            var unknown = Solve.Run(new ggCatalogueProfileSearch(), "Atlantis", "IPE");
+            Assert.Contains("Cannot locate catalogue: Atlantis", Errors(unknown));
+            Assert.Empty(Solve.Out(unknown, 0));
+        }
+
+        [Fact]
+        public void GH_SDRCatalogueProfile()
+        {
+            Typed.Run();
+            var param = new GH_SDRCatalogueProfile();
+            var doc = new GH_Document();
+            doc.AddObject(param, false);
+            doc.NewSolution(false);
+            Assert.IsAssignableFrom<IfcProfileDef>(param.VolatileData.AllData(true).Single().ScriptVariable());
+            // A saved pick (catalogue, collection, section) read back gives that section's IFC profile in model units.
+            var saved = new GH_IO.Serialization.GH_Chunk("param");
+            saved.SetString("CatalogueTitle", "EuroProfile");
+            saved.SetString("SubsetTitle", "IPE");
+            saved.SetString("CurrentSection", "IPE300");
+            Assert.True(param.Read(saved));
+            doc.NewSolution(false);
+            var p = (IfcProfileDef)param.VolatileData.AllData(true).Single().ScriptVariable();
+            Assert.Contains("'IPE300',$,150.,300.,7.1,10.7,", p.StringSTEP());
+            // Written and read back, a new parameter picks the same section.
+            var archive = new GH_IO.Serialization.GH_Chunk("param");
+            Assert.True(param.Write(archive));
+            var again = new GH_SDRCatalogueProfile();
+            Assert.True(again.Read(archive));
+            doc.AddObject(again, false);
+            doc.NewSolution(false);
+            Assert.Contains("'IPE300'", again.VolatileData.AllData(true).Single().ToString());
+        }
+
+        [Fact]
+        public void ggCreateSectionProperty()
+        {
+            IGH_Goo rhs = Goo(Solve.Run(new GenerateRHS(), "RHS200", 200.0, 100.0, 8.0));
+            var c = Solve.Run(new ggCreateSectionProperty(), rhs, "Steel", "");
+            // Without a title the name is the material and the profile's name.
+            Assert.EndsWith("Steel RHS200", Goo(c).ToString());
+            var sec = Assert.IsAssignableFrom<ZenviNia.Structure.Props.StructPropSec>(Solve.Out(c, 0)[0]);
+            Assert.Equal(200 * 100 - 184 * 84, AreaMassProperties.Compute(sec.Face).Area, 0);
+            // From a catalogue title and from a catalogue search result.
+            Assert.EndsWith(" B1", Goo(Solve.Run(new ggCreateSectionProperty(), "UB305x165x40", "Steel", "B1")).ToString());
+            IGH_Goo ipe = Goo(Solve.Run(new ggCreateSectionProperty(), Goo(Solve.Run(new ggCatalogueProfileSearch(), "EuroProfile", "IPE300")), "Steel", "B2"));
+            Assert.EndsWith(" B2", ipe.ToString());
+            var unknown = Solve.Run(new ggCreateSectionProperty(), "nonsense", "Steel", "X");
+            Assert.Contains("not recognised", Errors(unknown));
+            Assert.Empty(Solve.Out(unknown, 0));
+        }
+
+        [Fact]
+        public void SweepProfile()
+        {
+            IGH_Goo rhs = Goo(Solve.Run(new GenerateRHS(), "R", 200.0, 100.0, 8.0));
+            var b = Assert.IsType<Brep>(Assert.Single(Solve.Out(Solve.Run(new SweepProfile(), Beam(), rhs), 0)));
+            Assert.True(b.IsSolid);
+            Assert.Equal((200 * 100 - 184 * 84) * 3000.0, VolumeMassProperties.Compute(b).Volume, 0);
+            BoundingBox box = b.GetBoundingBox(true);
+            Assert.Equal(3000, box.Max.X - box.Min.X, 6);
+            // A catalogue section made a section property sweeps with its root fillets.
+            IGH_Goo ipe = Goo(Solve.Run(new ggCreateSectionProperty(), Goo(Solve.Run(new ggCatalogueProfileSearch(), "EuroProfile", "IPE300")), "Steel", "B"));
+            var beam = Assert.IsType<Brep>(Assert.Single(Solve.Out(Solve.Run(new SweepProfile(), Beam(), ipe), 0)));
+            Assert.True(beam.IsSolid);
+            Assert.InRange(VolumeMassProperties.Compute(beam).Volume / 3000, 5370, 5395);
+        }
+
+        [Fact]
+        public void SweepNeedsASectionPropertyNotACatalogueProfile()
+        {
+            IGH_Goo ipe = Goo(Solve.Run(new ggCatalogueProfileSearch(), "EuroProfile", "IPE300"));
+            var c = Solve.Run(new SweepProfile(), Beam(), ipe);
+            Assert.Contains("not recognised", Errors(c));
+            Assert.Empty(Solve.Out(c, 0));
+            var o = Solve.Run(new ProfileOnCurve(), ipe, Beam(), 0.0);
+            Assert.Contains("Struct Profile not supported", Errors(o));
+        }
+
+        [Fact]
+        public void ProfileOnCurve()
+        {
+            // A profile drawn in XY stands across the member at its start, not flat along it.
+            IGH_Goo rect = Goo(Solve.Run(new GenerateRect(), "R", 200.0, 100.0));
+            var c = Assert.IsAssignableFrom<Curve>(Assert.Single(Solve.Out(Solve.Run(new ProfileOnCurve(), rect, Beam(), 0.0), 0)));
+            Assert.True(c.IsClosed);
+            Assert.Equal(600, c.GetLength(), 6);
+            BoundingBox box = c.GetBoundingBox(true);
+            Assert.Equal(0, box.Max.X - box.Min.X, 6);
+            Assert.Equal(200, box.Max.Y - box.Min.Y, 6);
+            Assert.Equal(100, box.Max.Z - box.Min.Z, 6);
+        }
+
+        [Fact]
+        public void baInsertPoint()
+        {
+            Assert.Equal("CENTROID", Goo(Solve.Run(new baInsertPoint(), 10)).ToString());
+            Assert.Equal("MID", Goo(Solve.Run(new baInsertPoint(), 5)).ToString());
+            Assert.Empty(Solve.Out(Solve.Run(new baInsertPoint(), 11), 0));
+        }
+
+        private static Curve Chord(double z) => new LineCurve(new Point3d(0, 0, z), new Point3d(12, 0, z));
+
+        [Fact]
+        public void trussCurves()
+        {
+            // Pratt: four bays of 3 with verticals at every node and one diagonal a bay.
+            var c = Solve.Run(new trussCurves(), Chord(3), Chord(0), 4, (int)ZenviNia.Structure.Truss.TRUSSTYPE.PRATT);
+            Assert.Equal(4, Solve.Out(c, 0).Count);
+            Assert.Equal(4, Solve.Out(c, 1).Count);
+            Assert.All(Solve.Out(c, 2), l => Assert.Equal(Math.Sqrt(18), ((Line)l).Length, 9));
+            Assert.Equal(4, Solve.Out(c, 2).Count);
+            Assert.Equal(new[] { 0.0, 3, 6, 9, 12 }, Solve.Out(c, 3).Select(l => Math.Round(((Line)l).From.X, 9)).OrderBy(x => x));
+            // One bay is no truss.
+            Assert.Empty(Solve.Out(Solve.Run(new trussCurves(), Chord(3), Chord(0), 1), 0));
+        }
+
+        [Fact]
+        public void trussCurvesDist()
+        {
+            var c = Solve.Run(new trussCurvesDist(), Chord(3), Chord(0), 3.0, 3.0, (int)ZenviNia.Structure.Truss.TRUSSTYPE.PRATT);
+            Assert.Equal(12, Solve.Out(c, 0).Sum(x => ((Curve)x).GetLength()), 9);
+            Assert.Equal(4, Solve.Out(c, 2).Count);
+            Assert.Equal(5, Solve.Out(c, 3).Count);
+        }
+
+        [Fact]
+        public void ssiTrussType()
+        {
+            Assert.Equal(3, Solve.Out(Solve.Run(new ssiTrussType(), 3), 0).Single());
+            Assert.Equal(1, Solve.Out(Solve.Run(new ssiTrussType()), 0).Single());
         }
     }
 }

@@ -86,19 +86,23 @@ internal static class MeshUtilities
     internal static Mesh ProjectVerticesToBreps(Mesh mesh, Brep brep, double depth)
     {
         Vector3d vec = Vector3d.ZAxis;
-        List<Point3d> points = new List<Point3d>();
         List<Brep> breps = new List<Brep>();
         breps.Add(brep);
+        // One vertex at a time: the projection returns only the hits, so a list of all vertices
+        // would not line up with the vertex indices when some miss. The nearest hit is taken.
         for (int i = 0; i < mesh.Vertices.Count; i++)
-            points.Add(mesh.Vertices[i]);
-        Point3d[] intersectionPts = Intersection.ProjectPointsToBreps(breps, points, vec, depth);
-        if (intersectionPts != null && intersectionPts.Length > 0)
         {
-            for (int i = 0; i < intersectionPts.Length; i++)
+            Point3d p = mesh.Vertices[i];
+            Point3d[] intersectionPts = Intersection.ProjectPointsToBreps(breps, new Point3d[] { p }, vec, depth);
+            if (intersectionPts == null || intersectionPts.Length == 0)
+                continue;
+            Point3d nearest = intersectionPts[0];
+            foreach (Point3d hit in intersectionPts)
             {
-                if (intersectionPts[i].IsValid)
-                    mesh.Vertices.SetVertex(i, intersectionPts[i]);
+                if (hit.DistanceTo(p) < nearest.DistanceTo(p))
+                    nearest = hit;
             }
+            mesh.Vertices.SetVertex(i, nearest);
         }
         return mesh;
     }

@@ -146,6 +146,10 @@ namespace Rhino.Geometry
 
         public static Brep CreateFromCornerPoints(Point3d corner1, Point3d corner2, Point3d corner3, Point3d corner4, double tolerance)
         {
+            // Sides shorter than the tolerance collapse; fewer than three sides left is no face.
+            Point3d[] c = { corner1, corner2, corner3, corner4 };
+            if (Enumerable.Range(0, 4).Count(i => c[i].DistanceTo(c[(i + 1) % 4]) > tolerance) < 3)
+                return null;
             NurbsSurface s = NurbsSurface.CreateFromCorners(corner1, corner2, corner3, corner4);
             Brep b = new Brep();
             b.AddSurfaceFace(s);

@@ -609,9 +609,17 @@ namespace Rhino.Geometry
             {
                 return false;
             }
-            // side of each curve on which the center lies
-            double s0 = (p1 - p0) * Vector3d.CrossProduct(n, d0) >= 0 ? 1 : -1;
-            double s1 = (p0 - p1) * Vector3d.CrossProduct(n, d1) >= 0 ? 1 : -1;
+            // side of each curve on which the center lies; when the base points meet (both at the corner), the side is
+            // read from the far part of the other curve instead
+            Point3d r0 = p0, r1 = p1;
+            if (p0.DistanceTo(p1) <= 1e-6 * radius)
+            {
+                Interval i0 = curve0.Domain, i1 = curve1.Domain;
+                r0 = curve0.PointAt(0.5 * (t0Base + (t0Base - i0.Min > i0.Max - t0Base ? i0.Min : i0.Max)));
+                r1 = curve1.PointAt(0.5 * (t1Base + (t1Base - i1.Min > i1.Max - t1Base ? i1.Min : i1.Max)));
+            }
+            double s0 = (r1 - p0) * Vector3d.CrossProduct(n, d0) >= 0 ? 1 : -1;
+            double s1 = (r0 - p1) * Vector3d.CrossProduct(n, d1) >= 0 ? 1 : -1;
             List<Line> o0 = OffsetSegments(curve0, n, s0 * radius);
             List<Line> o1 = OffsetSegments(curve1, n, s1 * radius);
             bool same = ReferenceEquals(curve0, curve1);

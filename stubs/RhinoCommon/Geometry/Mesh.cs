@@ -436,20 +436,21 @@ namespace Rhino.Geometry
             List<Vector3f> nn = new List<Vector3f>();
             List<Color> nc = new List<Color>();
             bool hasN = N.Count == V.Count, hasC = Col.Count == V.Count;
+            // Unreferenced vertices go; the others keep their order, as the SDK's Compact does.
+            bool[] used = new bool[V.Count];
             foreach (MeshFace f in faces)
-            {
                 foreach (int c in f.Corners())
-                {
-                    if (remap[c] < 0)
-                    {
-                        remap[c] = nv.Count;
-                        nv.Add(V[c]);
-                        if (hasN)
-                            nn.Add(N[c]);
-                        if (hasC)
-                            nc.Add(Col[c]);
-                    }
-                }
+                    used[c] = true;
+            for (int c = 0; c < V.Count; c++)
+            {
+                if (!used[c])
+                    continue;
+                remap[c] = nv.Count;
+                nv.Add(V[c]);
+                if (hasN)
+                    nn.Add(N[c]);
+                if (hasC)
+                    nc.Add(Col[c]);
             }
             if (faces.Count != F.Count || nv.Count != V.Count)
                 G.Clear();
