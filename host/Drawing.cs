@@ -25,6 +25,7 @@ public static class DrawingCommands
         Command.Register(new BoxCommand());
         Command.Register(new MeshCommand());
         Command.Register(new MeshPlaneCommand());
+        Command.Register(new BlockCommand());
         Command.Register(new UnitsCommand());
         Command.Register(new OpenCommand());
     }
@@ -259,6 +260,38 @@ public class BoxCommand : Command
             return Result.Failure;
         }
         doc.Objects.AddBrep(brep);
+        return Result.Success;
+    }
+}
+
+// A block definition from the selected objects, which are replaced by one instance of it at the base point.
+public class BlockCommand : Command
+{
+    public override string EnglishName => "Block";
+
+    protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+    {
+        GetObject go = new GetObject();
+        go.SetCommandPrompt("Select objects to define block");
+        if (go.GetMultiple(1, 0) != GetResult.Object)
+            return go.CommandResult();
+        Result rc = RhinoGet.GetPoint("Block base point", false, out Point3d basePoint);
+        if (rc != Result.Success)
+            return rc;
+        string name = "";
+        rc = RhinoGet.GetString("Block definition name", false, ref name);
+        if (rc != Result.Success)
+            return rc;
+        RhinoObject[] objects = go.Objects().Select(o => o.Object()).ToArray();
+        int index = doc.InstanceDefinitions.Add(name, "", basePoint, objects.Select(o => o.Geometry), objects.Select(o => o.Attributes));
+        if (index < 0)
+        {
+            Console.WriteLine("Block " + name + " could not be defined");
+            return Result.Failure;
+        }
+        foreach (RhinoObject obj in objects)
+            doc.Objects.Delete(obj.Id, true);
+        doc.Objects.AddInstanceObject(index, Transform.Translation(basePoint - Point3d.Origin));
         return Result.Success;
     }
 }

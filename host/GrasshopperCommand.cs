@@ -138,8 +138,9 @@ public static class GrasshopperHost
         return text + ")";
     }
 
-    /// Reads one input: values separated by ';', "x,y,z" points, numbers, text, document object ids ("3 4",
-    /// or "#3" on a generic input); Enter keeps the default. Returns false on cancel.
+    /// Reads one input: values separated by ';' (branches {0}, {1}, ... separated by '|'), "x,y,z" points,
+    /// numbers, text, document object ids ("3 4", or "#3" on a generic input; "#3" on a text input gives the
+    /// object's id); Enter keeps the default. Returns false on cancel.
     private static bool AskInput(RhinoDoc doc, IGH_Param p)
     {
         string line = CommandLine.Ask(Describe(p));
@@ -148,15 +149,19 @@ public static class GrasshopperHost
         if (line.Length == 0)
             return true;
         p.ClearData();
-        var path = new GH_Path(0);
-        int index = 0;
-        foreach (string part in line.Split(';'))
+        string[] branches = line.Split('|');
+        for (int b = 0; b < branches.Length; b++)
         {
-            foreach (object value in ParseValues(doc, p, part.Trim()))
+            var path = new GH_Path(b);
+            int index = 0;
+            foreach (string part in branches[b].Split(';'))
             {
-                p.AddVolatileData(path, index++, value);
-                if (p.VolatileData.get_Branch(path)[index - 1] == null)
-                    Console.WriteLine("Could not read '" + part.Trim() + "' as " + p.TypeName);
+                foreach (object value in ParseValues(doc, p, part.Trim()))
+                {
+                    p.AddVolatileData(path, index++, value);
+                    if (p.VolatileData.get_Branch(path)[index - 1] == null)
+                        Console.WriteLine("Could not read '" + part.Trim() + "' as " + p.TypeName);
+                }
             }
         }
         return true;
@@ -183,7 +188,7 @@ public static class GrasshopperHost
         if (objects.Count == tokens.Length)
         {
             foreach (RhinoObject obj in objects)
-                yield return obj.Geometry.Duplicate();
+                yield return p.Type == typeof(GH_String) ? (object)obj.Id : obj.Geometry.Duplicate();
             yield break;
         }
         if (p.Type == typeof(IGH_Goo))

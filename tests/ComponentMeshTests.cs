@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Xunit;
@@ -71,10 +70,11 @@ namespace ZenviNia.Tests
         {
             // Verify Results is the relaxer's "freeze edge" flag: off lets the boundary move too.
             var free = Solve.Run(new MeshRelaxParams(), null, null, null, null, 50, false);
-            var goo = First<ZenviNia.Geometry.MeshRelaxParams>(free);
+            IGH_Goo goo = free.Params.Output[0].VolatileData.AllData(true).Single();
+            Assert.IsType<ZenviNia.GH_MeshRelaxParams>(goo);
             Mesh m = Grid();
             m.Vertices.SetVertex(0, new Point3d(-2, -2, 0));
-            var relaxed = First<Mesh>(Solve.Run(new minShapeMesh(), m, null, null, null, null, null, null, new ZenviNia.GH_MeshRelaxParams(goo)));
+            var relaxed = First<Mesh>(Solve.Run(new minShapeMesh(), m, null, null, null, null, null, null, goo));
             Assert.True(Nearest(relaxed.Vertices.Select(v => (Point3d)v), new Point3d(-2, -2, 0)) > 0.01);
             var kept = First<Mesh>(Solve.Run(new minShapeMesh(), m));
             Assert.True(Nearest(kept.Vertices.Select(v => (Point3d)v), new Point3d(-2, -2, 0)) < 1e-6);
@@ -333,6 +333,44 @@ namespace ZenviNia.Tests
             var curves = Solve.Out(Solve.Run(new CurveNetworkPolygon(), Net()), 0).Cast<Curve>().ToList();
             Assert.Equal(9, curves.Count);
             Assert.All(curves, x => Assert.True(x.IsClosed && Math.Abs(x.GetLength() - 12) < 1e-6));
+        }
+
+        // A cell inset by 0.5 with corners rounded at 0.3: a 3 x 3 square loses 8 x 0.3 of straight edge and gains a circle.
+        private const double InsetLength = 12 - 2.4 + 2 * Math.PI * 0.3, InsetArea = 9 - (4 - Math.PI) * 0.09;
+
+        [Fact]
+        public void CellFillet_InsetsAndRoundsTheCell()
+        {
+            foreach (GH_Component c in new GH_Component[] { Solve.Run(new CellFillet(), Square(), 0.5, 0.3, true), Solve.Run(new CellFilletSS_OBSOLETE(), Square(), 0.5, 0.3, true) })
+            {
+                Curve loop = First<Curve>(c);
+                Assert.True(loop.IsClosed);
+                Assert.Equal(InsetLength, loop.GetLength(), 2);
+                Assert.Equal(InsetArea, Area(Brep.CreatePlanarBreps(loop, 0.001)[0]), 2);
+                Assert.True(loop.GetBoundingBox(true).Min.DistanceTo(new Point3d(0.5, 0.5, 0)) < 1e-6);
+            }
+            // Not closed: the inset region as a solid plate of the given thickness.
+            Brep plate = First<Brep>(Solve.Run(new CellFillet(), Square(), 0.5, 0.3, false, 0.2, 0.0));
+            Assert.True(plate.IsSolid);
+            Assert.Equal(0.2, plate.GetBoundingBox(true).Diagonal.Z, 6);
+        }
+
+        [Fact]
+        public void CurveNetworkFillet_InsetsEveryCell()
+        {
+            // Round: one rounded loop a cell (3 x 3 cells of 3 inset by 0.5 to 2 x 2, corners 0.3).
+            var loops = Solve.Out(Solve.Run(new CurveNetworkFillet(), Net(), 0.5, 0.3, true), 0).Cast<Curve>().ToList();
+            Assert.Equal(9, loops.Count);
+            Assert.All(loops, x => Assert.Equal(8 - 2.4 + 2 * Math.PI * 0.3, x.GetLength(), 2));
+            // Not round: the same regions as planar breps.
+            var regions = Solve.Out(Solve.Run(new CurveNetworkFillet(), Net(), 0.5, 0.3, false), 0).Cast<Brep>().ToList();
+            Assert.Equal(9, regions.Count);
+            Assert.All(regions, b => Assert.Equal(4 - (4 - Math.PI) * 0.09, Area(b), 2));
+            // The older twins take loops up to 20 edges, so the outer boundary (12 edges) makes a tenth region.
+            Assert.Equal(10, Solve.Out(Solve.Run(new CurveNetworkFilletSS2_OBSOLETE(), Net(), 0.5, 0.3), 0).Count);
+            var plates = Solve.Out(Solve.Run(new CurveNetworkFilletSS_OBSOLETE(), Net(), 0.5, 0.3, false, 0.2), 0).Cast<Brep>().ToList();
+            Assert.Equal(10, plates.Count);
+            Assert.All(plates, b => Assert.True(b.IsSolid));
         }
 
         [Fact]

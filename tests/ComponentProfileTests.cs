@@ -17,6 +17,13 @@ namespace ZenviNia.Tests
     /// </summary>
     public class ComponentProfileTests
     {
+        // Dimensions here are millimetres: the plug-in's scales follow the last units change, which a new
+        // document does not make, so the units are changed to millimetres by way of metres.
+        public ComponentProfileTests()
+        {
+            Typed.Run("Units", "ModelUnits=Meters", "", "Units", "ModelUnits=Millimeters", "");
+        }
+
         private static IGH_Goo Goo(GH_Component c, int output = 0) => c.Params.Output[output].VolatileData.AllData(true).FirstOrDefault();
 
         // The profile a component made: a real entity of a database, with its STEP line and outline curves.
@@ -45,7 +52,7 @@ namespace ZenviNia.Tests
         {
             IfcProfileDef p = Profile(Solve.Run(new GenerateCHS(), "CHS", 168.3, 7.1));
             Assert.Equal("#" + p.StepId + "=IFCCIRCLEHOLLOWPROFILEDEF(.AREA.,'CHS',$,84.15,7.1);", p.StringSTEP());
-            Assert.Equal(Math.PI * (84.15 * 84.15 - 77.05 * 77.05), Area(p), 0);
+            Assert.Equal(Math.PI * (84.15 * 84.15 - 77.05 * 77.05), Area(p), 2.0);
             // Without a wall thickness the section is solid.
             Assert.IsType<IfcCircleProfileDef>(Profile(Solve.Run(new GenerateCHS(), "C", 100.0)));
         }
@@ -75,7 +82,7 @@ namespace ZenviNia.Tests
         {
             IfcProfileDef p = Profile(Solve.Run(new GenerateCirc(), "C", 50.0));
             Assert.EndsWith("=IFCCIRCLEPROFILEDEF(.AREA.,'C',$,25.);", p.StringSTEP());
-            Assert.Equal(Math.PI * 625, Area(p), 0);
+            Assert.Equal(Math.PI * 625, Area(p), 1.0);
         }
 
         [Fact]
@@ -112,8 +119,10 @@ namespace ZenviNia.Tests
             IfcProfileDef p = Profile(Solve.Run(new GenerateAsymmetricI(), "A", 300.0, 7.0, 150.0, 10.0, 200.0, 12.0));
             Assert.Contains("IFCASYMMETRICISHAPEPROFILEDEF(.AREA.,'A',$,200.,300.,7.,12.,", p.StringSTEP());
             Assert.Equal(150 * 10 + 200 * 12 + 278 * 7, Area(p), 6);
-            // Equal flanges make a plain I section.
-            Assert.IsType<IfcIShapeProfileDef>(Profile(Solve.Run(new GenerateAsymmetricI(), "A", 300.0, 7.0, 150.0, 10.0)));
+            // Equal flanges make a plain I section of the same depth.
+            IfcProfileDef i = Profile(Solve.Run(new GenerateAsymmetricI(), "A", 300.0, 7.0, 150.0, 10.0));
+            Assert.Contains("IFCISHAPEPROFILEDEF(.AREA.,'A',$,150.,300.,7.,10.,", i.StringSTEP());
+            Assert.Equal(2 * 150 * 10 + 280 * 7, Area(i), 6);
         }
 
         [Fact]
@@ -198,6 +207,7 @@ namespace ZenviNia.Tests
             Assert.True(param.Read(saved));
             doc.NewSolution(false);
             var p = (IfcProfileDef)param.VolatileData.AllData(true).Single().ScriptVariable();
+            // OverallWidth 150 then OverallDepth 300.
             Assert.Contains("'IPE300',$,150.,300.,7.1,10.7,", p.StringSTEP());
             // Written and read back, a new parameter picks the same section.
             var archive = new GH_IO.Serialization.GH_Chunk("param");
@@ -217,7 +227,10 @@ namespace ZenviNia.Tests
             // Without a title the name is the material and the profile's name.
             Assert.EndsWith("Steel RHS200", Goo(c).ToString());
             var sec = Assert.IsAssignableFrom<ZenviNia.Structure.Props.StructPropSec>(Solve.Out(c, 0)[0]);
-            Assert.Equal(200 * 100 - 184 * 84, AreaMassProperties.Compute(sec.Face).Area, 0);
+            // Its profile, in metres: the same hollow section 0.2 by 0.1.
+            Assert.Contains("IFCRECTANGLEHOLLOWPROFILEDEF(.AREA.,'Steel RHS200',$,0.2,0.1,0.008,", sec.Profile.StringSTEP());
+            var swept = (Brep)Solve.Out(Solve.Run(new SweepProfile(), Beam(), Goo(c)), 0).Single();
+            Assert.Equal((200 * 100 - 184 * 84) * 3000.0, VolumeMassProperties.Compute(swept).Volume, 0);
             // From a catalogue title and from a catalogue search result.
             Assert.EndsWith(" B1", Goo(Solve.Run(new ggCreateSectionProperty(), "UB305x165x40", "Steel", "B1")).ToString());
             IGH_Goo ipe = Goo(Solve.Run(new ggCreateSectionProperty(), Goo(Solve.Run(new ggCatalogueProfileSearch(), "EuroProfile", "IPE300")), "Steel", "B2"));

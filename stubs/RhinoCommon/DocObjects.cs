@@ -63,7 +63,9 @@ namespace Rhino.DocObjects
 
         public string Name { get; set; } = "";
         public int LayerIndex { get; set; }
-        public Color ObjectColor { get; set; } = Color.Black;
+        // Colours are kept as plain ARGB values, as the CAD program stores them (never a named colour).
+        private Color m_objectColor = Color.FromArgb(Color.Black.ToArgb());
+        public Color ObjectColor { get => m_objectColor; set => m_objectColor = Color.FromArgb(value.ToArgb()); }
         public ObjectColorSource ColorSource { get; set; } = ObjectColorSource.ColorFromLayer;
 
         public ObjectAttributes Duplicate()
@@ -448,7 +450,8 @@ namespace Rhino.DocObjects
         internal RhinoDoc m_doc;
 
         public int LayerIndex { get; internal set; } = -1;
-        public Color Color { get; set; } = Color.Black;
+        private Color m_color = Color.FromArgb(Color.Black.ToArgb());
+        public Color Color { get => m_color; set => m_color = Color.FromArgb(value.ToArgb()); }
         public Guid ParentLayerId { get; set; } = Guid.Empty;
         public bool IsVisible { get; set; } = true;
         public bool IsLocked { get; set; }

@@ -68,7 +68,8 @@ namespace ZenviNia
             DA.GetData<double>(6, ref tf2);
             double fillet = 0;
             if (Math.Abs(width2 - width) < 0.00001 && Math.Abs(tf2 - tf) < 0.00001) {
-                IfcIShapeProfileDef p = new IfcIShapeProfileDef(null, dbLabel, width, depth, tw, tf);
+                // Depth before width, so equal flanges give the same section as the branch below.
+                IfcIShapeProfileDef p = new IfcIShapeProfileDef(null, dbLabel, depth, width, tw, tf);
                 // The fillet is set only when that input is supplied; otherwise the profile keeps
                 // its own default.
                 if (DA.GetData<double>(7, ref fillet))

@@ -133,8 +133,8 @@ namespace ZenviNia
         }
 
         /// <summary>
-        /// The section properties a shape input carries: a profile goo, an IFC profile (given in
-        /// model units, so scaled to SI) or a section text; null for anything else.
+        /// The section properties a shape input carries: a profile goo, an IFC profile (read into SI
+        /// through its database's length unit) or a section text; null for anything else.
         /// </summary>
         internal static StructBaseProperties SectionShapeOf(IGH_Goo goo)
         {
@@ -143,17 +143,7 @@ namespace ZenviNia
             if (goo is GH_StructProfileShape gs)
                 return gs.Value;
             if (goo is GH_IFCProfileDef gi)
-            {
-                StructBaseProperties bp = StructBaseProperties.FromIfcProfile(gi.Value as IfcProfileDef);
-                if (bp == null)
-                    return null;
-                // Scaling makes a new, unnamed shape: it keeps the profile's name.
-                StructBaseProperties scaled = bp.scale(ZenviNia.SolviFen.SolviFen.mScaleFromCAD);
-                if (scaled == null)
-                    return bp;
-                scaled.Title = bp.Title;
-                return scaled;
-            }
+                return StructBaseProperties.FromIfcProfile(gi.Value as IfcProfileDef);
             if (goo is GH_String str)
                 return StructBaseProperties.Parse(str.Value);
             return null;

@@ -623,7 +623,7 @@ namespace Rhino.Geometry
             List<Line> o0 = OffsetSegments(curve0, n, s0 * radius);
             List<Line> o1 = OffsetSegments(curve1, n, s1 * radius);
             bool same = ReferenceEquals(curve0, curve1);
-            Point3d best = Point3d.Unset;
+            Point3d best = Point3d.Unset, foot0 = Point3d.Unset, foot1 = Point3d.Unset;
             double bestScore = double.MaxValue;
             for (int i = 0; i < o0.Count; i++)
             {
@@ -647,11 +647,19 @@ namespace Rhino.Geometry
                     {
                         continue;
                     }
-                    double score = c.DistanceTo(p0) + c.DistanceTo(p1);
+                    // the tangent points: the center moved back off each offset segment (on one closed curve the
+                    // center alone is as near to both sides); the pair whose tangent points lie nearest the base points wins
+                    Vector3d f0 = Vector3d.CrossProduct(n, o0[i].Direction), f1 = Vector3d.CrossProduct(n, o1[j].Direction);
+                    f0.Unitize();
+                    f1.Unitize();
+                    Point3d g0 = c - f0 * (s0 * radius), g1 = c - f1 * (s1 * radius);
+                    double score = g0.DistanceTo(p0) + g1.DistanceTo(p1);
                     if (score < bestScore)
                     {
                         bestScore = score;
                         best = c;
+                        foot0 = g0;
+                        foot1 = g1;
                     }
                 }
             }
@@ -659,8 +667,8 @@ namespace Rhino.Geometry
             {
                 return false;
             }
-            curve0.ClosestPoint(best, out t0);
-            curve1.ClosestPoint(best, out t1);
+            curve0.ClosestPoint(foot0, out t0);
+            curve1.ClosestPoint(foot1, out t1);
             Point3d q0 = curve0.PointAt(t0), q1 = curve1.PointAt(t1);
             filletPlane = new Plane(best, q0 - best, q1 - best);
             return filletPlane.IsValid;

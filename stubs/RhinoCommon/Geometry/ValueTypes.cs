@@ -2706,6 +2706,10 @@ namespace Rhino.Geometry
 
         public double ClosestParameter(Point3d testPoint)
         {
+            if (!IsValid)
+            {
+                return double.NaN;
+            }
             double u, v;
             m_plane.ClosestParameter(testPoint, out u, out v);
             double a = (u == 0 && v == 0) ? m_angle.T0 : Math.Atan2(v, u);

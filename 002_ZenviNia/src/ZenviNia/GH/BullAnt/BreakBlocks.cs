@@ -109,8 +109,10 @@ namespace ZenviNia.GH.BullAnt
                     tobreaks.Add(io);
                 else
                 {
-                    // The geometry is duplicated and appended without applying xfs[i] or xForm.
+                    // The piece is placed by this instance's transform xfs[i] and then by the
+                    // parents' transform xForm.
                     GeometryBase single = ro.Geometry.Duplicate();
+                    single.Transform(xForm * xfs[i]);
                     geometry0.Append(GH_Convert.ToGeometricGoo(single), treepath);
                     // Layer, name and geometry are appended together, so within a branch the three
                     // trees stay index-aligned.
@@ -120,7 +122,7 @@ namespace ZenviNia.GH.BullAnt
             }
             // Accumulates the parent transform for nested levels; the inner instance transform is
             // applied first, then the outer one.
-            xFormCombo = toBreak.InstanceXform * xForm;  //Returned transforms do not include block xform
+            xFormCombo = xForm * toBreak.InstanceXform;
             // Nested instance i goes to branch treepath plus i, e.g. {0;2;1} for the second nested
             // block in the third input.
             if (tobreaks.Count > 0)

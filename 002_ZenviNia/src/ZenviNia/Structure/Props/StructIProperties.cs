@@ -303,7 +303,7 @@ namespace ZenviNia.Structure.Props
       /// </summary>
       internal override IfcProfileDef BuildIfcProfile(DatabaseIfc db, String profName, double scale, List<int> prevPrf2d)
       {
-         IfcIShapeProfileDef ips = new IfcIShapeProfileDef(db, profName, LocalCentroidV * scale, LocalCentroidU * scale, WebThick * scale, FlangeThick * scale);
+         IfcIShapeProfileDef ips = new IfcIShapeProfileDef(db, profName, LocalCentroidU * scale, LocalCentroidV * scale, WebThick * scale, FlangeThick * scale);
          prevPrf2d.Add(ips.StepId);
          if (FilletRadius > 0.000001)
             ips.FilletRadius = FilletRadius * scale;

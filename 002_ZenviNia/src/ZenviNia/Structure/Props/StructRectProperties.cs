@@ -107,9 +107,9 @@ namespace ZenviNia.Structure.Props
         }
         internal override IfcProfileDef BuildIfcProfile(DatabaseIfc m, string n, double ifcScale, List<int> e)
         {
-            // The building-model profile takes width before depth, and both are converted with
-            // ifcScale.
-            return new IfcRectangleProfileDef(m, n, LocalCentroidV * ifcScale, LocalCentroidU * ifcScale);
+            // The profile takes depth (its YDim, as FromIfcProfile reads it back) before width, both
+            // converted with ifcScale.
+            return new IfcRectangleProfileDef(m, n, LocalCentroidU * ifcScale, LocalCentroidV * ifcScale);
         }
         internal override bool MatchesSection(StructBaseProperties p2, double tol)
         {
