@@ -253,6 +253,23 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void BreakBlocksPlacesNestedBlocksInnerFirst()
+        {
+            Typed.Run();
+            RhinoDoc doc = Typed.Session.Doc;
+            int pin = doc.InstanceDefinitions.Add("Pin", "", Point3d.Origin, new Rhino.Geometry.Point(P(1, 0)), null);
+            var inner = new InstanceReferenceGeometry(doc.InstanceDefinitions[pin].Id, Transform.Translation(0, 2, 0));
+            int frame = doc.InstanceDefinitions.Add("Frame2", "", Point3d.Origin, inner, null);
+            Transform placed = Transform.Translation(10, 0, 0) * Transform.Rotation(Math.PI / 2, Point3d.Origin);
+            Guid id = doc.Objects.AddInstanceObject(frame, placed);
+            var c = Here(new BreakBlocks(), new List<string> { id.ToString() });
+            IGH_Structure geometry = c.Params.Output[0].VolatileData;
+            Point3d at = ((GH_Point)geometry.get_Branch(new GH_Path(0, 0, 0))[0]).Value;
+            Assert.Equal(0, at.DistanceTo(P(8, 1)), 9);
+            Assert.Equal(new object[] { "Frame2", "Pin" }, Solve.Out(c, 3));
+        }
+
+        [Fact]
         public void BreakBlocksWarnsOnAnObjectThatIsNoBlock()
         {
             Typed.Run();

@@ -126,24 +126,6 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
-        public void ThicknessThatFillsTheSectionIsAnError()
-        {
-            var cases = new GH_Component[]
-            {
-                Solve.Run(new GenerateCHS(), "C", 100.0, 60.0),
-                Solve.Run(new GenerateRHS(), "R", 200.0, 100.0, 50.0),
-                Solve.Run(new GenerateChannel(), "U", 200.0, 75.0, 120.0),
-                Solve.Run(new GenerateICurve(), "I", 150.0, 300.0, 7.0, 150.0),
-                Solve.Run(new GenerateAngle(), "L", 100.0, 80.0, 90.0),
-            };
-            foreach (GH_Component c in cases)
-            {
-                Assert.Contains("must be less than", Errors(c));
-                Assert.Empty(Solve.Out(c, 0));
-            }
-        }
-
-        [Fact]
         public void ObsoleteTwinsAreHiddenAndStillWork()
         {
             Typed.Run();

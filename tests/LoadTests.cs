@@ -34,9 +34,16 @@ namespace ZenviNia.Tests
         [Fact]
         public void ChangingUnitsResetsTheScales()
         {
-            Typed.Run("Units", "ModelUnits=Feet", "");
-            Assert.Equal(1 / 0.3048, ZenviNia.SolviFen.SolviFen.mScaleToCAD, 9);
-            Assert.Equal(0.3048, ZenviNia.SolviFen.SolviFen.mScaleFromCAD, 12);
+            try
+            {
+                Typed.Run("Units", "ModelUnits=Feet", "");
+                Assert.Equal(1 / 0.3048, ZenviNia.SolviFen.SolviFen.mScaleToCAD, 9);
+                Assert.Equal(0.3048, ZenviNia.SolviFen.SolviFen.mScaleFromCAD, 12);
+            }
+            finally
+            {
+                ZenviNia.SolviFen.SolviFen.setScales(Rhino.UnitSystem.Millimeters);
+            }
         }
 
         [Fact]
@@ -44,9 +51,16 @@ namespace ZenviNia.Tests
         {
             string path = Path.Combine(Path.GetTempPath(), "zenvinia-open-test.txt");
             File.WriteAllText(path, "units Inches\n");
-            string output = Typed.Run("Open", path);
-            Assert.Contains("Open: Success", output);
-            Assert.Equal(1 / 0.0254, ZenviNia.SolviFen.SolviFen.mScaleToCAD, 9);
+            try
+            {
+                string output = Typed.Run("Open", path);
+                Assert.Contains("Open: Success", output);
+                Assert.Equal(1 / 0.0254, ZenviNia.SolviFen.SolviFen.mScaleToCAD, 9);
+            }
+            finally
+            {
+                ZenviNia.SolviFen.SolviFen.setScales(Rhino.UnitSystem.Millimeters);
+            }
         }
 
         [Fact]

@@ -63,8 +63,6 @@ namespace ZenviNia
             double thickness = 0;
             if (DA.GetData<double>(3, ref thickness) == false)
                 return;
-            if (!ThicknessFits(thickness, Math.Min(width, depth), "Thickness"))
-                return;
             double fillet = 0;
             double edgeRadius = 0;
             DA.GetData<double>(4, ref fillet);

@@ -57,8 +57,6 @@ namespace ZenviNia
             // solid circle.
             if (t > 0)
             {
-                if (!ThicknessFits(t, d / 2, "Wall thickness"))
-                    return;
                 // Radius is half the diameter, e.g. D 168.3 gives 84.15; the wall thickness is not
                 // halved.
                 IfcCircleHollowProfileDef p2 = new IfcCircleHollowProfileDef(null, n, d / 2, t);

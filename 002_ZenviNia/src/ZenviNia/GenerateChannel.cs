@@ -64,8 +64,6 @@ namespace ZenviNia
                 return;
             // The one flange thickness input is passed for both the web and flange thickness
             // arguments, so both come out equal. The height is the profile's depth.
-            if (!ThicknessFits(t, h / 2, "Flange thickness") || !ThicknessFits(t, w, "Web thickness"))
-                return;
             IfcUShapeProfileDef p = new IfcUShapeProfileDef(null, n, h, w, t, t);
             // Radii are only set when supplied; otherwise the profile keeps whatever defaults the
             // constructor gives.

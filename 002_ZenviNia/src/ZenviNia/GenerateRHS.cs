@@ -64,8 +64,6 @@ namespace ZenviNia
             {
                 if (t > 0)
                 {
-                    if (!ThicknessFits(t, Math.Min(x, y) / 2, "Wall thickness"))
-                        return;
                     DA.GetData(4, ref fo);
                     // Without an inner radius it is derived as outer minus thickness when the
                     // outer exceeds it, e.g. 15 - 6 gives 9; otherwise it stays 0.

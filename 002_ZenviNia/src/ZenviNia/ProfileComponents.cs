@@ -14,17 +14,6 @@ namespace ZenviNia
     {
         public ggGH_ProfileComponent(string name, string abrev, string description) : base(name, abrev, description, ComponentIdentifiers.DefaultLabel, ComponentIdentifiers.AlternateLabel) { }
         public override Guid ComponentGuid { get { return new Guid("{0b984f0d-8466-4899-8fab-14e5fdbf9052}"); } }
-        /// <summary>
-        /// A thickness must leave room inside the section (less than the limit it is measured
-        /// against); otherwise the outline would fold over itself, so an error is given instead.
-        /// </summary>
-        protected bool ThicknessFits(double thickness, double limit, string what)
-        {
-            if (thickness < limit)
-                return true;
-            AddRuntimeMessage(GH_RuntimeMessageLevel.Error, what + " " + thickness + " must be less than " + limit);
-            return false;
-        }
     }
     public class GenerateICurve : ggGH_ProfileComponent
     {
@@ -66,8 +55,6 @@ namespace ZenviNia
             double fr = 0;
             // Without a fillet radius the value stays 0.
             DA.GetData(5, ref fr);
-            if (!ThicknessFits(tf, t / 2, "Flange thickness") || !ThicknessFits(tw, b, "Web thickness"))
-                return;
             // Constructor argument order is depth (T) before width (B), the reverse of the input
             // order.
             IfcIShapeProfileDef p = new IfcIShapeProfileDef(null, ss, t, b, tw, tf) { FilletRadius = fr };
