@@ -183,7 +183,9 @@ namespace ZenviNia.Tests
             Assert.Contains("#2 Point 500,761.1", output);
             List<Brep> triangles = All<Brep>();
             Assert.Equal(2, triangles.Count);
-            Assert.All(TriangleEdges(triangles), d => Assert.InRange(d, 999.5, 1000.5));
+            Point3d a = Point3d.Origin, b = new Point3d(1000, 0, 0), c = new Point3d(1200, 800, 300);
+            Point3d apex = triangles.SelectMany(Corners).First(p => p.DistanceTo(a) > 1 && p.DistanceTo(b) > 1 && p.DistanceTo(c) > 1);
+            Assert.All(new[] { a, b, c }, p => Assert.InRange(p.DistanceTo(apex), 999.5, 1000.5));
             Assert.Empty(All<Point>());
         }
 
