@@ -22,6 +22,19 @@ namespace ZenviNia.Tests
             return Typed.Run(parts.SelectMany(p => p).ToArray());
         }
 
+        // Runs in metres, then puts the plug-in's unit scales back to the millimetres other tests expect.
+        private static string RunInMeters(params string[][] parts)
+        {
+            try
+            {
+                return Run(new[] { Meters }.Concat(parts).ToArray());
+            }
+            finally
+            {
+                ZenviNia.SolviFen.SolviFen.setScales(Rhino.UnitSystem.Millimeters);
+            }
+        }
+
         private static List<RhinoObject> Objects<T>() where T : GeometryBase
         {
             return Typed.Session.Doc.Objects.Where(o => o.Geometry is T).ToList();
@@ -135,7 +148,7 @@ namespace ZenviNia.Tests
         public void ggSplitBrepsByBreps()
         {
             // The corner 10,5 of the second square lies on the right edge of the first, which is split there.
-            string output = Run(Meters, new[] { "PlaneSrf", "0,0,5", "10,10,5", "PlaneSrf", "10,0,5", "20,5,5", "ggSplitBrepsByBreps", "1 2" });
+            string output = RunInMeters(new[] { "PlaneSrf", "0,0,5", "10,10,5", "PlaneSrf", "10,0,5", "20,5,5", "ggSplitBrepsByBreps", "1 2" });
             Assert.Contains("#1 Brep 1 faces 5 edges open (replaced)", output);
             Assert.DoesNotContain("#2 Brep 1 faces 4 edges open (replaced)", output);
             Assert.Contains(Corners((Brep)Object(1).Geometry), p => p.DistanceTo(new Point3d(10, 5, 5)) < 1e-9);
@@ -201,12 +214,13 @@ namespace ZenviNia.Tests
         public void ggqw()
         {
             // The circle of points 1000 from both A and B crosses the plane z = 400 twice; the pick closes A-B-pick.
-            string output = Typed.Run("PlaneSrf", "-2000,-2000,400", "2000,2000,400", "ggqw", "0,0,0", "1000,0,0", "1", "500,767.914666,400");
+            string output = Typed.Run("PlaneSrf", "-2000,-2000,400", "2000,2000,400", "ggqw", "0,0,0", "1000,0,0", "1", "500,768.114575,400");
             Assert.Contains("ggqw: Success", output);
-            Assert.Contains("#2 Point 500,767.9", output);
-            Assert.Contains("#3 Point 500,-767.9", output);
+            // sqrt(1000^2 - 500^2 - 400^2) = 768.1146
+            Assert.Contains("#2 Point 500,768.11457", output);
+            Assert.Contains("#3 Point 500,-768.11457", output);
             Brep triangle = All<Brep>().Last();
-            Assert.All(TriangleEdges(new[] { triangle }), d => Assert.InRange(d, 999.5, 1000.5));
+            Assert.All(TriangleEdges(new[] { triangle }), d => Assert.InRange(d, 999.99, 1000.01));
             Assert.Empty(All<Point>());
         }
 
@@ -271,7 +285,7 @@ namespace ZenviNia.Tests
         [Fact]
         public void ggCurveNetworkFillet()
         {
-            string output = Run(Meters, Network, new[] { "ggCurveNetworkFillet", "Offset=0.5", "Radius=0.5", "1 2 3 4 5" });
+            string output = RunInMeters(Network, new[] { "ggCurveNetworkFillet", "Offset=0.5", "Radius=0.5", "1 2 3 4 5" });
             Assert.Contains("ggCurveNetworkFillet: Success", output);
             List<Curve> cells = All<Curve>().Skip(5).ToList();
             Assert.Equal(3, cells.Count);
@@ -283,7 +297,7 @@ namespace ZenviNia.Tests
         [Fact]
         public void ggCurveNetworkFilletCancelled()
         {
-            string output = Run(Meters, Network, new[] { "ggCurveNetworkFillet", "cancel" });
+            string output = RunInMeters(Network, new[] { "ggCurveNetworkFillet", "cancel" });
             Assert.Contains("ggCurveNetworkFillet: Cancel", output);
             Assert.Equal(5, All<Curve>().Count);
         }
@@ -291,7 +305,7 @@ namespace ZenviNia.Tests
         [Fact]
         public void ggCurvePolyFillet()
         {
-            string output = Run(Meters, new[] { "Polyline", "0,0,5", "10,0,5", "10,10,5", "0,10,5", "Close", "ggCurvePolyFillet", "Offset=0.5", "Radius=0.5", "1" });
+            string output = RunInMeters(new[] { "Polyline", "0,0,5", "10,0,5", "10,10,5", "0,10,5", "Close", "ggCurvePolyFillet", "Offset=0.5", "Radius=0.5", "1" });
             Assert.Contains("ggCurvePolyFillet: Success", output);
             Curve cell = All<Curve>().Last();
             Assert.True(cell.IsClosed);

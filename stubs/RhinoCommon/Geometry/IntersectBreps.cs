@@ -128,6 +128,27 @@ namespace Rhino.Geometry.Intersect
             return t;
         }
 
+        // Bisection on [t0, t1] for the parameter where the curve passes through the facet's plane; the chord answer t
+        // stays when the curve does not change side over the interval.
+        private static double CrossingOnFacet(Curve curve, Plane facet, double t0, double t1, double t)
+        {
+            double f0 = facet.DistanceTo(curve.PointAt(t0)), f1 = facet.DistanceTo(curve.PointAt(t1));
+            if (!facet.IsValid || f0 * f1 > 0)
+                return t;
+            for (int k = 0; k < 60; k++)
+            {
+                double m = 0.5 * (t0 + t1), fm = facet.DistanceTo(curve.PointAt(m));
+                if (f0 * fm <= 0)
+                    t1 = m;
+                else
+                {
+                    t0 = m;
+                    f0 = fm;
+                }
+            }
+            return 0.5 * (t0 + t1);
+        }
+
         // Crossing points of a sampled curve with the brep facets, and the stretches of the curve lying on the brep.
         public static bool CurveBrep(Curve curve, Brep brep, double tolerance, out Curve[] overlapCurves, out Point3d[] intersectionPoints)
         {
@@ -193,6 +214,9 @@ namespace Rhino.Geometry.Intersect
                     double th = ts[i] + (ts[i + 1] - ts[i]) * s;
                     if (overlapRanges.Any(r => th >= r.t0 - 1e-9 && th <= r.t1 + 1e-9))
                         continue;
+                    // a curved stretch between two samples: the crossing is moved from the chord onto the curve itself
+                    if (n > 1 && !curve.IsLinear(1e-9))
+                        h = curve.PointAt(CrossingOnFacet(curve, new Plane(t[0], t[1], t[2]), ts[i], ts[i + 1], th));
                     if (hits.All(q => q.DistanceTo(h) > tol))
                         hits.Add(h);
                 }

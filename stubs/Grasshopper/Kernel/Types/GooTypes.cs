@@ -170,15 +170,27 @@ namespace Grasshopper.Kernel.Types
 
         internal static BoundingBox Box(IEnumerable<Point3d> points) => new BoundingBox(new List<Point3d>(points));
 
-        internal static BoundingBox Transformed(GeometryBase geometry, Transform xform, Func<GeometryBase, BoundingBox> box)
+        internal static BoundingBox Bounds(GeometryBase geometry) => geometry == null ? BoundingBox.Empty : geometry.GetBoundingBox(true);
+
+        internal static BoundingBox Transformed(GeometryBase geometry, Transform xform)
         {
-            if (geometry == null)
-                return BoundingBox.Empty;
-            if (!xform.IsValid)
-                return box(geometry);
-            GeometryBase copy = geometry.Duplicate();
+            if (geometry == null || !xform.IsValid)
+                return Bounds(geometry);
+            return Bounds(Moved(geometry, xform));
+        }
+
+        internal static T Moved<T>(T geometry, Transform xform) where T : GeometryBase
+        {
+            var copy = (T)geometry.Duplicate();
             copy.Transform(xform);
-            return box(copy);
+            return copy;
+        }
+
+        internal static T Morphed<T>(T geometry, SpaceMorph xmorph) where T : GeometryBase
+        {
+            var copy = (T)geometry.Duplicate();
+            xmorph.Morph(copy);
+            return copy;
         }
 
         internal static string F(double v) => v.ToString(CultureInfo.InvariantCulture);
@@ -980,23 +992,11 @@ namespace Grasshopper.Kernel.Types
             return kind + " (L:" + GooCast.F(Math.Round(m_value.GetLength(), 6)) + ")";
         }
 
-        public override BoundingBox Boundingbox => m_value == null ? BoundingBox.Empty : m_value.GetBoundingBox(true);
-        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform, g => ((Curve)g).GetBoundingBox(true));
+        public override BoundingBox Boundingbox => GooCast.Bounds(m_value);
+        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform);
         public override IGH_GeometricGoo DuplicateGeometry() => new GH_Curve(m_value?.DuplicateCurve()) { ReferenceID = ReferenceID };
-
-        public override IGH_GeometricGoo Transform(Transform xform)
-        {
-            Curve c = m_value.DuplicateCurve();
-            c.Transform(xform);
-            return new GH_Curve(c);
-        }
-
-        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
-        {
-            Curve c = m_value.DuplicateCurve();
-            xmorph.Morph(c);
-            return new GH_Curve(c);
-        }
+        public override IGH_GeometricGoo Transform(Transform xform) => new GH_Curve(GooCast.Moved(m_value, xform));
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph) => new GH_Curve(GooCast.Morphed(m_value, xmorph));
 
         public override bool CastFrom(object source)
         {
@@ -1056,23 +1056,11 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Surface";
         public override string TypeDescription => "A single-face surface";
         public override string ToString() => m_value == null ? "Null Surface" : m_value.Faces.Count == 1 ? "Surface" : "Polysurface";
-        public override BoundingBox Boundingbox => m_value == null ? BoundingBox.Empty : m_value.GetBoundingBox(true);
-        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform, g => ((Brep)g).GetBoundingBox(true));
+        public override BoundingBox Boundingbox => GooCast.Bounds(m_value);
+        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform);
         public override IGH_GeometricGoo DuplicateGeometry() => new GH_Surface(m_value?.DuplicateBrep()) { ReferenceID = ReferenceID };
-
-        public override IGH_GeometricGoo Transform(Transform xform)
-        {
-            Brep b = m_value.DuplicateBrep();
-            b.Transform(xform);
-            return new GH_Surface(b);
-        }
-
-        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
-        {
-            Brep b = m_value.DuplicateBrep();
-            xmorph.Morph(b);
-            return new GH_Surface(b);
-        }
+        public override IGH_GeometricGoo Transform(Transform xform) => new GH_Surface(GooCast.Moved(m_value, xform));
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph) => new GH_Surface(GooCast.Morphed(m_value, xmorph));
 
         public override bool CastFrom(object source)
         {
@@ -1114,23 +1102,11 @@ namespace Grasshopper.Kernel.Types
             return (m_value.IsSolid ? "Closed Brep" : "Open Brep") + " (" + n + (n == 1 ? " face)" : " faces)");
         }
 
-        public override BoundingBox Boundingbox => m_value == null ? BoundingBox.Empty : m_value.GetBoundingBox(true);
-        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform, g => ((Brep)g).GetBoundingBox(true));
+        public override BoundingBox Boundingbox => GooCast.Bounds(m_value);
+        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform);
         public override IGH_GeometricGoo DuplicateGeometry() => new GH_Brep(m_value?.DuplicateBrep()) { ReferenceID = ReferenceID };
-
-        public override IGH_GeometricGoo Transform(Transform xform)
-        {
-            Brep b = m_value.DuplicateBrep();
-            b.Transform(xform);
-            return new GH_Brep(b);
-        }
-
-        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
-        {
-            Brep b = m_value.DuplicateBrep();
-            xmorph.Morph(b);
-            return new GH_Brep(b);
-        }
+        public override IGH_GeometricGoo Transform(Transform xform) => new GH_Brep(GooCast.Moved(m_value, xform));
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph) => new GH_Brep(GooCast.Morphed(m_value, xmorph));
 
         public override bool CastFrom(object source)
         {
@@ -1162,23 +1138,11 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Mesh";
         public override string TypeDescription => "A polygon mesh";
         public override string ToString() => m_value == null ? "Null Mesh" : "Mesh (V:" + m_value.Vertices.Count + " F:" + m_value.Faces.Count + ")";
-        public override BoundingBox Boundingbox => m_value == null ? BoundingBox.Empty : m_value.GetBoundingBox(true);
-        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform, g => ((Mesh)g).GetBoundingBox(true));
+        public override BoundingBox Boundingbox => GooCast.Bounds(m_value);
+        public override BoundingBox GetBoundingBox(Transform xform) => GooCast.Transformed(m_value, xform);
         public override IGH_GeometricGoo DuplicateGeometry() => new GH_Mesh(m_value?.DuplicateMesh()) { ReferenceID = ReferenceID };
-
-        public override IGH_GeometricGoo Transform(Transform xform)
-        {
-            Mesh m = m_value.DuplicateMesh();
-            m.Transform(xform);
-            return new GH_Mesh(m);
-        }
-
-        public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
-        {
-            Mesh m = m_value.DuplicateMesh();
-            xmorph.Morph(m);
-            return new GH_Mesh(m);
-        }
+        public override IGH_GeometricGoo Transform(Transform xform) => new GH_Mesh(GooCast.Moved(m_value, xform));
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph) => new GH_Mesh(GooCast.Morphed(m_value, xmorph));
 
         public override bool CastFrom(object source)
         {
