@@ -47,19 +47,27 @@ public static class DrawingCommands
         plane = Plane.WorldXY;
         x = Interval.Unset;
         y = Interval.Unset;
-        if (GetPoint("First corner of plane", Point3d.Unset, out Point3d a) != GetResult.Point)
-            return false;
+        return GetPoint("First corner of plane", Point3d.Unset, out Point3d a) == GetResult.Point
+            && GetRectangle(a, out plane, out x, out y) == Result.Success;
+    }
+
+    // The other corner from the first one a: Cancel when it is not typed, Failure when the corners share an x or a y.
+    internal static Result GetRectangle(Point3d a, out Plane plane, out Interval x, out Interval y)
+    {
+        plane = Plane.WorldXY;
+        x = Interval.Unset;
+        y = Interval.Unset;
         if (GetPoint("Other corner", a, out Point3d b) != GetResult.Point)
-            return false;
+            return Result.Cancel;
         if (Math.Abs(a.X - b.X) <= 0 || Math.Abs(a.Y - b.Y) <= 0)
         {
             Console.WriteLine("The corners must differ in x and in y");
-            return false;
+            return Result.Failure;
         }
         plane.Origin = new Point3d(0, 0, a.Z);
         x = new Interval(Math.Min(a.X, b.X), Math.Max(a.X, b.X));
         y = new Interval(Math.Min(a.Y, b.Y), Math.Max(a.Y, b.Y));
-        return true;
+        return Result.Success;
     }
 }
 
@@ -350,18 +358,9 @@ public class MeshPlaneCommand : Command
             result = gp.Get();
         if (result != GetResult.Point)
             return gp.CommandResult();
-        Point3d a = gp.Point();
-        if (DrawingCommands.GetPoint("Other corner", a, out Point3d b) != GetResult.Point)
-            return Result.Cancel;
-        if (Math.Abs(a.X - b.X) <= 0 || Math.Abs(a.Y - b.Y) <= 0)
-        {
-            Console.WriteLine("The corners must differ in x and in y");
-            return Result.Failure;
-        }
-        Plane plane = Plane.WorldXY;
-        plane.Origin = new Point3d(0, 0, a.Z);
-        Interval x = new Interval(Math.Min(a.X, b.X), Math.Max(a.X, b.X));
-        Interval y = new Interval(Math.Min(a.Y, b.Y), Math.Max(a.Y, b.Y));
+        Result rc = DrawingCommands.GetRectangle(gp.Point(), out Plane plane, out Interval x, out Interval y);
+        if (rc != Result.Success)
+            return rc;
         Mesh mesh = Mesh.CreateFromPlane(plane, x, y, xFaces.CurrentValue, yFaces.CurrentValue);
         if (mesh == null)
             return Result.Failure;
