@@ -17,7 +17,8 @@ using Rhino.StandIn;
 
 public static class GrasshopperHost
 {
-    private static Type[] LoadableTypes(Assembly assembly)
+    // The types of the assembly that load (those whose references are missing are left out).
+    internal static Type[] LoadableTypes(Assembly assembly)
     {
         try
         {

@@ -63,18 +63,6 @@ public sealed class HostSession
         return new HostSession();
     }
 
-    private static Type[] LoadableTypes(Assembly assembly)
-    {
-        try
-        {
-            return assembly.GetTypes();
-        }
-        catch (ReflectionTypeLoadException e)
-        {
-            return e.Types.Where(t => t != null).ToArray();
-        }
-    }
-
     // As the CAD program loads a plug-in: create the PlugIn subclass, create and register each command,
     // then call the plug-in's load.
     private static void LoadPlugIn(string path)
@@ -87,7 +75,7 @@ public sealed class HostSession
         // A plug-in already in the process (for instance referenced by a test) is not loaded a second time.
         string name = AssemblyName.GetAssemblyName(path).Name;
         s_assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name) ?? Assembly.LoadFrom(path);
-        Type[] types = LoadableTypes(s_assembly);
+        Type[] types = GrasshopperHost.LoadableTypes(s_assembly);
         Type plugInType = types.FirstOrDefault(t => !t.IsAbstract && typeof(PlugIn).IsAssignableFrom(t));
         if (plugInType == null)
         {

@@ -185,46 +185,19 @@ namespace GH_IO.Serialization
             return true;
         }
 
-        public bool TryGetInt32(string name, ref int value)
-        {
-            GH_Item item = FindItem(name);
-            if (item == null)
-                return false;
-            try
-            {
-                value = item._int32;
-                return true;
-            }
-            catch (FormatException)
-            {
-                return false;
-            }
-        }
+        public bool TryGetInt32(string name, ref int value) => TryGet(name, i => i._int32, ref value);
+        public bool TryGetDouble(string name, ref double value) => TryGet(name, i => i._double, ref value);
+        public bool TryGetBoolean(string name, ref bool value) => TryGet(name, i => i._boolean, ref value);
 
-        public bool TryGetDouble(string name, ref double value)
+        // The item's value read as a T; false (value untouched) when there is no such item or its text does not parse.
+        private bool TryGet<T>(string name, Func<GH_Item, T> read, ref T value)
         {
             GH_Item item = FindItem(name);
             if (item == null)
                 return false;
             try
             {
-                value = item._double;
-                return true;
-            }
-            catch (FormatException)
-            {
-                return false;
-            }
-        }
-
-        public bool TryGetBoolean(string name, ref bool value)
-        {
-            GH_Item item = FindItem(name);
-            if (item == null)
-                return false;
-            try
-            {
-                value = item._boolean;
+                value = read(item);
                 return true;
             }
             catch (FormatException)

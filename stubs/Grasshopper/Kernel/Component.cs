@@ -232,44 +232,16 @@ namespace Grasshopper.Kernel
             protected override List<IGH_Param> List => Owner.Params.Input;
             protected override void Register(IGH_Param param) => Owner.Params.RegisterInputParam(param);
 
-            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default)
-            {
-                var p = new Param_Number();
-                p.SetPersistentData(@default);
-                return Add(p, name, nickname, description, access);
-            }
+            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => AddWithDefault(new Param_Number(), @default, name, nickname, description, access);
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default) => AddWithDefault(new Param_Integer(), @default, name, nickname, description, access);
+            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) => AddWithDefault(new Param_Boolean(), @default, name, nickname, description, access);
+            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => AddWithDefault(new Param_String(), @default, name, nickname, description, access);
+            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane @default) => AddWithDefault(new Param_Plane(), @default, name, nickname, description, access);
+            public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, Interval @default) => AddWithDefault(new Param_Interval(), @default, name, nickname, description, access);
 
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default)
+            // The parameter with the one value it keeps when nothing is connected.
+            private int AddWithDefault<T>(GH_PersistentParam<T> p, object @default, string name, string nickname, string description, GH_ParamAccess access) where T : class, IGH_Goo
             {
-                var p = new Param_Integer();
-                p.SetPersistentData(@default);
-                return Add(p, name, nickname, description, access);
-            }
-
-            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default)
-            {
-                var p = new Param_Boolean();
-                p.SetPersistentData(@default);
-                return Add(p, name, nickname, description, access);
-            }
-
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default)
-            {
-                var p = new Param_String();
-                p.SetPersistentData(@default);
-                return Add(p, name, nickname, description, access);
-            }
-
-            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane @default)
-            {
-                var p = new Param_Plane();
-                p.SetPersistentData(@default);
-                return Add(p, name, nickname, description, access);
-            }
-
-            public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, Interval @default)
-            {
-                var p = new Param_Interval();
                 p.SetPersistentData(@default);
                 return Add(p, name, nickname, description, access);
             }

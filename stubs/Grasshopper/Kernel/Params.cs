@@ -143,17 +143,23 @@ namespace Grasshopper.Kernel
             return data == null || result != null;
         }
 
+        // As above; a failure is reported on the reporter as a conversion error.
+        internal bool TryConvert(object data, out T result, GH_ActiveObject reporter)
+        {
+            if (TryConvert(data, out result))
+                return true;
+            reporter.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Data conversion failed from " + DescribeType(data) + " to " + TypeName);
+            return false;
+        }
+
         IList IGH_ParamData.EnsureBranch(GH_Path path) => m_data.EnsurePath(path);
 
         bool IGH_ParamData.AppendData(GH_Path path, object data, GH_ActiveObject reporter)
         {
-            if (TryConvert(data, out T goo))
-            {
-                m_data.Append(goo, path);
-                return true;
-            }
-            reporter.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Data conversion failed from " + DescribeType(data) + " to " + TypeName);
-            return false;
+            if (!TryConvert(data, out T goo, reporter))
+                return false;
+            m_data.Append(goo, path);
+            return true;
         }
 
         internal static string DescribeType(object data) => data is IGH_Goo g ? g.TypeName : data?.GetType().Name ?? "Null";
@@ -163,9 +169,7 @@ namespace Grasshopper.Kernel
             List<T> branch = m_data.EnsurePath(path);
             while (branch.Count < index)
                 branch.Add(null);
-            T goo = PreferredCast(data);
-            if (data != null && goo == null)
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Data conversion failed from " + DescribeType(data) + " to " + TypeName);
+            TryConvert(data, out T goo, this);
             if (index < branch.Count)
                 branch[index] = goo;
             else
@@ -218,10 +222,8 @@ namespace Grasshopper.Kernel
                     List<T> branch = m_data.EnsurePath(path);
                     foreach (object item in tree.get_Branch(path))
                     {
-                        if (TryConvert(item, out T goo))
+                        if (TryConvert(item, out T goo, this))
                             branch.Add(goo);
-                        else
-                            AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Data conversion failed from " + DescribeType(item) + " to " + TypeName);
                     }
                 }
             }
@@ -281,10 +283,8 @@ namespace Grasshopper.Kernel
             List<T> branch = m_persistent.EnsurePath(new GH_Path(0));
             foreach (object value in values)
             {
-                if (TryConvert(value, out T goo))
+                if (TryConvert(value, out T goo, this))
                     branch.Add(goo);
-                else
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Data conversion failed from " + DescribeType(value) + " to " + TypeName);
             }
             ExpireOwner();
         }

@@ -411,18 +411,13 @@ namespace Rhino.Geometry
 
         public override bool ChangeClosedCurveSeam(double t)
         {
-            if (!IsClosed)
+            if (!SplitAtSeam(t, out Curve a, out Curve b, out Interval d))
             {
-                return false;
+                return IsClosed; // open: false; t at an end: the seam stays
             }
-            Interval d = Domain;
-            if (t <= d.T0 || t >= d.T1)
-            {
-                return true;
-            }
-            NurbsCurve a = (NurbsCurve)TrimCore(t, d.T1), b = (NurbsCurve)TrimCore(d.T0, t);
-            b.Domain = new Interval(d.T1, d.T1 + (t - d.T0));
-            NurbsCurve j = Concatenate(new List<NurbsCurve> { a, b });
+            NurbsCurve na = (NurbsCurve)a, nb = (NurbsCurve)b;
+            nb.Domain = new Interval(d.T1, d.T1 + (t - d.T0));
+            NurbsCurve j = Concatenate(new List<NurbsCurve> { na, nb });
             m_degree = j.m_degree;
             m_cv = j.m_cv;
             m_knots = j.m_knots;

@@ -68,57 +68,44 @@ namespace Rhino.Geometry
                 used[s] = true;
                 List<Curve> chain = new List<Curve> { pool[s] };
                 bool closed = pool[s].IsClosed;
-                // grow at the end
-                while (!closed)
+                // grow at the end, then at the start
+                foreach (bool atEnd in new[] { true, false })
                 {
-                    Point3d end = chain[chain.Count - 1].PointAtEnd;
-                    int best = -1;
-                    bool rev = false;
-                    double bd = tol;
-                    for (int i = 0; i < pool.Count; i++)
+                    while (!closed)
                     {
-                        if (used[i] || pool[i].IsClosed) continue;
-                        double d = pool[i].PointAtStart.DistanceTo(end);
-                        if (d <= bd) { bd = d; best = i; rev = false; }
-                        if (!preserveDirection)
-                        {
-                            d = pool[i].PointAtEnd.DistanceTo(end);
-                            if (d < bd) { bd = d; best = i; rev = true; }
-                        }
+                        Point3d tip = atEnd ? chain[chain.Count - 1].PointAtEnd : chain[0].PointAtStart;
+                        int best = NextInChain(pool, used, tip, atEnd, tol, preserveDirection, out bool rev);
+                        if (best < 0) break;
+                        used[best] = true;
+                        if (rev) pool[best].Reverse();
+                        chain.Insert(atEnd ? chain.Count : 0, pool[best]);
+                        if (chain[chain.Count - 1].PointAtEnd.DistanceTo(chain[0].PointAtStart) <= tol && chain.Count > 1) closed = true;
                     }
-                    if (best < 0) break;
-                    used[best] = true;
-                    if (rev) pool[best].Reverse();
-                    chain.Add(pool[best]);
-                    if (chain[chain.Count - 1].PointAtEnd.DistanceTo(chain[0].PointAtStart) <= tol && chain.Count > 1) closed = true;
-                }
-                // grow at the start
-                while (!closed)
-                {
-                    Point3d start = chain[0].PointAtStart;
-                    int best = -1;
-                    bool rev = false;
-                    double bd = tol;
-                    for (int i = 0; i < pool.Count; i++)
-                    {
-                        if (used[i] || pool[i].IsClosed) continue;
-                        double d = pool[i].PointAtEnd.DistanceTo(start);
-                        if (d <= bd) { bd = d; best = i; rev = false; }
-                        if (!preserveDirection)
-                        {
-                            d = pool[i].PointAtStart.DistanceTo(start);
-                            if (d < bd) { bd = d; best = i; rev = true; }
-                        }
-                    }
-                    if (best < 0) break;
-                    used[best] = true;
-                    if (rev) pool[best].Reverse();
-                    chain.Insert(0, pool[best]);
-                    if (chain[chain.Count - 1].PointAtEnd.DistanceTo(chain[0].PointAtStart) <= tol && chain.Count > 1) closed = true;
                 }
                 result.Add(BuildChain(chain, tol));
             }
             return result.ToArray();
+        }
+
+        // The unused open curve whose fitting end (its start when growing at the chain's end, else its end) is nearest
+        // the tip within tol; rev: only its other end fits, so it must be reversed.
+        static int NextInChain(List<Curve> pool, bool[] used, Point3d tip, bool atEnd, double tol, bool preserveDirection, out bool rev)
+        {
+            int best = -1;
+            rev = false;
+            double bd = tol;
+            for (int i = 0; i < pool.Count; i++)
+            {
+                if (used[i] || pool[i].IsClosed) continue;
+                double d = (atEnd ? pool[i].PointAtStart : pool[i].PointAtEnd).DistanceTo(tip);
+                if (d <= bd) { bd = d; best = i; rev = false; }
+                if (!preserveDirection)
+                {
+                    d = (atEnd ? pool[i].PointAtEnd : pool[i].PointAtStart).DistanceTo(tip);
+                    if (d < bd) { bd = d; best = i; rev = true; }
+                }
+            }
+            return best;
         }
 
         static Curve BuildChain(List<Curve> chain, double tol)
@@ -525,13 +512,8 @@ namespace Rhino.Geometry
             minDistance = double.MaxValue;
             foreach (bool swap in new[] { false, true })
             {
-                Curve a = swap ? curveB : curveA, b = swap ? curveA : curveB;
-                foreach (double ta in Densify(a.SampleParameters(), 4))
+                foreach ((double ta, double tb, double d) in SampledDistances(swap ? curveB : curveA, swap ? curveA : curveB))
                 {
-                    Point3d p = a.PointAt(ta);
-                    double tb;
-                    b.ClosestPoint(p, out tb);
-                    double d = b.PointAt(tb).DistanceTo(p);
                     double pa = swap ? tb : ta, pb = swap ? ta : tb;
                     if (d > maxDistance)
                     {
@@ -560,16 +542,24 @@ namespace Rhino.Geometry
             }
             double sum = 0;
             int n = 0;
-            foreach (double ta in Densify(curveA.SampleParameters(), 4))
+            foreach ((double ta, double tb, double d) in SampledDistances(curveA, curveB))
             {
-                Point3d p = curveA.PointAt(ta);
-                double tb;
-                curveB.ClosestPoint(p, out tb);
-                sum += curveB.PointAt(tb).DistanceTo(p);
+                sum += d;
                 n++;
             }
             meanDistance = n > 0 ? sum / n : 0;
             return true;
+        }
+
+        // Each sample of a (four per sample span) with its closest parameter on b and the distance between them.
+        static IEnumerable<(double ta, double tb, double d)> SampledDistances(Curve a, Curve b)
+        {
+            foreach (double ta in Densify(a.SampleParameters(), 4))
+            {
+                Point3d p = a.PointAt(ta);
+                b.ClosestPoint(p, out double tb);
+                yield return (ta, tb, b.PointAt(tb).DistanceTo(p));
+            }
         }
 
         internal static List<double> Densify(List<double> ts, int per)

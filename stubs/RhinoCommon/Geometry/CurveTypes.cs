@@ -422,16 +422,10 @@ namespace Rhino.Geometry
 
         public override bool ChangeClosedCurveSeam(double t)
         {
-            if (!IsClosed)
+            if (!SplitAtSeam(t, out Curve a, out Curve b, out Interval d))
             {
-                return false;
+                return IsClosed; // open: false; t at an end: the seam stays
             }
-            Interval d = Domain;
-            if (t <= d.T0 || t >= d.T1)
-            {
-                return true;
-            }
-            Curve a = TrimCore(t, d.T1), b = TrimCore(d.T0, t);
             Polyline pa, pb;
             a.TryGetPolyline(out pa);
             b.TryGetPolyline(out pb);
@@ -626,18 +620,17 @@ namespace Rhino.Geometry
 
         public override bool SetStartPoint(Point3d point)
         {
-            Arc a = new Arc(point, m_arc.MidPoint, m_arc.EndPoint);
-            if (!a.IsValid)
-            {
-                return false;
-            }
-            m_arc = a;
-            return true;
+            return SetArc(new Arc(point, m_arc.MidPoint, m_arc.EndPoint));
         }
 
         public override bool SetEndPoint(Point3d point)
         {
-            Arc a = new Arc(m_arc.StartPoint, m_arc.MidPoint, point);
+            return SetArc(new Arc(m_arc.StartPoint, m_arc.MidPoint, point));
+        }
+
+        // Takes the arc through the moved end when it is valid.
+        private bool SetArc(Arc a)
+        {
             if (!a.IsValid)
             {
                 return false;
@@ -1077,21 +1070,15 @@ namespace Rhino.Geometry
 
         public override bool ChangeClosedCurveSeam(double t)
         {
-            if (!IsClosed)
+            if (!SplitAtSeam(t, out Curve a, out Curve b, out Interval d))
             {
-                return false;
+                return IsClosed; // open: false; t at an end: the seam stays
             }
-            Interval d = Domain;
-            if (t <= d.T0 || t >= d.T1)
-            {
-                return true;
-            }
-            PolyCurve a = TrimCore(t, d.T1) as PolyCurve;
-            PolyCurve b = TrimCore(d.T0, t) as PolyCurve;
-            List<Curve> segs = new List<Curve>(a.m_segs);
-            segs.AddRange(b.m_segs);
-            List<double> ts = new List<double>(a.m_t);
-            ts.AddRange(b.m_t.Skip(1).Select(x => x + d.Length));
+            PolyCurve pa = a as PolyCurve, pb = b as PolyCurve;
+            List<Curve> segs = new List<Curve>(pa.m_segs);
+            segs.AddRange(pb.m_segs);
+            List<double> ts = new List<double>(pa.m_t);
+            ts.AddRange(pb.m_t.Skip(1).Select(x => x + d.Length));
             m_segs = segs;
             m_t = ts;
             return true;

@@ -1013,6 +1013,26 @@ namespace Rhino.Geometry
             return false;
         }
 
+        // For a seam change at t: the closed curve's piece from t to its end (a), from its start to t (b), and its domain;
+        // false when the curve is open or t is not inside the domain.
+        internal bool SplitAtSeam(double t, out Curve a, out Curve b, out Interval d)
+        {
+            a = b = null;
+            d = Interval.Unset;
+            if (!IsClosed)
+            {
+                return false;
+            }
+            d = Domain;
+            if (t <= d.T0 || t >= d.T1)
+            {
+                return false;
+            }
+            a = TrimCore(t, d.T1);
+            b = TrimCore(d.T0, t);
+            return true;
+        }
+
         // ----- discontinuities -----
 
         public bool GetNextDiscontinuity(Continuity continuityType, double t0, double t1, out double t)

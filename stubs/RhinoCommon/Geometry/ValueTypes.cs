@@ -2692,16 +2692,15 @@ namespace Rhino.Geometry
             }
         }
 
+        // The arc's circle at angle t.
         public Point3d PointAt(double t)
         {
-            return m_plane.PointAt(m_radius * Math.Cos(t), m_radius * Math.Sin(t));
+            return new Circle(m_plane, m_radius).PointAt(t);
         }
 
         public Vector3d TangentAt(double t)
         {
-            Vector3d v = -Math.Sin(t) * m_plane.XAxis + Math.Cos(t) * m_plane.YAxis;
-            v.Unitize();
-            return v;
+            return new Circle(m_plane, m_radius).TangentAt(t);
         }
 
         public double ClosestParameter(Point3d testPoint)

@@ -197,6 +197,32 @@ namespace Grasshopper.Kernel.Types
         internal static string F(Point3d p) => "{" + F(p.X) + ", " + F(p.Y) + ", " + F(p.Z) + "}";
         internal static string F(Vector3d v) => "{" + F(v.X) + ", " + F(v.Y) + ", " + F(v.Z) + "}";
 
+        internal static bool WriteXyz(GH_IWriter writer, Vector3d v)
+        {
+            writer.SetDouble("x", v.X);
+            writer.SetDouble("y", v.Y);
+            writer.SetDouble("z", v.Z);
+            return true;
+        }
+
+        internal static Vector3d ReadXyz(GH_IReader reader) => new Vector3d(reader.GetDouble("x"), reader.GetDouble("y"), reader.GetDouble("z"));
+
+        // The numbers as the items name(0), name(1), ...
+        internal static bool WriteList(GH_IWriter writer, string name, double[] v)
+        {
+            for (int i = 0; i < v.Length; i++)
+                writer.SetDouble(name, i, v[i]);
+            return true;
+        }
+
+        internal static double[] ReadList(GH_IReader reader, string name, int count)
+        {
+            var v = new double[count];
+            for (int i = 0; i < v.Length; i++)
+                v[i] = reader.GetDouble(name, i);
+            return v;
+        }
+
         internal static bool Bake(RhinoDoc doc, ObjectAttributes att, GeometryBase geometry, out Guid id)
         {
             id = Guid.Empty;
@@ -610,17 +636,11 @@ namespace Grasshopper.Kernel.Types
                 || GooCast.Give(ref target, () => new GH_Point(new Point3d(v.X, v.Y, v.Z)));
         }
 
-        public override bool Write(GH_IWriter writer)
-        {
-            writer.SetDouble("x", m_value.X);
-            writer.SetDouble("y", m_value.Y);
-            writer.SetDouble("z", m_value.Z);
-            return true;
-        }
+        public override bool Write(GH_IWriter writer) => GooCast.WriteXyz(writer, m_value);
 
         public override bool Read(GH_IReader reader)
         {
-            m_value = new Vector3d(reader.GetDouble("x"), reader.GetDouble("y"), reader.GetDouble("z"));
+            m_value = GooCast.ReadXyz(reader);
             return true;
         }
     }
@@ -717,17 +737,11 @@ namespace Grasshopper.Kernel.Types
             return obj_guid != Guid.Empty;
         }
 
-        public override bool Write(GH_IWriter writer)
-        {
-            writer.SetDouble("x", m_value.X);
-            writer.SetDouble("y", m_value.Y);
-            writer.SetDouble("z", m_value.Z);
-            return true;
-        }
+        public override bool Write(GH_IWriter writer) => GooCast.WriteXyz(writer, new Vector3d(m_value));
 
         public override bool Read(GH_IReader reader)
         {
-            m_value = new Point3d(reader.GetDouble("x"), reader.GetDouble("y"), reader.GetDouble("z"));
+            m_value = new Point3d(GooCast.ReadXyz(reader));
             return true;
         }
     }
@@ -805,19 +819,11 @@ namespace Grasshopper.Kernel.Types
                 || GooCast.Give(ref target, () => new GH_Point(v.Origin));
         }
 
-        public override bool Write(GH_IWriter writer)
-        {
-            double[] v = { m_value.Origin.X, m_value.Origin.Y, m_value.Origin.Z, m_value.XAxis.X, m_value.XAxis.Y, m_value.XAxis.Z, m_value.YAxis.X, m_value.YAxis.Y, m_value.YAxis.Z };
-            for (int i = 0; i < v.Length; i++)
-                writer.SetDouble("plane", i, v[i]);
-            return true;
-        }
+        public override bool Write(GH_IWriter writer) => GooCast.WriteList(writer, "plane", new[] { m_value.Origin.X, m_value.Origin.Y, m_value.Origin.Z, m_value.XAxis.X, m_value.XAxis.Y, m_value.XAxis.Z, m_value.YAxis.X, m_value.YAxis.Y, m_value.YAxis.Z });
 
         public override bool Read(GH_IReader reader)
         {
-            var v = new double[9];
-            for (int i = 0; i < v.Length; i++)
-                v[i] = reader.GetDouble("plane", i);
+            double[] v = GooCast.ReadList(reader, "plane", 9);
             m_value = new Plane(new Point3d(v[0], v[1], v[2]), new Vector3d(v[3], v[4], v[5]), new Vector3d(v[6], v[7], v[8]));
             return true;
         }
@@ -896,19 +902,11 @@ namespace Grasshopper.Kernel.Types
             return obj_guid != Guid.Empty;
         }
 
-        public override bool Write(GH_IWriter writer)
-        {
-            double[] v = { m_value.From.X, m_value.From.Y, m_value.From.Z, m_value.To.X, m_value.To.Y, m_value.To.Z };
-            for (int i = 0; i < v.Length; i++)
-                writer.SetDouble("line", i, v[i]);
-            return true;
-        }
+        public override bool Write(GH_IWriter writer) => GooCast.WriteList(writer, "line", new[] { m_value.From.X, m_value.From.Y, m_value.From.Z, m_value.To.X, m_value.To.Y, m_value.To.Z });
 
         public override bool Read(GH_IReader reader)
         {
-            var v = new double[6];
-            for (int i = 0; i < v.Length; i++)
-                v[i] = reader.GetDouble("line", i);
+            double[] v = GooCast.ReadList(reader, "line", 6);
             m_value = new Line(v[0], v[1], v[2], v[3], v[4], v[5]);
             return true;
         }
