@@ -477,7 +477,7 @@ namespace Rhino.Geometry
         }
 
         // Basis function values N[0..p] on span k at t (full knot vector u).
-        internal static double[] BasisFuns(int k, double t, int p, List<double> u)
+        internal static double[] BasisFuns(int k, double t, int p, IList<double> u)
         {
             double[] n = new double[p + 1];
             double[] left = new double[p + 1], right = new double[p + 1];

@@ -283,22 +283,7 @@ namespace Rhino.Geometry
                 while (span < count - 1 && t >= U[span + 1])
                     span++;
             }
-            double[] left = new double[degree + 1], right = new double[degree + 1];
-            n[0] = 1;
-            for (int j = 1; j <= degree; j++)
-            {
-                left[j] = t - U[span + 1 - j];
-                right[j] = U[span + j] - t;
-                double saved = 0;
-                for (int r = 0; r < j; r++)
-                {
-                    double den = right[r + 1] + left[j - r];
-                    double tmp = den == 0 ? 0 : n[r] / den;
-                    n[r] = saved + right[r + 1] * tmp;
-                    saved = left[j - r] * tmp;
-                }
-                n[j] = saved;
-            }
+            NurbsCurve.BasisFuns(span, t, degree, U).CopyTo(n, 0);
             return span;
         }
 
