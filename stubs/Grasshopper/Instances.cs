@@ -10,7 +10,6 @@ namespace Grasshopper
     public static class Instances
     {
         public static GH_ComponentServer ComponentServer { get; } = new GH_ComponentServer();
-        public static GH_DocumentServer DocumentServer { get; } = new GH_DocumentServer();
     }
 
     public static class CentralSettings
@@ -79,8 +78,6 @@ namespace Grasshopper.Kernel
         public void AddCategoryIcon(string category, Bitmap icon) => m_icons[category] = icon;
         public void AddCategoryShortName(string category, string shortName) => m_shortNames[category] = shortName;
         public void AddCategorySymbolName(string category, char symbol) => m_symbols[category] = symbol;
-
-        public Bitmap GetCategoryIcon(string category) => m_icons.TryGetValue(category, out Bitmap icon) ? icon : null;
         public string GetCategoryShortName(string category) => m_shortNames.TryGetValue(category, out string name) ? name : category;
         public char GetCategorySymbolName(string category) => m_symbols.TryGetValue(category, out char symbol) ? symbol : (string.IsNullOrEmpty(category) ? ' ' : category[0]);
 
@@ -98,8 +95,6 @@ namespace Grasshopper.Kernel
             return m_proxies.Find(p => string.Equals(p.Desc.Name, name, cmp))
                 ?? (nickname ? m_proxies.Find(p => string.Equals(p.Desc.NickName, name, cmp)) : null);
         }
-
-        public IGH_DocumentObject EmitObject(Guid id) => m_proxies.Find(p => p.Guid == id)?.CreateInstance();
     }
 
     public abstract class GH_AssemblyPriority
@@ -114,7 +109,6 @@ namespace Grasshopper.Kernel
         public virtual string Name => Assembly.GetName().Name;
         public virtual string Description => "";
         public virtual Bitmap Icon => null;
-        public virtual Guid Id => GetType().GUID;
         public virtual string AuthorName => "";
         public virtual string AuthorContact => "";
         public virtual string Version => Assembly.GetName().Version.ToString();

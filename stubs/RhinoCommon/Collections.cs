@@ -26,32 +26,15 @@ namespace Rhino.Collections
             m_items = collection == null ? new List<T>() : new List<T>(collection);
         }
 
-        public RhinoList(int amount, T defaultValue)
-        {
-            m_items = Enumerable.Repeat(defaultValue, amount).ToList();
-        }
-
         public int Count
         {
             get { return m_items.Count; }
-        }
-
-        public int Capacity
-        {
-            get { return m_items.Capacity; }
-            set { m_items.Capacity = value; }
         }
 
         public T this[int index]
         {
             get { return m_items[index]; }
             set { m_items[index] = value; }
-        }
-
-        public T First
-        {
-            get { return m_items.Count > 0 ? m_items[0] : default(T); }
-            set { m_items[0] = value; }
         }
 
         public T Last
@@ -80,11 +63,6 @@ namespace Rhino.Collections
             m_items.Insert(index, item);
         }
 
-        public void InsertRange(int index, IEnumerable<T> collection)
-        {
-            m_items.InsertRange(index, collection);
-        }
-
         public bool Remove(T item)
         {
             return m_items.Remove(item);
@@ -93,16 +71,6 @@ namespace Rhino.Collections
         public void RemoveAt(int index)
         {
             m_items.RemoveAt(index);
-        }
-
-        public void RemoveRange(int index, int count)
-        {
-            m_items.RemoveRange(index, count);
-        }
-
-        public int RemoveAll(Predicate<T> match)
-        {
-            return m_items.RemoveAll(match);
         }
 
         public void Clear()
@@ -118,51 +86,6 @@ namespace Rhino.Collections
         public int IndexOf(T item)
         {
             return m_items.IndexOf(item);
-        }
-
-        public int FindIndex(Predicate<T> match)
-        {
-            return m_items.FindIndex(match);
-        }
-
-        public T Find(Predicate<T> match)
-        {
-            return m_items.Find(match);
-        }
-
-        public List<T> FindAll(Predicate<T> match)
-        {
-            return m_items.FindAll(match);
-        }
-
-        public bool Exists(Predicate<T> match)
-        {
-            return m_items.Exists(match);
-        }
-
-        public void Reverse()
-        {
-            m_items.Reverse();
-        }
-
-        public void Reverse(int index, int count)
-        {
-            m_items.Reverse(index, count);
-        }
-
-        public void Sort()
-        {
-            m_items.Sort();
-        }
-
-        public void Sort(Comparison<T> comparison)
-        {
-            m_items.Sort(comparison);
-        }
-
-        public void Sort(IComparer<T> comparer)
-        {
-            m_items.Sort(comparer);
         }
 
         public T[] ToArray()
@@ -265,15 +188,6 @@ namespace Rhino.Collections
         {
         }
 
-        public Point3dList(params Point3d[] points) : base(points)
-        {
-        }
-
-        public void Add(double x, double y, double z)
-        {
-            Add(new Point3d(x, y, z));
-        }
-
         public BoundingBox BoundingBox
         {
             get { return new BoundingBox(m_items); }
@@ -307,50 +221,12 @@ namespace Rhino.Collections
             }
             return best;
         }
-
     }
 
     public class CurveList : RhinoList<Curve>
     {
-        public CurveList()
-        {
-        }
-
         public CurveList(IEnumerable<Curve> collection) : base(collection)
         {
-        }
-
-        public void Add(Line line)
-        {
-            Add(new LineCurve(line));
-        }
-
-        public void Add(Circle circle)
-        {
-            Add(new ArcCurve(circle));
-        }
-
-        public void Add(Arc arc)
-        {
-            Add(new ArcCurve(arc));
-        }
-
-        public void Add(Polyline polyline)
-        {
-            Add(new PolylineCurve(polyline));
-        }
-
-        public bool Transform(Transform xform)
-        {
-            bool ok = true;
-            foreach (Curve c in m_items)
-            {
-                if (c != null)
-                {
-                    ok &= c.Transform(xform);
-                }
-            }
-            return ok;
         }
     }
 }

@@ -67,7 +67,6 @@ namespace Rhino.Commands
         private static readonly List<Command> s_commands = new List<Command>();
 
         public abstract string EnglishName { get; }
-        public virtual string LocalName => EnglishName;
 
         public virtual Guid Id
         {
@@ -101,15 +100,6 @@ namespace Rhino.Commands
             return result;
         }
 
-        public Style Styles
-        {
-            get
-            {
-                CommandStyleAttribute attribute = GetType().GetCustomAttribute<CommandStyleAttribute>();
-                return attribute == null ? Style.None : attribute.Styles;
-            }
-        }
-
         // Commands the host has registered, found by English name (case-insensitive) for typed lines and scripts.
         public static void Register(Command command)
         {
@@ -121,8 +111,6 @@ namespace Rhino.Commands
         {
             return s_commands.FirstOrDefault(c => string.Equals(c.EnglishName, englishName, StringComparison.OrdinalIgnoreCase));
         }
-
-        public static IList<Command> RegisteredCommands => s_commands.ToList();
     }
 }
 

@@ -45,11 +45,6 @@ namespace Rhino.Display
             return m_cplane;
         }
 
-        public void SetConstructionPlane(Plane plane)
-        {
-            m_cplane = plane;
-        }
-
         public Point2d WorldToClient(Point3d worldPoint)
         {
             return new Point2d(Size.Width / 2.0 + (worldPoint.X - CameraTarget.X) * PixelsPerUnit, Size.Height / 2.0 - (worldPoint.Y - CameraTarget.Y) * PixelsPerUnit);
@@ -70,32 +65,16 @@ namespace Rhino.Display
         }
 
         public RhinoViewport ActiveViewport { get; }
-        public RhinoViewport MainViewport => ActiveViewport;
-
-        public void Redraw()
-        {
-            DisplayConduit.RunConduits(this);
-        }
     }
 
     public class DisplayMaterial
     {
-        public DisplayMaterial()
-        {
-        }
-
         public DisplayMaterial(Color diffuse)
         {
             Diffuse = diffuse;
         }
 
-        public DisplayMaterial(Color diffuse, double transparency) : this(diffuse)
-        {
-            Transparency = transparency;
-        }
-
         public Color Diffuse { get; set; } = Color.White;
-        public double Transparency { get; set; }
     }
 
     // Takes the draw calls and draws nothing.
@@ -129,7 +108,6 @@ namespace Rhino.Display
         public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) { }
         public void DrawMeshVertices(Mesh mesh, Color color) { }
         public void DrawMeshWires(Mesh mesh, Color color) { }
-        public void DrawPoint(Point3d point, Color color) { }
         public void DrawPoint(Point3d point, PointStyle style, int radius, Color color) { }
         public void DrawPolygon(IEnumerable<Point3d> points, Color color, bool filled) { }
     }
@@ -144,7 +122,6 @@ namespace Rhino.Display
 
         public RhinoViewport Viewport { get; }
         public DisplayPipeline Display { get; }
-        public RhinoDoc RhinoDoc => RhinoDoc.ActiveDoc;
     }
 
     public class CalculateBoundingBoxEventArgs : DrawEventArgs

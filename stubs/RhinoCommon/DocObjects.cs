@@ -75,14 +75,6 @@ namespace Rhino.DocObjects
             return copy;
         }
 
-        public bool SetUserString(string key, string value)
-        {
-            if (value == null)
-                return m_userStrings.Remove(key);
-            m_userStrings[key] = value;
-            return true;
-        }
-
         public string GetUserString(string key)
         {
             return m_userStrings.TryGetValue(key, out string value) ? value : null;
@@ -166,11 +158,6 @@ namespace Rhino.DocObjects
                 return 0;
             IsSelectedState = on;
             return on ? 1 : 0;
-        }
-
-        public bool CommitChanges()
-        {
-            return Document != null && Document.Objects.Replace(Id, Geometry);
         }
 
         internal virtual string Describe()
@@ -337,7 +324,6 @@ namespace Rhino.DocObjects
         }
 
         public RhinoDoc Document { get; }
-        public Guid ObjectId => OldRhinoObject.Id;
         public RhinoObject OldRhinoObject { get; }
         public RhinoObject NewRhinoObject { get; }
     }
@@ -346,12 +332,6 @@ namespace Rhino.DocObjects
     {
         private readonly RhinoObject m_object;
         private readonly Guid m_id;
-
-        public ObjRef(Guid id)
-        {
-            m_id = id;
-            m_object = RhinoDoc.ActiveDoc?.Objects.Find(id);
-        }
 
         public ObjRef(RhinoObject rhinoObject)
         {
@@ -370,17 +350,6 @@ namespace Rhino.DocObjects
         public RhinoObject Object()
         {
             return m_object;
-        }
-
-        public GeometryBase Geometry()
-        {
-            if (m_object == null)
-                return null;
-            if (GeometryComponentIndex.ComponentIndexType == ComponentIndexType.BrepEdge)
-                return Edge();
-            if (GeometryComponentIndex.ComponentIndexType == ComponentIndexType.BrepFace)
-                return Face();
-            return m_object.Geometry;
         }
 
         public Point Point()
@@ -407,30 +376,12 @@ namespace Rhino.DocObjects
             return m_object?.Geometry as Mesh;
         }
 
-        public Surface Surface()
-        {
-            BrepFace face = Face();
-            if (face != null)
-                return face.UnderlyingSurface();
-            return m_object?.Geometry as Surface;
-        }
-
         public BrepEdge Edge()
         {
             Brep brep = Brep();
             if (brep == null || GeometryComponentIndex.ComponentIndexType != ComponentIndexType.BrepEdge)
                 return null;
             return brep.Edges[GeometryComponentIndex.Index];
-        }
-
-        public BrepFace Face()
-        {
-            Brep brep = Brep();
-            if (brep == null)
-                return null;
-            if (GeometryComponentIndex.ComponentIndexType == ComponentIndexType.BrepFace)
-                return brep.Faces[GeometryComponentIndex.Index];
-            return brep.Faces.Count == 1 ? brep.Faces[0] : null;
         }
 
         public void Dispose()

@@ -20,7 +20,6 @@ namespace Rhino
         }
 
         public RhinoDoc Document { get; }
-        public uint DocumentSerialNumber => Document == null ? 0 : Document.RuntimeSerialNumber;
     }
 
     public class DocumentOpenEventArgs : DocumentEventArgs
@@ -72,7 +71,6 @@ namespace Rhino
         public ViewTable Views { get; }
 
         public double ModelAbsoluteTolerance { get; set; } = 0.001;
-        public double ModelRelativeTolerance { get; set; } = 0.01;
         public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180.0;
 
         public double ModelAngleToleranceDegrees
@@ -151,26 +149,6 @@ namespace Rhino
         public static void Write(string message)
         {
             Console.Write(message);
-        }
-
-        public static void Write(string format, params object[] args)
-        {
-            Console.Write(string.Format(CultureInfo.InvariantCulture, format, args));
-        }
-
-        public static void WriteLine()
-        {
-            Console.WriteLine();
-        }
-
-        public static void WriteLine(string message)
-        {
-            Console.WriteLine(message);
-        }
-
-        public static void WriteLine(string format, params object[] args)
-        {
-            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, format, args));
         }
 
         public static object GetPlugInObject(Guid pluginId)
@@ -264,18 +242,12 @@ namespace Rhino
 
         public void SetBool(string key, bool value) => m_values[key] = value;
         public void SetDouble(string key, double value) => m_values[key] = value;
-        public void SetInteger(string key, int value) => m_values[key] = value;
         public void SetString(string key, string value) => m_values[key] = value;
 
         public bool TryGetBool(string key, out bool value) => TryGet(key, out value);
         public bool TryGetDouble(string key, out double value) => TryGet(key, out value);
-        public bool TryGetInteger(string key, out int value) => TryGet(key, out value);
         public bool TryGetString(string key, out string value) => TryGet(key, out value);
-
-        public bool GetBool(string key, bool defaultValue) => TryGetBool(key, out bool v) ? v : defaultValue;
         public double GetDouble(string key, double defaultValue) => TryGetDouble(key, out double v) ? v : defaultValue;
-        public int GetInteger(string key, int defaultValue) => TryGetInteger(key, out int v) ? v : defaultValue;
-        public string GetString(string key, string defaultValue) => TryGetString(key, out string v) ? v : defaultValue;
     }
 }
 

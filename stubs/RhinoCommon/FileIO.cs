@@ -33,8 +33,6 @@ namespace Rhino.FileIO
     {
         private readonly List<File3dmObject> m_objects = new List<File3dmObject>();
 
-        public int Count => m_objects.Count;
-
         internal void Add(GeometryBase geometry, ObjectAttributes attributes)
         {
             m_objects.Add(new File3dmObject(geometry, attributes));

@@ -64,17 +64,6 @@ namespace Rhino.Input
             return go.CommandResult();
         }
 
-        public static Result GetNumber(string prompt, bool acceptNothing, ref double outputNumber)
-        {
-            GetNumber gn = new GetNumber();
-            gn.SetCommandPrompt(prompt);
-            gn.SetDefaultNumber(outputNumber);
-            gn.AcceptNothing(acceptNothing);
-            if (gn.Get() == GetResult.Number)
-                outputNumber = gn.Number();
-            return gn.CommandResult();
-        }
-
         // Enter keeps a non-empty default.
         public static Result GetString(string prompt, bool acceptNothing, ref string outputString)
         {
@@ -132,7 +121,6 @@ namespace Rhino.Input.Custom
 
         public int Index { get; }
         public string EnglishName { get; }
-        public string LocalName => EnglishName;
         public int CurrentListOptionIndex { get; internal set; } = -1;
         public string StringOptionValue { get; internal set; }
     }
@@ -199,14 +187,6 @@ namespace Rhino.Input.Custom
             UpperLimit = upperLimit;
         }
 
-        public OptionInteger(int initialValue, bool setLowerLimit, int limit) : this(initialValue)
-        {
-            if (setLowerLimit)
-                LowerLimit = limit;
-            else
-                UpperLimit = limit;
-        }
-
         internal int LowerLimit { get; } = int.MinValue;
         internal int UpperLimit { get; } = int.MaxValue;
 
@@ -249,11 +229,6 @@ namespace Rhino.Input.Custom
             m_prompt = prompt ?? "";
         }
 
-        public void SetCommandPromptDefault(string defaultValue)
-        {
-            DefaultText = defaultValue;
-        }
-
         protected string DefaultText { get; set; }
 
         public void AcceptNothing(bool enable)
@@ -280,7 +255,6 @@ namespace Rhino.Input.Custom
         }
 
         public int AddOption(string englishOption) => Add(new OptionEntry(), englishOption);
-        public int AddOption(string englishOption, string englishOptionValue) => Add(new OptionEntry { Value = englishOptionValue }, englishOption);
         public int AddOptionDouble(string englishName, ref OptionDouble numberValue) => Add(new OptionEntry { Double = numberValue }, englishName);
         public int AddOptionDouble(string englishName, ref OptionDouble numberValue, string prompt) => Add(new OptionEntry { Double = numberValue, Prompt = prompt }, englishName);
         public int AddOptionInteger(string englishName, ref OptionInteger intValue) => Add(new OptionEntry { Integer = intValue }, englishName);
@@ -292,16 +266,10 @@ namespace Rhino.Input.Custom
             return Add(new OptionEntry { List = listValues.ToArray(), ListIndex = listCurrentIndex }, englishOptionName);
         }
 
-        public void ClearCommandOptions()
-        {
-            m_options.Clear();
-        }
-
         public CommandLineOption Option() => m_result == GetResult.Option ? m_option : null;
         public int OptionIndex() => m_result == GetResult.Option && m_option != null ? m_option.Index : -1;
         public double Number() => m_number;
         public string StringResult() => m_string;
-        public GetResult Result() => m_result;
 
         public Result CommandResult()
         {
@@ -357,11 +325,6 @@ namespace Rhino.Input.Custom
         {
             m_result = result;
             return result;
-        }
-
-        protected void SetNumberResult(double number)
-        {
-            m_number = number;
         }
 
         protected void SetStringResult(string text)
@@ -483,50 +446,6 @@ namespace Rhino.Input.Custom
         }
     }
 
-    public class GetNumber : GetBaseClass
-    {
-        private double m_lower = double.NegativeInfinity;
-        private double m_upper = double.PositiveInfinity;
-
-        public GetNumber()
-        {
-            m_acceptNumber = false;
-        }
-
-        public void SetLowerLimit(double lowerLimit, bool strictlyGreaterThan)
-        {
-            m_lower = lowerLimit;
-        }
-
-        public void SetUpperLimit(double upperLimit, bool strictlyLessThan)
-        {
-            m_upper = upperLimit;
-        }
-
-        public GetResult Get()
-        {
-            return ReadAnswer(line =>
-            {
-                if (line.Length == 0)
-                {
-                    if (!m_hasDefaultNumber)
-                        return GetResult.NoResult;
-                    SetNumberResult(m_defaultNumber);
-                    return GetResult.Number;
-                }
-                if (!CommandLine.TryParseNumber(line, out double value))
-                    return GetResult.NoResult;
-                if (value < m_lower || value > m_upper)
-                {
-                    Console.WriteLine("Number must be between " + CommandLine.Format(m_lower) + " and " + CommandLine.Format(m_upper));
-                    return GetResult.Miss;
-                }
-                SetNumberResult(value);
-                return GetResult.Number;
-            });
-        }
-    }
-
     public class GetString : GetBaseClass
     {
         public void SetDefaultString(string defaultValue)
@@ -563,8 +482,6 @@ namespace Rhino.Input.Custom
         public GetPoint Source { get; }
         public RhinoViewport Viewport { get; }
         public Point3d Point { get; }
-        public bool ShiftKeyDown => false;
-        public bool ControlKeyDown => false;
     }
 
     public class GetPointDrawEventArgs : DrawEventArgs
@@ -593,7 +510,6 @@ namespace Rhino.Input.Custom
         public event EventHandler<GetPointDrawEventArgs> DynamicDraw;
 
         public Point3d Point() => m_point;
-        public Point3d BasePoint => m_basePoint;
 
         public void SetBasePoint(Point3d basePoint, bool showDistanceInStatusBar)
         {
@@ -626,12 +542,6 @@ namespace Rhino.Input.Custom
             m_hasCircle = true;
             m_constraintPlane = Plane.Unset;
             return true;
-        }
-
-        public void ClearConstraints()
-        {
-            m_constraintPlane = Plane.Unset;
-            m_hasCircle = false;
         }
 
         protected virtual void OnMouseMove(GetPointMouseEventArgs e)
@@ -695,7 +605,6 @@ namespace Rhino.Input.Custom
 
         public ObjectType GeometryFilter { get; set; } = ObjectType.AnyObject;
         public bool SubObjectSelect { get; set; } = true;
-        public bool GroupSelect { get; set; }
         public int ObjectCount => m_objects.Count;
 
         public void EnablePreSelect(bool enable, bool ignoreUnacceptablePreselectedObjects)

@@ -54,7 +54,6 @@ namespace Rhino
     public static class RhinoMath
     {
         public const double UnsetValue = -1.23432101234321e+308;
-        public const float UnsetSingle = -1.234321e+38f;
         public const double ZeroTolerance = 2.3283064365386962890625e-10;
         public const double SqrtEpsilon = 1.490116119385000000e-8;
         public const double DefaultAngleTolerance = Math.PI / 180.0;
@@ -69,17 +68,7 @@ namespace Rhino
             return x != UnsetValue && !double.IsNaN(x) && !double.IsInfinity(x) && Math.Abs(x) < 1e300;
         }
 
-        public static bool IsValidSingle(float x)
-        {
-            return x != UnsetSingle && !float.IsNaN(x) && !float.IsInfinity(x);
-        }
-
         public static double Clamp(double value, double min, double max)
-        {
-            return value < min ? min : (value > max ? max : value);
-        }
-
-        public static int Clamp(int value, int min, int max)
         {
             return value < min ? min : (value > max ? max : value);
         }

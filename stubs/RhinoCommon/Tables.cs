@@ -33,23 +33,16 @@ namespace Rhino.DocObjects.Tables
             Console.WriteLine(obj.ToString());
             return obj.Id;
         }
-
-        public Guid Add(GeometryBase geometry) => AddObject(geometry, null);
         public Guid Add(GeometryBase geometry, ObjectAttributes attributes) => AddObject(geometry, attributes);
         public Guid AddPoint(Point3d point) => AddObject(new Point(point), null);
         public Guid AddPoint(Point3d point, ObjectAttributes attributes) => AddObject(new Point(point), attributes);
         public Guid AddPointCloud(PointCloud cloud) => AddObject(cloud, null);
-        public Guid AddPointCloud(PointCloud cloud, ObjectAttributes attributes) => AddObject(cloud, attributes);
         public Guid AddLine(Point3d from, Point3d to) => AddObject(new LineCurve(from, to), null);
         public Guid AddLine(Point3d from, Point3d to, ObjectAttributes attributes) => AddObject(new LineCurve(from, to), attributes);
         public Guid AddLine(Line line) => AddObject(new LineCurve(line), null);
-        public Guid AddLine(Line line, ObjectAttributes attributes) => AddObject(new LineCurve(line), attributes);
-        public Guid AddPolyline(IEnumerable<Point3d> points) => AddObject(new PolylineCurve(points), null);
         public Guid AddPolyline(IEnumerable<Point3d> points, ObjectAttributes attributes) => AddObject(new PolylineCurve(points), attributes);
         public Guid AddCircle(Circle circle) => AddObject(new ArcCurve(circle), null);
-        public Guid AddCircle(Circle circle, ObjectAttributes attributes) => AddObject(new ArcCurve(circle), attributes);
         public Guid AddCurve(Curve curve) => AddObject(curve, null);
-        public Guid AddCurve(Curve curve, ObjectAttributes attributes) => AddObject(curve, attributes);
         public Guid AddBrep(Brep brep) => AddObject(brep, null);
         public Guid AddBrep(Brep brep, ObjectAttributes attributes) => AddObject(brep, attributes);
         public Guid AddExtrusion(Extrusion extrusion) => AddObject(extrusion, null);
@@ -57,7 +50,6 @@ namespace Rhino.DocObjects.Tables
         public Guid AddMesh(Mesh mesh) => AddObject(mesh, null);
         public Guid AddMesh(Mesh mesh, ObjectAttributes attributes) => AddObject(mesh, attributes);
         public Guid AddSurface(Surface surface) => AddObject(Brep.CreateFromSurface(surface), null);
-        public Guid AddSurface(Surface surface, ObjectAttributes attributes) => AddObject(Brep.CreateFromSurface(surface), attributes);
         public Guid AddTextDot(string text, Point3d location) => AddObject(new TextDot(text, location), null);
         public Guid AddTextDot(string text, Point3d location, ObjectAttributes attributes) => AddObject(new TextDot(text, location), attributes);
 
@@ -96,11 +88,6 @@ namespace Rhino.DocObjects.Tables
                 && (o.FilterTypes & settings.ObjectTypeFilter) != 0).ToList();
         }
 
-        public IEnumerable<RhinoObject> GetObjectList(ObjectType typeFilter)
-        {
-            return GetObjectList(new ObjectEnumeratorSettings { ObjectTypeFilter = typeFilter });
-        }
-
         public IEnumerable<RhinoObject> GetSelectedObjects(bool includeLights, bool includeGrips)
         {
             return m_objects.Where(o => !o.IsDeleted && o.IsSelectedState).ToList();
@@ -117,9 +104,6 @@ namespace Rhino.DocObjects.Tables
             return true;
         }
 
-        public bool Delete(RhinoObject obj, bool quiet) => obj != null && Delete(obj.Id, quiet);
-        public bool Delete(ObjRef objref, bool quiet) => objref != null && Delete(objref.ObjectId, quiet);
-
         public bool Hide(Guid objectId, bool ignoreLayerMode)
         {
             RhinoObject obj = Find(objectId);
@@ -132,15 +116,6 @@ namespace Rhino.DocObjects.Tables
 
         public bool Hide(RhinoObject obj, bool ignoreLayerMode) => obj != null && Hide(obj.Id, ignoreLayerMode);
 
-        public bool Show(Guid objectId, bool ignoreLayerMode)
-        {
-            RhinoObject obj = Find(objectId);
-            if (obj == null || !obj.IsHidden)
-                return false;
-            obj.IsHidden = false;
-            return true;
-        }
-
         public bool ModifyAttributes(Guid objectId, ObjectAttributes newAttributes, bool quiet)
         {
             RhinoObject obj = Find(objectId);
@@ -149,8 +124,6 @@ namespace Rhino.DocObjects.Tables
             obj.Attributes = newAttributes;
             return true;
         }
-
-        public bool ModifyAttributes(RhinoObject obj, ObjectAttributes newAttributes, bool quiet) => obj != null && ModifyAttributes(obj.Id, newAttributes, quiet);
 
         // The new object keeps the id and serial; listeners get the old and new objects.
         public bool Replace(Guid objectId, GeometryBase geometry)
@@ -211,9 +184,6 @@ namespace Rhino.DocObjects.Tables
                 return Replace(objectId, moved) ? objectId : Guid.Empty;
             return AddObject(moved, obj.Attributes);
         }
-
-        public Guid Transform(RhinoObject obj, Transform xform, bool deleteOriginal) => obj == null ? Guid.Empty : Transform(obj.Id, xform, deleteOriginal);
-        public Guid Transform(ObjRef objref, Transform xform, bool deleteOriginal) => objref == null ? Guid.Empty : Transform(objref.ObjectId, xform, deleteOriginal);
 
         public IEnumerator<RhinoObject> GetEnumerator()
         {
@@ -288,12 +258,6 @@ namespace Rhino.DocObjects.Tables
             return layer == null ? -1 : layer.LayerIndex;
         }
 
-        public int Find(string layerName, bool ignoreDeletedLayers)
-        {
-            Layer layer = m_layers.FirstOrDefault(l => string.Equals(l.Name, layerName, StringComparison.OrdinalIgnoreCase) && !(ignoreDeletedLayers && l.IsDeleted));
-            return layer == null ? -1 : layer.LayerIndex;
-        }
-
         // Full paths join parent and child names with "::".
         public int FindByFullPath(string layerPath, int notFoundReturnValue)
         {
@@ -331,8 +295,6 @@ namespace Rhino.DocObjects.Tables
         {
             m_doc = doc;
         }
-
-        public int Count => m_definitions.Count;
 
         public InstanceDefinition this[int index] => index >= 0 && index < m_definitions.Count ? m_definitions[index] : null;
 

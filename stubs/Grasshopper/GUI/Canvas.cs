@@ -11,14 +11,7 @@ namespace Grasshopper.GUI
 {
     public class GH_CanvasMouseEvent : EventArgs
     {
-        public GH_CanvasMouseEvent(MouseButtons button, PointF canvasLocation)
-        {
-            Button = button;
-            CanvasLocation = canvasLocation;
-        }
-
         public MouseButtons Button { get; }
-        public PointF CanvasLocation { get; }
     }
 }
 
@@ -67,29 +60,12 @@ namespace Grasshopper.GUI.Canvas
 
     public class GH_Canvas
     {
-        public GH_Canvas()
-        {
-        }
-
-        public GH_Canvas(Graphics graphics)
-        {
-            Graphics = graphics;
-        }
-
         public Graphics Graphics { get; set; }
         public GH_Viewport Viewport { get; } = new GH_Viewport();
-        public Kernel.GH_Document Document { get; set; }
     }
 
     public class GH_CanvasDocumentChangedEventArgs : EventArgs
     {
-        public GH_CanvasDocumentChangedEventArgs(Kernel.GH_Document oldDocument, Kernel.GH_Document newDocument)
-        {
-            OldDocument = oldDocument;
-            NewDocument = newDocument;
-        }
-
-        public Kernel.GH_Document OldDocument { get; }
         public Kernel.GH_Document NewDocument { get; }
     }
 
@@ -111,15 +87,12 @@ namespace Grasshopper.GUI.Canvas
         public GH_Palette Palette { get; }
         public Rectangle Box => Rectangle.Round(m_box);
         public float OutputGrip { get; private set; } = float.NaN;
-        public float InputGrip { get; private set; } = float.NaN;
 
         public static GH_Capsule CreateCapsule(RectangleF box, GH_Palette palette) => new GH_Capsule(box, box, palette, null);
 
         public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textbox, GH_Palette palette, string text) => new GH_Capsule(box, textbox, palette, text);
 
         public void AddOutputGrip(float y) => OutputGrip = y;
-
-        public void AddInputGrip(float y) => InputGrip = y;
 
         public void Render(Graphics graphics, bool selected, bool locked, bool hidden)
         {
@@ -183,9 +156,7 @@ namespace Grasshopper.Kernel
         public PointF Pivot { get; set; }
         public bool Selected { get; set; }
         public virtual bool HasInputGrip => true;
-        public virtual bool HasOutputGrip => true;
         public virtual bool TooltipEnabled => true;
-        public PointF InputGrip => new PointF(Bounds.Left, Bounds.Top + Bounds.Height / 2);
         public PointF OutputGrip => new PointF(Bounds.Right, Bounds.Top + Bounds.Height / 2);
 
         public virtual void ExpireLayout()
@@ -264,13 +235,6 @@ namespace Grasshopper.Kernel.Attributes
     public class GH_ObjectAttributes : GH_Attributes<IGH_DocumentObject>
     {
         public GH_ObjectAttributes(IGH_DocumentObject owner) : base(owner)
-        {
-        }
-    }
-
-    public class GH_ComponentAttributes : GH_Attributes<IGH_Component>
-    {
-        public GH_ComponentAttributes(IGH_Component owner) : base(owner)
         {
         }
     }

@@ -29,7 +29,6 @@ namespace GH_IO.Types
         public string Name { get; }
         public int Index { get; }
         public bool HasIndex => Index >= 0;
-        public object Value => m_value;
 
         public string _string => m_value == null ? null : Convert.ToString(m_value, CultureInfo.InvariantCulture);
         public int _int32 => m_value is string s ? int.Parse(s, CultureInfo.InvariantCulture) : Convert.ToInt32(m_value, CultureInfo.InvariantCulture);
@@ -45,52 +44,34 @@ namespace GH_IO.Serialization
 {
     public interface GH_IWriter
     {
-        string Name { get; }
-        int Index { get; }
         GH_IWriter CreateChunk(string name);
         GH_IWriter CreateChunk(string name, int index);
         void SetString(string name, string value);
-        void SetString(string name, int index, string value);
         void SetInt32(string name, int value);
-        void SetInt32(string name, int index, int value);
         void SetDouble(string name, double value);
         void SetDouble(string name, int index, double value);
         void SetBoolean(string name, bool value);
-        void SetBoolean(string name, int index, bool value);
         void SetGuid(string name, Guid value);
     }
 
     public interface GH_IReader
     {
         string Name { get; }
-        int Index { get; }
         int ChunkCount { get; }
-        int ItemCount { get; }
         List<GH_IReader> Chunks { get; }
         List<GH_Item> Items { get; }
         bool ChunkExists(string name);
-        bool ChunkExists(string name, int index);
         GH_IReader FindChunk(string name);
         GH_IReader FindChunk(string name, int index);
         bool RemoveChunk(string name);
-        bool RemoveChunk(string name, int index);
         bool ItemExists(string name);
-        bool ItemExists(string name, int index);
-        GH_Item FindItem(string name);
-        GH_Item FindItem(string name, int index);
         string GetString(string name);
-        string GetString(string name, int index);
         int GetInt32(string name);
-        int GetInt32(string name, int index);
         double GetDouble(string name);
         double GetDouble(string name, int index);
         bool GetBoolean(string name);
-        bool GetBoolean(string name, int index);
         Guid GetGuid(string name);
-        bool TryGetString(string name, ref string value);
         bool TryGetInt32(string name, ref int value);
-        bool TryGetDouble(string name, ref double value);
-        bool TryGetBoolean(string name, ref bool value);
     }
 
     /// A node of the archive: items and sub-chunks, each keyed by a name and an optional index.
@@ -136,25 +117,19 @@ namespace GH_IO.Serialization
         }
 
         public void SetString(string name, string value) => SetItem(name, -1, value);
-        public void SetString(string name, int index, string value) => SetItem(name, index, value);
         public void SetInt32(string name, int value) => SetItem(name, -1, value);
-        public void SetInt32(string name, int index, int value) => SetItem(name, index, value);
         public void SetDouble(string name, double value) => SetItem(name, -1, value);
         public void SetDouble(string name, int index, double value) => SetItem(name, index, value);
         public void SetBoolean(string name, bool value) => SetItem(name, -1, value);
-        public void SetBoolean(string name, int index, bool value) => SetItem(name, index, value);
         public void SetGuid(string name, Guid value) => SetItem(name, -1, value);
 
         public bool ChunkExists(string name) => m_chunks.Exists(c => Same(c.Name, name));
-        public bool ChunkExists(string name, int index) => m_chunks.Exists(c => Same(c.Name, name) && c.Index == index);
         public GH_IReader FindChunk(string name) => m_chunks.Find(c => Same(c.Name, name));
         public GH_IReader FindChunk(string name, int index) => m_chunks.Find(c => Same(c.Name, name) && c.Index == index);
 
         public bool RemoveChunk(string name) => m_chunks.RemoveAll(c => Same(c.Name, name)) > 0;
-        public bool RemoveChunk(string name, int index) => m_chunks.RemoveAll(c => Same(c.Name, name) && c.Index == index) > 0;
 
         public bool ItemExists(string name) => m_items.Exists(i => Same(i.Name, name));
-        public bool ItemExists(string name, int index) => m_items.Exists(i => Same(i.Name, name) && i.Index == index);
         public GH_Item FindItem(string name) => m_items.Find(i => Same(i.Name, name));
         public GH_Item FindItem(string name, int index) => m_items.Find(i => Same(i.Name, name) && i.Index == index);
 
@@ -167,27 +142,13 @@ namespace GH_IO.Serialization
         }
 
         public string GetString(string name) => Need(name, -1)._string;
-        public string GetString(string name, int index) => Need(name, index)._string;
         public int GetInt32(string name) => Need(name, -1)._int32;
-        public int GetInt32(string name, int index) => Need(name, index)._int32;
         public double GetDouble(string name) => Need(name, -1)._double;
         public double GetDouble(string name, int index) => Need(name, index)._double;
         public bool GetBoolean(string name) => Need(name, -1)._boolean;
-        public bool GetBoolean(string name, int index) => Need(name, index)._boolean;
         public Guid GetGuid(string name) => Need(name, -1)._guid;
 
-        public bool TryGetString(string name, ref string value)
-        {
-            GH_Item item = FindItem(name);
-            if (item == null)
-                return false;
-            value = item._string;
-            return true;
-        }
-
         public bool TryGetInt32(string name, ref int value) => TryGet(name, i => i._int32, ref value);
-        public bool TryGetDouble(string name, ref double value) => TryGet(name, i => i._double, ref value);
-        public bool TryGetBoolean(string name, ref bool value) => TryGet(name, i => i._boolean, ref value);
 
         // The item's value read as a T; false (value untouched) when there is no such item or its text does not parse.
         private bool TryGet<T>(string name, Func<GH_Item, T> read, ref T value)
@@ -213,8 +174,6 @@ namespace GH_IO.Serialization
     public class GH_Archive
     {
         private readonly GH_Chunk m_root = new GH_Chunk("Archive");
-
-        public GH_Chunk GetRootNode => m_root;
 
         public GH_IWriter CreateTopLevelNode(string name)
         {

@@ -19,17 +19,13 @@ namespace Grasshopper.Kernel
 
     public interface IGH_DataAccess
     {
-        int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
-        bool GetData<T>(string name, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
-        bool GetDataList<T>(string name, List<T> list);
         bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo;
         bool SetData(int index, object data);
         bool SetDataList(int index, IEnumerable data);
         bool SetDataTree(int index, IGH_Structure tree);
         GH_Path ParameterTargetPath(int index);
-        int ParameterTargetIndex(int index);
     }
 
     public class GH_ComponentParamServer
@@ -58,13 +54,6 @@ namespace Grasshopper.Kernel
         }
 
         private void Attach(IGH_Param param, bool input) => ((IGH_ParamData)param).SetOwner(Owner, input);
-
-        public IGH_Param Find(string nameOrNickName, bool input)
-        {
-            List<IGH_Param> list = input ? Input : Output;
-            return list.Find(p => string.Equals(p.Name, nameOrNickName, StringComparison.OrdinalIgnoreCase))
-                ?? list.Find(p => string.Equals(p.NickName, nameOrNickName, StringComparison.OrdinalIgnoreCase));
-        }
     }
 
     public abstract class GH_Component : GH_ActiveObject, IGH_Component
@@ -209,7 +198,6 @@ namespace Grasshopper.Kernel
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Boolean(), name, nickname, description, access);
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_String(), name, nickname, description, access);
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Colour(), name, nickname, description, access);
-            public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Interval(), name, nickname, description, access);
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Point(), name, nickname, description, access);
             public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Vector(), name, nickname, description, access);
             public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Plane(), name, nickname, description, access);
@@ -258,10 +246,8 @@ namespace Grasshopper.Kernel
 
             public void Register_LineParam(string name, string nickname, string description) => AddLineParameter(name, nickname, description, GH_ParamAccess.item);
             public void Register_LineParam(string name, string nickname, string description, GH_ParamAccess access) => AddLineParameter(name, nickname, description, access);
-            public void Register_BoxParam(string name, string nickname, string description) => AddBoxParameter(name, nickname, description, GH_ParamAccess.item);
             public void Register_BoxParam(string name, string nickname, string description, GH_ParamAccess access) => AddBoxParameter(name, nickname, description, access);
             public void Register_SurfaceParam(string name, string nickname, string description) => AddSurfaceParameter(name, nickname, description, GH_ParamAccess.item);
-            public void Register_SurfaceParam(string name, string nickname, string description, GH_ParamAccess access) => AddSurfaceParameter(name, nickname, description, access);
         }
     }
 
@@ -382,12 +368,6 @@ namespace Grasshopper.Kernel
             return false;
         }
 
-        private int IndexOf(string name, bool input)
-        {
-            IGH_Param p = m_component.Params.Find(name, input);
-            return p == null ? -1 : (input ? Inputs : Outputs).IndexOf(p);
-        }
-
         public bool GetData<T>(int index, ref T destination)
         {
             if (index < 0 || index >= Inputs.Count)
@@ -410,8 +390,6 @@ namespace Grasshopper.Kernel
             return branch == null || branch.Count == 0 ? null : branch[0];
         }
 
-        public bool GetData<T>(string name, ref T destination) => GetData(IndexOf(name, true), ref destination);
-
         public bool GetDataList<T>(int index, List<T> list)
         {
             if (index < 0 || index >= Inputs.Count || list == null)
@@ -428,8 +406,6 @@ namespace Grasshopper.Kernel
             }
             return true;
         }
-
-        public bool GetDataList<T>(string name, List<T> list) => GetDataList(IndexOf(name, true), list);
 
         public bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo
         {
@@ -516,13 +492,5 @@ namespace Grasshopper.Kernel
         }
 
         public GH_Path ParameterTargetPath(int index) => index >= 0 && index < m_targets.Length ? m_targets[index] : null;
-
-        public int ParameterTargetIndex(int index)
-        {
-            if (!Output(index, out IGH_Param param))
-                return -1;
-            IList branch = param.VolatileData.get_Branch(m_targets[index]);
-            return branch == null ? 0 : branch.Count;
-        }
     }
 }

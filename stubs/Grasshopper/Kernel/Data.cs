@@ -45,19 +45,6 @@ namespace Grasshopper.Kernel.Data
             return new GH_Path(indices);
         }
 
-        public GH_Path PrependElement(int index)
-        {
-            var indices = new int[m_indices.Length + 1];
-            m_indices.CopyTo(indices, 1);
-            indices[0] = index;
-            return new GH_Path(indices);
-        }
-
-        public GH_Path CullElement()
-        {
-            return new GH_Path(m_indices.Take(Math.Max(0, m_indices.Length - 1)).ToArray());
-        }
-
         /// Parses "{0;1;2}" (braces optional; ',' also separates).
         public bool FromString(string path)
         {
@@ -115,12 +102,10 @@ namespace Grasshopper.Kernel.Data
         IList<GH_Path> Paths { get; }
         int PathCount { get; }
         int DataCount { get; }
-        bool IsEmpty { get; }
         IList get_Branch(GH_Path path);
         IGH_Goo get_DataItem(GH_Path path, int index);
         IGH_Goo get_FirstItem(bool skipNulls);
         IEnumerable<IGH_Goo> AllData(bool skipNulls);
-        void Clear();
     }
 
     public class GH_Structure<T> : IGH_Structure, IEnumerable<T> where T : IGH_Goo
@@ -129,16 +114,6 @@ namespace Grasshopper.Kernel.Data
 
         public GH_Structure()
         {
-        }
-
-        public GH_Structure(GH_Structure<T> other, bool shallowCopy)
-        {
-            foreach (var pair in other.m_data)
-            {
-                var list = EnsurePath(pair.Key);
-                foreach (T item in pair.Value)
-                    list.Add(shallowCopy || item == null ? item : (T)item.Duplicate());
-            }
         }
 
         public IList<GH_Path> Paths => m_data.Keys.ToList();
@@ -154,8 +129,6 @@ namespace Grasshopper.Kernel.Data
 
         IGH_Goo IGH_Structure.get_FirstItem(bool skipNulls) => get_FirstItem(skipNulls);
 
-        public bool PathExists(GH_Path path) => m_data.ContainsKey(path);
-
         public List<T> EnsurePath(GH_Path path)
         {
             if (!m_data.TryGetValue(path, out List<T> list))
@@ -166,13 +139,9 @@ namespace Grasshopper.Kernel.Data
             return list;
         }
 
-        public List<T> EnsurePath(params int[] indices) => EnsurePath(new GH_Path(indices));
-
         public List<T> get_Branch(GH_Path path) => m_data.TryGetValue(path, out List<T> list) ? list : null;
 
         IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);
-
-        public List<T> this[GH_Path path] => get_Branch(path);
 
         public T get_DataItem(GH_Path path, int index)
         {
@@ -182,23 +151,13 @@ namespace Grasshopper.Kernel.Data
 
         IGH_Goo IGH_Structure.get_DataItem(GH_Path path, int index) => get_DataItem(path, index);
 
-        public GH_Path get_Path(int index) => m_data.Keys.ElementAt(index);
-
         public void Append(T data) => Append(data, m_data.Count == 0 ? new GH_Path(0) : m_data.Keys.Last());
 
         public void Append(T data, GH_Path path) => EnsurePath(path).Add(data);
 
-        public void AppendRange(IEnumerable<T> data) => AppendRange(data, m_data.Count == 0 ? new GH_Path(0) : m_data.Keys.Last());
-
         public void AppendRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
 
-        public void Insert(T data, GH_Path path, int index) => EnsurePath(path).Insert(index, data);
-
         public void Clear() => m_data.Clear();
-
-        public GH_Structure<T> Duplicate() => new GH_Structure<T>(this, false);
-
-        public GH_Structure<T> ShallowDuplicate() => new GH_Structure<T>(this, true);
 
         public IEnumerator<T> GetEnumerator() => AllData(false).GetEnumerator();
 

@@ -20,9 +20,6 @@ namespace Grasshopper.Kernel
         public ulong RuntimeID { get; }
         public string FilePath { get; set; } = "";
         public bool Enabled { get; set; } = true;
-        public GH_SolutionState SolutionState => m_solving ? GH_SolutionState.Processing : GH_SolutionState.Idle;
-        public IList<IGH_DocumentObject> Objects => m_objects.AsReadOnly();
-        public int ObjectCount => m_objects.Count;
 
         public event EventHandler<GH_SolutionEventArgs> SolutionStart;
         public event EventHandler<GH_SolutionEventArgs> SolutionEnd;
@@ -42,25 +39,6 @@ namespace Grasshopper.Kernel
                 NewSolution(false);
             return true;
         }
-
-        public bool RemoveObject(IGH_DocumentObject obj, bool update)
-        {
-            if (!m_objects.Remove(obj))
-                return false;
-            foreach (IGH_Param p in ParamsOf(obj))
-            {
-                p.RemoveAllSources();
-                foreach (IGH_Param r in p.Recipients.ToList())
-                    r.RemoveSource(p);
-            }
-            if (obj is GH_DocumentObject docObject)
-                docObject.SetDocument(null);
-            if (update)
-                NewSolution(false);
-            return true;
-        }
-
-        public IGH_DocumentObject FindObject(Guid instanceId) => m_objects.Find(o => o.InstanceGuid == instanceId);
 
         private static IEnumerable<IGH_Param> ParamsOf(IGH_DocumentObject obj)
         {

@@ -62,12 +62,6 @@ namespace Grasshopper.Kernel
         Abort = 1,
     }
 
-    public enum GH_SolutionState
-    {
-        Idle = 0,
-        Processing = 1,
-    }
-
     public interface IGH_InstanceDescription
     {
         string Name { get; set; }
@@ -156,7 +150,6 @@ namespace Grasshopper.Kernel
         public abstract Guid ComponentGuid { get; }
         public virtual GH_Exposure Exposure => GH_Exposure.primary;
         protected virtual Bitmap Icon => null;
-        public Bitmap Icon_24x24 => Icon;
         public virtual bool IconCapableUI => true;
 
         public IGH_Attributes Attributes
@@ -200,13 +193,6 @@ namespace Grasshopper.Kernel
             var separator = new ToolStripSeparator();
             menu.Items.Add(separator);
             return separator;
-        }
-
-        public static ToolStripMenuItem Menu_AppendItem(ToolStripDropDown menu, string text, EventHandler click)
-        {
-            var item = new ToolStripMenuItem(text, null, click);
-            menu.Items.Add(item);
-            return item;
         }
 
         public virtual bool Write(GH_IWriter writer)
@@ -325,21 +311,11 @@ namespace Grasshopper.Kernel
         public static Type t_int16 => typeof(short);
         public static Type t_int32 => typeof(int);
         public static Type t_int64 => typeof(long);
-        public static Type t_double => typeof(double);
-        public static Type t_string => typeof(string);
-        public static Type t_bool => typeof(bool);
         public static Type t_gh_int => typeof(GH_Integer);
-        public static Type t_gh_number => typeof(GH_Number);
-        public static Type t_gh_string => typeof(GH_String);
-        public static Type t_gh_bool => typeof(GH_Boolean);
-        public static Type t_gh_point => typeof(GH_Point);
         public static Type t_gh_curve => typeof(GH_Curve);
         public static Type t_gh_brep => typeof(GH_Brep);
-        public static Type t_gh_mesh => typeof(GH_Mesh);
-        public static Type t_rc_point3d => typeof(Point3d);
         public static Type t_rc_curve => typeof(Curve);
         public static Type t_rc_brep => typeof(Brep);
-        public static Type t_rc_mesh => typeof(Mesh);
     }
 
     public static class GH_Convert
@@ -406,18 +382,5 @@ namespace Grasshopper.Kernel
 
     public class GH_DocumentServer
     {
-        private readonly List<GH_Document> m_documents = new List<GH_Document>();
-
-        public int DocumentCount => m_documents.Count;
-        public GH_Document this[int index] => m_documents[index];
-
-        public void AddDocument(GH_Document doc)
-        {
-            if (m_documents.Contains(doc))
-                return;
-            m_documents.Add(doc);
-        }
-
-        public void RemoveDocument(GH_Document doc) => m_documents.Remove(doc);
     }
 }

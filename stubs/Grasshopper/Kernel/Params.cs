@@ -50,17 +50,6 @@ namespace Grasshopper.Kernel
         {
         }
 
-        protected GH_Param(IGH_InstanceDescription tag, GH_ParamAccess access) : base(tag)
-        {
-            Access = access;
-        }
-
-        protected GH_Param(string name, string nickname, string description, string category, string subcategory, GH_ParamAccess access)
-            : base(name, nickname, description, category, subcategory)
-        {
-            Access = access;
-        }
-
         public Type Type => typeof(T);
         public virtual string TypeName => typeof(T).Name;
         public GH_ParamAccess Access { get; set; }
@@ -266,15 +255,6 @@ namespace Grasshopper.Kernel
         {
         }
 
-        protected GH_PersistentParam(IGH_InstanceDescription tag, GH_ParamAccess access) : base(tag, access)
-        {
-        }
-
-        protected GH_PersistentParam(string name, string nickname, string description, string category, string subcategory)
-            : base(name, nickname, description, category, subcategory, GH_ParamAccess.item)
-        {
-        }
-
         public GH_Structure<T> PersistentData => m_persistent;
 
         public void SetPersistentData(params object[] values)
@@ -285,21 +265,6 @@ namespace Grasshopper.Kernel
             {
                 if (TryConvert(value, out T goo, this))
                     branch.Add(goo);
-            }
-            ExpireOwner();
-        }
-
-        public void SetPersistentData(IGH_Structure tree)
-        {
-            m_persistent.Clear();
-            foreach (GH_Path path in tree.Paths)
-            {
-                List<T> branch = m_persistent.EnsurePath(path);
-                foreach (object value in tree.get_Branch(path))
-                {
-                    if (TryConvert(value, out T goo))
-                        branch.Add(goo);
-                }
             }
             ExpireOwner();
         }

@@ -19,25 +19,6 @@ namespace Rhino.Geometry
         {
         }
 
-        public NurbsCurve(int degree, int pointCount) : this(3, false, degree + 1, pointCount)
-        {
-        }
-
-        public NurbsCurve(int dimension, bool rational, int order, int pointCount)
-        {
-            m_degree = Math.Max(1, order - 1);
-            for (int i = 0; i < pointCount; i++)
-            {
-                m_cv.Add(new double[] { 0, 0, 0, 1 });
-            }
-            // clamped uniform knots as a starting point
-            int kc = pointCount + m_degree - 1;
-            for (int i = 0; i < kc; i++)
-            {
-                m_knots.Add(Math.Max(0, Math.Min(pointCount - m_degree, i - m_degree + 1)));
-            }
-        }
-
         public NurbsCurve(NurbsCurve other)
         {
             m_degree = other.m_degree;
@@ -778,27 +759,6 @@ namespace Rhino.Geometry.Collections
             return m_curve.m_knots.Count(x => x == k);
         }
 
-        public bool InsertKnot(double value)
-        {
-            return InsertKnot(value, 1);
-        }
-
-        public bool InsertKnot(double value, int multiplicity)
-        {
-            Interval d = m_curve.Domain;
-            if (value <= d.T0 || value >= d.T1)
-            {
-                return false;
-            }
-            List<double> u = m_curve.FullKnots();
-            for (int i = 0; i < multiplicity; i++)
-            {
-                NurbsCurve.InsertKnot(m_curve.m_cv, u, m_curve.m_degree, value);
-            }
-            m_curve.m_knots = u.GetRange(1, u.Count - 2);
-            return true;
-        }
-
         public IEnumerator<double> GetEnumerator()
         {
             return m_curve.m_knots.GetEnumerator();
@@ -837,39 +797,6 @@ namespace Rhino.Geometry.Collections
                 double w = value.Weight;
                 m_curve.m_cv[index] = new[] { value.Location.X * w, value.Location.Y * w, value.Location.Z * w, w };
             }
-        }
-
-        public ControlPoint First
-        {
-            get { return this[0]; }
-        }
-
-        public ControlPoint Last
-        {
-            get { return this[Count - 1]; }
-        }
-
-        public bool SetPoint(int index, Point3d point)
-        {
-            this[index] = new ControlPoint(point, this[index].Weight);
-            return true;
-        }
-
-        public bool SetPoint(int index, Point3d point, double weight)
-        {
-            this[index] = new ControlPoint(point, weight);
-            return true;
-        }
-
-        public bool SetPoint(int index, double x, double y, double z)
-        {
-            return SetPoint(index, new Point3d(x, y, z));
-        }
-
-        public bool GetPoint(int index, out Point3d point)
-        {
-            point = this[index].Location;
-            return true;
         }
 
         public IEnumerator<ControlPoint> GetEnumerator()

@@ -161,31 +161,6 @@ namespace Rhino.Geometry
             return pc;
         }
 
-        // ----- extending -----
-
-        public Curve Extend(double t0, double t1)
-        {
-            return Extend(new Interval(t0, t1));
-        }
-
-        // Extends along the end tangents so the curve covers the given domain.
-        public Curve Extend(Interval domain)
-        {
-            Interval d = Domain;
-            Curve c = this;
-            if (domain.T0 < d.T0)
-            {
-                double len = (d.T0 - domain.T0) / Math.Max(1e-300, d.Length) * GetLength();
-                c = c.Extend(CurveEnd.Start, len, CurveExtensionStyle.Line) ?? c;
-            }
-            if (domain.T1 > d.T1)
-            {
-                double len = (domain.T1 - d.T1) / Math.Max(1e-300, d.Length) * GetLength();
-                c = c.Extend(CurveEnd.End, len, CurveExtensionStyle.Line) ?? c;
-            }
-            return c == this ? DuplicateCurve() : c;
-        }
-
         public Curve Extend(CurveEnd side, double length, CurveExtensionStyle style)
         {
             if (side == CurveEnd.None || length == 0)
@@ -270,12 +245,6 @@ namespace Rhino.Geometry
         public Curve Extend(CurveEnd side, CurveExtensionStyle style, IEnumerable<GeometryBase> geometry)
         {
             return ExtendToGeometry(side, style, geometry);
-        }
-
-        public Curve Extend(CurveEnd side, CurveExtensionStyle style, Point3d endPoint)
-        {
-            Point3d e = side == CurveEnd.Start ? PointAtStart : PointAtEnd;
-            return Extend(side, e.DistanceTo(endPoint), style);
         }
 
         public Curve ExtendByLine(CurveEnd side, IEnumerable<GeometryBase> geometry)
@@ -400,11 +369,6 @@ namespace Rhino.Geometry
             Vector3d side = Vector3d.CrossProduct(TangentAt(t), normal);
             double s = (directionPoint - PointAt(t)) * side >= 0 ? 1 : -1;
             return OffsetCore(normal, s * distance, cornerStyle);
-        }
-
-        public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle)
-        {
-            return OffsetCore(plane.ZAxis, distance, cornerStyle);
         }
 
         // Offsets the fine polyline to the side tangent x normal by the (signed) distance; sharp corners meet by line-line intersection.

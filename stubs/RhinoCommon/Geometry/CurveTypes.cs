@@ -10,12 +10,6 @@ namespace Rhino.Geometry
         Line m_line;
         Interval m_t;
 
-        public LineCurve()
-        {
-            m_line = new Line(Point3d.Origin, new Point3d(1, 0, 0));
-            m_t = new Interval(0, 1);
-        }
-
         public LineCurve(Line line)
         {
             m_line = line;
@@ -24,10 +18,6 @@ namespace Rhino.Geometry
         }
 
         public LineCurve(Point3d from, Point3d to) : this(new Line(from, to))
-        {
-        }
-
-        public LineCurve(Point2d from, Point2d to) : this(new Line(new Point3d(from.X, from.Y, 0), new Point3d(to.X, to.Y, 0)))
         {
         }
 
@@ -168,12 +158,6 @@ namespace Rhino.Geometry
         List<Point3d> m_pts;
         List<double> m_t;
 
-        public PolylineCurve()
-        {
-            m_pts = new List<Point3d>();
-            m_t = new List<double>();
-        }
-
         public PolylineCurve(IEnumerable<Point3d> points)
         {
             m_pts = points.ToList();
@@ -205,11 +189,6 @@ namespace Rhino.Geometry
         public void SetPoint(int index, Point3d point)
         {
             m_pts[index] = point;
-        }
-
-        public double Parameter(int index)
-        {
-            return m_t[index];
         }
 
         public Polyline ToPolyline()
@@ -465,12 +444,6 @@ namespace Rhino.Geometry
         Arc m_arc;
         Interval m_t;
 
-        public ArcCurve()
-        {
-            m_arc = new Arc(Plane.WorldXY, 1.0, 2 * Math.PI);
-            m_t = new Interval(0, 2 * Math.PI);
-        }
-
         public ArcCurve(Arc arc)
         {
             m_arc = arc;
@@ -487,10 +460,6 @@ namespace Rhino.Geometry
         {
         }
 
-        public ArcCurve(Circle circle, double t0, double t1) : this(new Arc(circle, 2 * Math.PI), t0, t1)
-        {
-        }
-
         public ArcCurve(ArcCurve other)
         {
             m_arc = other.m_arc;
@@ -500,11 +469,6 @@ namespace Rhino.Geometry
         public Arc Arc
         {
             get { return m_arc; }
-        }
-
-        public double Radius
-        {
-            get { return m_arc.Radius; }
         }
 
         public override Interval Domain

@@ -40,13 +40,6 @@ namespace Rhino.Geometry
         Chamfer = 4
     }
 
-    public enum CurveOrientation
-    {
-        Undefined = 0,
-        Clockwise = -1,
-        CounterClockwise = 1
-    }
-
     public enum Continuity
     {
         None = 0,
@@ -239,11 +232,6 @@ namespace Rhino.Geometry
             return SampleParameters().Select(PointAt).ToList();
         }
 
-        internal Polyline ToPolylineApprox()
-        {
-            return new Polyline(SamplePoints());
-        }
-
         // ----- length -----
 
         public virtual double GetLength()
@@ -274,11 +262,6 @@ namespace Rhino.Geometry
                 prev = p;
             }
             return l;
-        }
-
-        public double GetLength(double fractionalTolerance)
-        {
-            return GetLength();
         }
 
         public double GetLength(Interval subdomain)
@@ -352,11 +335,6 @@ namespace Rhino.Geometry
             return segmentLength >= -RhinoMath.ZeroTolerance && segmentLength <= lens[lens.Count - 1] + RhinoMath.SqrtEpsilon;
         }
 
-        public bool LengthParameter(double segmentLength, out double t, double fractionalTolerance)
-        {
-            return LengthParameter(segmentLength, out t);
-        }
-
         public bool NormalizedLengthParameter(double s, out double t)
         {
             return LengthParameter(s * GetLength(), out t);
@@ -420,11 +398,6 @@ namespace Rhino.Geometry
         {
             Point3d[] pts;
             return DivideByLength(segmentLength, includeEnds, reverse, out pts);
-        }
-
-        public double[] DivideByLength(double segmentLength, bool includeEnds, out Point3d[] points)
-        {
-            return DivideByLength(segmentLength, includeEnds, false, out points);
         }
 
         public double[] DivideByLength(double segmentLength, bool includeEnds, bool reverse, out Point3d[] points)
@@ -547,13 +520,6 @@ namespace Rhino.Geometry
         {
             polyline = null;
             return false;
-        }
-
-        public bool TryGetPolyline(out Polyline polyline, out double[] parameters)
-        {
-            bool ok = TryGetPolyline(out polyline);
-            parameters = ok ? SampleParameters().ToArray() : null;
-            return ok;
         }
 
         public bool IsPolyline()
@@ -685,16 +651,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public bool TryGetArc(out Arc arc)
-        {
-            return TryGetArc(out arc, RhinoMath.ZeroTolerance);
-        }
-
-        public bool TryGetArc(Plane plane, out Arc arc, double tolerance)
-        {
-            return TryGetArc(out arc, tolerance);
-        }
-
         public virtual bool TryGetCircle(out Circle circle, double tolerance)
         {
             circle = Circle.Unset;
@@ -730,66 +686,10 @@ namespace Rhino.Geometry
             return TryGetArc(out a, tolerance);
         }
 
-        public bool IsArc()
-        {
-            return IsArc(RhinoMath.ZeroTolerance);
-        }
-
         public bool IsCircle(double tolerance)
         {
             Circle c;
             return TryGetCircle(out c, tolerance);
-        }
-
-        public bool IsCircle()
-        {
-            return IsCircle(RhinoMath.ZeroTolerance);
-        }
-
-        // ----- orientation / containment -----
-
-        internal static double SignedArea2d(IList<Point3d> pts)
-        {
-            double a = 0;
-            for (int i = 0; i < pts.Count; i++)
-            {
-                Point3d p = pts[i], q = pts[(i + 1) % pts.Count];
-                a += p.X * q.Y - q.X * p.Y;
-            }
-            return 0.5 * a;
-        }
-
-        public CurveOrientation ClosedCurveOrientation(Plane plane)
-        {
-            if (!IsClosed)
-            {
-                return CurveOrientation.Undefined;
-            }
-            Transform x = Rhino.Geometry.Transform.ChangeBasis(Plane.WorldXY, plane);
-            double a = SignedArea2d(SamplePoints().Select(p => x.Apply(p)).ToList());
-            if (a > 0) return CurveOrientation.CounterClockwise;
-            if (a < 0) return CurveOrientation.Clockwise;
-            return CurveOrientation.Undefined;
-        }
-
-        public CurveOrientation ClosedCurveOrientation(Vector3d upDirection)
-        {
-            return ClosedCurveOrientation(new Plane(Point3d.Origin, upDirection));
-        }
-
-        public CurveOrientation ClosedCurveOrientation()
-        {
-            return ClosedCurveOrientation(Plane.WorldXY);
-        }
-
-        public CurveOrientation ClosedCurveOrientation(Transform xform)
-        {
-            if (!IsClosed)
-            {
-                return CurveOrientation.Undefined;
-            }
-            double a = SignedArea2d(SamplePoints().Select(p => xform.Apply(p)).ToList());
-            return a > 0 ? CurveOrientation.CounterClockwise : (a < 0 ? CurveOrientation.Clockwise : CurveOrientation.Undefined);
         }
 
         public PointContainment Contains(Point3d testPoint)
@@ -870,88 +770,6 @@ namespace Rhino.Geometry
             pc.AppendSegment(a);
             pc.AppendSegment(b);
             return pc;
-        }
-
-        public Curve Trim(CurveEnd side, double length)
-        {
-            double l = GetLength();
-            double t;
-            if (side == CurveEnd.Start || side == CurveEnd.Both)
-            {
-                LengthParameter(length, out t);
-                double t1 = Domain.T1;
-                if (side == CurveEnd.Both)
-                {
-                    LengthParameter(l - length, out t1);
-                }
-                return Trim(t, t1);
-            }
-            LengthParameter(l - length, out t);
-            return Trim(Domain.T0, t);
-        }
-
-        public Curve[] Split(double t)
-        {
-            return Split(new[] { t });
-        }
-
-        public Curve[] Split(IEnumerable<double> t)
-        {
-            Interval d = Domain;
-            double eps = 1e-10 * Math.Max(1.0, Math.Abs(d.T0) + Math.Abs(d.T1));
-            List<double> ps = t.Where(x => x > d.T0 + eps && x < d.T1 - eps).OrderBy(x => x).ToList();
-            List<double> u = new List<double>();
-            foreach (double x in ps)
-            {
-                if (u.Count == 0 || x - u[u.Count - 1] > eps)
-                {
-                    u.Add(x);
-                }
-            }
-            if (u.Count == 0)
-            {
-                return null;
-            }
-            List<Curve> r = new List<Curve>();
-            if (IsClosed && u.Count >= 2)
-            {
-                for (int i = 0; i < u.Count - 1; i++)
-                {
-                    r.Add(Trim(u[i], u[i + 1]));
-                }
-                r.Add(Trim(u[u.Count - 1], u[0]));
-            }
-            else
-            {
-                List<double> all = new List<double> { d.T0 };
-                all.AddRange(u);
-                all.Add(d.T1);
-                for (int i = 0; i < all.Count - 1; i++)
-                {
-                    r.Add(TrimCore(all[i], all[i + 1]));
-                }
-            }
-            return r.Where(c => c != null).ToArray();
-        }
-
-        public Curve[] Split(Brep cutter, double intersectionTolerance, double angleToleranceRadians)
-        {
-            Curve[] overlaps;
-            Point3d[] pts;
-            if (!Intersect.Intersection.CurveBrep(this, cutter, intersectionTolerance, out overlaps, out pts) || pts.Length == 0)
-            {
-                return new Curve[0];
-            }
-            List<double> ts = new List<double>();
-            foreach (Point3d p in pts)
-            {
-                double t;
-                if (ClosestPoint(p, out t))
-                {
-                    ts.Add(t);
-                }
-            }
-            return Split(ts) ?? new Curve[0];
         }
 
         // ----- end points -----
@@ -1085,27 +903,6 @@ namespace Rhino.Geometry
             return NurbsCurve.FitThrough(this);
         }
 
-        public NurbsCurve ToNurbsCurve(Interval subdomain)
-        {
-            Curve c = Trim(subdomain);
-            return c == null ? null : c.ToNurbsCurve();
-        }
-
-        public PolylineCurve ToPolyline(double tolerance, double angleTolerance, double minimumLength, double maximumLength)
-        {
-            List<Point3d> pts = SamplePoints();
-            if (IsPiecewiseLinear)
-            {
-                return new PolylineCurve(pts);
-            }
-            return new PolylineCurve(pts);
-        }
-
-        public PolylineCurve ToPolyline(int mainSegmentCount, int subSegmentCount, double maxAngleRadians, double maxChordLengthRatio, double maxAspectRatio, double tolerance, double minEdgeLength, double maxEdgeLength, bool keepStartPoint)
-        {
-            return new PolylineCurve(SamplePoints());
-        }
-
         // Lines where the curve is straight, arcs where three-point arcs fit within tolerance.
         public PolyCurve ToArcsAndLines(double tolerance, double angleTolerance, double minimumLength, double maximumLength)
         {
@@ -1196,25 +993,6 @@ namespace Rhino.Geometry
                 pts.Add(PointAt(ParameterAtLength(lts, lens, total * i / (n - 1))));
             }
             return NurbsCurve.Interpolate(pts, Math.Max(1, degree), CurveKnotStyle.Chord, Vector3d.Unset, Vector3d.Unset);
-        }
-
-        public Curve Rebuild(int pointCount, int degree, bool preserveTangents)
-        {
-            return RebuildNurbs(pointCount, degree);
-        }
-
-        internal NurbsCurve RebuildNurbs(int pointCount, int degree)
-        {
-            List<double> lts, lens;
-            LengthTable(out lts, out lens);
-            double total = lens[lens.Count - 1];
-            int n = Math.Max(degree + 1, pointCount);
-            List<Point3d> pts = new List<Point3d>();
-            for (int i = 0; i < n; i++)
-            {
-                pts.Add(PointAt(ParameterAtLength(lts, lens, total * i / (n - 1))));
-            }
-            return NurbsCurve.Interpolate(pts, degree, CurveKnotStyle.Chord, Vector3d.Unset, Vector3d.Unset);
         }
     }
 

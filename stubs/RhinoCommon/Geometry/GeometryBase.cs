@@ -22,8 +22,6 @@ namespace Rhino.Geometry
 
     public abstract class GeometryBase : CommonObject
     {
-        readonly Dictionary<string, string> m_userStrings = new Dictionary<string, string>();
-
         public abstract bool Transform(Transform xform);
 
         public abstract BoundingBox GetBoundingBox(bool accurate);
@@ -55,46 +53,9 @@ namespace Rhino.Geometry
             return Transform(Rhino.Geometry.Transform.Translation(translationVector));
         }
 
-        public bool Translate(double x, double y, double z)
-        {
-            return Translate(new Vector3d(x, y, z));
-        }
-
-        public bool Rotate(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter)
-        {
-            return Transform(Rhino.Geometry.Transform.Rotation(angleRadians, rotationAxis, rotationCenter));
-        }
-
         public bool Scale(double scaleFactor)
         {
             return Transform(Rhino.Geometry.Transform.Scale(Point3d.Origin, scaleFactor));
-        }
-
-        public bool SetUserString(string key, string value)
-        {
-            if (value == null)
-            {
-                m_userStrings.Remove(key);
-            }
-            else
-            {
-                m_userStrings[key] = value;
-            }
-            return true;
-        }
-
-        public string GetUserString(string key)
-        {
-            string v;
-            return m_userStrings.TryGetValue(key, out v) ? v : null;
-        }
-
-        internal void CopyUserStrings(GeometryBase from)
-        {
-            foreach (KeyValuePair<string, string> kv in from.m_userStrings)
-            {
-                m_userStrings[kv.Key] = kv.Value;
-            }
         }
     }
 
@@ -165,8 +126,6 @@ namespace Rhino.Geometry
 
     public abstract class SpaceMorph
     {
-        public double Tolerance { get; set; }
-
         public abstract Point3d MorphPoint(Point3d point);
 
         // Curves and points are morphed point by point (curves through a fine polyline).

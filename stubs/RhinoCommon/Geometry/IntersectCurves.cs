@@ -74,11 +74,6 @@ namespace Rhino.Geometry.Intersect
             get { return m_events[index]; }
         }
 
-        public void CopyTo(IntersectionEvent[] array, int arrayIndex)
-        {
-            m_events.CopyTo(array, arrayIndex);
-        }
-
         public IEnumerator<IntersectionEvent> GetEnumerator()
         {
             return m_events.GetEnumerator();
@@ -221,15 +216,6 @@ namespace Rhino.Geometry.Intersect
             }
             lineParameters = new Interval(t0, t1);
             return true;
-        }
-
-        public static bool LineBox(Line line, Box box, double tolerance, out Interval lineParameters)
-        {
-            Transform x = Transform.ChangeBasis(Plane.WorldXY, box.Plane);
-            Line l = line;
-            l.Transform(x);
-            BoundingBox local = new BoundingBox(new Point3d(box.X.Min, box.Y.Min, box.Z.Min), new Point3d(box.X.Max, box.Y.Max, box.Z.Max));
-            return LineBox(l, local, tolerance, out lineParameters);
         }
 
         public static LineSphereIntersection LineSphere(Line line, Sphere sphere, out Point3d intersectionPoint1, out Point3d intersectionPoint2)

@@ -865,11 +865,6 @@ namespace Rhino.Geometry.Collections
             return SetFace(index, new MeshFace(vertex1, vertex2, vertex3));
         }
 
-        public bool SetFace(int index, int vertex1, int vertex2, int vertex3, int vertex4)
-        {
-            return SetFace(index, new MeshFace(vertex1, vertex2, vertex3, vertex4));
-        }
-
         public void RemoveAt(int index)
         {
             mesh.F.RemoveAt(index);
@@ -979,12 +974,6 @@ namespace Rhino.Geometry.Collections
 
         public int Count => mesh.N.Count;
 
-        public Vector3f this[int index]
-        {
-            get { return mesh.N[index]; }
-            set { mesh.N[index] = value; }
-        }
-
         // Area-weighted average of the normals of the faces around each vertex.
 
         public bool ComputeNormals()
@@ -1030,8 +1019,6 @@ namespace Rhino.Geometry.Collections
         {
             this.mesh = mesh;
         }
-
-        public int Count => mesh.FN.Count;
 
         public Vector3f this[int index]
         {

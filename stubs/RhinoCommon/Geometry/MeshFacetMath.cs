@@ -7,8 +7,6 @@ namespace Rhino.Geometry
 {
     internal static class FacetMath
     {
-        internal const double Eps = 1e-12;
-
         internal struct Seg
         {
             internal Point3d A;
@@ -149,11 +147,6 @@ namespace Rhino.Geometry
             foreach (Point3d p in pts)
                 d = Math.Max(d, Math.Abs(Dot(p - plane.Origin, plane.ZAxis)));
             return d;
-        }
-
-        internal static double SignedDistance(Plane plane, Point3d p)
-        {
-            return Dot(p - plane.Origin, Unit(plane.ZAxis));
         }
 
         internal static void ToPlane(Plane plane, Point3d p, out double x, out double y)

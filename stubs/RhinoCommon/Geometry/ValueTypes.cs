@@ -62,7 +62,6 @@ namespace Rhino.Geometry
         {
             get { return new ComponentIndex(ComponentIndexType.InvalidType, -1); }
         }
-
     }
 
     public struct Point2d
@@ -73,42 +72,15 @@ namespace Rhino.Geometry
             Y = y;
         }
 
-        public Point2d(Point3d p)
-        {
-            X = p.X;
-            Y = p.Y;
-        }
-
         public double X { get; set; }
         public double Y { get; set; }
-
-        public static Point2d Origin
-        {
-            get { return new Point2d(0, 0); }
-        }
 
         public static Point2d Unset
         {
             get { return new Point2d(RhinoMath.UnsetValue, RhinoMath.UnsetValue); }
         }
 
-        public bool IsValid
-        {
-            get { return RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y); }
-        }
-
-        public double DistanceTo(Point2d other)
-        {
-            double dx = other.X - X, dy = other.Y - Y;
-            return Math.Sqrt(dx * dx + dy * dy);
-        }
-
         public static Point2d operator +(Point2d p, Vector2d v) { return new Point2d(p.X + v.X, p.Y + v.Y); }
-        public static Point2d operator +(Point2d p, Point2d q) { return new Point2d(p.X + q.X, p.Y + q.Y); }
-        public static Vector2d operator -(Point2d p, Point2d q) { return new Vector2d(p.X - q.X, p.Y - q.Y); }
-        public static Point2d operator -(Point2d p, Vector2d v) { return new Point2d(p.X - v.X, p.Y - v.Y); }
-        public static Point2d operator *(Point2d p, double s) { return new Point2d(p.X * s, p.Y * s); }
-        public static Point2d operator /(Point2d p, double s) { return new Point2d(p.X / s, p.Y / s); }
         public static bool operator ==(Point2d a, Point2d b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Point2d a, Point2d b) { return !(a == b); }
 
@@ -139,36 +111,6 @@ namespace Rhino.Geometry
         public double X { get; set; }
         public double Y { get; set; }
 
-        public double Length
-        {
-            get { return Math.Sqrt(X * X + Y * Y); }
-        }
-
-        public static Vector2d Zero
-        {
-            get { return new Vector2d(0, 0); }
-        }
-
-        public bool Unitize()
-        {
-            double l = Length;
-            if (l <= 0.0)
-            {
-                return false;
-            }
-            X /= l;
-            Y /= l;
-            return true;
-        }
-
-        public static Vector2d operator +(Vector2d a, Vector2d b) { return new Vector2d(a.X + b.X, a.Y + b.Y); }
-        public static Vector2d operator -(Vector2d a, Vector2d b) { return new Vector2d(a.X - b.X, a.Y - b.Y); }
-        public static Vector2d operator -(Vector2d a) { return new Vector2d(-a.X, -a.Y); }
-        public static Vector2d operator *(Vector2d a, double s) { return new Vector2d(a.X * s, a.Y * s); }
-        public static Vector2d operator *(double s, Vector2d a) { return new Vector2d(a.X * s, a.Y * s); }
-        public static double operator *(Vector2d a, Vector2d b) { return a.X * b.X + a.Y * b.Y; }
-        public static Vector2d operator /(Vector2d a, double s) { return new Vector2d(a.X / s, a.Y / s); }
-
         public override string ToString()
         {
             return Fmt.D(X) + "," + Fmt.D(Y);
@@ -188,47 +130,15 @@ namespace Rhino.Geometry
         public float Y { get; set; }
         public float Z { get; set; }
 
-        public static Point3f Origin
-        {
-            get { return new Point3f(0, 0, 0); }
-        }
-
-        public static Point3f Unset
-        {
-            get { return new Point3f(RhinoMath.UnsetSingle, RhinoMath.UnsetSingle, RhinoMath.UnsetSingle); }
-        }
-
-        public bool IsValid
-        {
-            get { return RhinoMath.IsValidSingle(X) && RhinoMath.IsValidSingle(Y) && RhinoMath.IsValidSingle(Z); }
-        }
-
         public double DistanceTo(Point3f other)
         {
             return ((Point3d)this).DistanceTo(other);
-        }
-
-        public void Transform(Transform xform)
-        {
-            Point3d p = this;
-            p.Transform(xform);
-            X = (float)p.X;
-            Y = (float)p.Y;
-            Z = (float)p.Z;
         }
 
         public static implicit operator Point3d(Point3f p)
         {
             return new Point3d(p.X, p.Y, p.Z);
         }
-
-        public static explicit operator Point3f(Point3d p)
-        {
-            return new Point3f((float)p.X, (float)p.Y, (float)p.Z);
-        }
-
-        public static Point3f operator +(Point3f p, Vector3f v) { return new Point3f(p.X + v.X, p.Y + v.Y, p.Z + v.Z); }
-        public static Vector3f operator -(Point3f a, Point3f b) { return new Vector3f(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static bool operator ==(Point3f a, Point3f b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
         public static bool operator !=(Point3f a, Point3f b) { return !(a == b); }
 
@@ -260,49 +170,6 @@ namespace Rhino.Geometry
         public float X { get; set; }
         public float Y { get; set; }
         public float Z { get; set; }
-
-        public double Length
-        {
-            get { return Math.Sqrt((double)X * X + (double)Y * Y + (double)Z * Z); }
-        }
-
-        public static Vector3f Zero
-        {
-            get { return new Vector3f(0, 0, 0); }
-        }
-
-        public bool Unitize()
-        {
-            double l = Length;
-            if (l <= 0.0)
-            {
-                return false;
-            }
-            X = (float)(X / l);
-            Y = (float)(Y / l);
-            Z = (float)(Z / l);
-            return true;
-        }
-
-        public void Reverse()
-        {
-            X = -X;
-            Y = -Y;
-            Z = -Z;
-        }
-
-        public static implicit operator Vector3d(Vector3f v)
-        {
-            return new Vector3d(v.X, v.Y, v.Z);
-        }
-
-        public static explicit operator Vector3f(Vector3d v)
-        {
-            return new Vector3f((float)v.X, (float)v.Y, (float)v.Z);
-        }
-
-        public static Vector3f operator -(Vector3f v) { return new Vector3f(-v.X, -v.Y, -v.Z); }
-        public static Vector3f operator *(Vector3f v, float s) { return new Vector3f(v.X * s, v.Y * s, v.Z * s); }
 
         public override string ToString()
         {
@@ -380,8 +247,6 @@ namespace Rhino.Geometry
             this = xform.Apply(this);
         }
 
-        public static Point3d Add(Point3d p, Vector3d v) { return p + v; }
-
         public static Point3d Interpolate(Point3d a, Point3d b, double t)
         {
             return new Point3d(a.m_x + (b.m_x - a.m_x) * t, a.m_y + (b.m_y - a.m_y) * t, a.m_z + (b.m_z - a.m_z) * t);
@@ -417,9 +282,7 @@ namespace Rhino.Geometry
         }
 
         public static Point3d operator +(Point3d p, Vector3d v) { return new Point3d(p.m_x + v.X, p.m_y + v.Y, p.m_z + v.Z); }
-        public static Point3d operator +(Vector3d v, Point3d p) { return new Point3d(p.m_x + v.X, p.m_y + v.Y, p.m_z + v.Z); }
         public static Point3d operator +(Point3d p, Point3d q) { return new Point3d(p.m_x + q.m_x, p.m_y + q.m_y, p.m_z + q.m_z); }
-        public static Point3d operator +(Point3d p, Vector3f v) { return new Point3d(p.m_x + v.X, p.m_y + v.Y, p.m_z + v.Z); }
         public static Vector3d operator -(Point3d p, Point3d q) { return new Vector3d(p.m_x - q.m_x, p.m_y - q.m_y, p.m_z - q.m_z); }
         public static Point3d operator -(Point3d p, Vector3d v) { return new Point3d(p.m_x - v.X, p.m_y - v.Y, p.m_z - v.Z); }
         public static Point3d operator -(Point3d p) { return new Point3d(-p.m_x, -p.m_y, -p.m_z); }
@@ -428,22 +291,10 @@ namespace Rhino.Geometry
         public static Point3d operator /(Point3d p, double s) { return new Point3d(p.m_x / s, p.m_y / s, p.m_z / s); }
         public static bool operator ==(Point3d a, Point3d b) { return a.m_x == b.m_x && a.m_y == b.m_y && a.m_z == b.m_z; }
         public static bool operator !=(Point3d a, Point3d b) { return !(a == b); }
-        public static bool operator <(Point3d a, Point3d b) { return a.CompareTo(b) < 0; }
-        public static bool operator >(Point3d a, Point3d b) { return a.CompareTo(b) > 0; }
 
         public static explicit operator Vector3d(Point3d p)
         {
             return new Vector3d(p.m_x, p.m_y, p.m_z);
-        }
-
-        public static explicit operator Point3d(Vector3d v)
-        {
-            return new Point3d(v.X, v.Y, v.Z);
-        }
-
-        public static implicit operator Point3d(ControlPoint cp)
-        {
-            return cp.Location;
         }
 
         public int CompareTo(Point3d other)
@@ -492,10 +343,6 @@ namespace Rhino.Geometry
         }
 
         public Vector3d(Point3d p) : this(p.X, p.Y, p.Z)
-        {
-        }
-
-        public Vector3d(Vector3f v) : this(v.X, v.Y, v.Z)
         {
         }
 
@@ -575,11 +422,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public void Transform(Transform xform)
-        {
-            this = xform.Apply(this);
-        }
-
         public bool Rotate(double angleRadians, Vector3d rotationAxis)
         {
             if (!rotationAxis.Unitize())
@@ -643,11 +485,6 @@ namespace Rhino.Geometry
             return Math.Abs((this * other) / ll) <= Math.Sin(angleTolerance);
         }
 
-        public bool IsPerpendicularTo(Vector3d other)
-        {
-            return IsPerpendicularTo(other, RhinoMath.DefaultAngleTolerance);
-        }
-
         public static Vector3d CrossProduct(Vector3d a, Vector3d b)
         {
             return new Vector3d(a.m_y * b.m_z - a.m_z * b.m_y, a.m_z * b.m_x - a.m_x * b.m_z, a.m_x * b.m_y - a.m_y * b.m_x);
@@ -657,13 +494,6 @@ namespace Rhino.Geometry
         {
             return a * b;
         }
-
-        public static Vector3d Multiply(Vector3d a, double s)
-        {
-            return a * s;
-        }
-
-        public static Vector3d Add(Vector3d a, Vector3d b) { return a + b; }
 
         public static double VectorAngle(Vector3d a, Vector3d b)
         {
@@ -723,31 +553,14 @@ namespace Rhino.Geometry
 
     public struct ControlPoint
     {
-        public ControlPoint(Point3d location)
-        {
-            Location = location;
-            Weight = 1.0;
-        }
-
         public ControlPoint(Point3d location, double weight)
         {
             Location = location;
             Weight = weight;
         }
 
-        public ControlPoint(double x, double y, double z, double weight)
-        {
-            Location = new Point3d(x, y, z);
-            Weight = weight;
-        }
-
         public Point3d Location { get; set; }
         public double Weight { get; set; }
-
-        public static ControlPoint Unset
-        {
-            get { return new ControlPoint(Point3d.Unset, RhinoMath.UnsetValue); }
-        }
 
         public override string ToString()
         {
@@ -763,10 +576,6 @@ namespace Rhino.Geometry
         {
             m_t0 = t0;
             m_t1 = t1;
-        }
-
-        public Interval(Interval other) : this(other.T0, other.T1)
-        {
         }
 
         public double T0 { get { return m_t0; } set { m_t0 = value; } }
@@ -815,30 +624,8 @@ namespace Rhino.Geometry
             return strict ? (t > Min && t < Max) : IncludesParameter(t);
         }
 
-        public void Grow(double value)
-        {
-            if (!IsValid)
-            {
-                m_t0 = m_t1 = value;
-                return;
-            }
-            if (m_t0 <= m_t1)
-            {
-                if (value < m_t0) m_t0 = value;
-                if (value > m_t1) m_t1 = value;
-            }
-            else
-            {
-                if (value > m_t0) m_t0 = value;
-                if (value < m_t1) m_t1 = value;
-            }
-        }
-
         public static bool operator ==(Interval a, Interval b) { return a.m_t0 == b.m_t0 && a.m_t1 == b.m_t1; }
         public static bool operator !=(Interval a, Interval b) { return !(a == b); }
-        public static Interval operator +(Interval a, double s) { return new Interval(a.m_t0 + s, a.m_t1 + s); }
-        public static Interval operator -(Interval a, double s) { return new Interval(a.m_t0 - s, a.m_t1 - s); }
-        public static Interval operator *(Interval a, double s) { return new Interval(a.m_t0 * s, a.m_t1 * s); }
 
         public bool Equals(Interval other)
         {
@@ -928,11 +715,6 @@ namespace Rhino.Geometry
             get { return new Transform(1.0); }
         }
 
-        public static Transform ZeroTransformation
-        {
-            get { return new Transform(); }
-        }
-
         public static Transform Unset
         {
             get
@@ -965,58 +747,6 @@ namespace Rhino.Geometry
                 }
                 return true;
             }
-        }
-
-        public double Determinant
-        {
-            get
-            {
-                double[,] m = ToArray();
-                return Det(m, 4);
-            }
-        }
-
-        double[,] ToArray()
-        {
-            double[,] m = new double[4, 4];
-            for (int i = 0; i < 4; i++)
-            {
-                for (int j = 0; j < 4; j++)
-                {
-                    m[i, j] = this[i, j];
-                }
-            }
-            return m;
-        }
-
-        static double Det(double[,] a, int n)
-        {
-            double[,] m = (double[,])a.Clone();
-            double det = 1.0;
-            for (int c = 0; c < n; c++)
-            {
-                int p = c;
-                for (int r = c + 1; r < n; r++)
-                {
-                    if (Math.Abs(m[r, c]) > Math.Abs(m[p, c])) p = r;
-                }
-                if (m[p, c] == 0.0) return 0.0;
-                if (p != c)
-                {
-                    for (int k = 0; k < n; k++)
-                    {
-                        double t = m[c, k]; m[c, k] = m[p, k]; m[p, k] = t;
-                    }
-                    det = -det;
-                }
-                det *= m[c, c];
-                for (int r = c + 1; r < n; r++)
-                {
-                    double f = m[r, c] / m[c, c];
-                    for (int k = c; k < n; k++) m[r, k] -= f * m[c, k];
-                }
-            }
-            return det;
         }
 
         internal Point3d Apply(Point3d p)
@@ -1107,11 +837,6 @@ namespace Rhino.Geometry
             return Rotation(s, c, axis, rotationCenter);
         }
 
-        public static Transform Rotation(Vector3d x0, Vector3d y0, Vector3d z0, Vector3d x1, Vector3d y1, Vector3d z1)
-        {
-            return PlaneToPlane(new Plane(Point3d.Origin, x0, y0), new Plane(Point3d.Origin, x1, y1));
-        }
-
         public static Transform Scale(Point3d anchor, double scaleFactor)
         {
             Transform t = Identity;
@@ -1199,21 +924,6 @@ namespace Rhino.Geometry
             return WorldToLocal(plane1) * LocalToWorld(plane0);
         }
 
-        public static Transform ChangeBasis(Vector3d initialBasisX, Vector3d initialBasisY, Vector3d initialBasisZ, Vector3d finalBasisX, Vector3d finalBasisY, Vector3d finalBasisZ)
-        {
-            Transform a = Identity;
-            a.M00 = initialBasisX.X; a.M01 = initialBasisY.X; a.M02 = initialBasisZ.X;
-            a.M10 = initialBasisX.Y; a.M11 = initialBasisY.Y; a.M12 = initialBasisZ.Y;
-            a.M20 = initialBasisX.Z; a.M21 = initialBasisY.Z; a.M22 = initialBasisZ.Z;
-            Transform b = Identity;
-            b.M00 = finalBasisX.X; b.M01 = finalBasisY.X; b.M02 = finalBasisZ.X;
-            b.M10 = finalBasisX.Y; b.M11 = finalBasisY.Y; b.M12 = finalBasisZ.Y;
-            b.M20 = finalBasisX.Z; b.M21 = finalBasisY.Z; b.M22 = finalBasisZ.Z;
-            Transform bi;
-            b.TryGetInverse(out bi);
-            return bi * a;
-        }
-
         // Moves geometry lying on plane0 to the same position relative to plane1.
         public static Transform PlaneToPlane(Plane plane0, Plane plane1)
         {
@@ -1248,11 +958,6 @@ namespace Rhino.Geometry
             return t.Apply(p);
         }
 
-        public static Vector3d operator *(Transform t, Vector3d v)
-        {
-            return t.Apply(v);
-        }
-
         public static bool operator ==(Transform a, Transform b)
         {
             for (int i = 0; i < 4; i++)
@@ -1271,58 +976,6 @@ namespace Rhino.Geometry
         public static bool operator !=(Transform a, Transform b)
         {
             return !(a == b);
-        }
-
-        public bool TryGetInverse(out Transform inverseTransform)
-        {
-            double[,] m = ToArray();
-            double[,] inv = new double[4, 4];
-            for (int i = 0; i < 4; i++) inv[i, i] = 1.0;
-            for (int c = 0; c < 4; c++)
-            {
-                int p = c;
-                for (int r = c + 1; r < 4; r++)
-                {
-                    if (Math.Abs(m[r, c]) > Math.Abs(m[p, c])) p = r;
-                }
-                if (Math.Abs(m[p, c]) < 1e-300)
-                {
-                    inverseTransform = ZeroTransformation;
-                    return false;
-                }
-                for (int k = 0; k < 4; k++)
-                {
-                    double t = m[c, k]; m[c, k] = m[p, k]; m[p, k] = t;
-                    t = inv[c, k]; inv[c, k] = inv[p, k]; inv[p, k] = t;
-                }
-                double d = m[c, c];
-                for (int k = 0; k < 4; k++)
-                {
-                    m[c, k] /= d;
-                    inv[c, k] /= d;
-                }
-                for (int r = 0; r < 4; r++)
-                {
-                    if (r == c) continue;
-                    double f = m[r, c];
-                    if (f == 0.0) continue;
-                    for (int k = 0; k < 4; k++)
-                    {
-                        m[r, k] -= f * m[c, k];
-                        inv[r, k] -= f * inv[c, k];
-                    }
-                }
-            }
-            Transform res = new Transform();
-            for (int i = 0; i < 4; i++)
-            {
-                for (int j = 0; j < 4; j++)
-                {
-                    res[i, j] = inv[i, j];
-                }
-            }
-            inverseTransform = res;
-            return true;
         }
 
         public bool Equals(Transform other)
@@ -1385,19 +1038,6 @@ namespace Rhino.Geometry
 
         public Plane(Point3f origin, Point3f xPoint, Point3f yPoint) : this((Point3d)origin, (Point3d)xPoint, (Point3d)yPoint)
         {
-        }
-
-        public Plane(Plane other)
-        {
-            this = other;
-        }
-
-        // Plane a*x + b*y + c*z + d = 0.
-        public Plane(double a, double b, double c, double d)
-        {
-            Vector3d n = new Vector3d(a, b, c);
-            double l2 = n.SquareLength;
-            this = new Plane(new Point3d(-d * a / l2, -d * b / l2, -d * c / l2), n);
         }
 
         public Point3d Origin { get { return m_origin; } set { m_origin = value; } }
@@ -1516,12 +1156,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public bool Translate(Vector3d delta)
-        {
-            m_origin += delta;
-            return true;
-        }
-
         public bool Rotate(double angle, Vector3d axis)
         {
             return Rotate(angle, axis, m_origin);
@@ -1599,11 +1233,6 @@ namespace Rhino.Geometry
         public static bool operator !=(Plane a, Plane b)
         {
             return !(a == b);
-        }
-
-        public Plane Clone()
-        {
-            return this;
         }
 
         public bool Equals(Plane other)
@@ -1852,11 +1481,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public NurbsCurve ToNurbsCurve()
-        {
-            return NurbsCurve.Create(false, 1, new[] { m_from, m_to });
-        }
-
         public static bool operator ==(Line a, Line b) { return a.m_from == b.m_from && a.m_to == b.m_to; }
         public static bool operator !=(Line a, Line b) { return !(a == b); }
 
@@ -1893,21 +1517,6 @@ namespace Rhino.Geometry
         public Point3d A { get; set; }
         public Point3d B { get; set; }
         public Point3d C { get; set; }
-
-        public double Area
-        {
-            get { return 0.5 * Vector3d.CrossProduct(B - A, C - A).Length; }
-        }
-
-        public bool IsValid
-        {
-            get { return A.IsValid && B.IsValid && C.IsValid; }
-        }
-
-        public Point3d PointAt(double x, double y)
-        {
-            return A + (B - A) * x + (C - A) * y;
-        }
     }
 
     public struct BoundingBox
@@ -1918,12 +1527,6 @@ namespace Rhino.Geometry
         {
             m_min = min;
             m_max = max;
-        }
-
-        public BoundingBox(double minX, double minY, double minZ, double maxX, double maxY, double maxZ)
-        {
-            m_min = new Point3d(minX, minY, minZ);
-            m_max = new Point3d(maxX, maxY, maxZ);
         }
 
         public BoundingBox(IEnumerable<Point3d> points)
@@ -1947,10 +1550,6 @@ namespace Rhino.Geometry
                     }
                 }
             }
-        }
-
-        public BoundingBox(IEnumerable<Point3d> points, Transform xform) : this(points.Select(p => xform.Apply(p)))
-        {
         }
 
         void Grow(Point3d p)
@@ -1987,24 +1586,6 @@ namespace Rhino.Geometry
             get { return m_max - m_min; }
         }
 
-        public double Volume
-        {
-            get
-            {
-                Vector3d d = Diagonal;
-                return IsValid ? d.X * d.Y * d.Z : 0.0;
-            }
-        }
-
-        public double Area
-        {
-            get
-            {
-                Vector3d d = Diagonal;
-                return IsValid ? 2 * (d.X * d.Y + d.Y * d.Z + d.Z * d.X) : 0.0;
-            }
-        }
-
         public void Union(BoundingBox other)
         {
             this = Union(this, other);
@@ -2032,13 +1613,6 @@ namespace Rhino.Geometry
             BoundingBox r = a;
             r.Grow(b.m_min);
             r.Grow(b.m_max);
-            return r;
-        }
-
-        public static BoundingBox Union(BoundingBox a, Point3d p)
-        {
-            BoundingBox r = a;
-            r.Union(p);
             return r;
         }
 
@@ -2101,11 +1675,6 @@ namespace Rhino.Geometry
                 new Point3d(m_min.X, m_min.Y, m_max.Z), new Point3d(m_max.X, m_min.Y, m_max.Z),
                 new Point3d(m_max.X, m_max.Y, m_max.Z), new Point3d(m_min.X, m_max.Y, m_max.Z)
             };
-        }
-
-        public Point3d PointAt(double tx, double ty, double tz)
-        {
-            return new Point3d(m_min.X + tx * (m_max.X - m_min.X), m_min.Y + ty * (m_max.Y - m_min.Y), m_min.Z + tz * (m_max.Z - m_min.Z));
         }
 
         public Point3d ClosestPoint(Point3d point)
@@ -2171,20 +1740,6 @@ namespace Rhino.Geometry
             m_dz = new Interval(bbox.Min.Z, bbox.Max.Z);
         }
 
-        public Box(Plane basePlane, IEnumerable<Point3d> points)
-        {
-            m_plane = basePlane;
-            m_dx = m_dy = m_dz = Interval.Unset;
-            foreach (Point3d p in points)
-            {
-                Point3d l;
-                basePlane.RemapToPlaneSpace(p, out l);
-                m_dx.Grow(l.X);
-                m_dy.Grow(l.Y);
-                m_dz.Grow(l.Z);
-            }
-        }
-
         public Box(Plane basePlane, BoundingBox localBox) : this(basePlane, new Interval(localBox.Min.X, localBox.Max.X), new Interval(localBox.Min.Y, localBox.Max.Y), new Interval(localBox.Min.Z, localBox.Max.Z))
         {
         }
@@ -2209,33 +1764,9 @@ namespace Rhino.Geometry
             get { return m_plane.IsValid && m_dx.IsValid && m_dy.IsValid && m_dz.IsValid && m_dx.Min <= m_dx.Max && m_dy.Min <= m_dy.Max && m_dz.Min <= m_dz.Max; }
         }
 
-        public Point3d Center
-        {
-            get { return m_plane.PointAt(m_dx.Mid, m_dy.Mid, m_dz.Mid); }
-        }
-
-        public double Volume
-        {
-            get { return Math.Abs(m_dx.Length * m_dy.Length * m_dz.Length); }
-        }
-
-        public double Area
-        {
-            get
-            {
-                double a = Math.Abs(m_dx.Length), b = Math.Abs(m_dy.Length), c = Math.Abs(m_dz.Length);
-                return 2 * (a * b + b * c + c * a);
-            }
-        }
-
         public BoundingBox BoundingBox
         {
             get { return IsValid ? new BoundingBox(GetCorners()) : BoundingBox.Empty; }
-        }
-
-        public Point3d PointAt(double x, double y, double z)
-        {
-            return m_plane.PointAt(m_dx.ParameterAt(x), m_dy.ParameterAt(y), m_dz.ParameterAt(z));
         }
 
         public Point3d[] GetCorners()
@@ -2261,13 +1792,6 @@ namespace Rhino.Geometry
             return m_dx.IncludesParameter(l.X, strict) && m_dy.IncludesParameter(l.Y, strict) && m_dz.IncludesParameter(l.Z, strict);
         }
 
-        public Point3d ClosestPoint(Point3d point)
-        {
-            Point3d l;
-            m_plane.RemapToPlaneSpace(point, out l);
-            return m_plane.PointAt(RhinoMath.Clamp(l.X, m_dx.Min, m_dx.Max), RhinoMath.Clamp(l.Y, m_dy.Min, m_dy.Max), RhinoMath.Clamp(l.Z, m_dz.Min, m_dz.Max));
-        }
-
         public bool Transform(Transform xform)
         {
             Point3d[] c = GetCorners();
@@ -2283,14 +1807,6 @@ namespace Rhino.Geometry
             m_dx = new Interval(0, lx);
             m_dy = new Interval(0, ly);
             m_dz = lz >= 0 ? new Interval(0, lz) : new Interval(lz, 0);
-            return true;
-        }
-
-        public bool Inflate(double amount)
-        {
-            m_dx = new Interval(m_dx.Min - amount, m_dx.Max + amount);
-            m_dy = new Interval(m_dy.Min - amount, m_dy.Max + amount);
-            m_dz = new Interval(m_dz.Min - amount, m_dz.Max + amount);
             return true;
         }
 
@@ -2335,12 +1851,6 @@ namespace Rhino.Geometry
             Radius = radius;
         }
 
-        public Sphere(Plane equatorialPlane, double radius)
-        {
-            EquatorialPlane = equatorialPlane;
-            Radius = radius;
-        }
-
         public Plane EquatorialPlane { get; set; }
         public double Radius { get; set; }
 
@@ -2352,25 +1862,6 @@ namespace Rhino.Geometry
                 Plane p = EquatorialPlane;
                 p.Origin = value;
                 EquatorialPlane = p;
-            }
-        }
-
-        public double Diameter
-        {
-            get { return 2 * Radius; }
-        }
-
-        public bool IsValid
-        {
-            get { return EquatorialPlane.IsValid && Radius > 0; }
-        }
-
-        public BoundingBox BoundingBox
-        {
-            get
-            {
-                Vector3d r = new Vector3d(Radius, Radius, Radius);
-                return new BoundingBox(Center - r, Center + r);
             }
         }
 
@@ -2412,19 +1903,8 @@ namespace Rhino.Geometry
             m_radius = radius;
         }
 
-        public Circle(double radius) : this(Plane.WorldXY, radius)
-        {
-        }
-
         public Circle(Point3d center, double radius) : this(new Plane(center, Vector3d.ZAxis), radius)
         {
-        }
-
-        public Circle(Plane plane, Point3d center, double radius)
-        {
-            m_plane = plane;
-            m_plane.Origin = center;
-            m_radius = radius;
         }
 
         public Circle(Arc arc)
@@ -2451,7 +1931,6 @@ namespace Rhino.Geometry
         public double Radius { get { return m_radius; } set { m_radius = value; } }
         public double Diameter { get { return 2 * m_radius; } set { m_radius = 0.5 * value; } }
         public Point3d Center { get { return m_plane.Origin; } set { m_plane.Origin = value; } }
-        public Vector3d Normal { get { return m_plane.ZAxis; } }
 
         public static Circle Unset
         {
@@ -2461,19 +1940,6 @@ namespace Rhino.Geometry
         public bool IsValid
         {
             get { return m_plane.IsValid && RhinoMath.IsValidDouble(m_radius) && m_radius > 0; }
-        }
-
-        public BoundingBox BoundingBox
-        {
-            get
-            {
-                Vector3d n = m_plane.ZAxis;
-                double rx = m_radius * Math.Sqrt(Math.Max(0, 1 - n.X * n.X));
-                double ry = m_radius * Math.Sqrt(Math.Max(0, 1 - n.Y * n.Y));
-                double rz = m_radius * Math.Sqrt(Math.Max(0, 1 - n.Z * n.Z));
-                Vector3d r = new Vector3d(rx, ry, rz);
-                return new BoundingBox(Center - r, Center + r);
-            }
         }
 
         public Point3d PointAt(double t)
@@ -2518,12 +1984,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public void Reverse()
-        {
-            m_plane.YAxis = -m_plane.YAxis;
-            m_plane.ZAxis = -m_plane.ZAxis;
-        }
-
         public NurbsCurve ToNurbsCurve()
         {
             return new Arc(this, 2 * Math.PI).ToNurbsCurve();
@@ -2548,26 +2008,11 @@ namespace Rhino.Geometry
             m_angle = new Interval(0, angleRadians);
         }
 
-        public Arc(Plane plane, Point3d center, double radius, double angleRadians)
-        {
-            m_plane = plane;
-            m_plane.Origin = center;
-            m_radius = radius;
-            m_angle = new Interval(0, angleRadians);
-        }
-
         public Arc(Circle circle, double angleRadians)
         {
             m_plane = circle.Plane;
             m_radius = circle.Radius;
             m_angle = new Interval(0, angleRadians);
-        }
-
-        public Arc(Circle circle, Interval angleIntervalRadians)
-        {
-            m_plane = circle.Plane;
-            m_radius = circle.Radius;
-            m_angle = angleIntervalRadians;
         }
 
         // Arc through three points (start, interior, end).
@@ -2646,7 +2091,6 @@ namespace Rhino.Geometry
 
         public Plane Plane { get { return m_plane; } set { m_plane = value; } }
         public double Radius { get { return m_radius; } set { m_radius = value; } }
-        public double Diameter { get { return 2 * m_radius; } }
         public Point3d Center { get { return m_plane.Origin; } set { m_plane.Origin = value; } }
         public double StartAngle { get { return m_angle.T0; } set { m_angle.T0 = value; } }
         public double EndAngle { get { return m_angle.T1; } set { m_angle.T1 = value; } }
@@ -2676,19 +2120,6 @@ namespace Rhino.Geometry
                 a.m_radius = RhinoMath.UnsetValue;
                 a.m_angle = Interval.Unset;
                 return a;
-            }
-        }
-
-        public BoundingBox BoundingBox
-        {
-            get
-            {
-                BoundingBox b = BoundingBox.Empty;
-                for (int i = 0; i <= 64; i++)
-                {
-                    b.Union(PointAt(m_angle.ParameterAt(i / 64.0)));
-                }
-                return b;
             }
         }
 
@@ -2756,16 +2187,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public bool Trim(Interval domain)
-        {
-            if (domain.T0 < m_angle.T0 - 1e-12 || domain.T1 > m_angle.T1 + 1e-12 || domain.Length <= 0)
-            {
-                return false;
-            }
-            m_angle = domain;
-            return true;
-        }
-
         // Exact rational quadratic representation, one span per quarter turn at most.
         public NurbsCurve ToNurbsCurve()
         {
@@ -2812,16 +2233,6 @@ namespace Rhino.Geometry
         public double Radius1 { get; set; }
         public double Radius2 { get; set; }
 
-        public bool IsValid
-        {
-            get { return Plane.IsValid && Radius1 > 0 && Radius2 > 0; }
-        }
-
-        public Point3d PointAt(double t)
-        {
-            return Plane.PointAt(Radius1 * Math.Cos(t), Radius2 * Math.Sin(t));
-        }
-
         // The unit circle's rational curve stretched by the radii (an affine image stays exact).
         public NurbsCurve ToNurbsCurve()
         {
@@ -2839,10 +2250,6 @@ namespace Rhino.Geometry
         Plane m_plane;
         Interval m_x, m_y;
 
-        public Rectangle3d(Plane plane, double width, double height) : this(plane, new Interval(0, width), new Interval(0, height))
-        {
-        }
-
         public Rectangle3d(Plane plane, Interval width, Interval height)
         {
             m_plane = plane;
@@ -2850,23 +2257,7 @@ namespace Rhino.Geometry
             m_y = height;
         }
 
-        public Rectangle3d(Plane plane, Point3d cornerA, Point3d cornerB)
-        {
-            m_plane = plane;
-            double ua, va, ub, vb;
-            plane.ClosestParameter(cornerA, out ua, out va);
-            plane.ClosestParameter(cornerB, out ub, out vb);
-            m_x = new Interval(ua, ub);
-            m_y = new Interval(va, vb);
-        }
-
         public Plane Plane { get { return m_plane; } set { m_plane = value; } }
-        public Interval X { get { return m_x; } set { m_x = value; } }
-        public Interval Y { get { return m_y; } set { m_y = value; } }
-        public double Width { get { return Math.Abs(m_x.Length); } }
-        public double Height { get { return Math.Abs(m_y.Length); } }
-        public double Area { get { return Width * Height; } }
-        public Point3d Center { get { return m_plane.PointAt(m_x.Mid, m_y.Mid); } }
 
         public static Rectangle3d Unset
         {
@@ -2878,11 +2269,6 @@ namespace Rhino.Geometry
             get { return m_plane.IsValid && m_x.IsValid && m_y.IsValid && m_x.Length != 0 && m_y.Length != 0; }
         }
 
-        public BoundingBox BoundingBox
-        {
-            get { return new BoundingBox(new[] { Corner(0), Corner(1), Corner(2), Corner(3) }); }
-        }
-
         public Point3d Corner(int index)
         {
             switch (index)
@@ -2892,31 +2278,6 @@ namespace Rhino.Geometry
                 case 2: return m_plane.PointAt(m_x.T1, m_y.T1);
                 default: return m_plane.PointAt(m_x.T0, m_y.T1);
             }
-        }
-
-        public Point3d PointAt(double x, double y)
-        {
-            return m_plane.PointAt(m_x.ParameterAt(x), m_y.ParameterAt(y));
-        }
-
-        public Polyline ToPolyline()
-        {
-            return new Polyline(new[] { Corner(0), Corner(1), Corner(2), Corner(3), Corner(0) });
-        }
-
-        public NurbsCurve ToNurbsCurve()
-        {
-            return ToPolyline().ToNurbsCurve();
-        }
-
-        public bool Transform(Transform xform)
-        {
-            Point3d a = xform.Apply(Corner(0)), b = xform.Apply(Corner(1)), d = xform.Apply(Corner(3));
-            Vector3d x = b - a, y = d - a;
-            m_plane = new Plane(a, x, y);
-            m_x = new Interval(0, x.Length);
-            m_y = new Interval(0, y.Length);
-            return true;
         }
 
         // Rectangle from a closed four-sided polyline: plane through the first corner, x along the first side.
@@ -2956,12 +2317,6 @@ namespace Rhino.Geometry
             }
             return r;
         }
-
-        public static Rectangle3d CreateFromPolyline(IEnumerable<Point3d> polyline)
-        {
-            double d, a;
-            return CreateFromPolyline(polyline, out d, out a);
-        }
     }
 
     public class Polyline : Point3dList
@@ -2976,11 +2331,6 @@ namespace Rhino.Geometry
 
         public Polyline(IEnumerable<Point3d> collection) : base(collection)
         {
-        }
-
-        public bool IsValid
-        {
-            get { return Count >= 2 && m_items.All(p => p.IsValid) && Length > 0; }
         }
 
         public bool IsClosed
@@ -3011,35 +2361,6 @@ namespace Rhino.Geometry
             }
         }
 
-        public Point3d CenterPoint()
-        {
-            if (Count == 0)
-            {
-                return Point3d.Unset;
-            }
-            double l = Length;
-            if (l <= 0)
-            {
-                return m_items[0];
-            }
-            Point3d c = Point3d.Origin;
-            for (int i = 1; i < Count; i++)
-            {
-                double w = m_items[i - 1].DistanceTo(m_items[i]) / l;
-                c += (new Vector3d(m_items[i - 1]) + new Vector3d(m_items[i])) * (0.5 * w);
-            }
-            return c;
-        }
-
-        public Line SegmentAt(int index)
-        {
-            if (index < 0 || index >= SegmentCount)
-            {
-                return Line.Unset;
-            }
-            return new Line(m_items[index], m_items[index + 1]);
-        }
-
         public Point3d PointAt(double t)
         {
             if (Count == 0)
@@ -3060,18 +2381,6 @@ namespace Rhino.Geometry
                 i = Count - 2;
             }
             return new Line(m_items[i], m_items[i + 1]).PointAt(t - i);
-        }
-
-        public Vector3d TangentAt(double t)
-        {
-            if (Count < 2)
-            {
-                return Vector3d.Unset;
-            }
-            int i = Math.Max(0, Math.Min(Count - 2, (int)Math.Floor(t)));
-            Vector3d v = m_items[i + 1] - m_items[i];
-            v.Unitize();
-            return v;
         }
 
         public double ClosestParameter(Point3d testPoint)
@@ -3133,19 +2442,9 @@ namespace Rhino.Geometry
             return before - Count;
         }
 
-        public Polyline Duplicate()
-        {
-            return new Polyline(m_items);
-        }
-
         public PolylineCurve ToPolylineCurve()
         {
             return new PolylineCurve(this);
-        }
-
-        public NurbsCurve ToNurbsCurve()
-        {
-            return NurbsCurve.Create(false, 1, m_items);
         }
 
         public override string ToString()

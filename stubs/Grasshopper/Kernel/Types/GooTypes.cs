@@ -237,7 +237,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Number() { }
         public GH_Number(double number) : base(number) { }
-        public GH_Number(GH_Number other) : base(other) { }
 
         public override bool IsValid => !double.IsNaN(m_value) && !double.IsInfinity(m_value);
         public override string TypeName => "Number";
@@ -285,7 +284,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Integer() { }
         public GH_Integer(int number) : base(number) { }
-        public GH_Integer(GH_Integer other) : base(other) { }
 
         public override bool IsValid => true;
         public override string TypeName => "Integer";
@@ -332,7 +330,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Boolean() { }
         public GH_Boolean(bool value) : base(value) { }
-        public GH_Boolean(GH_Boolean other) : base(other) { }
 
         public override bool IsValid => true;
         public override string TypeName => "Boolean";
@@ -377,7 +374,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_String() { }
         public GH_String(string text) : base(text) { }
-        public GH_String(GH_String other) : base(other) { }
 
         public override string TypeName => "Text";
         public override string TypeDescription => "A text string";
@@ -430,7 +426,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Guid() { }
         public GH_Guid(Guid id) : base(id) { }
-        public GH_Guid(GH_Guid other) : base(other) { }
 
         public override bool IsValid => m_value != Guid.Empty;
         public override string TypeName => "Guid";
@@ -474,7 +469,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Colour() { }
         public GH_Colour(Color colour) : base(colour) { }
-        public GH_Colour(GH_Colour other) : base(other) { }
 
         public override bool IsValid => true;
         public override string TypeName => "Colour";
@@ -543,7 +537,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Interval() { }
         public GH_Interval(Interval domain) : base(domain) { }
-        public GH_Interval(GH_Interval other) : base(other) { }
 
         public override bool IsValid => m_value.IsValid;
         public override string TypeName => "Domain";
@@ -594,7 +587,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Vector() { }
         public GH_Vector(Vector3d vector) : base(vector) { }
-        public GH_Vector(GH_Vector other) : base(other) { }
 
         public override bool IsValid => m_value.IsValid;
         public override string TypeName => "Vector";
@@ -649,7 +641,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_ObjectWrapper() { }
         public GH_ObjectWrapper(object value) : base(value) { }
-        public GH_ObjectWrapper(GH_ObjectWrapper other) : base(other) { }
 
         public override string TypeName => m_value == null ? "Null" : m_value.GetType().Name;
         public override string TypeDescription => "A wrapper around " + TypeName;
@@ -976,7 +967,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Curve() { }
         public GH_Curve(Curve curve) : base(curve) { }
-        public GH_Curve(GH_Curve other) : base(other) { }
 
         public override bool IsValid => m_value != null && m_value.IsValid;
         public override string TypeName => "Curve";
@@ -1048,7 +1038,6 @@ namespace Grasshopper.Kernel.Types
         public GH_Surface() { }
         public GH_Surface(Surface surface) : base(surface == null ? null : Brep.CreateFromSurface(surface)) { }
         public GH_Surface(Brep brep) : base(brep) { }
-        public GH_Surface(GH_Surface other) : base(other) { }
 
         public override bool IsValid => m_value != null && m_value.IsValid && m_value.Faces.Count == 1;
         public override string TypeName => "Surface";
@@ -1086,7 +1075,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Brep() { }
         public GH_Brep(Brep brep) : base(brep) { }
-        public GH_Brep(GH_Brep other) : base(other) { }
 
         public override bool IsValid => m_value != null && m_value.IsValid;
         public override string TypeName => "Brep";
@@ -1130,7 +1118,6 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Mesh() { }
         public GH_Mesh(Mesh mesh) : base(mesh) { }
-        public GH_Mesh(GH_Mesh other) : base(other) { }
 
         public override bool IsValid => m_value != null && m_value.IsValid;
         public override string TypeName => "Mesh";
