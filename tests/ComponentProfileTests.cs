@@ -264,6 +264,20 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void ProfileOnCurveTakesASectionProperty()
+        {
+            // A section property is oriented itself, as the sweep does, rather than only by its ID.
+            IGH_Goo sec = Goo(Solve.Run(new ggCreateSectionProperty(), Goo(Solve.Run(new GenerateRect(), "R", 200.0, 100.0)), "Steel", "B"));
+            var c = Assert.IsAssignableFrom<Curve>(Assert.Single(Solve.Out(Solve.Run(new ProfileOnCurve(), sec, Beam(), 0.0), 0)));
+            Assert.True(c.IsClosed);
+            Assert.Equal(600, c.GetLength(), 6);
+            BoundingBox box = c.GetBoundingBox(true);
+            Assert.Equal(0, box.Max.X - box.Min.X, 6);
+            Assert.Equal(200, box.Max.Y - box.Min.Y, 6);
+            Assert.Equal(100, box.Max.Z - box.Min.Z, 6);
+        }
+
+        [Fact]
         public void baInsertPoint()
         {
             Assert.Equal("CENTROID", Goo(Solve.Run(new baInsertPoint(), 10)).ToString());

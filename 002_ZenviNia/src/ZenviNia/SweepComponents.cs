@@ -184,13 +184,14 @@ namespace ZenviNia
             if (!curve.IsValid || !DA.GetData(0, ref profData))
                 return;
             int id = 0;
+            StructPropSec section = null;
 
             Curve profileCurve = null;
             Brep profileBrep = null;
-            // Structural objects are passed by ID, while Brep, Curve or an integer ID are accepted
-            // through casts; text only produces a hint before returning.
+            // Section properties are passed on as they are, while Brep, Curve or an integer ID are
+            // accepted through casts; text only produces a hint before returning.
             if (profData is StructObjGoo)
-                id = ((StructObjGoo)profData).Value.ID;
+                section = ((StructObjGoo)profData).Value as StructPropSec;
             else if (profData is GH_StructProfile)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Struct Profile not supported, Use Proxy object");
@@ -249,7 +250,7 @@ namespace ZenviNia
             IfcCardinalPointReference cpr = IfcCardinalPointReference.MID;
             Enum.TryParse<IfcCardinalPointReference>(pt.ToString(), out cpr);
 
-            var ov = FenraRix.orientProfileOnCurveDOC(curve, gn.Value, id, profileCurve, profileBrep, direction, offset, cpr, centroid, middle);
+            var ov = FenraRix.orientProfileOnCurveDOC(curve, gn.Value, section, profileCurve, profileBrep, direction, offset, cpr, centroid, middle);
             // Only Brep or Curve results are emitted; any other return leaves the output empty.
             if (ov is Brep)
                 DA.SetData(0, new GH_Brep((Brep)ov));

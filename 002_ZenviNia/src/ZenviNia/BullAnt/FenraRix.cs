@@ -262,7 +262,7 @@ namespace ZenviNia.BullAnt
 			return geometryBase;
 		}
 
-		public static GeometryBase orientProfileOnCurveDOC(Curve curve, double t, int propID, Curve propCurve, Brep propBrep, Point3d orientPt, double orientAngle, IfcCardinalPointReference ip, bool fillets, bool genCurve)
+		public static GeometryBase orientProfileOnCurveDOC(Curve curve, double t, StructPropSec bp, Curve propCurve, Brep propBrep, Point3d orientPt, double orientAngle, IfcCardinalPointReference ip, bool fillets, bool genCurve)
 		{
 			if (curve == null)
 				return null;
@@ -274,7 +274,8 @@ namespace ZenviNia.BullAnt
 				point3d = new Point3d(orientPt.X, orientPt.Y, orientPt.Z);
 				point3d.Transform(SolviFen.SolviFen.mXformFromCAD);
 			}
-			StructPropSec structPropSec2 = null;
+			// A section property is oriented as it is; a curve or Brep profile replaces it.
+			StructPropSec structPropSec2 = bp;
 			double tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 			double angTol = RhinoDoc.ActiveDoc.ModelAngleToleranceRadians;
 			if (propCurve != null)
