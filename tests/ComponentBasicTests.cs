@@ -420,5 +420,18 @@ namespace ZenviNia.Tests
             Assert.True(((Curve)Solve.Out(second, 0).Single()).TryGetPolyline(out Polyline pl));
             Assert.Equal(2, pl.Count);
         }
+
+        [Fact]
+        public void AComponentWrittenAndReadKeepsACurveDefault()
+        {
+            var first = new convCurve();
+            ((Grasshopper.Kernel.Parameters.Param_Curve)first.Params.Input[0]).SetPersistentData(Arc3().ToNurbsCurve());
+            var chunk = new GH_Chunk("component");
+            Assert.True(first.Write(chunk));
+            var second = new convCurve();
+            Assert.True(second.Read(chunk));
+            var c = Solve.Run(second, null, 0.01, 0.05);
+            Assert.Equal(5, Assert.IsType<ArcCurve>(Solve.Out(c, 0).Single()).Arc.Radius, 6);
+        }
     }
 }

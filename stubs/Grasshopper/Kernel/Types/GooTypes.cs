@@ -223,6 +223,151 @@ namespace Grasshopper.Kernel.Types
             return v;
         }
 
+        internal static double Tolerance => RhinoDoc.ActiveDoc == null ? 0.001 : RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+
+        // A curve as its NURBS form (degree, control points x,y,z,weight, knots); a poly-curve as its segments.
+        internal static bool WriteCurve(GH_IWriter writer, Curve curve)
+        {
+            if (curve is PolyCurve pc)
+            {
+                writer.SetInt32("segments", pc.SegmentCount);
+                for (int i = 0; i < pc.SegmentCount; i++)
+                    WriteCurve(writer.CreateChunk("segment", i), pc.SegmentCurve(i));
+                return true;
+            }
+            NurbsCurve n = curve.ToNurbsCurve();
+            var cv = new List<double>();
+            foreach (ControlPoint cp in n.Points)
+                cv.AddRange(new[] { cp.Location.X, cp.Location.Y, cp.Location.Z, cp.Weight });
+            writer.SetInt32("degree", n.Degree);
+            writer.SetInt32("points", n.Points.Count);
+            WriteList(writer, "cv", cv.ToArray());
+            return WriteList(writer, "knots", new List<double>(n.Knots).ToArray());
+        }
+
+        internal static Curve ReadCurve(GH_IReader reader)
+        {
+            if (reader.ItemExists("segments"))
+            {
+                var pc = new PolyCurve();
+                int count = reader.GetInt32("segments");
+                for (int i = 0; i < count; i++)
+                    pc.Append(ReadCurve(reader.FindChunk("segment", i)));
+                return pc;
+            }
+            int n = reader.GetInt32("points");
+            double[] cv = ReadList(reader, "cv", 4 * n);
+            var pts = new Point3d[n];
+            for (int i = 0; i < n; i++)
+                pts[i] = new Point3d(cv[4 * i], cv[4 * i + 1], cv[4 * i + 2]);
+            // A clamped curve of the right degree and size, then the stored weights and knots put in place.
+            NurbsCurve c = NurbsCurve.Create(false, reader.GetInt32("degree"), pts);
+            for (int i = 0; i < n; i++)
+                c.Points[i] = new ControlPoint(pts[i], cv[4 * i + 3]);
+            double[] knots = ReadList(reader, "knots", c.Knots.Count);
+            for (int i = 0; i < knots.Length; i++)
+                c.Knots[i] = knots[i];
+            return c;
+        }
+
+        // A NURBS surface: degrees, control point counts, control points (u-major) and both knot lists.
+        // (The SDK stand-in's surfaces are never rational: it has no weight setter, so weights are not stored.)
+        internal static bool WriteSurface(GH_IWriter writer, NurbsSurface s)
+        {
+            int cu = s.Points.CountU, cv = s.Points.CountV;
+            var pts = new List<double>();
+            for (int u = 0; u < cu; u++)
+            {
+                for (int v = 0; v < cv; v++)
+                {
+                    Point3d p = s.Points.GetControlPoint(u, v).Location;
+                    pts.AddRange(new[] { p.X, p.Y, p.Z });
+                }
+            }
+            writer.SetInt32("degreeU", s.Degree(0));
+            writer.SetInt32("degreeV", s.Degree(1));
+            writer.SetInt32("countU", cu);
+            writer.SetInt32("countV", cv);
+            WriteList(writer, "cv", pts.ToArray());
+            WriteList(writer, "knotsU", new List<double>(s.KnotsU).ToArray());
+            return WriteList(writer, "knotsV", new List<double>(s.KnotsV).ToArray());
+        }
+
+        internal static NurbsSurface ReadSurface(GH_IReader reader)
+        {
+            int cu = reader.GetInt32("countU"), cv = reader.GetInt32("countV");
+            NurbsSurface s = NurbsSurface.Create(3, false, reader.GetInt32("degreeU") + 1, reader.GetInt32("degreeV") + 1, cu, cv);
+            double[] pts = ReadList(reader, "cv", 3 * cu * cv);
+            for (int u = 0; u < cu; u++)
+            {
+                for (int v = 0; v < cv; v++)
+                {
+                    int i = 3 * (u * cv + v);
+                    s.Points.SetControlPoint(u, v, new Point3d(pts[i], pts[i + 1], pts[i + 2]));
+                }
+            }
+            double[] ku = ReadList(reader, "knotsU", s.KnotsU.Count), kv = ReadList(reader, "knotsV", s.KnotsV.Count);
+            for (int i = 0; i < ku.Length; i++)
+                s.KnotsU[i] = ku[i];
+            for (int i = 0; i < kv.Length; i++)
+                s.KnotsV[i] = kv[i];
+            return s;
+        }
+
+        // A brep face by face, each with its normal: an untrimmed face (or a trimmed one off a plane) as its NURBS
+        // surface, a trimmed planar face as its loop curves. Read back, the faces are rebuilt and joined.
+        internal static bool WriteBrep(GH_IWriter writer, Brep brep)
+        {
+            writer.SetInt32("faces", brep.Faces.Count);
+            for (int f = 0; f < brep.Faces.Count; f++)
+            {
+                BrepFace face = brep.Faces[f];
+                GH_IWriter chunk = writer.CreateChunk("face", f);
+                WriteXyz(chunk, face.NormalAt(face.Domain(0).Mid, face.Domain(1).Mid));
+                if (face.IsSurface || !face.TryGetPlane(out Plane _))
+                {
+                    WriteSurface(chunk.CreateChunk("surface"), face.UnderlyingSurface().ToNurbsSurface());
+                    continue;
+                }
+                chunk.SetInt32("loops", face.Loops.Count);
+                for (int l = 0; l < face.Loops.Count; l++)
+                    WriteCurve(chunk.CreateChunk("loop", l), face.Loops[l].To3dCurve());
+            }
+            return true;
+        }
+
+        internal static Brep ReadBrep(GH_IReader reader)
+        {
+            var parts = new List<Brep>();
+            int count = reader.GetInt32("faces");
+            for (int f = 0; f < count; f++)
+            {
+                GH_IReader chunk = reader.FindChunk("face", f);
+                Brep part;
+                if (chunk.ChunkExists("surface"))
+                    part = Brep.CreateFromSurface(ReadSurface(chunk.FindChunk("surface")));
+                else
+                {
+                    var loops = new List<Curve>();
+                    int n = chunk.GetInt32("loops");
+                    for (int l = 0; l < n; l++)
+                        loops.Add(ReadCurve(chunk.FindChunk("loop", l)));
+                    Brep[] planar = Brep.CreatePlanarBreps(loops, Tolerance);
+                    part = planar == null ? null : planar[0];
+                }
+                if (part == null)
+                    continue;
+                BrepFace face = part.Faces[0];
+                if (face.NormalAt(face.Domain(0).Mid, face.Domain(1).Mid) * ReadXyz(chunk) < 0)
+                    part.Flip();
+                parts.Add(part);
+            }
+            if (parts.Count < 2)
+                return parts.Count == 0 ? null : parts[0];
+            Brep[] joined = Brep.JoinBreps(parts, Tolerance);
+            return joined.Length == 1 ? joined[0] : Brep.MergeBreps(joined, Tolerance);
+        }
+
         internal static bool Bake(RhinoDoc doc, ObjectAttributes att, GeometryBase geometry, out Guid id)
         {
             id = Guid.Empty;
@@ -669,6 +814,31 @@ namespace Grasshopper.Kernel.Types
             }
             return false;
         }
+
+        // A value the add-on wraps in a goo of its own (geometry, numbers ...) is stored through that goo; other objects are not stored.
+        public override bool Write(GH_IWriter writer)
+        {
+            IGH_Goo goo = GH_Convert.ToGoo(m_value);
+            if (goo == null || goo is GH_ObjectWrapper || goo.GetType().GetConstructor(Type.EmptyTypes) == null)
+                return true;
+            writer.SetString("type", goo.GetType().AssemblyQualifiedName);
+            writer.SetBoolean("goo", m_value is IGH_Goo);
+            writer.SetBoolean("surface", m_value is Surface);
+            return goo.Write(writer.CreateChunk("value"));
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = null;
+            if (!reader.ItemExists("type"))
+                return true;
+            var goo = (IGH_Goo)Activator.CreateInstance(Type.GetType(reader.GetString("type"), true));
+            if (!goo.Read(reader.FindChunk("value")))
+                return false;
+            object value = reader.GetBoolean("goo") ? goo : goo.ScriptVariable();
+            m_value = reader.GetBoolean("surface") && value is Brep b ? b.Faces[0].UnderlyingSurface() : value;
+            return true;
+        }
     }
 
     public class GH_Point : GH_GeometricGoo<Point3d>, IGH_BakeAwareData
@@ -961,6 +1131,20 @@ namespace Grasshopper.Kernel.Types
         }
 
         public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid) => GooCast.Bake(doc, att, m_value.ToBrep(), out obj_guid);
+
+        public override bool Write(GH_IWriter writer)
+        {
+            Plane p = m_value.Plane;
+            return GooCast.WriteList(writer, "box", new[] { p.Origin.X, p.Origin.Y, p.Origin.Z, p.XAxis.X, p.XAxis.Y, p.XAxis.Z, p.YAxis.X, p.YAxis.Y, p.YAxis.Z, m_value.X.T0, m_value.X.T1, m_value.Y.T0, m_value.Y.T1, m_value.Z.T0, m_value.Z.T1 });
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            double[] v = GooCast.ReadList(reader, "box", 15);
+            var plane = new Plane(new Point3d(v[0], v[1], v[2]), new Vector3d(v[3], v[4], v[5]), new Vector3d(v[6], v[7], v[8]));
+            m_value = new Box(plane, new Interval(v[9], v[10]), new Interval(v[11], v[12]), new Interval(v[13], v[14]));
+            return true;
+        }
     }
 
     public class GH_Curve : GH_GeometricGoo<Curve>, IGH_BakeAwareData
@@ -1031,6 +1215,14 @@ namespace Grasshopper.Kernel.Types
         }
 
         public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid) => GooCast.Bake(doc, att, m_value, out obj_guid);
+
+        public override bool Write(GH_IWriter writer) => m_value == null || GooCast.WriteCurve(writer, m_value);
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = reader.ItemExists("segments") || reader.ItemExists("degree") ? GooCast.ReadCurve(reader) : null;
+            return true;
+        }
     }
 
     public class GH_Surface : GH_GeometricGoo<Brep>, IGH_BakeAwareData
@@ -1069,6 +1261,14 @@ namespace Grasshopper.Kernel.Types
         }
 
         public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid) => GooCast.Bake(doc, att, m_value, out obj_guid);
+
+        public override bool Write(GH_IWriter writer) => m_value == null || GooCast.WriteBrep(writer, m_value);
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = reader.ItemExists("faces") ? GooCast.ReadBrep(reader) : null;
+            return true;
+        }
     }
 
     public class GH_Brep : GH_GeometricGoo<Brep>, IGH_BakeAwareData
@@ -1112,6 +1312,14 @@ namespace Grasshopper.Kernel.Types
         }
 
         public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid) => GooCast.Bake(doc, att, m_value, out obj_guid);
+
+        public override bool Write(GH_IWriter writer) => m_value == null || GooCast.WriteBrep(writer, m_value);
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = reader.ItemExists("faces") ? GooCast.ReadBrep(reader) : null;
+            return true;
+        }
     }
 
     public class GH_Mesh : GH_GeometricGoo<Mesh>, IGH_BakeAwareData
@@ -1139,5 +1347,44 @@ namespace Grasshopper.Kernel.Types
         }
 
         public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid) => GooCast.Bake(doc, att, m_value, out obj_guid);
+
+        // Vertices (x,y,z) and faces (four corner indices, the last repeated for a triangle).
+        public override bool Write(GH_IWriter writer)
+        {
+            if (m_value == null)
+                return true;
+            var v = new List<double>();
+            for (int i = 0; i < m_value.Vertices.Count; i++)
+            {
+                Point3d p = m_value.Vertices.Point3dAt(i);
+                v.AddRange(new[] { p.X, p.Y, p.Z });
+            }
+            var f = new List<double>();
+            foreach (MeshFace face in m_value.Faces)
+                f.AddRange(new double[] { face.A, face.B, face.C, face.D });
+            writer.SetInt32("vertices", m_value.Vertices.Count);
+            writer.SetInt32("faces", m_value.Faces.Count);
+            writer.SetBoolean("normals", m_value.Normals.Count > 0);
+            GooCast.WriteList(writer, "v", v.ToArray());
+            return GooCast.WriteList(writer, "f", f.ToArray());
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            m_value = null;
+            if (!reader.ItemExists("vertices"))
+                return true;
+            var mesh = new Mesh();
+            double[] v = GooCast.ReadList(reader, "v", 3 * reader.GetInt32("vertices"));
+            for (int i = 0; i < v.Length; i += 3)
+                mesh.Vertices.Add(new Point3d(v[i], v[i + 1], v[i + 2]));
+            double[] f = GooCast.ReadList(reader, "f", 4 * reader.GetInt32("faces"));
+            for (int i = 0; i < f.Length; i += 4)
+                mesh.Faces.AddFace(new MeshFace((int)f[i], (int)f[i + 1], (int)f[i + 2], (int)f[i + 3]));
+            if (reader.GetBoolean("normals"))
+                mesh.Normals.ComputeNormals();
+            m_value = mesh;
+            return true;
+        }
     }
 }
