@@ -168,6 +168,8 @@ namespace Rhino.Geometry
         {
         }
 
+        public override bool IsValid => Pts.GetLength(0) > DegU && Pts.GetLength(1) > DegV && Pts.Cast<Point3d>().All(p => p.IsValid);
+
         public NurbsSurface(NurbsSurface other)
         {
             DegU = other.DegU;
@@ -459,6 +461,8 @@ namespace Rhino.Geometry
             X = xExtents;
             Y = yExtents;
         }
+
+        public override bool IsValid => Frame.IsValid && X.IsIncreasing && Y.IsIncreasing;
 
         public static PlaneSurface CreateThroughBox(Plane plane, BoundingBox box)
         {
