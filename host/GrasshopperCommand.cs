@@ -79,13 +79,26 @@ public static class GrasshopperHost
         }
     }
 
-    /// The `Grasshopper` command: one component, its inputs typed on the command line, solved, outputs printed and baked.
-    public static void Run(RhinoDoc doc)
+    /// The add-on document of one session: the components placed so far, numbered from 1 in placing order.
+    public sealed class Definition
+    {
+        public readonly GH_Document Document = new GH_Document();
+        public readonly List<GH_Component> Components = new List<GH_Component>();
+    }
+
+    /// A component by Name, then NickName, then class name.
+    private static IGH_ObjectProxy FindComponent(string name) =>
+        Instances.ComponentServer.FindObjectByName(name, true, true)
+        ?? Instances.ComponentServer.ObjectProxies.FirstOrDefault(p => string.Equals(p.Type.Name, name, StringComparison.OrdinalIgnoreCase));
+
+    /// The `Grasshopper` command: one component placed in the session's document, its inputs typed on the command
+    /// line or wired to an earlier component's output, solved, outputs printed and baked.
+    public static void Run(RhinoDoc doc, Definition definition)
     {
         IGH_ObjectProxy proxy = null;
         while (proxy == null)
         {
-            string name = CommandLine.Ask("Component name or nickname (Enter lists them)");
+            string name = CommandLine.Ask("Component name, nickname or class name (Enter lists them)");
             if (CommandLine.IsCancel(name))
                 return;
             if (name.Length == 0)
@@ -93,7 +106,7 @@ public static class GrasshopperHost
                 ListComponents();
                 continue;
             }
-            proxy = Instances.ComponentServer.FindObjectByName(name, true, true);
+            proxy = FindComponent(name);
             if (proxy == null)
                 Console.WriteLine("Unknown component: " + name);
         }
@@ -109,14 +122,19 @@ public static class GrasshopperHost
         }
         if (component == null)
             return;
-        var document = new GH_Document();
-        document.AddObject(component, false);
+        Console.WriteLine("Component " + (definition.Components.Count + 1) + ": " + component.Name + " (" + proxy.Type.Name + ")");
         foreach (IGH_Param input in component.Params.Input)
         {
-            if (!AskInput(doc, input))
+            if (!AskInput(doc, definition, input))
+            {
+                foreach (IGH_Param wired in component.Params.Input)
+                    wired.RemoveAllSources();
                 return;
+            }
         }
-        document.NewSolution(false);
+        definition.Components.Add(component);
+        definition.Document.AddObject(component, false);
+        definition.Document.NewSolution(false);
         foreach (GH_RuntimeMessageLevel level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
         {
             foreach (string text in component.RuntimeMessages(level))
@@ -126,6 +144,19 @@ public static class GrasshopperHost
             Console.WriteLine("Message: " + component.Message);
         foreach (IGH_Param output in component.Params.Output)
             PrintAndBake(doc, output);
+    }
+
+    /// The output named by a wire answer "N" or "N:K": output K (from 0) of component N (from 1); null when none.
+    private static IGH_Param FindOutput(Definition definition, string reference)
+    {
+        string[] parts = reference.Split(':');
+        int output = 0;
+        if (parts.Length > 2 || !int.TryParse(parts[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out int number)
+            || parts.Length == 2 && !int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out output)
+            || number < 1 || number > definition.Components.Count)
+            return null;
+        List<IGH_Param> outputs = definition.Components[number - 1].Params.Output;
+        return output >= 0 && output < outputs.Count ? outputs[output] : null;
     }
 
     private static string Describe(IGH_Param p)
@@ -141,14 +172,32 @@ public static class GrasshopperHost
 
     /// Reads one input: values separated by ';' (branches {0}, {1}, ... separated by '|'), "x,y,z" points,
     /// numbers, text, document object ids ("3 4", or "#3" on a generic input; "#3" on a text input gives the
-    /// object's id); Enter keeps the default. Returns false on cancel.
-    private static bool AskInput(RhinoDoc doc, IGH_Param p)
+    /// object's id), or a wire "<N" / "<N:K" from output K (first is 0) of placed component N; Enter keeps the
+    /// default. Returns false on cancel.
+    private static bool AskInput(RhinoDoc doc, Definition definition, IGH_Param p)
     {
         string line = CommandLine.Ask(Describe(p));
         if (CommandLine.IsCancel(line))
             return false;
         if (line.Length == 0)
             return true;
+        while (line.StartsWith("<", StringComparison.Ordinal))
+        {
+            IGH_Param source = FindOutput(definition, line.Substring(1).Trim());
+            if (source != null)
+            {
+                p.ClearData();
+                p.AddSource(source);
+                Console.WriteLine(p.Name + " wired to " + source.Name + " of " + source.Owner.Name);
+                return true;
+            }
+            Console.WriteLine("No such component output: " + line);
+            line = CommandLine.Ask(Describe(p));
+            if (CommandLine.IsCancel(line))
+                return false;
+            if (line.Length == 0)
+                return true;
+        }
         p.ClearData();
         string[] branches = line.Split('|');
         for (int b = 0; b < branches.Length; b++)

@@ -29,6 +29,7 @@ public sealed class HostSession
     private static List<Command> s_plugInCommands = new List<Command>();
     private static bool s_addOnLoaded;
     private bool m_exited;
+    private readonly GrasshopperHost.Definition m_definition = new GrasshopperHost.Definition();
 
     private HostSession()
     {
@@ -167,7 +168,7 @@ public sealed class HostSession
         {
             try
             {
-                GrasshopperHost.Run(Doc);
+                GrasshopperHost.Run(Doc, m_definition);
             }
             catch (Exception e)
             {

@@ -81,6 +81,20 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void RelaxParamsWiredInTheGrasshopperCommandChangeTheSolversResult()
+        {
+            // Component 1 frees the boundary; component 2 is wired to it (input 8), component 3 keeps its default.
+            string output = Typed.Run("MeshPlane", "XFaces=4", "YFaces=4", "0,0,0", "10,10,0",
+                "Grasshopper", "RelaxParams", "", "", "", "", "5", "false",
+                "Grasshopper", "minShapeMesh", "1", "", "", "", "", "", "", "<1",
+                "Grasshopper", "minShapeMesh", "1", "", "", "", "", "", "", "");
+            Assert.Contains("Component 2: ", output);
+            double Width(uint id) => Typed.Session.Doc.Objects.Find(id).Geometry.GetBoundingBox(true).Diagonal.X;
+            Assert.True(Width(2) < 9.9);
+            Assert.Equal(10, Width(3), 6);
+        }
+
+        [Fact]
         public void MeshRelaxParamsSS_OBSOLETE_GivesParamsAndIsHidden()
         {
             var c = Solve.Run(new MeshRelaxParamsSS_OBSOLETE());
