@@ -271,12 +271,12 @@ namespace ZenviNia.Tests
         [Fact]
         public void ggPackPolygons()
         {
-            // Weaire-Phelan cells of size 1000 packed as wire frames around a 1000 box.
-            string output = Typed.Run("Box", "0,0,0", "1000,1000,0", "1000", "ggPackPolygons", "PolyhedronSize=1000", "", "1");
+            // Weaire-Phelan cells of the default size 20000 packed as wire frames around a 1000 box.
+            string output = Typed.Run("Box", "0,0,0", "1000,1000,0", "1000", "ggPackPolygons", "", "1");
             Assert.Contains("ggPackPolygons: Success", output);
             List<Curve> lines = All<Curve>();
             Assert.NotEmpty(lines);
-            Assert.All(lines, l => Assert.InRange(l.GetLength(), 100, 400));
+            Assert.All(lines, l => Assert.InRange(l.GetLength(), 2000, 8000));
         }
 
         // A 10 x 10 square of lines with one diagonal (#1 to #5), in metres.

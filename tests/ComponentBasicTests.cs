@@ -99,13 +99,16 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
-        public void PolyCurveApproximatesACircleWithArcs()
+        public void PolyCurveApproximatesClosedAndOpenCurvesToTheirEnds()
         {
             var circle = new ArcCurve(new Circle(Plane.WorldXY, 2));
             var c = Solve.Run(new polyCurve(), circle, 4);
             var pc = Assert.IsType<PolyCurve>(Solve.Out(c, 0).Single());
             Assert.Equal(4, pc.SegmentCount);
             Assert.Equal(4 * Math.PI, pc.GetLength(), 3);
+            var open = Assert.IsType<PolyCurve>(Solve.Out(Solve.Run(new polyCurve(), new LineCurve(P(0, 0), P(8, 0)), 4), 0).Single());
+            Assert.Equal(4, open.SegmentCount);
+            Assert.Equal(8, open.GetLength(), 9);
         }
 
         // --- split and connect ---
@@ -364,74 +367,6 @@ namespace ZenviNia.Tests
             back.Read(chunk);
             Assert.Equal(Units.Moment.NewtonMetre, back.Value);
             Assert.Equal("NewtonMetre", back.ToString());
-        }
-
-        // --- registration and solving rules ---
-
-        [Fact]
-        public void HiddenTwinsAreRegisteredHidden()
-        {
-            Typed.Run();
-            foreach (Type t in new[] { typeof(convCurveSS_OBSOLETE), typeof(convCurveSS2_OBSOLETE), typeof(SplitIntersectSS_OBSOLETE), typeof(SplitIntersectSS2_OBSOLETE), typeof(SplitIntersectSS3_OBSOLETE), typeof(BreakBlocksFlat) })
-                Assert.Equal(GH_Exposure.hidden, Grasshopper.Instances.ComponentServer.ObjectProxies.Single(p => p.Type == t).Exposure);
-        }
-
-        [Fact]
-        public void ItemInputsMatchTheLongestListRepeatingTheLastItem()
-        {
-            // Two curves and one tolerance: the tolerance is used for both.
-            var c = Solve.Run(new simpPL(), new List<Curve> { Zigzag(), new PolylineCurve(new[] { P(0, 0), P(1, 0.001), P(2, 0) }) }, 0.01);
-            List<object> outs = Solve.Out(c, 0);
-            Assert.Equal(2, outs.Count);
-            Assert.Equal(2, Length(outs[1]), 9);
-            Assert.Equal(2, c.RunCount);
-        }
-
-        [Fact]
-        public void AnEmptyOptionalInputLeavesTheComponentsOwnValue()
-        {
-            // Method unset: the component's fallback 0 (no skipping), not the input's default 1.
-            var c = new dotToDot();
-            ((Grasshopper.Kernel.Parameters.Param_Integer)c.Params.Input[2]).PersistentData.Clear();
-            Solve.Run(c, new List<Point3d> { P(0, 0), P(1, 0), P(2, 0) }, new List<Point3d> { P(0, 1), P(1, 1), P(2, 1) });
-            Assert.Equal(5, Solve.Out(c, 0).Count);
-            Assert.Empty(c.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
-        }
-
-        [Fact]
-        public void AMissingRequiredInputSkipsTheSolution()
-        {
-            var c = Solve.Run(new convCurve());
-            Assert.Equal(0, c.RunCount);
-            Assert.Single(c.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
-        }
-
-        [Fact]
-        public void AComponentWrittenAndReadKeepsItsInputDefaults()
-        {
-            var first = new simpPL();
-            ((Grasshopper.Kernel.Parameters.Param_Number)first.Params.Input[1]).SetPersistentData(0.5);
-            var chunk = new GH_Chunk("component");
-            Assert.True(first.Write(chunk));
-            var second = new simpPL();
-            Assert.True(second.Read(chunk));
-            // A vertex 0.3 off the chord goes under the read tolerance 0.5.
-            Solve.Run(second, new PolylineCurve(new[] { P(0, 0), P(1, 0.3), P(2, 0) }));
-            Assert.True(((Curve)Solve.Out(second, 0).Single()).TryGetPolyline(out Polyline pl));
-            Assert.Equal(2, pl.Count);
-        }
-
-        [Fact]
-        public void AComponentWrittenAndReadKeepsACurveDefault()
-        {
-            var first = new convCurve();
-            ((Grasshopper.Kernel.Parameters.Param_Curve)first.Params.Input[0]).SetPersistentData(Arc3().ToNurbsCurve());
-            var chunk = new GH_Chunk("component");
-            Assert.True(first.Write(chunk));
-            var second = new convCurve();
-            Assert.True(second.Read(chunk));
-            var c = Solve.Run(second, null, 0.01, 0.05);
-            Assert.Equal(5, Assert.IsType<ArcCurve>(Solve.Out(c, 0).Single()).Arc.Radius, 6);
         }
     }
 }

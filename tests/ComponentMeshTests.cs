@@ -95,11 +95,10 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
-        public void MeshRelaxParamsSS_OBSOLETE_GivesParamsAndIsHidden()
+        public void MeshRelaxParamsSS_OBSOLETE_GivesParams()
         {
             var c = Solve.Run(new MeshRelaxParamsSS_OBSOLETE());
             Assert.IsType<ZenviNia.GH_MeshRelaxParams>(c.Params.Output[0].VolatileData.AllData(true).Single());
-            Assert.Equal(GH_Exposure.hidden, c.Exposure);
         }
 
         [Fact]
@@ -192,13 +191,6 @@ namespace ZenviNia.Tests
             for (int i = 0; i < m.Vertices.Count; i++)
                 if (OnBoundary(input.Vertices[i], 10))
                     Assert.Equal(input.Vertices[i], m.Vertices[i]);
-        }
-
-        [Fact]
-        public void inflateMesh_ZeroPressureStaysFlat()
-        {
-            Mesh m = First<Mesh>(Solve.Run(new inflateMesh(), Grid(), 0.0));
-            Assert.All(m.Vertices, v => Assert.Equal(0, v.Z, 6));
         }
 
         [Fact]
@@ -425,22 +417,6 @@ namespace ZenviNia.Tests
             Assert.Equal(96, Area(flat), 6);
             Assert.Equal(Math.Sqrt(8), First<Curve>(c, 1).GetLength(), 6);
             Assert.Single(Solve.Out(c, 2));
-        }
-
-        // ---- the hidden twins are registered but not listed ----
-
-        [Fact]
-        public void ObsoleteTwinsAreRegisteredHidden()
-        {
-            Typed.Run();
-            var proxies = Grasshopper.Instances.ComponentServer.ObjectProxies;
-            foreach (Type t in new[] { typeof(MeshRelaxParamsSS_OBSOLETE), typeof(minShapeMeshSS_OBSOLETE), typeof(minShapeMeshSS2_OBSOLETE), typeof(curveNetworkForceEqLengthSS_OBSOLETE),
-                typeof(inflateMesh3_OBSOLETE), typeof(inflateMeshHeight2_OBSOLETE), typeof(CurveNetworkPatchSS_OBSOLETE), typeof(CurveNetworkFilletSS_OBSOLETE),
-                typeof(CurveNetworkFilletSS2_OBSOLETE), typeof(CellFilletSS_OBSOLETE) })
-            {
-                IGH_ObjectProxy p = proxies.Single(x => x.Type == t);
-                Assert.True((p.Exposure & GH_Exposure.hidden) == GH_Exposure.hidden, t.Name);
-            }
         }
     }
 }

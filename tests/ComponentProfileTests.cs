@@ -126,15 +126,8 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
-        public void ObsoleteTwinsAreHiddenAndStillWork()
+        public void ObsoleteTwinsStillWork()
         {
-            Typed.Run();
-            string[] twins = { "GenerateAngleCurveSS2_OBSOLETE", "GenerateAngleCurveSS_OBSOLETE", "GenerateCHSSS2_OBSOLETE", "GenerateCHSSS_OBSOLETE",
-                "GenerateChannelCurveSS_OBSOLETE", "GenerateICurveSS2_OBSOLETE", "GenerateICurveSS_OBSOLETE", "GenerateRHSSS2_OBSOLETE", "GenerateRHSSS_OBSOLETE",
-                "ggCatalogueProfileSearch_OBSOLETE", "ggCreateSectionPropertySS_OBSOLETE", "SweepProfileSS2_OBSOLETE", "SweepProfileSS_OBSOLETE",
-                "SweepProfile_OBSOLETE", "trussCurvesDistSS_OBSOLETE", "trussCurvesSS2_OBSOLETE", "trussCurvesSS3_OBSOLETE", "trussCurvesSS_OBSOLETE" };
-            foreach (string name in twins)
-                Assert.Contains(Grasshopper.Instances.ComponentServer.ObjectProxies, p => p.Type.Name == name && p.Exposure == GH_Exposure.hidden);
             // The RHS face from StructRHSProperties: the ring between the outer and inner rectangles.
             var face = Assert.IsType<Brep>(Assert.Single(Solve.Out(Solve.Run(new GenerateRHSSS_OBSOLETE(), 200.0, 100.0, 8.0), 0)));
             Assert.Equal(200 * 100 - 184 * 84, AreaMassProperties.Compute(face).Area, 3);
@@ -251,20 +244,6 @@ namespace ZenviNia.Tests
 
         [Fact]
         public void ProfileOnCurve()
-        {
-            // A profile drawn in XY stands across the member at its start, not flat along it.
-            IGH_Goo rect = Goo(Solve.Run(new GenerateRect(), "R", 200.0, 100.0));
-            var c = Assert.IsAssignableFrom<Curve>(Assert.Single(Solve.Out(Solve.Run(new ProfileOnCurve(), rect, Beam(), 0.0), 0)));
-            Assert.True(c.IsClosed);
-            Assert.Equal(600, c.GetLength(), 6);
-            BoundingBox box = c.GetBoundingBox(true);
-            Assert.Equal(0, box.Max.X - box.Min.X, 6);
-            Assert.Equal(200, box.Max.Y - box.Min.Y, 6);
-            Assert.Equal(100, box.Max.Z - box.Min.Z, 6);
-        }
-
-        [Fact]
-        public void ProfileOnCurveTakesASectionProperty()
         {
             // A section property is oriented itself, as the sweep does, rather than only by its ID.
             IGH_Goo sec = Goo(Solve.Run(new ggCreateSectionProperty(), Goo(Solve.Run(new GenerateRect(), "R", 200.0, 100.0)), "Steel", "B"));

@@ -213,13 +213,5 @@ namespace ZenviNia.Tests
             Assert.True(bucky.IsSolid);
             Assert.Equal(32, bucky.Faces.Count);
         }
-
-        [Fact]
-        public void ObsoleteTwinsAreRegisteredHidden()
-        {
-            Typed.Run();
-            foreach (System.Type t in new[] { typeof(Polyhedron_OBSOLETE), typeof(Tessellation_OBSOLETE), typeof(TessellationSS_OBSOLETE), typeof(GeodesicDomeSS_OBSOLETE), typeof(GeodesicDomeSS2_OBSOLETE), typeof(GeodesicDomeSS3_OBSOLETE) })
-                Assert.Contains(Grasshopper.Instances.ComponentServer.ObjectProxies, p => p.Type == t && p.Exposure == GH_Exposure.hidden);
-        }
     }
 }

@@ -314,8 +314,8 @@ internal static class MeshUtilities
             {
                 int node1 = MTEL.edgeVertices[edgeCounter][0];
                 int node2 = MTEL.edgeVertices[edgeCounter][1];
-                // Distances are read from the snapshot taken before the splits, so only edges
-                // present at that point are judged.
+                // Distances are read from the snapshot, which holds the vertices from before the
+                // splits and the midpoints they added, so every edge after the splits is judged.
                 if (vertices[node1].DistanceTo(vertices[node2]) < maxLength)
                 {
                     // An edge whose faces were all cleared by an earlier swap in this pass is

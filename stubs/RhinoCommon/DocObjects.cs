@@ -352,28 +352,39 @@ namespace Rhino.DocObjects
             return m_object;
         }
 
+        private GeometryBase m_geometry;
+
+        // The object's geometry as the CAD program hands it out: a copy, made once for this reference, so that a
+        // command changing it leaves the document object as it was until the command replaces the object.
+        private GeometryBase Geometry()
+        {
+            if (m_geometry == null && m_object?.Geometry != null)
+                m_geometry = m_object.Geometry.Duplicate();
+            return m_geometry;
+        }
+
         public Point Point()
         {
-            return m_object?.Geometry as Point;
+            return Geometry() as Point;
         }
 
         public Curve Curve()
         {
             if (GeometryComponentIndex.ComponentIndexType == ComponentIndexType.BrepEdge)
                 return Edge();
-            return m_object?.Geometry as Curve;
+            return Geometry() as Curve;
         }
 
         public Brep Brep()
         {
-            if (m_object?.Geometry is Extrusion extrusion)
+            if (Geometry() is Extrusion extrusion)
                 return extrusion.ToBrep();
-            return m_object?.Geometry as Brep;
+            return Geometry() as Brep;
         }
 
         public Mesh Mesh()
         {
-            return m_object?.Geometry as Mesh;
+            return Geometry() as Mesh;
         }
 
         public BrepEdge Edge()

@@ -61,9 +61,9 @@ namespace ZenviNia
                 return;
             double fillet = 0;
             DA.GetData<double>(4, ref fillet);
-            // Width comes before height here, unlike the input order, to match the parameter order
-            // the constructor takes.
-            IfcIShapeProfileDef p = new IfcIShapeProfileDef(null, "", width, height, thickness, thickness2) { FilletRadius = fillet };
+            // Height (the depth) comes before width, as in the input order and the constructor's
+            // parameter order.
+            IfcIShapeProfileDef p = new IfcIShapeProfileDef(null, "", height, width, thickness, thickness2) { FilletRadius = fillet };
             if (p != null)
                 DA.SetData(0, new GH_IFCProfileDef(p));
         }

@@ -137,9 +137,8 @@ namespace ZenviNia.Analysis
             create(out first, out last, n, v, w);
             int count = 0;
             // Stops after maxminor line searches, the first one included, or once the largest
-            // gradient component is no more than maxnorm, or when the last line search could not
-            // move (s·y = 0 leaves no curvature to build a direction from, e.g. under no load).
-            while (minor < maxminor && NLP.norm(n, g) > maxnorm && last.sy != 0)
+            // gradient component is no more than maxnorm.
+            while (minor < maxminor && NLP.norm(n, g) > maxnorm)
             {
                 minor = minor + 1;
                 direction(first, last, g, d, n);

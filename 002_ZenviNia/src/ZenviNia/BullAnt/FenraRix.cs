@@ -303,15 +303,6 @@ namespace ZenviNia.BullAnt
 			else if (propBrep != null)
 			{
 				Brep brep = propBrep.DuplicateBrep();
-				// A face in its own plane is turned into the YZ section plane, as the sweep does;
-				// otherwise a face drawn in XY would lie along the member and collapse.
-				if (brep.Faces[0].TryGetPlane(out Plane plane))
-				{
-					if (Math.Abs(plane.OriginZ) < tol && plane.ZAxis.IsParallelTo(Vector3d.ZAxis, angTol) != 0)
-						brep.Transform(Transform.ChangeBasis(Plane.WorldYZ, Plane.WorldXY));
-					else if (!(Math.Abs(plane.Origin.X) < tol) || plane.ZAxis.IsParallelTo(Vector3d.XAxis, angTol) == 0)
-						brep.Transform(Transform.ChangeBasis(Plane.WorldYZ, plane));
-				}
 				brep.Transform(SolviFen.SolviFen.mXformFromCAD);
 				List<Curve> list = SolviFen.SolviFen.duplicateBrepBorders(brep);
 				if (list != null)

@@ -13,7 +13,7 @@ namespace ZenviNia.SectionCatalogue
     {
         /// <summary>Dictionary of Catalogue items.</summary>
         internal SortedDictionary<string, StructRegCollection> RegionCollections { get { if (catalogues == null) { fillCatalogueCollection(); } return catalogues; } }
-        internal void ResetCatalogue() { catalogues = null; }
+        internal void ResetCatalogue() { }
         /// <summary>Get titles of all regions in catalogue.</summary>
         public List<string> getRegionTitles()
         {

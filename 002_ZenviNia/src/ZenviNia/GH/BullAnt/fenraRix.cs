@@ -90,9 +90,9 @@ namespace ZenviNia.GH.BullAnt
                 }
                 else
                 {
-                    // An open curve is divided with the ends included, so the points run from the
-                    // start of the curve to its end.
-                    C.DivideByCount(n * 2 - 1, true, out pts);
+                    // An open curve is divided into 2n spans with the ends included, so the 2n + 1
+                    // points run from the start of the curve to its end and give n segments.
+                    C.DivideByCount(n * 2, true, out pts);
                     lPoints = new List<Point3d>(pts);
                 }
                 PolyCurve pc = new PolyCurve();

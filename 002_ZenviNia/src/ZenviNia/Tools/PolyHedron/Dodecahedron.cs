@@ -11,10 +11,10 @@ namespace ZenviNia.Tools.PolyHedron
     {
         internal Dodecahedron(double size, double tol) : base(size)
         {
-            // These fixed ratios scale with size; x3 = 2 * x1 and x2 ≈ 1.333 * x1 in the listed
-            // values, so changing one ratio alone distorts the faces.
+            // These fixed ratios scale with size; x3 = 2 * x1 and x2 = 4/3 * x1, the only ratio at
+            // which the faces are planar, so changing one ratio alone distorts the faces.
             double x1 = 0.15749 * size;
-            double x2 = 0.209985 * size;
+            double x2 = x1 * 4 / 3;
             double x3 = 0.31498 * size;
             // Corners 0-11 lie at z >= 0 and 12-19 are their mirror at z < 0; face index lists
             // depend on this ordering.
