@@ -290,10 +290,16 @@ namespace Rhino.Geometry
             return f.IsTriangle ? new[] { V[f.A], V[f.B], V[f.C] } : new[] { V[f.A], V[f.B], V[f.C], V[f.D] };
         }
 
-        internal Vector3d FaceNormal(int faceIndex)
+        // A face's normal scaled with its size (for a quad, the cross product of its diagonals).
+        internal Vector3d FaceAreaNormal(int faceIndex)
         {
             MeshFace f = F[faceIndex];
-            Vector3d n = f.IsTriangle ? Vector3d.CrossProduct(V[f.B] - V[f.A], V[f.C] - V[f.A]) : Vector3d.CrossProduct(V[f.C] - V[f.A], V[f.D] - V[f.B]);
+            return f.IsTriangle ? Vector3d.CrossProduct(V[f.B] - V[f.A], V[f.C] - V[f.A]) : Vector3d.CrossProduct(V[f.C] - V[f.A], V[f.D] - V[f.B]);
+        }
+
+        internal Vector3d FaceNormal(int faceIndex)
+        {
+            Vector3d n = FaceAreaNormal(faceIndex);
             n.Unitize();
             return n;
         }
@@ -986,7 +992,7 @@ namespace Rhino.Geometry.Collections
                 MeshFace f = mesh.F[i];
                 if (!f.IsValid(mesh.V.Count))
                     continue;
-                Vector3d n = f.IsTriangle ? Vector3d.CrossProduct(mesh.V[f.B] - mesh.V[f.A], mesh.V[f.C] - mesh.V[f.A]) : Vector3d.CrossProduct(mesh.V[f.C] - mesh.V[f.A], mesh.V[f.D] - mesh.V[f.B]);
+                Vector3d n = mesh.FaceAreaNormal(i);
                 foreach (int c in f.Corners())
                     acc[c] = acc[c] + n;
             }
