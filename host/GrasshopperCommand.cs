@@ -176,13 +176,16 @@ public static class GrasshopperHost
     /// default. Returns false on cancel.
     private static bool AskInput(RhinoDoc doc, Definition definition, IGH_Param p)
     {
-        string line = CommandLine.Ask(Describe(p));
-        if (CommandLine.IsCancel(line))
-            return false;
-        if (line.Length == 0)
-            return true;
-        while (line.StartsWith("<", StringComparison.Ordinal))
+        string line;
+        while (true)
         {
+            line = CommandLine.Ask(Describe(p));
+            if (CommandLine.IsCancel(line))
+                return false;
+            if (line.Length == 0)
+                return true;
+            if (!line.StartsWith("<", StringComparison.Ordinal))
+                break;
             IGH_Param source = FindOutput(definition, line.Substring(1).Trim());
             if (source != null)
             {
@@ -192,11 +195,6 @@ public static class GrasshopperHost
                 return true;
             }
             Console.WriteLine("No such component output: " + line);
-            line = CommandLine.Ask(Describe(p));
-            if (CommandLine.IsCancel(line))
-                return false;
-            if (line.Length == 0)
-                return true;
         }
         p.ClearData();
         string[] branches = line.Split('|');
