@@ -17,7 +17,7 @@ class DocumentScaleWatcher
     internal void SubscribeDocumentEvents()
     {
         Rhino.RhinoDoc.DocumentPropertiesChanged += new EventHandler<DocumentEventArgs>(myDropEventHandler);
-        Rhino.RhinoDoc.BeginOpenDocument += new EventHandler<DocumentOpenEventArgs>(onBeginOpenDoc);
+        Rhino.RhinoDoc.EndOpenDocument += new EventHandler<DocumentOpenEventArgs>(onBeginOpenDoc);
     }
 
     private void onBeginOpenDoc(object sender, DocumentOpenEventArgs e)
