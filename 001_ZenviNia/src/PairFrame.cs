@@ -48,20 +48,21 @@ internal class PairFrame : LatticeBase
       return false;
     }
     /// <summary>
-    /// Once the first ball's centroid falls inside, the call returns right away and the second ball
-    /// is never tested; when only the second ball is added, the call still returns false.
+    /// Each ball whose centroid falls inside is added; the call returns true when any ball
+    /// is added.
     /// </summary>
     protected override bool Select(Transform centre, Transform wop)
     {
+      bool added = false;
       Point3d p = m_largeSc.Centroid;
       p.Transform(centre);
       if (PointInBrep(p))
-        return addPart(m_largeSc, centre, gcolour, wop);
+        added = addPart(m_largeSc, centre, gcolour, wop);
 
       p = m_smallSc.Centroid;
       p.Transform(centre);
       if (PointInBrep(p))
-        addPart(m_smallSc, centre, patterncolour, wop);
-      return false;
+        added |= addPart(m_smallSc, centre, patterncolour, wop);
+      return added;
     }
 }

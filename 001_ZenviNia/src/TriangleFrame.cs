@@ -77,14 +77,14 @@ internal class TriangleFrame : LatticeBase
       return false;
     }
     /// <summary>
-    /// If the base strut is inside, it alone is added and the others are skipped.
+    /// Each part whose centroid falls inside is added.
     /// </summary>
     protected override bool Select(Transform centre, Transform wop)
     {
       Point3d p = m_largeSc.Centroid;
       p.Transform(centre);
       if (PointInBrep(p))
-        return addPart(m_largeSc, centre, StartColour, wop);
+        addPart(m_largeSc, centre, StartColour, wop);
       p = RodA.Centroid;
       p.Transform(centre);
       if (PointInBrep(p))
