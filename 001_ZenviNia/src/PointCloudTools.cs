@@ -110,19 +110,19 @@ static class PointCloudTools
                 if (m.ClosestPoint(col, out p, bestdist))
                 {
                     Point3d pt = m.PointAt(p);
-                    diff = pt - col;
-                    double lendiff = diff.Length;
+                    Vector3d cand = pt - col;
+                    double lendiff = cand.Length;
                     if (lendiff < bestdist)
-                        if (!diff.IsTiny(RhinoDoc.ActiveDoc.ModelAbsoluteTolerance))
+                        if (!cand.IsTiny(RhinoDoc.ActiveDoc.ModelAbsoluteTolerance))
                         {
+                            diff = cand;
                             line = new PointConnection(col, pt, c);
                             bestdist = lendiff;
                         }
                 }
 
             }
-            // diff holds the last curve hit, not the nearest one, and may be a tiny offset that
-            // was rejected for the preview line; line can then be null while diff is valid.
+            // diff holds the nearest accepted curve hit, and line is set whenever diff is valid.
             if (diff.IsValid)
             {
                 count++;
@@ -182,6 +182,8 @@ static class PointCloudTools
                 if (pts[j].DistanceTo(col) <= resolution)
                     break;
             }
+            if (j == count)
+                continue;
             Point3d pt = curve.PointAt(par[j]);
             Vector3d diff = pt - pts[j];
             if (!diff.IsTiny(RhinoDoc.ActiveDoc.ModelAbsoluteTolerance))
@@ -220,8 +222,8 @@ static class PointCloudTools
 
         List<Point3d> pts = new List<Point3d>(inPts.Count);
         double xMin = 0; double yMin = 0; double zMin = 0; // Initial Minimum point
-        // With a valid plane, min stays at the origin of that plane's frame; without one, it is
-        // the world origin unless a bounding box replaces it.
+        // min is the origin (of the plane's frame when a plane is given) unless a bounding box
+        // replaces it.
         Point3d min = new Point3d(xMin, yMin, zMin);
         Point3d max = inMin;
         //check to see if a plane is given or not
@@ -242,6 +244,7 @@ static class PointCloudTools
             else
             {
                 BoundingBox b = new BoundingBox(pts);
+                min = b.Min;
                 max = b.Max;
             }
         }
@@ -545,8 +548,8 @@ static class PointCloudTools
         IEnumerable<RhinoObject> testposs = doc.Objects.GetObjectList(settings);
         foreach (RhinoObject mpts in testposs)
         {
-            // col is read here without a null check, though it is tested for null above.
-            if (mpts.Id != col.Id)
+            // A null col excludes no point.
+            if (col == null || mpts.Id != col.Id)
             {
                 PointObject tpt = mpts as PointObject;
                 for (int i = 0; i != 4; i++)
