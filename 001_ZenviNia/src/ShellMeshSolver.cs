@@ -390,8 +390,7 @@ internal class ShellMeshSolver : SolverBase
                     if (change > maxChange)
                         maxChange = change;
                 }
-                if (Settings.DisplacementTolerance > maxChange)
-                    dof = 0;
+                dof = Settings.DisplacementTolerance > maxChange ? FreeDofCount + 1 : 0;
             }
             else if (IterationCount == 1)
             {
