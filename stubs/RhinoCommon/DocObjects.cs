@@ -356,7 +356,7 @@ namespace Rhino.DocObjects
 
         // The object's geometry as the CAD program hands it out: a copy, made once for this reference, so that a
         // command changing it leaves the document object as it was until the command replaces the object.
-        private GeometryBase Geometry()
+        public GeometryBase Geometry()
         {
             if (m_geometry == null && m_object?.Geometry != null)
                 m_geometry = m_object.Geometry.Duplicate();

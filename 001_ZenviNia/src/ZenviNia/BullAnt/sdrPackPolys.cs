@@ -123,8 +123,8 @@ namespace ZenviNia.BullAnt
                     return (int)go1.CommandResult();
                 options.iPackArr = (int)poly;
 
-                // In BoundingBox mode no solids are gathered, so bbox stays empty and the list
-                // passed on is null.
+                // In BoundingBox mode no solids are gathered, only the bounding box of the picked
+                // objects, and the list passed on is null.
                 if (poly == Tools.PolyHedron.Arrange.BoundingBox)
                     breps = null;
                 else
@@ -148,6 +148,17 @@ namespace ZenviNia.BullAnt
                             else
                                 bbox.Union(brep.GetBoundingBox(true));
                             breps.Add(brep);
+                        }
+                    }
+                    else
+                    {
+                        GeometryBase geo = go1.Object(i).Geometry();
+                        if (geo != null)
+                        {
+                            if (!bWorld)
+                                bbox.Union(geo.GetBoundingBox(currentWorkPlane));
+                            else
+                                bbox.Union(geo.GetBoundingBox(true));
                         }
                     }
                 }
