@@ -54,7 +54,7 @@ namespace ZenviNia.Structure
         /// <param name="ID">Unique Identifier</param>
         /// <param name="name">Profile name</param>
         /// <param name="material">Material</param>
-        protected StructProp(int ID, string name, string material) : base (ID,name) { }
+        protected StructProp(int ID, string name, string material) : base (ID,name) { mStrMaterial = material; }
 
         /// <summary>
         /// Pads the ID with zeros before the name, e.g. prefixLength 3 and mID 42: floor(log10

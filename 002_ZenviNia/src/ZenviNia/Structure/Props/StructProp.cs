@@ -25,9 +25,9 @@ namespace ZenviNia.Structure.Props
         protected StructProp(int id) : base(id, "") { }
         protected StructProp(int id, string name) :base (id, name) { }
         /// <summary>
-        /// The material argument is not stored.
+        /// The material argument is stored in mStrMaterial.
         /// </summary>
-        protected StructProp(int ID, string name, string material) : base(ID, name) { }
+        protected StructProp(int ID, string name, string material) : base(ID, name) { mStrMaterial = material; }
         protected virtual string genName(int prefixLength)
         {
             string strPrefix = StringTable.nqc(972);
