@@ -110,7 +110,7 @@ namespace ZenviNia
         /// </summary>
         internal static double[] AreaUnitFactors = {  1, 1e6, 10.7639111056, 1550.0031, 1.19599005 };
         internal static double[] VolumeUnitFactors = { 1, 1e6, 1e9, 1.30795062, 35.3146667, 61023.7441, 1000, 264.172052 };
-        internal static double[] MassUnitFactors = {  1, 1e-3, 1e-6, 1e3, 2.20462262185, 0.000984207, 0.0685401 };
+        internal static double[] MassUnitFactors = {  1, 1e-3, 1e-6, 1e3, 2.20462262185, 2.20462262185 / 2000, 0.0685401 };
 
         internal static double[] TemperatureUnitFactors = {  1, 1, 0.55555, 1 };
 
@@ -118,7 +118,7 @@ namespace ZenviNia
         /// Indexed by Stress and applied to pascals, e.g. 1e6 Pa times 1e-6 gives 1 MPa.
         /// </summary>
         internal static double[] StressUnitFactors = { 1, 1e-3, 1e-6, 1e-9, 1, 1e-6, 1.4503773800721813e-7, 0.00014503773800721815, 0.020884417972831127, 1.4503773800721813e-07, 1 };
-        internal static double[] ForcePerLengthUnitFactors = { 1, 1000, 175.13, 14.59389, 175130, 14594  };
+        internal static double[] ForcePerLengthUnitFactors = { 1, 1e-3, 0.22480894387 / 39.3708, 0.22480894387 * FeetToMetre, 0.00022480894387 / 39.3708, 0.00022480894387 * FeetToMetre };
 
         /// <summary>
         /// Returns the factor that scales the named length unit to metres. Matching ignores case
@@ -168,19 +168,19 @@ namespace ZenviNia
         }
         /// <summary>
         /// Matches the name against the known force units, ignoring case. On a miss the loop exits
-        /// with i at 4, so the name and factor are written over slot 4, and kN is returned.
+        /// with i at 5, so the name and factor are written to the trailing slot, and that slot is returned.
         /// </summary>
         internal static  Force AddForceUnit(string strUnit, double defaultValue)
         {
             int i;
-            for (i = 0; i < m_sForceUnits.GetUpperBound(0) - 1; i++)
+            for (i = 0; i < m_sForceUnits.GetUpperBound(0); i++)
             {
                 if (string.Compare(strUnit, m_sForceUnits[i], true) == 0)
                     return (Force)i;
             }
             m_sForceUnits[i] = strUnit;
             ForceUnitFactors[i] = defaultValue;
-            return Force.kN;
+            return (Force)i;
         }
        /// <summary>
        /// Parsing is case-sensitive and must match an enum name exactly. A null or unknown string

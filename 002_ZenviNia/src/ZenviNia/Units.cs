@@ -239,7 +239,7 @@ namespace ZenviNia
         /// <summary>
         /// Matching ignores case. When no label matches, i ends on the last slot, so the shared
         /// static label and factor at that slot are overwritten with the given string and factor
-        /// for every later caller, and KiloNewton is returned.
+        /// for every later caller, and that slot is returned.
         /// </summary>
         internal static Force ParseForce(string str, double d)
         {
@@ -249,7 +249,7 @@ namespace ZenviNia
                     return (Force)i;
             sFORCEUNITLABEL[i] = str;
             ForceFactors[i] = d;
-            return Force.KiloNewton;
+            return (Force)i;
         }
         /// <summary>
         /// Takes an exact enum member name. Any name that fails to parse, null included, becomes
