@@ -47,9 +47,9 @@ internal class BoundaryLoop
         foreach (Edge edge in Edges)
         {
             SurfaceNode oe = edge.FaceA == Face ? edge.FaceB : edge.FaceA;
-            // An edge with no face on the other side ends the whole search with Unset.
+            // An edge with no face on the other side is skipped.
             if (oe == null)
-                return Vector3d.Unset;
+                continue;
             Polyline op = PolylineGeometry.ReducePolyline(oe.Polygons[0].Polyline, tol);
             if (op.Count == 5)
             {
