@@ -27,10 +27,12 @@ static class BrepEdgeEditing
         GetObject gs = new GetObject();
         gs.SetCommandPrompt(StringTable.GetString(5594));
         gs.GeometryFilter = ObjectType.Surface | ObjectType.Brep;
-        Rhino.Input.GetResult getResult = gs.GetMultiple(1, 0);
-        // The option is added after GetMultiple has returned, so only its default value reaches
-        // the code below.
         gs.AddOptionDouble(StringTable.GetString(5621), ref dSnap);
+        Rhino.Input.GetResult getResult = gs.GetMultiple(1, 0);
+        // The option is offered while picking; after each option change the objects are asked
+        // for again.
+        while (getResult == Rhino.Input.GetResult.Option)
+            getResult = gs.GetMultiple(1, 0);
         if (gs.CommandResult() != Result.Success)
             return gs.CommandResult();
 
