@@ -37,8 +37,9 @@ using ZenviNia.Geometry ;
 
         private void    addFace(Brep face, double maximumLength)
             {       
-                        // Only the last non-planar face seen is kept. Later seams are cut against
-                        // it, even for planar faces that follow.
+                        // Only the current face is kept, and only when it is non-planar. Seams on
+                        // planar faces stay straight lines.
+                        NonPlanarFace = null ;
                         if (face.Faces[0] != null)
                     if (!face.Faces[0].IsPlanar()) NonPlanarFace = face.Faces[0] ;
            
@@ -110,14 +111,14 @@ using ZenviNia.Geometry ;
                         Point3d[] array1, array2 ,array3 ;
                         array1 = new Point3d[0] ; array2 = new Point3d[0]  ; array3 = new Point3d[0] ;
                         bottomLeftCrv.DivideByCount( num, false , out array1); 
-                        int num1 = array1.GetUpperBound(0) + 1  ;
+                        int num1 = array1 == null ? 0 : array1.GetUpperBound(0) + 1  ;
                         a.Add(start) ;
                         for (int q = 0; q < num1; q++) a.Add(GetOrAddVertex(array1[q])) ;
                         a.Add(end) ;
 
                         num = (int)(sideLength / TargetEdgeLength + 0.5); 
                         sideCrv.DivideByCount( num, false , out array3); 
-                        int num2 = array3.GetUpperBound(0) + 1  ;
+                        int num2 = array3 == null ? 0 : array3.GetUpperBound(0) + 1  ;
                         for (int q = 0; q < num2; q++) c.Add(GetOrAddVertex(array3[q])) ;
            
                         // The count on the longest edge is capped at num1 + num2 interior points.
@@ -125,7 +126,7 @@ using ZenviNia.Geometry ;
                         // can be stitched to.
                         num =  Math.Min((int)(bottomRightLength / TargetEdgeLength + 0.5), num1 + num2);
                         bottomRightCrv.DivideByCount( num, false , out array2); 
-                        int num3 = array2.GetUpperBound(0) + 1  ;
+                        int num3 = array2 == null ? 0 : array2.GetUpperBound(0) + 1  ;
                         b.Add(start) ;
                         for (int q = 0; q < num3; q++) b.Add(GetOrAddVertex(array2[q])) ;
                         b.Add(ll) ;
@@ -226,31 +227,30 @@ using ZenviNia.Geometry ;
                    
         
                    bottomLeftCrv.DivideByCount( num, false , out array1); 
-                   int num1 = array1.GetUpperBound(0) + 1  ;
+                   int num1 = array1 == null ? 0 : array1.GetUpperBound(0) + 1  ;
                    bottomRow.Add(bottomLeft) ;
                    for (int i= 0; i < num1; i++) bottomRow.Add(GetOrAddVertex(array1[i])) ;
                    bottomRow.Add(bottomRight) ;
 
                    num = (int)(bottomRightLength / TargetEdgeLength + 0.5); 
                    bottomRightCrv.DivideByCount( num, false , out array2); 
-                   int num2 = array2.GetUpperBound(0) + 1  ;
+                   int num2 = array2 == null ? 0 : array2.GetUpperBound(0) + 1  ;
                    rightRow.Add(bottomRight) ;
                    for (int i = 0; i < num2; i++) rightRow.Add(GetOrAddVertex(array2[i])) ;
                    rightRow.Add(upperRight) ;
 
                    num = (int)(upperRightLength / TargetEdgeLength + 0.5);
                    UpperRightCrv.DivideByCount( num, false , out array3); 
-                   // Unlike num1 and num2, this takes GetUpperBound without +1, so one interior
-                   // point fewer is added.
-                   int num3 = array3.GetUpperBound(0);
+                   // Like num1 and num2, this counts every interior point.
+                   int num3 = array3 == null ? 0 : array3.GetUpperBound(0) + 1;
                    topRow.Add(upperRight) ;
                    for (int i = 0; i < num3; i++) topRow.Add(GetOrAddVertex(array3[i])) ;
                    topRow.Add(upperLeft) ;
 
                    num = (int)(upperLeftLength / TargetEdgeLength + 0.5);
                    UpperLeftCrv.DivideByCount( num, false , out array5); 
-                   // This is taken the same way as num3, without +1.
-                   int num5 = array5.GetUpperBound(0);
+                   // This is taken the same way as num3.
+                   int num5 = array5 == null ? 0 : array5.GetUpperBound(0) + 1;
                    leftRow.Add(upperLeft) ;
                    for (int i = 0; i < num5; i++) leftRow.Add(GetOrAddVertex(array5[i])) ;
                    leftRow.Add(bottomLeft) ;
@@ -278,7 +278,8 @@ using ZenviNia.Geometry ;
                     Point3d[] ptArray = new Point3d[0] ;
                     Rhino.Geometry.Intersect.Intersection.BrepPlane(NonPlanarFace.DuplicateFace(false), plane, IntersectionTolerance, out crvs, out ptArray);
                     // Only the first intersection curve is taken. A plane that misses the face
-                    // leaves crvs empty.
+                    // leaves crvs empty, and then the straight line is kept.
+                    if (crvs == null || crvs.Length == 0) return temp ;
                     temp = crvs[0] ; 
                     temp.ClosestPoint(start , out t1) ;
                     temp.ClosestPoint(end , out t0) ;
