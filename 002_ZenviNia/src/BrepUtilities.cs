@@ -173,6 +173,8 @@ internal static class BrepUtilities
                     continue;
                 BrepTrim trim = loop.Trims[0];
                 int[] edgeFaces = trim.Edge.AdjacentFaces();
+                if (edgeFaces.Length < 2)
+                    continue;
                 // Picks whichever face on the shared edge is not the current face.
                 BrepFace holeFace = copy.Faces[edgeFaces[0] == face.FaceIndex ? edgeFaces[1] : edgeFaces[0]];
                 Brep hole = null;
@@ -198,7 +200,7 @@ internal static class BrepUtilities
                                 Plane plane = new Plane(edge.PointAtStart, edge.PointAtEnd - edge.PointAtStart);
                                 BoundingBox box = holeFace.GetBoundingBox(plane);
                                 box.Inflate(box.Diagonal.Length / 20);
-                                plane = new Plane(box.Min, plane.Normal);
+                                plane = new Plane(plane.PointAt(box.Min.X, box.Min.Y, box.Min.Z), plane.Normal);
                                 if (loopCurve.Transform(Transform.PlanarProjection(plane)))
                                 {
                                     Surface extrusion = Surface.CreateExtrusion(loopCurve, plane.Normal * (box.Max.Z - box.Min.Z));
@@ -211,6 +213,7 @@ internal static class BrepUtilities
                     }
                     if (capped == null)
                         return null;
+                    hole = capped;
                 }
                 else
                     hole = capped;
@@ -548,7 +551,10 @@ internal static class BrepUtilities
                                                         // Extrusion profiles must lie in world XY, so the
                                                         // loops are mapped from the cap plane's coordinates
                                                         // into world XY.
-                                                        Transform toPlane = Transform.ChangeBasis(Plane.WorldXY, planes[first]);
+                                                        Plane profilePlane = planes[first];
+                                                        if (profilePlane.ZAxis * offset < 0)
+                                                            profilePlane.Flip();
+                                                        Transform toPlane = Transform.ChangeBasis(Plane.WorldXY, profilePlane);
                                                         if (edgeCurves.Count > 1)
                                                         {
                                                             // The longest loop is taken as the outer profile and
@@ -567,7 +573,7 @@ internal static class BrepUtilities
                                                             profile = loops[longestIndex].DuplicateCurve();
                                                             profile.Transform(toPlane);
                                                             extrusion.SetOuterProfile(profile, true);
-                                                            for (int loopIndex = 1; loopIndex < loops.Length; loopIndex++)
+                                                            for (int loopIndex = 0; loopIndex < loops.Length; loopIndex++)
                                                                 if (loopIndex != longestIndex)
                                                                 {
                                                                     profile = loops[loopIndex].DuplicateCurve();
@@ -581,7 +587,7 @@ internal static class BrepUtilities
                                                             profile.Transform(toPlane);
                                                             extrusion.SetOuterProfile(profile, true);
                                                         }
-                                                        extrusion.SetPathAndUp(start, start + offset, planes[first].YAxis);
+                                                        extrusion.SetPathAndUp(profilePlane.Origin, profilePlane.Origin + offset, profilePlane.YAxis);
                                                         converted++;
                                                         if (doc != null)
                                                         {
