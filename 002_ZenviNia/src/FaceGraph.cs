@@ -366,7 +366,10 @@ internal class FaceGraph
                 }
             }
             else
+            {
                 fff = new Edge(f, Vertices[i1], Vertices[i2]);
+                Edges[ky] = fff;
+            }
             edgesForPolyline.Add(fff);
             pll.Add(cd);
             pVert = pt;
