@@ -112,12 +112,13 @@ class GeodesicMesh {
 		// These counts cover the grid with every vertex where (row + column) is a multiple of 3
 		// removed. The result feeds edgeCount in GetOrientedSegmentLines.
 		if ( skipTriangleCenters ) {
+			long stripFrequency = buckyClass == BuckyClassTYPE.TWO ? frequency / 2 : frequency;
 			stripCountA = 0;
-			for ( outerIndex = 0; outerIndex <= frequency; outerIndex = outerIndex + 3 )
+			for ( outerIndex = 0; outerIndex <= stripFrequency; outerIndex = outerIndex + 3 )
 				stripCountA = stripCountA + 2 * outerIndex;
 			stripCountB = 1;
-			for ( outerIndex = 3; outerIndex <= frequency; outerIndex = outerIndex + 3 )
-				stripCountB = stripCountB + frequency - outerIndex;
+			for ( outerIndex = 3; outerIndex <= stripFrequency; outerIndex = outerIndex + 3 )
+				stripCountB = stripCountB + stripFrequency - outerIndex;
 			stripTotal = stripCountA + stripCountB - 1;
 		}
 		// The class selects which counts drive the table sizes. Any other class leaves them at
@@ -1740,10 +1741,12 @@ class GeodesicMesh {
 		int lineCount = lines.Count;
 		double tolerance = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance * 2;
 		int index = 0;
-		// This overwrites the shared edgeCount with the strip total. Any later method that loops
+		// When triangle centres are skipped, this overwrites the shared edgeCount with the strip
+		// total. Any later method that loops
 		// to edgeCount sees the new value until ComputeFrequencyCounts or ApplyClassTopology
 		// resets it.
-		edgeCount = stripTotal;
+		if ( skipTriangleCenters )
+			edgeCount = stripTotal;
 		for ( innerIndex = 0; innerIndex <= sectorCount; innerIndex++ ) {
 			if ( geoShape == GeoTYPE.ICOSAHEDRON )
 				RotateIcosahedronSector( innerIndex );
