@@ -202,6 +202,19 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void OcTreeOnAPlaneHoldsPointsBelowThePlaneOrigin()
+        {
+            var pts = new List<Point3d> { P(-4, -3, -2), P(-1, -1, -1), P(1, 2, 0.5), P(3, 1, 2) };
+            var c = Solve.Run(new ocTree(), pts, 2, Plane.WorldXY);
+            List<Box> boxes = Solve.Out(c, 0).Cast<Box>().ToList();
+            Assert.Equal(4, Solve.Out(c, 1).Cast<int>().Sum());
+            Assert.All(pts, p => Assert.Contains(boxes, b => b.Contains(p)));
+            BoundingBox all = BoundingBox.Empty;
+            foreach (Box b in boxes) all.Union(b.BoundingBox);
+            Assert.Equal(0, all.Min.DistanceTo(P(-4, -3, -2)), 6);
+        }
+
+        [Fact]
         public void ProximityGeometryKeepsPointsNearTheGeometry()
         {
             Brep box = new Box(Plane.WorldXY, new Interval(9, 11), new Interval(9, 11), new Interval(0, 1)).ToBrep();

@@ -68,8 +68,8 @@ internal static class GeometryTools
     {
         List<Point3d> ptsLocal = new List<Point3d>(points.Count);
         double x = 0, y = 0, z = 0;
-        // pmin stays at the world origin unless the bounding box is computed in the world-plane
-        // branch below, so with a valid basis or a given pmax the octree always starts at (0,0,0).
+        // pmin stays at the world origin unless a bounding box is computed in a branch below, so
+        // with a given pmax the octree always starts at (0,0,0).
         Point3d pmin = new Point3d(x, y, z);
 
         //if we have a custom plane i.e., basis is valid, we need to convert the points and pmax[if user given] to world Plane.
@@ -94,6 +94,7 @@ internal static class GeometryTools
             {
                 BoundingBox bbxLocal = new BoundingBox(ptsLocal);
                 pmax = bbxLocal.Max;
+                pmin = bbxLocal.Min;
 
             }
 
@@ -433,7 +434,7 @@ internal static class GeometryTools
         point.Transform(transFormLocaltoWorld);
         Point3d[] copyPoints = new Point3d[4];
 
-        copyPoints[0] = new Point3d(point);
+        copyPoints[0] = new Point3d(pt);
         // The four copies are the point itself, its X-flip, its X and Y flip, and its Y-flip. This
         // order matches the labels and the entries of returnPoints.
         copyPoints[1] = new Point3d(-point.X, point.Y, point.Z);
@@ -469,7 +470,7 @@ internal static class GeometryTools
         foreach (var recA in allPoints)
         {
 
-            if (((ModelComponent)recA).Id != ((ModelComponent)RhinoObject).Id)
+            if (RhinoObject == null || ((ModelComponent)recA).Id != ((ModelComponent)RhinoObject).Id)
             {
 
                 PointObject recA_pt = (PointObject)(recA);
