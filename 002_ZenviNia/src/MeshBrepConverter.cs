@@ -548,8 +548,9 @@ internal class MeshBrepConverter
             {
                 foreach (var p in pds)
                 {
-                    p.Transform(xfi);
-                    pd0.Add(new Point3d(p.X, p.Y, 0));
+                    var pp = p;
+                    pp.Transform(xfi);
+                    pd0.Add(new Point3d(pp.X, pp.Y, 0));
                 }
             }
 
@@ -563,12 +564,13 @@ internal class MeshBrepConverter
             }
             {
                 var pts2 = msh2.Vertices.ToPoint3dArray();
-                xfi = Transform.ChangeBasis(Rhino.Geometry.Plane.WorldXY, pln);
+                xfi = Transform.ChangeBasis(pln, Rhino.Geometry.Plane.WorldXY);
                 msh2.Vertices.Clear();
                 foreach (var p in pts2)
                 {
-                    p.Transform(xfi);
-                    msh2.Vertices.Add(p);
+                    var pp = p;
+                    pp.Transform(xfi);
+                    msh2.Vertices.Add(pp);
                 }
             }
             // Triangles are paired into quads only when no snap list is given and ConvertToQuads
@@ -1710,12 +1712,12 @@ internal class MeshBrepConverter
         List<Polyline> segs = new List<Polyline>();
         int ct = polyline.Count;
         if (polyline.IsClosed) ct = polyline.Count - 1;
-        Vector3d ve0 = polyline[0] - polyline[ct];
+        Vector3d ve0 = polyline[0] - polyline[ct - 1];
         Vector3d ve1;
         Polyline pl = new Polyline();
-        for (int i = 1; i < ct; ++i)
+        for (int i = 1; i <= ct; ++i)
         {
-            ve1 = polyline[i] - polyline[i - 1];
+            ve1 = polyline[i % ct] - polyline[i - 1];
             if (BasicOpenNurbs.calcAngleBetweenVectors(ve1, ve0) > alfMax)
             {
                 if (pl.Count > 0)
@@ -1745,7 +1747,7 @@ internal class MeshBrepConverter
             ve1 = pl[1] - pl[0];
             if (BasicOpenNurbs.calcAngleBetweenVectors(ve1, ve0) > alfMax) cs.Add(pl[0]);
             ve0 = ve1;
-            for (int j = 2; j < last; ++j)
+            for (int j = 2; j <= last; ++j)
             {
                 ve1 = pl[j] - pl[j - 1];
                 if (BasicOpenNurbs.calcAngleBetweenVectors(ve1, ve0) > alfMax) cs.Add(pl[j - 1]);
@@ -1788,7 +1790,7 @@ internal class MeshBrepConverter
                 }
                 for (int s = 0; s < corners.Count; ++s)
                 {
-                    if (s == k) continue;
+                    if (s == k || corners[s].Count == 0) continue;
                     idx = corners[s].ClosestIndex(pt);
                     Point3d pc = corners[s][idx];
                     double dc = pc.DistanceTo(pt);

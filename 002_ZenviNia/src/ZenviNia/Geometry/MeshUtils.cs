@@ -2172,7 +2172,7 @@ namespace ZenviNia.Geometry
                     }
                     for (int a = 0; a < newLines.Count; a++)
                     {
-                        if (a == i)
+                        if (a == i || newLines[a].Count == 0)
                             continue;
                         index = newLines[a].ClosestIndex(pt);
                         ptT = newLines[a][index];
