@@ -153,16 +153,16 @@ class MixedElementSolver : ElementSet
         }
         double[] cross1 = cross1Buffer; double[] cross2 = cross2Buffer; double[] cross3 = cross3Buffer;
         // Each of these is the gradient of the volume with respect to one vector. For example,
-        // cross1 = (v2×v3)/6 is written here as v3 crossed with v2, which reverses its sign.
-        cross1[1] = (vector3[2] * vector2[3] - vector3[3] * vector2[2]) / 6;
-        cross1[2] = (vector3[3] * vector2[1] - vector3[1] * vector2[3]) / 6;
-        cross1[3] = (vector3[1] * vector2[2] - vector3[2] * vector2[1]) / 6;
-        cross2[1] = (vector1[2] * vector3[3] - vector1[3] * vector3[2]) / 6;
-        cross2[2] = (vector1[3] * vector3[1] - vector1[1] * vector3[3]) / 6;
-        cross2[3] = (vector1[1] * vector3[2] - vector1[2] * vector3[1]) / 6;
-        cross3[1] = (vector2[2] * vector1[3] - vector2[3] * vector1[2]) / 6;
-        cross3[2] = (vector2[3] * vector1[1] - vector2[1] * vector1[3]) / 6;
-        cross3[3] = (vector2[1] * vector1[2] - vector2[2] * vector1[1]) / 6;
+        // cross1 = (v2×v3)/6 is written here as v2 crossed with v3.
+        cross1[1] = (vector2[2] * vector3[3] - vector2[3] * vector3[2]) / 6;
+        cross1[2] = (vector2[3] * vector3[1] - vector2[1] * vector3[3]) / 6;
+        cross1[3] = (vector2[1] * vector3[2] - vector2[2] * vector3[1]) / 6;
+        cross2[1] = (vector3[2] * vector1[3] - vector3[3] * vector1[2]) / 6;
+        cross2[2] = (vector3[3] * vector1[1] - vector3[1] * vector1[3]) / 6;
+        cross2[3] = (vector3[1] * vector1[2] - vector3[2] * vector1[1]) / 6;
+        cross3[1] = (vector1[2] * vector2[3] - vector1[3] * vector2[2]) / 6;
+        cross3[2] = (vector1[3] * vector2[1] - vector1[1] * vector2[3]) / 6;
+        cross3[3] = (vector1[1] * vector2[2] - vector1[2] * vector2[1]) / 6;
         double volume = 0;
         for (int axis = 1; axis <= 3; axis++) volume += vector1[axis] * cross1[axis];
         energy = volume;
