@@ -416,6 +416,8 @@ internal class PanelSurfaceBuilder {
         // This needs a non-empty OpenNodes list, meaning ExtractPlanarBreps has run and rejected
         // at least one loop; otherwise the call returns null.
         SurfaceNode2 g2 = findClosestRelevantNode(p);
+        if (g2 == null)
+          return false;
         double d = g2.Coordinates.DistanceTo(p);
         g.ArcStart = d;
         if (d > maxEdgeDistanceFromNbr)
@@ -711,13 +713,13 @@ internal class PanelSurfaceBuilder {
             SurfaceNode2 nbr = edge.Node;
             g.SortedEdges[y] = global::EdgeSegment.Processed;
             // Neighbors[].Index is the element id stored when the edge was added.
-            Curve curve = AnalysisModel.Database.Elements[edge.Index].GeometryCurve;
+            Curve curve = edge.Index == 0 ? new LineCurve(g.Coordinates, nbr.Coordinates) : AnalysisModel.Database.Elements[edge.Index].GeometryCurve;
             int edgeCount = 1;
             cl.Add(curve);
             while (nbr.objectId != g.objectId) {
               int id = nbr.FindNextNeighbor(last.objectId);
               nbr.SortedEdges[id] = global::EdgeSegment.Processed;
-              curve = AnalysisModel.Database.Elements[nbr.Neighbors[id].Index].GeometryCurve;
+              curve = nbr.Neighbors[id].Index == 0 ? new LineCurve(nbr.Coordinates, nbr.Neighbors[id].Node.Coordinates) : AnalysisModel.Database.Elements[nbr.Neighbors[id].Index].GeometryCurve;
               cl.Add(curve);
               last = nbr;
               nbr = nbr.Neighbors[id].Node;
@@ -753,7 +755,7 @@ internal class PanelSurfaceBuilder {
             PositionedNode edge = g.Neighbors[y];
             SurfaceNode2 nbr = edge.Node;
             g.SortedEdges[y] = global::EdgeSegment.Processed;
-            Curve curve = AnalysisModel.Database.Elements[edge.Index].GeometryCurve.DuplicateCurve();
+            Curve curve = edge.Index == 0 ? new LineCurve(g.Coordinates, nbr.Coordinates) : AnalysisModel.Database.Elements[edge.Index].GeometryCurve.DuplicateCurve();
             int edgeCount = 1;
             if (curve.PointAtStart.DistanceTo(g.Coordinates) > curve.PointAtEnd.DistanceTo(g.Coordinates))
               curve.Reverse();
@@ -761,7 +763,7 @@ internal class PanelSurfaceBuilder {
             while (nbr.objectId != g.objectId) {
               int id = nbr.FindNextNeighbor(last.objectId);
               nbr.SortedEdges[id] = global::EdgeSegment.Processed;
-              curve = AnalysisModel.Database.Elements[nbr.Neighbors[id].Index].GeometryCurve.DuplicateCurve();
+              curve = nbr.Neighbors[id].Index == 0 ? new LineCurve(nbr.Coordinates, nbr.Neighbors[id].Node.Coordinates) : AnalysisModel.Database.Elements[nbr.Neighbors[id].Index].GeometryCurve.DuplicateCurve();
               if (curve.PointAtStart.DistanceTo(nbr.Coordinates) > curve.PointAtEnd.DistanceTo(nbr.Coordinates))
                 curve.Reverse();
               polyCurve.Append(curve);
@@ -813,7 +815,7 @@ internal class PanelSurfaceBuilder {
     if (produce) {
       int edgeCount = 1;
       List<Curve> cl = new List<Curve>();
-      Curve curve = AnalysisModel.Database.Elements[edge.Index].GeometryCurve;
+      Curve curve = edge.Index == 0 ? new LineCurve(node.Coordinates, nbr.Coordinates) : AnalysisModel.Database.Elements[edge.Index].GeometryCurve;
       cl.Add(curve);
       while (nbr.objectId != node.objectId) {
         int id = nbr.FindNextNeighbor(last.objectId);
@@ -824,7 +826,7 @@ internal class PanelSurfaceBuilder {
         else
           nextEdges.Add(id + 1);
         nbr.SortedEdges[id] = global::EdgeSegment.Processed;
-        curve = AnalysisModel.Database.Elements[nbr.Neighbors[id].Index].GeometryCurve;
+        curve = nbr.Neighbors[id].Index == 0 ? new LineCurve(nbr.Coordinates, nbr.Neighbors[id].Node.Coordinates) : AnalysisModel.Database.Elements[nbr.Neighbors[id].Index].GeometryCurve;
         cl.Add(curve);
         last = nbr;
         nbr = nbr.Neighbors[id].Node;
