@@ -84,7 +84,7 @@ internal static partial class PolylineGeometry
                     // GetUpperBound is -1 for an empty array, so a profile whose offset fails is
                     // skipped and later indexes into p no longer line up with the surviving
                     // offsets.
-                    j = offsets.GetUpperBound(0);
+                    j = offsets == null ? -1 : offsets.GetUpperBound(0);
                     if (j < 0)
                         continue;
 
@@ -146,18 +146,17 @@ internal static partial class PolylineGeometry
             for (i = 0; i < profileCount - 1; i++)
             {
                 lastOffsetProfile = offsetProfiles[i];
-                // Extend can return null when the curve cannot be extended, and the next call on
-                // it would then throw.
-                lastOffsetProfile = lastOffsetProfile.Extend(CurveEnd.End, offsetInterval, CurveExtensionStyle.Smooth);
+                // Extend can return null when the curve cannot be extended, and the profile is
+                // then kept unextended.
+                lastOffsetProfile = lastOffsetProfile.Extend(CurveEnd.End, offsetInterval, CurveExtensionStyle.Smooth) ?? offsetProfiles[i];
                 if (lastOffsetProfile.IsLinear())
                     lastOffsetProfile = new LineCurve(lastOffsetProfile.PointAtStart, lastOffsetProfile.PointAtEnd);
 
-                // The inner search stops before the last profile, so the last one is only reached
-                // by the loop further down.
-                for (foundte = i + 1; foundte < profileCount - 1; foundte++)
+                // The inner search runs up to and including the last profile.
+                for (foundte = i + 1; foundte < profileCount; foundte++)
                 {
                     nextOffsetProfile = offsetProfiles[foundte];
-                    nextOffsetProfile = nextOffsetProfile.Extend(CurveEnd.Both, offsetInterval, CurveExtensionStyle.Smooth);
+                    nextOffsetProfile = nextOffsetProfile.Extend(CurveEnd.Both, offsetInterval, CurveExtensionStyle.Smooth) ?? offsetProfiles[foundte];
                     if (nextOffsetProfile.IsLinear())
                         nextOffsetProfile = new LineCurve(nextOffsetProfile.PointAtStart, nextOffsetProfile.PointAtEnd);
 
@@ -172,12 +171,12 @@ internal static partial class PolylineGeometry
                     break;
             }
 
-            // When no pair filleted, foundte equals profileCount - 1 after the loops, so this loop
-            // handles only the last profile.
+            // When no pair filleted, foundte equals profileCount after the loops, so this loop
+            // does not run.
             for (i = foundte + 1; i < profileCount; i++)
             {
                 nextOffsetProfile = offsetProfiles[i];
-                nextOffsetProfile = nextOffsetProfile.Extend(CurveEnd.Both, offsetInterval, CurveExtensionStyle.Smooth);
+                nextOffsetProfile = nextOffsetProfile.Extend(CurveEnd.Both, offsetInterval, CurveExtensionStyle.Smooth) ?? offsetProfiles[i];
                 if (nextOffsetProfile.IsLinear())
                     nextOffsetProfile = new LineCurve(nextOffsetProfile.PointAtStart, nextOffsetProfile.PointAtEnd);
 
@@ -539,14 +538,14 @@ internal static partial class PolylineGeometry
                         if (nv.Count > 0)
                         {
                             start = nv[0].ParameterA;
-                            end = startLimit;
-                            for (int i = 1; i < si.Count; i++)
+                            end = nv[0].ParameterA;
+                            for (int i = 1; i < nv.Count; i++)
                             {
-                                double dd = si[i].ParameterA;
+                                double dd = nv[i].ParameterA;
                                 if (dd < start)
                                     start = dd;
 
-                                if (dd > endLimit)
+                                if (dd > end)
                                     end = dd;
                             }
                         }
@@ -576,10 +575,12 @@ internal static partial class PolylineGeometry
                 }
             double t2 = curve.Domain.Mid;
             // When both fillet points fall on the same half of the domain, the curve is cut to the
-            // limits and the search is run again.
+            // limits where that gives a curve, and the search is run again.
             if (startPara > t2 && endPara > t2 || startPara < t2 && endPara < t2)
             {
-                curve = curve.Trim(startLimit, endLimit);
+                Curve trimmedToLimits = curve.Trim(startLimit, endLimit);
+                if (trimmedToLimits != null)
+                    curve = trimmedToLimits;
                 if (!Rhino.Geometry.Curve.GetFilletPoints(curve, curve, draft, start, end, out startPara, out endPara, out pl))
                     return false;
             }

@@ -402,7 +402,7 @@ namespace ZenviNia.Geometry
 						// Offsets toward the centroid, so a positive dOffset shrinks the cell.
 						// Only the first result of each offset is used.
 						offsets = crvs[i].Offset(ptC, norm, dOffset, tol, CurveOffsetCornerStyle.None);
-						imax = offsets.GetUpperBound(0);
+						imax = offsets == null ? -1 : offsets.GetUpperBound(0);
 						if (imax >= 0)
 						{
 							Curve offSeg = offsets[0];
@@ -456,13 +456,13 @@ namespace ZenviNia.Geometry
 					{
 						rc = (Curve)C[i];
 						// Extension by dOffset restores the length lost at corners by the offset.
-						rc = rc.Extend(CurveEnd.End, dOffset, CurveExtensionStyle.Smooth);
+						rc = rc.Extend(CurveEnd.End, dOffset, CurveExtensionStyle.Smooth) ?? (Curve)C[i];
 						if (rc.IsLinear())
 							rc = new LineCurve(rc.PointAtStart, rc.PointAtEnd);
-						for (lastEx = i + 1; lastEx < nCurvs - 1 && !linked; lastEx++)
+						for (lastEx = i + 1; lastEx < nCurvs && !linked; lastEx++)
 						{
 							Curve cx = (Curve)C[lastEx];
-							cx = cx.Extend(CurveEnd.Both, dOffset, CurveExtensionStyle.Smooth);
+							cx = cx.Extend(CurveEnd.Both, dOffset, CurveExtensionStyle.Smooth) ?? (Curve)C[lastEx];
 							if (cx.IsLinear())
 								cx = new LineCurve(cx.PointAtStart, cx.PointAtEnd);
 							if (filletCurves(ref rc, cx, radius, points[lastEx], tol))
@@ -479,7 +479,7 @@ namespace ZenviNia.Geometry
 					for (i = lastEx+1; i < nCurvs; ++i)
 					{
 						Curve ci = (Curve)C[i];
-						ci = ci.Extend(CurveEnd.Both, dOffset, CurveExtensionStyle.Smooth);
+						ci = ci.Extend(CurveEnd.Both, dOffset, CurveExtensionStyle.Smooth) ?? (Curve)C[i];
 						if (ci.IsLinear())
 							ci = new LineCurve(ci.PointAtStart, ci.PointAtEnd);
 						filletCurves(ref rc, ci, radius, points[i], tol);

@@ -170,13 +170,13 @@ namespace ZenviNia.Geometry
                             if (ci.Count > 0)
                             {
                                 start = ci[0].ParameterA;
-                                end = intersect_start;
-                                for (int i = 1; i < selfIntersect.Count; i++)
+                                end = ci[0].ParameterA;
+                                for (int i = 1; i < ci.Count; i++)
                                 {
-                                    double t = selfIntersect[i].ParameterA;
+                                    double t = ci[i].ParameterA;
                                     if (t < start)
                                         start = t;
-                                    if (t > intersect_end)
+                                    if (t > end)
                                         end = t;
                                 }
                             }
