@@ -62,6 +62,18 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void ConvCurveKeepsEveryPolyCurveSegmentWhenAnArcIsSplitByTheRadiusLimit()
+        {
+            var pc = new PolyCurve();
+            pc.Append(new LineCurve(P(0, 0), P(10, 0)));
+            pc.Append(new ArcCurve(new Arc(P(10, 0), P(15, 1), P(20, 0))));
+            var c = Solve.Run(new convCurve(), pc, 0.01, 0.05, false, 5.0);
+            var result = (Curve)Solve.Out(c, 0).Single();
+            Assert.Equal(0, result.PointAtStart.DistanceTo(P(0, 0)), 6);
+            Assert.Equal(0, result.PointAtEnd.DistanceTo(P(20, 0)), 6);
+        }
+
+        [Fact]
         public void ConvCurveTwinsSimplifyAsWell()
         {
             var sCurve = new PolylineCurve(new[] { P(0, 0), P(2, 0), P(4, 0) });

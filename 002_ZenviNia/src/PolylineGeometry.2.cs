@@ -370,8 +370,8 @@ internal static partial class PolylineGeometry
         var copy = crv as PolyCurve;
         var curves = new List<Curve>();
         // For a polycurve each segment is refitted starting from the previous result's end point,
-        // which keeps the run continuous. A segment that gets too large a radius returns only its
-        // own split arcs, discarding the segments already built.
+        // which keeps the run continuous. A segment that gets too large a radius is replaced by
+        // its own split arcs.
         if ((object)copy != null)
         {
             copy = copy.DuplicatePolyCurve();
@@ -398,8 +398,13 @@ internal static partial class PolylineGeometry
                 {
                     b = new Arc(start, duo.PointAt(duo.Domain.Mid), duo.PointAtEnd);
                     if ((!double.IsNaN(maxRadius)) && (b.Radius > maxRadius))
-                        return SplitToBoundedArcs(duo, linTol, maxRadius);
-                    curves.Add(new ArcCurve(b));
+                    {
+                        var split = SplitToBoundedArcs(duo, linTol, maxRadius);
+                        for (int j = 0; j < split.SegmentCount; j++)
+                            curves.Add(split.SegmentCurve(j));
+                    }
+                    else
+                        curves.Add(new ArcCurve(b));
                     start = duo.PointAtEnd;
                 }
                 else
