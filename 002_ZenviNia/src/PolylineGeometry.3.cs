@@ -116,7 +116,7 @@ internal static partial class PolylineGeometry
     {
         var result = new PolyCurve();
         var segments = ProcessPolyCurve(curve, false, false, minDist, angleTol).Explode();
-        var pt = curve.PointAtEnd;
+        var pt = curve.PointAtStart;
         var k = 0;
         for (; k < segments.Length - 1; k++)
         {
