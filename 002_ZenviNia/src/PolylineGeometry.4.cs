@@ -296,7 +296,7 @@ static partial class PolylineGeometry
         Polyline ppl = new Polyline();
         if (cc.TryGetPolyline(out ppl))
         {
-            res.AddRange(ppl);
+            res.AddRange(ppl.Skip(1));
             return true;
         }
 
@@ -382,7 +382,7 @@ static partial class PolylineGeometry
             }
             if (!same)
             {
-                res.Add(cc.PointAtEnd);
+                res.Add(pt1);
                 return;
             }
         }

@@ -642,7 +642,7 @@ namespace ZenviNia.Geometry
             Polyline plTmp = new Polyline();
             if (curve.TryGetPolyline(out plTmp))
             {
-                pl.AddRange(plTmp);
+                pl.AddRange(plTmp.Skip(1));
                 return true;
             }
             if (curve is PolyCurve pc)
