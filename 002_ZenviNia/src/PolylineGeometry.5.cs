@@ -227,18 +227,19 @@ internal static PolyCurve FitPolyCurve(Polyline pl, double minR, double tol, dou
         }
     }
     /// <summary>
-    /// Checks the midpoint between each vertex and the start point, not the vertices themselves.
-    /// With pt equal to start the first test is the start point itself.
+    /// Checks the midpoint between each vertex and the previous vertex, not the vertices themselves.
+    /// With pt equal to prev the first test is the start point itself.
     /// </summary>
     private static bool IsPolylineNearCircle (Polyline pl, Circle c, double tol)
     {
-        Point3d start = pl[0];
+        Point3d prev = pl[0];
         foreach (Point3d pt in pl)
         {
-            Point3d midPoint = (pt + start) / 2;
+            Point3d midPoint = (pt + prev) / 2;
             Point3d circlePoint = c.ClosestPoint(midPoint);
             double d = midPoint.DistanceTo(circlePoint);
             if (d > tol) return false;
+            prev = pt;
         }
         return true;
     }
