@@ -497,7 +497,7 @@ internal static partial class PolylineGeometry
             // midpoint itself is not a division point.
             double[] p = half1.DivideByLength(dist/2, false, true);
             points.Add(curve.PointAtStart);
-            for (int i = 1; i < p.Length; i+=2) points.Add(half1.PointAt(p[i]));
+            for (int i = 0; i < p.Length; i+=2) points.Add(half1.PointAt(p[i]));
             p = half2.DivideByLength(dist/2, false);
             for (int i = 0; i < p.Length; i+=2) points.Add(half2.PointAt(p[i]));
             points.Add(curve.PointAtEnd);
