@@ -111,6 +111,14 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void SimpPLKeepsTheStartOfAStraightChain()
+        {
+            var c = Solve.Run(new simpPL(), new PolylineCurve(new[] { P(0, 0), P(1, 0), P(2, 0), P(3, 0) }), 0.01);
+            Assert.True(((Curve)Solve.Out(c, 0).Single()).TryGetPolyline(out Polyline pl));
+            Assert.Equal(new[] { P(0, 0), P(3, 0) }, pl.ToArray());
+        }
+
+        [Fact]
         public void PolyCurveApproximatesClosedAndOpenCurvesToTheirEnds()
         {
             var circle = new ArcCurve(new Circle(Plane.WorldXY, 2));

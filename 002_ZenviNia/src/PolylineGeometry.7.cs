@@ -167,7 +167,7 @@ internal static partial class PolylineGeometry
 
             double tmin = 1, tmax = 0;
             bool straight = true;
-            for (int i = 1; i < lpoints.Count; i++)
+            for (int i = 0; i < lpoints.Count; i++)
             {
                 var t = l.ClosestParameter(lpoints[i]);
                 if (lpoints[i].DistanceTo(l.PointAt(t)) > tolerance)
@@ -634,7 +634,7 @@ internal static partial class PolylineGeometry
                 // The first interior span sets the pattern, and the interior spans before the
                 // clamped end are checked against it with the same 1% allowance.
                 var pattern = crv.Knots[crv.Degree] - crv.Knots[crv.Degree - 1];
-                var knotsn = crv.Knots.Count - crv.Degree - 1;
+                var knotsn = crv.Knots.Count - crv.Degree + 1;
                 var pMeshd = pattern / 100;
 
                 for (var i = crv.Degree + 1; i < knotsn; i++)
