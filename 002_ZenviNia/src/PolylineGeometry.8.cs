@@ -291,7 +291,9 @@ internal static partial class PolylineGeometry
                     {
                         // The last vertex is replaced by the segment's exact end so the next
                         // segment joins it.
-                        pOut.Append(new Line(pt, j + 1 == xpl.Count ? pt2 : xpl[j]));
+                        Point3d ptNext = j + 1 == xpl.Count ? pt2 : xpl[j];
+                        pOut.Append(new Line(pt, ptNext));
+                        pt = ptNext;
                     }
                 }
                 else
@@ -450,7 +452,13 @@ internal static partial class PolylineGeometry
         }
         Circle c = Circle.Unset;
         if (curve.TryGetCircle(out c, tolerance))
-            return new ArcCurve(new Circle(new Plane(new Point3d(c.Plane.OriginX, c.Plane.OriginY, 0), Vector3d.XAxis, Vector3d.YAxis), c.Radius));
+        {
+            if (c.Plane.ZAxis.IsParallelTo(Vector3d.ZAxis) != 0)
+                return new ArcCurve(new Circle(new Plane(new Point3d(c.Plane.OriginX, c.Plane.OriginY, 0), Vector3d.XAxis, Vector3d.YAxis), c.Radius));
+            NurbsCurve ncCircle = c.ToNurbsCurve();
+            ncCircle.Transform(Transform.PlanarProjection(Plane.WorldXY));
+            return ncCircle;
+        }
         Arc d = Arc.Unset;
         if (TryGetArc(curve, tolerance, out d))
         {

@@ -432,7 +432,13 @@ namespace ZenviNia.Geometry
                 return new LineCurve(new Point3d(c.PointAtStart.X, c.PointAtStart.Y, 0), new Point3d(c.PointAtEnd.X, c.PointAtEnd.Y, 0));
             Circle circ = Circle.Unset;
             if (c.TryGetCircle(out circ, tol))
-                return new ArcCurve(new Circle(new Plane(new Point3d(circ.Plane.OriginX, circ.Plane.OriginY, 0), Vector3d.XAxis, Vector3d.YAxis), circ.Radius));
+            {
+                if (circ.Plane.ZAxis.IsParallelTo(Vector3d.ZAxis) != 0)
+                    return new ArcCurve(new Circle(new Plane(new Point3d(circ.Plane.OriginX, circ.Plane.OriginY, 0), Vector3d.XAxis, Vector3d.YAxis), circ.Radius));
+                NurbsCurve ncCircle = circ.ToNurbsCurve();
+                ncCircle.Transform(Transform.PlanarProjection(Plane.WorldXY));
+                return ncCircle;
+            }
             Arc arc = Arc.Unset;
             if (TryGetArc(c, tol, out arc))
             {
