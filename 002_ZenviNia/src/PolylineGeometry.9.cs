@@ -157,13 +157,12 @@ internal static partial class PolylineGeometry
                     }
 
                     // Before any later segment is added, the first kept curve is oriented so that
-                    // its end is the endpoint nearer the next raw segment. This only works when a
-                    // later segment exists: if the last segment is the first one long enough,
-                    // segments[index + 1] is out of range.
+                    // its end is the endpoint nearer the next raw segment. If the last segment is
+                    // the first one long enough, the next segment wraps around to the first one.
                     var firstStart = curves[0].PointAtStart;
                     var firstEnd = curves[0].PointAtEnd;
-                    var nextStart = segments[index + 1].PointAtStart;
-                    var nextEnd = segments[index + 1].PointAtEnd;
+                    var nextStart = segments[(index + 1) % segments.Count].PointAtStart;
+                    var nextEnd = segments[(index + 1) % segments.Count].PointAtEnd;
                     if (Math.Min(firstStart.DistanceTo(nextStart), firstStart.DistanceTo(nextEnd)) <
                         Math.Min(firstEnd.DistanceTo(nextStart), firstEnd.DistanceTo(nextEnd)))
                         curves[0].Reverse();
@@ -371,7 +370,7 @@ internal static partial class PolylineGeometry
                         {
                             pipe = CreateOffsetChain(curves, points, radius, 0.0, centroid, normal, tolerance, plane,
                                 minLength, angleTolerance);
-                            if (!pipe.IsClosed) return null;
+                            if (pipe == null || !pipe.IsClosed) return null;
 
                             var cap = AreaMassProperties.Compute(pipe);
                             area = Math.Abs(cap.Area);
