@@ -109,7 +109,7 @@ internal static partial class PolylineGeometry
                     }
                     // With a mesh, the new point is pulled onto the mesh if it lies within spacing
                     // of it; otherwise it stays where it is.
-                    mesh?.ClosestPoint(current, out current, spacing);
+                    if (mesh != null && mesh.ClosestPoint(current, out Point3d pulled, spacing) >= 0) current = pulled;
                     index = 0;
                     minDistance = starts[0].DistanceTo(current);
                     for (int k = 1; k < starts.Count; k++) {
@@ -182,7 +182,7 @@ internal static partial class PolylineGeometry
                             break;
                         }
 
-                        mesh?.ClosestPoint(current, out current, spacing);
+                        if (mesh != null && mesh.ClosestPoint(current, out Point3d pulled, spacing) >= 0) current = pulled;
                         
                         index = 0;
                         minDistance = starts[0].DistanceTo(current);
@@ -198,9 +198,9 @@ internal static partial class PolylineGeometry
                         }
                         step = steps[index];
                         bool selfHit = false;
-                        // This check begins at index 1, not 0 as in the forward walk, so the
-                        // current head of the path is skipped.
-                        for (int k = 1; k < path.Count - 3; k++) {
+                        // This check begins at index 3, as the backward walk prepends, so the
+                        // three most recent points at the head of the path are skipped.
+                        for (int k = 3; k < path.Count; k++) {
                             if (path[k].DistanceTo(current) < spacing) {
                                 selfHit = true;
                                 break;
@@ -376,7 +376,8 @@ internal static partial class PolylineGeometry
         count = firstParams.Count;
         for (int n=1;n<count;n++) {
             Curve piece = first.DuplicateCurve();
-            piece.Trim(firstParams[n - 1], firstParams[n]);
+            piece = piece.Trim(firstParams[n - 1], firstParams[n]);
+            if (piece == null) continue;
             // Each piece adds its own start point, and the overall end is appended once after the
             // loop, so shared breakpoints are added once.
             firstPoints.Add(piece.PointAtStart);
@@ -384,7 +385,7 @@ internal static partial class PolylineGeometry
             // Truncates toward zero, so a piece 9.9 long with spacing 2 gives 4 divisions.
             int divisions = (int)(length / firstSpacing);
             divisionParams = piece.DivideByCount(divisions, false, out divisionPoints);
-            firstPoints.AddRange(divisionPoints);
+            if (divisionPoints != null) firstPoints.AddRange(divisionPoints);
         }
         firstPoints.Add(first.PointAtEnd);
         count = secondParams.Count;
@@ -392,12 +393,13 @@ internal static partial class PolylineGeometry
         divisionParams = new double[0];
         for (int n = 1; n < count; n++) {
             Curve piece = second.DuplicateCurve();
-            piece.Trim(secondParams[n-1], secondParams[n]);
+            piece = piece.Trim(secondParams[n-1], secondParams[n]);
+            if (piece == null) continue;
             secondPoints.Add(piece.PointAtStart);
             length = piece.GetLength();
             int divisions = (int)(length / secondSpacing);
             divisionParams = piece.DivideByCount(divisions, false, out divisionPoints);
-            secondPoints.AddRange(divisionPoints);
+            if (divisionPoints != null) secondPoints.AddRange(divisionPoints);
         }
         secondPoints.Add(second.PointAtEnd);
         points = new List<Point3d>();
@@ -484,8 +486,8 @@ internal static partial class PolylineGeometry
             }
             else {
                 // A plane that misses the brep but still cuts its bounding box may reach the brep
-                // again further on. The sweep stops only once it leaves the box.
-                if (!Rhino.Geometry.Intersect.Intersection.BrepPlane(boundsBrep, plane, tolerance, out sections, out sectionPoints)) {
+                // again further on. The sweep stops only once it has passed the box.
+                if (!Rhino.Geometry.Intersect.Intersection.BrepPlane(boundsBrep, plane, tolerance, out sections, out sectionPoints) && IsBoxBehind(bounds, origin, step)) {
                     break;
                 }
             }
@@ -506,7 +508,7 @@ internal static partial class PolylineGeometry
                 }
             }
             else {
-                if (!Rhino.Geometry.Intersect.Intersection.BrepPlane(boundsBrep, plane, tolerance, out sections, out sectionPoints)) {
+                if (!Rhino.Geometry.Intersect.Intersection.BrepPlane(boundsBrep, plane, tolerance, out sections, out sectionPoints) && IsBoxBehind(bounds, origin, step)) {
                     break;
                 }
             }
@@ -528,7 +530,7 @@ internal static partial class PolylineGeometry
                 }
             }
             else {
-                if (!Rhino.Geometry.Intersect.Intersection.BrepPlane(boundsBrep, plane, tolerance, out sections, out sectionPoints)) {
+                if (!Rhino.Geometry.Intersect.Intersection.BrepPlane(boundsBrep, plane, tolerance, out sections, out sectionPoints) && IsBoxBehind(bounds, origin, step)) {
                     break;
                 }
             }
@@ -547,7 +549,7 @@ internal static partial class PolylineGeometry
                 }
             }
             else {
-                if (!Rhino.Geometry.Intersect.Intersection.BrepPlane(boundsBrep, plane, tolerance, out sections, out sectionPoints)) {
+                if (!Rhino.Geometry.Intersect.Intersection.BrepPlane(boundsBrep, plane, tolerance, out sections, out sectionPoints) && IsBoxBehind(bounds, origin, step)) {
                     break;
                 }
             }
@@ -555,6 +557,16 @@ internal static partial class PolylineGeometry
         }
         result.AddRange(ic);
         return result;
+    }
+
+    /// <summary>
+    /// True when every corner of the box lies on or behind the plane through origin, seen along step.
+    /// </summary>
+    private static bool IsBoxBehind(BoundingBox box, Point3d origin, Vector3d step) {
+        foreach (Point3d corner in box.GetCorners()) {
+            if ((corner - origin) * step > 0) return false;
+        }
+        return true;
     }
 
     /// <summary>
@@ -620,8 +632,8 @@ internal static partial class PolylineGeometry
                     }
                     if (projectedTo.DistanceTo(other.To) < tolerance && projectedTo.DistanceTo(current.From) > tolerance) {
                         next.Add(new Line(other.From, current.From));
-                        if (projectedTo.DistanceTo(current.To) > tolerance) next.Add(new Line(current.From, projectedTo));
-                        next.Add(new Line(projectedTo, current.To));
+                        next.Add(new Line(current.From, projectedTo));
+                        if (projectedTo.DistanceTo(current.To) > tolerance) next.Add(new Line(projectedTo, current.To));
                         merged = true;
                         continue;
                     }
