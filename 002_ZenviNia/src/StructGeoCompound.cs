@@ -94,12 +94,12 @@ internal class StructGeoCompound : StructGeomProperties
             double z = 0;
             Line l = new Line(xx, yy, zz, x, y, z);
             // Width is the thickness and depth the segment length, both converted by unit; the
-            // midpoint is not converted.
+            // midpoint is converted too.
             IfcRectangleProfileDef rp = new IfcRectangleProfileDef(m, "", Thickness * unit, l.Length * unit);
             List<int> psublist = m_ls;
             psublist.Add(rp.StepId);
             Point3d p = (l.From + l.To) / 2;
-            IfcCartesianPoint a2p1 = new IfcCartesianPoint(m, p.X, p.Y);
+            IfcCartesianPoint a2p1 = new IfcCartesianPoint(m, p.X * unit, p.Y * unit);
             m_ls.Add(a2p1.StepId);
             IfcAxis2Placement2D pos = new IfcAxis2Placement2D(a2p1);
             m_ls.Add(pos.StepId);
