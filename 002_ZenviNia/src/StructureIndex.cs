@@ -283,7 +283,7 @@ internal class StructureIndex
             node.ElementIds.AddRange(old.ElementIds);
             foreach (StructLine sl in old.Lines)
                 node.Lines.Add(sl);
-            this.nodeIndex.Remove(old);
+            this.supportNodeIndex.Remove(old);
         }
         this.supportNodeIndex.Insert(node, this.supportNodeIndex.Tolerance);
         return this.SupportNodes.Add(node);
