@@ -64,9 +64,8 @@ internal class OffsetCell : PatternBuilder
     }
 
     /// <summary>
-    /// If the first part's centre is inside, the method returns right away, so the second part is
-    /// then never tested. The method returns false when only the second part, or no part, is
-    /// emitted.
+    /// Emits each of the two parts whose centre lies inside any of the target shapes. The method
+    /// returns false.
     /// </summary>
     override protected bool AcceptEnclosed(Transform xf, Transform cs)
     {
@@ -81,7 +80,7 @@ internal class OffsetCell : PatternBuilder
             if(IsInsideAnyBrep(p))
             {
                 if(count==0)
-                    return(emitter(template, xf, c2, cs));
+                    emitter(template, xf, c2, cs);
                 else
                     emitter(oct2, xf, c1, cs);
             }

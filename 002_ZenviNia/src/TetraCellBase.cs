@@ -89,8 +89,7 @@ internal class TetraCellBase : PatternBuilder
     }
 
     /// <summary>
-    /// If the template's centre is inside, the method returns right away and skips the other three
-    /// parts.
+    /// Emits each of the four parts whose centre lies inside any of the target shapes.
     /// </summary>
     override protected bool AcceptEnclosed(Transform xf, Transform cs)
     {
@@ -109,7 +108,7 @@ internal class TetraCellBase : PatternBuilder
             if(IsInsideAnyBrep(p))
             {
                 if(count==0)
-                    return(emitter(template, xf, BaseColour, cs));
+                    emitter(template, xf, BaseColour, cs);
                 else if(count==1)
                     emitter(ShiftedPart, xf, ColourOneThird, cs);
                 else if(count==2)
