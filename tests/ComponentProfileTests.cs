@@ -276,6 +276,9 @@ namespace ZenviNia.Tests
             Assert.All(Solve.Out(c, 2), l => Assert.Equal(Math.Sqrt(18), ((Line)l).Length, 9));
             Assert.Equal(4, Solve.Out(c, 2).Count);
             Assert.Equal(new[] { 0.0, 3, 6, 9, 12 }, Solve.Out(c, 3).Select(l => Math.Round(((Line)l).From.X, 9)).OrderBy(x => x));
+            // Projected onto a bottom chord drawn the other way, the verticals stay upright.
+            var inv = Solve.Run(new trussCurves(), Chord(3), new LineCurve(new Point3d(12, 0, 0), Point3d.Origin), 4, (int)ZenviNia.Structure.Truss.TRUSSTYPE.PRATT, true);
+            Assert.All(Solve.Out(inv, 3), l => Assert.Equal(((Line)l).From.X, ((Line)l).To.X, 9));
             // One bay is no truss.
             Assert.Empty(Solve.Out(Solve.Run(new trussCurves(), Chord(3), Chord(0), 1), 0));
         }

@@ -36,11 +36,11 @@ internal static class TrussBuilder
             // half a panel from the first chord's points.
             if (trussType == Truss.TRUSSTYPE.WARREN)
             {
-                double[] tasAll = tCrv0.DivideByCount(2 * (divisions - 1), false);
+                double[] tasAll = tCrv0.DivideByCount(2 * (divisions - 1), false) ?? new double[0];
                 List<double> tasWarren0 = new List<double>(divisions);
                 for (int i = 0; i < tasAll.Length; i += 2)
                     tasWarren0.Add(tasAll[i]);
-                double[] tasWarren1 = tCrv1.DivideByCount(divisions - 1, false);
+                double[] tasWarren1 = tCrv1.DivideByCount(divisions - 1, false) ?? new double[0];
                 return BuildTrussMembers(crv0, crv1, tasWarren0.ToArray(), tasWarren1, trussType, out outCrvs0, out outCrvs1, out outDraw, out outLines, tol);
             }
 
@@ -55,7 +55,7 @@ internal static class TrussBuilder
                 for (int i = 0; i < tas0.Length; i++)
                 {
                     Rhino.Geometry.Plane pl = new Plane(crv0.PointAt(tas0[i]), crv0.TangentAt(tas0[i]));
-                    Rhino.Geometry.Intersect.CurveIntersections ccx = Rhino.Geometry.Intersect.Intersection.CurvePlane(crv1, pl, tol);
+                    Rhino.Geometry.Intersect.CurveIntersections ccx = Rhino.Geometry.Intersect.Intersection.CurvePlane(tCrv1, pl, tol);
                     if (ccx != null && ccx.Count > 0)
                     {
                         if (ccx[0].IsPoint) tts.Add(ccx[0].ParameterA);
@@ -152,7 +152,7 @@ internal static class TrussBuilder
                 outLines.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i])));
                 outDraw.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i + 1])));
             }
-            outLines.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i])));
+            if (divs > 0) outLines.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i])));
             i++;
             for (; i < divs; i++)
             {
@@ -187,7 +187,7 @@ internal static class TrussBuilder
                 outLines.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i])));
                 outDraw.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i + 1]), tCrv1.PointAt(tas1[i])));
             }
-            outLines.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i])));
+            if (divs > 0) outLines.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i])));
             i++;
             for (; i < divs; i++)
             {
@@ -370,7 +370,7 @@ internal static class TrussBuilder
                 outLines.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i])));
                 outDraw.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i + 1])));
             }
-            outLines.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i])));
+            if (divs > 0) outLines.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAt(tas0[i]), tCrv1.PointAt(tas1[i])));
             if (tCrv0.PointAtEnd.DistanceTo(tCrv1.PointAtEnd) > tol)
             {
                 outLines.Add(new Rhino.Geometry.LineCurve(tCrv0.PointAtEnd, tCrv1.PointAtEnd));
