@@ -363,7 +363,7 @@ namespace ZenviNia.Analysis {
 							delta = diff;
 						isum++;
 					}
-					if (mNlp.mDistTol > delta)
+					if (mNlp.mDistTol <= delta)
 						isum = 0;
 				} else if (major == 1) {
 					isum = 1;
