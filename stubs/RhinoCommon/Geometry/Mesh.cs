@@ -1081,6 +1081,12 @@ namespace Rhino.Geometry.Collections
             return mesh.Col.Count - 1;
         }
 
+        public bool Clear()
+        {
+            mesh.Col.Clear();
+            return true;
+        }
+
         public IEnumerator<Color> GetEnumerator()
         {
             return mesh.Col.ToList().GetEnumerator();

@@ -127,7 +127,7 @@ namespace ZenviNia.BullAnt
 			{
 				orientPoint = scale * orientPt;
 			}
-			IfcCardinalPointReference savedIP = IfcCardinalPointReference.DEFAULT;
+			IfcCardinalPointReference savedIP = (bp != null) ? bp.IP : IfcCardinalPointReference.DEFAULT;
 			if (propCurve != null)
 			{
 				if (propCurve.IsPlanar(tol))
@@ -152,8 +152,8 @@ namespace ZenviNia.BullAnt
 					bp = new StructPropSec();
 					bp.parseDefinition = false;
 					// savedIP holds the new section's default IP so the cardinal point can be put
-					// back after the sweep. When bp is supplied by the caller, savedIP stays
-					// DEFAULT, and bp.IP ends up DEFAULT after the sweep.
+					// back after the sweep. When bp is supplied by the caller, savedIP holds the
+					// caller's IP, which is put back after the sweep.
 					savedIP = bp.IP;
 					bp.IP = ip;
 					bp.sectionProperties = new StructUserCurveProperties("", new List<Curve> { curve2 });
@@ -196,7 +196,7 @@ namespace ZenviNia.BullAnt
 			// The path is scaled into internal units, and the result is scaled back with
 			// mScaleToCAD.
 			curve3.Scale(scale);
-			GeometryBase geometryBase = bp.CreateGeometryAlongCurve(curve3, orientPoint, orientAngle, 0.0001, true, bp.IP);
+			GeometryBase geometryBase = bp.CreateGeometryAlongCurve(curve3, orientPoint, orientAngle, 0.0001, true, ip);
 			bp.IP = savedIP;
 			if (geometryBase == null)
 				return null;
@@ -776,7 +776,7 @@ namespace ZenviNia.BullAnt
 					}
 				}
 			}
-			while (num < permissibleLoops)
+			while (num <= permissibleLoops && permissibleLoops > 0)
 			{
 				// A height below model tolerance means the shape did not inflate. That would also
 				// make the next scale factor divide by near zero, so the method gives up.
@@ -785,11 +785,11 @@ namespace ZenviNia.BullAnt
 					return null;
 				}
 				// Converges once the measured height is within accept of the target. If more faces
-				// came back than the input had, only the input's vertices are copied onto the
-				// input topology.
+				// came back than the input had with the same vertex count, the vertices are
+				// copied onto the input topology.
 				if (Math.Abs(targetHeight - num2) < accept)
 				{
-					if (mesh2.Faces.Count > mesh.Faces.Count)
+					if (mesh2.Faces.Count > mesh.Faces.Count && mesh2.Vertices.Count == mesh.Vertices.Count)
 					{
 						Mesh mesh3 = mesh.DuplicateMesh();
 						for (int i = 0; i < mesh2.Vertices.Count; i++)
@@ -800,11 +800,15 @@ namespace ZenviNia.BullAnt
 					}
 					return mesh2;
 				}
+				if (num == permissibleLoops)
+					break;
 				// Pressure scales by target/measured height, treating height as roughly
 				// proportional to pressure. Example: pressure 50 gives height 2, target 3, so the
 				// next pressure is 75.
 				pressure *= targetHeight / num2;
 				mesh2 = MeshUtilities.TryBuildMesh(mesh, pressure, 1000.0, 0.25, 0.0, list, list2, list3, restraintProximity, redraw);
+				if (mesh2 == null)
+					return null;
 				num2 = 0.0;
 				if (basePlane.IsValid)
 				{
@@ -951,6 +955,7 @@ namespace ZenviNia.BullAnt
 			}
 			double num9 = num8 - num7;
 			int k = 0;
+			mesh.VertexColors.Clear();
 			for (; k < num2; k++)
 			{
 				// Each value is mapped linearly into the interval before colouring. Example:
