@@ -231,6 +231,9 @@ namespace ZenviNia.Tests
             Assert.Equal(valleBex.contourColour(0).ToArgb(), LayerAt("Site::Walls::Inner").Color.ToArgb());
             Assert.Equal(valleBex.contourColour(0.5).ToArgb(), LayerAt("Site::Roof").Color.ToArgb());
             Assert.Equal(System.Drawing.Color.Black.ToArgb(), LayerAt("Other").Color.ToArgb());
+            // Cancelled, it leaves the layers as they were.
+            Assert.Contains("ggContour: Cancel", Typed.Run("Open", LayerModel(), "ggContour", "cancel"));
+            Assert.Equal(System.Drawing.Color.Black.ToArgb(), LayerAt("Site::Roof").Color.ToArgb());
         }
 
         [Fact]

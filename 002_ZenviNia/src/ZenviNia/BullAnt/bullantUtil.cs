@@ -73,8 +73,10 @@ namespace ZenviNia.BullAnt
                 }
                 res = go.Get();
             }
-            // Both values are written back even when the user cancelled, because the option loop
-            // ends on any non-Option result. Only the values changed before that point are stored.
+            if (res == GetResult.Cancel)
+                return Result.Cancel;
+            // Both values are written back once the option loop ends without a cancel. Only the
+            // values changed before that point are stored.
             settings.SetDouble(StringTable.Get(20773), t1);
             settings.SetDouble(StringTable.Get(20785), t2);
             // The range may be negative when t2 < t1, which runs the scale backwards. Zero gives
@@ -152,9 +154,9 @@ namespace ZenviNia.BullAnt
                 return (int)Rhino.Commands.Result.Failure;
             int count = 0;
             double maxAngle = DrawOptionsHolder.Instance.DrawOptions.dPl2PcAng * valleBex.DEGREES_TO_RADIANS;
-            // The stored tolerance is scaled by mScaleFromCAD a second time here, on top of the
-            // scaling at storage. Any change to the unit handling has to account for both steps.
-            double ptTol = DrawOptionsHolder.Instance.DrawOptions.dPl2PCTol * SolviFen.SolviFen.mScaleFromCAD;
+            // The stored tolerance is scaled back to CAD units here to match the document geometry.
+            // Any change to the unit handling has to account for both steps.
+            double ptTol = DrawOptionsHolder.Instance.DrawOptions.dPl2PCTol * SolviFen.SolviFen.mScaleToCAD;
             // A zero or negative tolerance falls back to the document's absolute tolerance, so the
             // fit always gets a positive tolerance.
             if (ptTol <= 0) ptTol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
