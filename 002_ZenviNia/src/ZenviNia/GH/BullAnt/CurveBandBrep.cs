@@ -115,14 +115,12 @@ namespace ZenviNia.GH.BullAnt
                         }
                     }
                     // After each band the second-list order is rotated left by four, so the next
-                    // band starts its seam four curves further on; this needs at least four
-                    // second-list curves or the indexing throws.
+                    // band starts its seam four curves further on; with fewer than four
+                    // second-list curves the shift wraps around the list count.
                     List<Curve> rotated = srfAdd1;
                     srfAdd1 = new List<Curve>(srfAdd1.Count);
-                    for (int k = 4; k < tsfLJCurve.Count; k++)
-                        srfAdd1.Add(rotated[k]);
-                    for (int k = 0; k < 4; k++)
-                        srfAdd1.Add(rotated[k]);
+                    for (int k = 0; k < rotated.Count; k++)
+                        srfAdd1.Add(rotated[(k + 4) % rotated.Count]);
                 }
                 DA.SetDataList(0, Breps);
             }
