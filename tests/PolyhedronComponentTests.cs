@@ -68,6 +68,9 @@ namespace ZenviNia.Tests
             Brep cube = Breps(Solve.Run(new Polyhedron(), (int)PolyHedronTYPE.Cube, 2.0, plane)).Single();
             Assert.Equal(8, Volume(cube), 6);
             Assert.Equal(0, cube.GetBoundingBox(true).Center.DistanceTo(plane.Origin), 9);
+            // The wireframe sits on the plane too.
+            List<Line> wire = Solve.Out(Solve.Run(new Polyhedron(), (int)PolyHedronTYPE.Cube, 2.0, plane, false), 0).Cast<Line>().ToList();
+            Assert.Equal(0, new BoundingBox(wire.SelectMany(l => new[] { l.From, l.To })).Center.DistanceTo(plane.Origin), 9);
             // The two Weaire-Phelan cells have equal volume: eight of them fill a cube of the size.
             Assert.Equal(1, Volume(Breps(Solve.Run(new Polyhedron(), (int)PolyHedronTYPE.Dodecahedron, 2.0)).Single()), 4);
             Assert.Equal(1, Volume(Breps(Solve.Run(new Polyhedron(), (int)PolyHedronTYPE.Tetrakaidecahedron, 2.0)).Single()), 4);

@@ -132,16 +132,20 @@ namespace ZenviNia.GH.BullAnt
 				}
 				else
 				{
-					// The plane is not applied to wireframe lines, which stay at their world
-					// position.
+					// A valid plane positions the wireframe lines in the same way as the solid.
 					List<Line> lns = FenraRix.getPolyhedronWireFrame(pht, radius, tolerance);
 					if (lns != null)
 					{
 						// Preallocated to the edge count; for example, 6 lines for a tetrahedron
 						// wireframe.
 						List<GH_Line> lines = new List<GH_Line>(lns.Count);
+						Transform xf = pl.IsValid ? Transform.ChangeBasis(pl, Plane.WorldXY) : Transform.Identity;
 						for (int icounter = 0; icounter < lns.Count; icounter++)
-							lines.Add(new GH_Line(lns[icounter]));
+						{
+							Line ln = lns[icounter];
+							ln.Transform(xf);
+							lines.Add(new GH_Line(ln));
+						}
 						DA.SetDataList(0, lines);
 					}
 				}
@@ -219,8 +223,13 @@ namespace ZenviNia.GH.BullAnt
 					if (lns != null)
 					{
 						List<GH_Line> lines = new List<GH_Line>(lns.Count);
+						Transform xf = (pl != null && pl.IsValid) ? Transform.ChangeBasis(pl.Value, Plane.WorldXY) : Transform.Identity;
 						for (int icounter = 0; icounter < lns.Count; icounter++)
-							lines.Add(new GH_Line(lns[icounter]));
+						{
+							Line ln = lns[icounter];
+							ln.Transform(xf);
+							lines.Add(new GH_Line(ln));
+						}
 						DA.SetDataList(0, lines);
 					}
 				}
