@@ -107,13 +107,14 @@ namespace ZenviNia.GH.BullAnt
             if (!DA.GetDataList(0, lstCurve))
                 return;
             DA.GetData(1, ref tol);
-            // The count includes null entries, since this version does not filter them.
+            // The count includes null entries, which are skipped below.
             int n = lstCurve.Count;
             if (n > 0)
             {
                 List<Curve> curves = new List<Curve>();
                 for (int i = 0; i < n; i++)
-                    curves.Add(lstCurve[i].Value);
+                    if (lstCurve[i] != null)
+                        curves.Add(lstCurve[i].Value);
                 // Extension is always on and null is passed for the other curves, so splitting
                 // relies on the input set alone.
                 List<List<Curve>> newCurves = FenraRix.splitIntersectCurves(curves, tol, true, null);
