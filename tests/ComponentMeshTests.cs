@@ -410,11 +410,15 @@ namespace ZenviNia.Tests
         public void Unroll_FlattensABoxWithItsCurvesAndPoints()
         {
             Brep box = Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 4), new Interval(0, 4)));
-            var c = Solve.Run(new Unroll(), box, new List<Curve> { new LineCurve(new Point3d(1, 1, 4), new Point3d(3, 3, 4)) }, new List<Point3d> { new Point3d(2, 0, 2) });
+            var c = Solve.Run(new Unroll(), box, new List<Curve> { new LineCurve(new Point3d(1, 1, 4), new Point3d(3, 3, 4)) }, new List<Point3d> { new Point3d(2, 0, 2) }, true);
             Brep flat = First<Brep>(c);
             BoundingBox bb = flat.GetBoundingBox(true);
             Assert.Equal(0, bb.Max.Z - bb.Min.Z, 9);
             Assert.Equal(96, Area(flat), 6);
+            // Without weld the six faces come out apart.
+            var apart = Solve.Out(Solve.Run(new Unroll(), box), 0).OfType<Brep>().ToList();
+            Assert.Equal(6, apart.Count);
+            Assert.Equal(96, apart.Sum(b => Area(b)), 6);
             Assert.Equal(Math.Sqrt(8), First<Curve>(c, 1).GetLength(), 6);
             Assert.Single(Solve.Out(c, 2));
         }

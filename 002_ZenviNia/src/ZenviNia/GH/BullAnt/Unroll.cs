@@ -105,8 +105,8 @@ namespace ZenviNia.GH.BullAnt
                 for (int c = 0; c < curves.Count; c++)
                     unr.AddFollowingGeometry(curves[c]);
             }
-            // The weld argument is passed unchanged as ExplodeOutput.
-            unr.ExplodeOutput = weld;
+            // The weld argument is passed inverted as ExplodeOutput.
+            unr.ExplodeOutput = !weld;
             Curve[] ghLines;
             Point3d[] ghPoints;
             TextDot[] dots;
