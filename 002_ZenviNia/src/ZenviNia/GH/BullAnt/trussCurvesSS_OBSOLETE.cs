@@ -60,7 +60,7 @@ namespace ZenviNia.GH.BullAnt
             if (DA.GetData(1, ref crvBot) && DA.GetData(2, ref gModule) && gModule.Value > 0)
             {
                 // A missing bay size takes the module size. For example, module 3.0 gives bay 3.0.
-                if (!DA.GetData(3, ref gBay)) gBay = new Grasshopper.Kernel.Types.GH_Number(gModule.Value); else if (gBay.Value > 0) gBay = new Grasshopper.Kernel.Types.GH_Number(gModule.Value);
+                if (!DA.GetData(3, ref gBay)) gBay = new Grasshopper.Kernel.Types.GH_Number(gModule.Value); else if (gBay.Value <= 0) gBay = new Grasshopper.Kernel.Types.GH_Number(gModule.Value);
                 // Without a Bays value, 0 is passed to connectCurves.
                 if (!DA.GetData(4, ref gBays)) gBays = new GH_Integer(0);
                 int iCount;
