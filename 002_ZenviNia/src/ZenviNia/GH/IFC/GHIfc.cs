@@ -247,9 +247,8 @@ namespace ZenviNia.GH.IFC
             return BoundingBoxCache;
         }
         /// <summary>
-        /// Builds the geometry with minimal meshing before measuring it. Extrusions are measured
-        /// only through Breps made from extrusions that failed to mesh, so meshed extrusions are
-        /// left out of this box.
+        /// Builds the geometry with minimal meshing before measuring it. Extrusions that failed to
+        /// mesh are measured through their Breps, and meshed extrusions are measured directly.
         /// </summary>
         protected virtual BoundingBox calcBoundingBox()
         {
@@ -259,6 +258,8 @@ namespace ZenviNia.GH.IFC
                 bb.Union(m.GetBoundingBox(false));
             foreach (Brep b in Breps)
                 bb.Union(b.GetBoundingBox(false));
+            foreach (Extrusion e in Extrusions)
+                bb.Union(e.GetBoundingBox(false));
             foreach (Point3d p in Points)
                 bb.Union(p);
             foreach (Curve c in Curves)
