@@ -31,6 +31,11 @@ namespace ZenviNia.GH.IFC
         /// </summary>
         public override bool CastTo<Q>(out Q target)
         {
+            if (Value == null)
+            {
+                target = default(Q);
+                return false;
+            }
             if (typeof(Q).IsAssignableFrom(typeof(GH_Integer)))
             {
                 object o = new GH_Integer(Value.StepId);
