@@ -315,7 +315,7 @@ namespace ZenviNia.GH.Structure
         /// Hands out duplicates so callers cannot change the cached shape. The Brep wins over the
         /// curve for matching targets.
         /// </summary>
-        public virtual bool CastTo<T>(ref T target)
+        public override bool CastTo<T>(ref T target)
         {
             if (mBrep != null)
             {
@@ -360,13 +360,12 @@ namespace ZenviNia.GH.Structure
         }
         public override string TypeDescription
         {
-            // Both description strings throw when Value is null.
-            get { return "Structural Profile Shape" + this.Value.ToString(); }
+            get { return "Structural Profile Shape" + this.ToString(); }
         }
 
         public override string TypeName
         {
-            get { return "Profile Shape " + this.Value.ToString(); }
+            get { return "Profile Shape " + this.ToString(); }
 
         }
 
