@@ -34,6 +34,8 @@ namespace ZenviNia
         /// </summary>
         public GH_StructProfile(StructBaseProperties v) : base(v)
         {
+            if (v == null)
+                return;
             this.mBrep = v.Face(RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, IfcCardinalPointReference.MID, true);
             if (this.mBrep != null)
                 this.mMesh = Mesh.CreateFromBrep(this.mBrep, MeshingParameters.Minimal)[0];
@@ -179,11 +181,11 @@ namespace ZenviNia
 
         public override string TypeDescription
         {
-            get { return "ZenviNia " + this.Value.ToString(); }
+            get { return "ZenviNia " + this.ToString(); }
         }
         public override string TypeName
         {
-            get { return "Section" + this.Value.ToString(); }
+            get { return "Section" + this.ToString(); }
         }
         #region Serialization
         /// <summary>
