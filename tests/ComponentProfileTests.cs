@@ -119,6 +119,8 @@ namespace ZenviNia.Tests
             IfcProfileDef p = Profile(Solve.Run(new GenerateAsymmetricI(), "A", 300.0, 7.0, 150.0, 10.0, 200.0, 12.0));
             Assert.Contains("IFCASYMMETRICISHAPEPROFILEDEF(.AREA.,'A',$,200.,300.,7.,12.,", p.StringSTEP());
             Assert.Equal(150 * 10 + 200 * 12 + 278 * 7, Area(p), 6);
+            // The fillet input sets the root fillets of both flanges, not the top flange edge radius.
+            Assert.EndsWith("12.,15.,150.,10.,15.,$,$,$,$);", Profile(Solve.Run(new GenerateAsymmetricI(), "A", 300.0, 7.0, 150.0, 10.0, 200.0, 12.0, 15.0)).StringSTEP());
             // Equal flanges make a plain I section of the same depth.
             IfcProfileDef i = Profile(Solve.Run(new GenerateAsymmetricI(), "A", 300.0, 7.0, 150.0, 10.0));
             Assert.Contains("IFCISHAPEPROFILEDEF(.AREA.,'A',$,150.,300.,7.,10.,", i.StringSTEP());

@@ -85,8 +85,8 @@ namespace ZenviNia
                 if (DA.GetData<double>(7, ref fillet))
                 {
                     p.BottomFlangeFilletRadius = fillet;
-                    // One input sets both the bottom flange fillet and the top flange edge radius.
-                    p.TopFlangeEdgeRadius = fillet;
+                    // One input sets both the bottom flange fillet and the top flange fillet.
+                    p.TopFlangeFilletRadius = fillet;
                 }
                 DA.SetData(0, new GH_IFCProfileDef(p));
             }
