@@ -134,6 +134,9 @@ namespace ZenviNia.Tests
             var face = Assert.IsType<Brep>(Assert.Single(Solve.Out(Solve.Run(new GenerateRHSSS_OBSOLETE(), 200.0, 100.0, 8.0), 0)));
             Assert.Equal(200 * 100 - 184 * 84, AreaMassProperties.Compute(face).Area, 3);
             Assert.EndsWith("=IFCCIRCLEHOLLOWPROFILEDEF(.AREA.,$,$,50.,10.);", Profile(Solve.Run(new GenerateCHSSS2_OBSOLETE(), 100.0, 10.0)).StringSTEP());
+            // The older CHS ring has the whole wall: D 100 and T 10 leave an inner radius of 40.
+            var ring = Assert.IsType<Brep>(Assert.Single(Solve.Out(Solve.Run(new GenerateCHSSS_OBSOLETE(), 100.0, 10.0), 0)));
+            Assert.Equal(1, AreaMassProperties.Compute(ring).Area / (Math.PI * (50 * 50 - 40 * 40)), 2);
         }
 
         [Fact]

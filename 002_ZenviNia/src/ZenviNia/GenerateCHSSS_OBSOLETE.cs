@@ -53,9 +53,8 @@ namespace ZenviNia
                 DA.GetData(2, ref pl);
                 // Circles lie on world YZ, not XY, before any plane transform.
                 Circle o = new Circle(Plane.WorldYZ, db / 2);
-                // Inner radius is (D - T) / 2, so D 100, T 10 gives 45, a wall of 5 rather than
-                // 10.
-                Circle i = new Circle(Plane.WorldYZ, (db - tf) / 2);
+                // Inner radius is D / 2 - T, so D 100, T 10 gives 40, a wall of 10.
+                Circle i = new Circle(Plane.WorldYZ, db / 2 - tf);
                 // Outer and inner curves together make a single planar face with a hole; only the
                 // first Brep is taken.
                 Brep c = Brep.CreatePlanarBreps(new CurveList(new Curve[] { new ArcCurve(o), new ArcCurve(i) }))[0];
