@@ -151,7 +151,7 @@ namespace ZenviNia.Geometry {
 			var perpenDir = Vector3d.CrossProduct(chord, preDirection);
 			var centerDir = Vector3d.CrossProduct(chord, -perpenDir);
 			centerDir.Unitize();
-			var cof = 2 * Math.Sin(sita) / chord.Length;
+			var cof = chord.Length / (2 * Math.Sin(sita));
 			Point3d center = mid + centerDir * cof * (1 - Math.Cos(sita));
 
 			return new Arc(origin, center, pt);
@@ -251,9 +251,9 @@ namespace ZenviNia.Geometry {
 		/// <returns>Whether BB1 and BB2 are separated (including at tolerence value tol)</returns>
 		static internal bool AreBoxesSeparated(BoundingBox BB1, BoundingBox BB2, double tol)
 		{
-			// Separation requires a gap larger than tol on some axis, so boxes that merely touch
-			// or overlap by less than tol count as separated on the first check.
-			if (BB1.Min.X + tol > BB2.Max.X || BB1.Min.Y + tol > BB2.Max.Y || BB1.Min.Z + tol > BB2.Max.Z)
+			// Separation requires a gap larger than tol on some axis, on either side, so boxes
+			// that merely touch or overlap are not separated.
+			if (BB1.Min.X - tol > BB2.Max.X || BB1.Min.Y - tol > BB2.Max.Y || BB1.Min.Z - tol > BB2.Max.Z)
 				return true;
 			if (BB1.Max.X + tol < BB2.Min.X || BB1.Max.Y + tol < BB2.Min.Y || BB1.Max.Z + tol < BB2.Min.Z)
 				return true;
@@ -551,7 +551,7 @@ namespace ZenviNia.Geometry {
 			{
 				if (az > ay) return AXIS.Z; return AXIS.Y;
 			}
-			else if (ax > ay) return AXIS.Z; return AXIS.Y;
+			else if (ax > ay) return AXIS.X; return AXIS.Y;
 		}
 		public static string VecToString(Vector3d vec)
 		{
@@ -561,10 +561,9 @@ namespace ZenviNia.Geometry {
 		{
 			if (str == null || str == "")
 				return Vector3d.Unset;
-			// Split on the characters of "$0" treats '$' and '0' each as separators, so a value
-			// such as 10 or 0.5 is cut apart at its zero digits; indices 0..2 only line up when no
-			// number written by VecToString contains a zero.
-			string[] sArr = str.Split("$0".ToCharArray());
+			// Split on the whole "$0" separator written by VecToString, so indices 0..2 hold
+			// the X, Y and Z values.
+			string[] sArr = str.Split(new string[] { "$0" }, StringSplitOptions.None);
 			return new Vector3d(double.Parse(sArr[0], niDOT), double.Parse(sArr[1], niDOT), double.Parse(sArr[2], niDOT));
 		}
 	}
