@@ -120,6 +120,8 @@ namespace ZenviNia.Geometry
                             continue;
                         BrepTrim bt = bl.Trims[0];
                         int[] iii = bt.Edge.AdjacentFaces();
+                        if (iii.Length < 2)
+                            continue;
                         // The edge has two adjacent faces. The one that is not the current face is
                         // the void's wall.
                         BrepFace bfOpposing = orig.Faces[iii[0] == bf.FaceIndex ? iii[1] : iii[0]];
@@ -158,7 +160,7 @@ namespace ZenviNia.Geometry
                                             // The plane is moved to the box minimum. Projecting
                                             // the loop onto it and extruding by the box's Z depth
                                             // then covers the whole inflated range.
-                                            pln = new Plane(bb.Min, pln.Normal);
+                                            pln = new Plane(pln.PointAt(bb.Min.X, bb.Min.Y, bb.Min.Z), pln.Normal);
                                             if (loopCrv.Transform(Transform.PlanarProjection(pln)))
                                             {
                                                 Surface sfEx = Surface.CreateExtrusion(loopCrv, pln.Normal * (bb.Max.Z - bb.Min.Z));
@@ -478,7 +480,10 @@ namespace ZenviNia.Geometry
                                 Curve c2;
                                 // Profiles are mapped into the cap plane's local coordinates,
                                 // because Extrusion profiles lie in its 2D profile plane.
-                                Transform xfrm = Transform.ChangeBasis(Plane.WorldXY, planes[j]);
+                                Plane profPln = planes[j];
+                                if (profPln.ZAxis * move < 0)
+                                    profPln.Flip();
+                                Transform xfrm = Transform.ChangeBasis(Plane.WorldXY, profPln);
                                 if (crvs.Length > 1)
                                 {
                                     double maxLength = crvs[0].GetLength();
@@ -507,10 +512,10 @@ namespace ZenviNia.Geometry
                                     c2 = crvs[0].DuplicateCurve(); c2.Transform(xfrm);
                                     ext2.SetOuterProfile(c2, true);
                                 }
-                                // The path runs from the cap's plane point to the opposite cap.
-                                // Its up direction is the cap plane's Y axis, which matches the
+                                // The path runs from the profile plane's origin to the opposite cap.
+                                // Its up direction is the profile plane's Y axis, which matches the
                                 // basis change.
-                                ext2.SetPathAndUp(pt, pt + move, planes[j].YAxis);
+                                ext2.SetPathAndUp(profPln.Origin, profPln.Origin + move, profPln.YAxis);
                                 converted++;
                                 Rhino.RhinoDoc.ActiveDoc.Objects.Replace(orig.ObjectId, ext2);
                                 continueLoop = true;
@@ -540,7 +545,7 @@ namespace ZenviNia.Geometry
             for (int i = 0; i < crvs.Length; i++)
             {
                 Curve c = crvs[i];
-                Curve c2 = c.Simplify(CurveSimplifyOptions.Merge, tol, Rhino.RhinoDoc.ActiveDoc.ModelAngleToleranceDegrees);
+                Curve c2 = c.Simplify(CurveSimplifyOptions.Merge, tol, Rhino.RhinoDoc.ActiveDoc.ModelAngleToleranceRadians);
                 if (c2 != null)
                 {
                     c = c2;
