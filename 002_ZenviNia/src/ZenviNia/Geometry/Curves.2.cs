@@ -336,8 +336,13 @@ namespace ZenviNia.Geometry
 						{
 							arc = new Arc(st, cv.PointAt(cv.Domain.Mid), cv.PointAtEnd);
 							if (!double.IsNaN(maxArcRadius) && arc.Radius > maxArcRadius)
-								return convertNurbToPolyArc(cv, deviationTol, maxArcRadius);
-							crvs.Add(new ArcCurve(arc));
+							{
+								PolyCurve limitPc = convertNurbToPolyArc(cv, deviationTol, maxArcRadius);
+								for (int j = 0; j < limitPc.SegmentCount; j++)
+									crvs.Add(limitPc.SegmentCurve(j));
+							}
+							else
+								crvs.Add(new ArcCurve(arc));
 							st = cv.PointAtEnd;
 							continue;
 						}
@@ -426,8 +431,8 @@ namespace ZenviNia.Geometry
 							}
 							trimLength = trimCurve.PointAtStart.DistanceTo(trimCurve.PointAtEnd);
 						}
-						trimCurve = curve.Trim(minLength, intervalEnd);
-						double trLength = trimCurve.GetLength();
+						trimCurve = found ? curve.Trim(minLength, intervalEnd) : null;
+						double trLength = trimCurve != null ? trimCurve.GetLength() : 0;
 						if (found && trLength > deviationTol)
 						{
 							Vector3d tan1 = curve.TangentAt(minLength - subDomain);
@@ -519,7 +524,10 @@ namespace ZenviNia.Geometry
 						if (arc3.Center.DistanceTo(arc.Center) < deviationTol)
 						{
 							if (pc.SetEndPoint(end))
+							{
 								arc = Arc.Unset;
+								return intervalEnd;
+							}
 						}
 					}
 				}
