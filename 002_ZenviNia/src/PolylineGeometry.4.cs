@@ -289,8 +289,8 @@ static partial class PolylineGeometry
                     cc.ClosestPoint(pp[i], out t);
                     res.Add(cc.PointAt(t));
                 }
+                return true;
             }
-            return true;
         }
 
         Polyline ppl = new Polyline();

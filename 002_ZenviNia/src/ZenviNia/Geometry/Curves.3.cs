@@ -46,9 +46,9 @@ namespace ZenviNia.Geometry
             PolyCurve atomic = Curves.makeAtomic(pc as PolyCurve, false, false, tol, angTol);
             Curve[] segs = atomic.Explode();
             int index = 0;
-            // This starts at the end of pc, not its start: the first appended segment has its
+            // This starts at the start of pc: the first appended segment has its
             // start moved onto this point.
-            Point3d previous = pc.PointAtEnd;
+            Point3d previous = pc.PointAtStart;
             // Stops one short of the last segment, because the inner arc merge reads segs[index +
             // 1]; the last segment is appended after the loop.
             while(index < (segs.Length - 1))
@@ -103,10 +103,9 @@ namespace ZenviNia.Geometry
                         if (newArc != null)
                         {
                             ret.Append(newArc);
-                            // index2 is one past the last merged segment, and index2 - 1 is the
-                            // last merged one, so the continue resumes the scan just after the
-                            // run.
-                            index = index2 - 1;
+                            // index2 is one past the last merged segment, so the continue resumes
+                            // the scan just after the run.
+                            index = index2;
                             previous = newArc.PointAtEnd;
                             continue;
                         }
@@ -634,10 +633,10 @@ namespace ZenviNia.Geometry
                         curve.ClosestPoint(arcPoly[i], out t);
                         pl.Add(curve.PointAt(t));
                     }
+                    return true;
                 }
-                // Returns true even when the arc could not be turned into a polyline; pl then
-                // holds only the start point.
-                return true;
+                // When the arc could not be turned into a polyline, the conversions below are
+                // tried instead.
             }
             Polyline plTmp = new Polyline();
             if (curve.TryGetPolyline(out plTmp))
