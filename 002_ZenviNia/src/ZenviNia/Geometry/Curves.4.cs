@@ -86,7 +86,7 @@ namespace ZenviNia.Geometry
                 }
                 if (!faulted)
                 {
-                    pl.Add(curve.PointAtEnd);
+                    pl.Add(end);
                     return;
                 }
             }
@@ -696,6 +696,7 @@ namespace ZenviNia.Geometry
                 double pang = BasicOpenNurbs.calcAngleBetweenVectors(normal, v0, v1);
                 if (pang > ang)
                     return null;
+                v0 = v1;
                 Vector3d dir = Vector3d.CrossProduct(v1, normal);
                 Plane plane = new Plane((now + prev) / 2, dir);
                 planes.Add(plane);
