@@ -515,7 +515,7 @@ namespace ZenviNia.Geometry
                 // midpoint falls inside a segment rather than on a division point.
                 var ts = firstHalf.DivideByLength(segmentLength / 2, false, true);
                 pts.Add(curve.PointAtStart);
-                for (var i = 1; i < ts.Length; i += 2)
+                for (var i = 0; i < ts.Length; i += 2)
                     pts.Add(firstHalf.PointAt(ts[i]));
                 ts = secondHalf.DivideByLength(segmentLength / 2, false);
                 for (var i = 0; i < ts.Length; i += 2)
