@@ -614,13 +614,13 @@ internal static partial class PolylineGeometry
             var periodic = crv.IsPeriodic;
             if (periodic)
             {
-                // For periodic curves every span is compared with the first one. A span exceeding
-                // it by more than 1% of its length fails.
+                // For periodic curves every span is compared with the first one. A span differing
+                // from it by more than 1% of its length fails.
                 var pattern = crv.Knots[1] - crv.Knots[0];
                 var knotsn = crv.Knots.Count;
                 var pMeshd = pattern / 100;
                 for (var i = 2; i < knotsn; i++)
-                    if (crv.Knots[i] - crv.Knots[i - 1] - pattern > pMeshd)
+                    if (Math.Abs(crv.Knots[i] - crv.Knots[i - 1] - pattern) > pMeshd)
                         return false;
 
             }
@@ -638,7 +638,7 @@ internal static partial class PolylineGeometry
                 var pMeshd = pattern / 100;
 
                 for (var i = crv.Degree + 1; i < knotsn; i++)
-                    if (crv.Knots[i] - crv.Knots[i - 1] - pattern > pMeshd)
+                    if (Math.Abs(crv.Knots[i] - crv.Knots[i - 1] - pattern) > pMeshd)
                         return false;
             }
         }

@@ -164,7 +164,7 @@ namespace ZenviNia.Geometry
             // of the else-if, a point that lowers min is not tested against max.
             double min = 1, max = 0;
             bool found = true;
-            for (int p = 1; p < pl.Count; p++)
+            for (int p = 0; p < pl.Count; p++)
             {
                 double t = ln.ClosestParameter(pl[p]);
                 if (pl[p].DistanceTo(ln.PointAt(t)) > dev)
@@ -559,7 +559,7 @@ namespace ZenviNia.Geometry
                 int count = nc.Knots.Count;
                 double tol = baseVal / 100;
                 for (int t = 2; t < count; t++)
-                    if (nc.Knots[t] - nc.Knots[t - 1] - baseVal > tol)
+                    if (Math.Abs(nc.Knots[t] - nc.Knots[t - 1] - baseVal) > tol)
                         return false;
             }
             else
@@ -569,10 +569,10 @@ namespace ZenviNia.Geometry
                 if (nc.Knots.KnotMultiplicity(nc.Knots.Count - 1) != nc.Degree)
                     return false;
                 double baseVal = nc.Knots[nc.Degree] - nc.Knots[nc.Degree - 1];
-                int count = nc.Knots.Count - nc.Degree - 1;
+                int count = nc.Knots.Count - nc.Degree + 1;
                 double tol = baseVal / 100;
                 for (int t = nc.Degree + 1; t < count; t++)
-                    if (nc.Knots[t] - nc.Knots[t - 1] - baseVal > tol)
+                    if (Math.Abs(nc.Knots[t] - nc.Knots[t - 1] - baseVal) > tol)
                         return false;
             }
             return true;
