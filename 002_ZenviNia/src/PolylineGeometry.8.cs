@@ -209,7 +209,7 @@ internal static partial class PolylineGeometry
             }
             if(pcOut.TryGetPolyline(out pl))
                 return new PolylineCurve(pl);
-            return crv;
+            return pcOut;
         }
         // A step of 1/500 of the domain moves the search past the kink just found. Without it,
         // GetNextDiscontinuity would keep returning the same parameter.
@@ -313,7 +313,7 @@ internal static partial class PolylineGeometry
                         if (ax.TryGetPolyline(out xpl))
                         {
                             for (int j = 1; j < xpl.Count; j++)
-                                pOut.Append(new Line(pt, xpl[j]));
+                                pOut.Append(new Line(j == 1 ? pt : xpl[j - 1], xpl[j]));
                         }
                         else
                         {

@@ -153,7 +153,7 @@ namespace ZenviNia.Geometry
                 }
                 if (pc.TryGetPolyline(out poly))
                     return new PolylineCurve(poly);
-                return res;
+                return pc;
             }
             else
             {
@@ -262,7 +262,7 @@ namespace ZenviNia.Geometry
                     else if (cs.TryGetPolyline(out poly))
                     {
                         for (int j = 1; j < poly.Count; j++)
-                            res.Append(new Line(ptStart, j + 1 == poly.Count ? pt : poly[j]));
+                            res.Append(new Line(j == 1 ? ptStart : poly[j - 1], j + 1 == poly.Count ? pt : poly[j]));
                     }
                     else
                     {
@@ -281,7 +281,7 @@ namespace ZenviNia.Geometry
                             if (cs.TryGetPolyline(out poly))
                             {
                                 for (int j = 1; j < poly.Count; j++)
-                                    res.Append(new Line(ptStart, poly[j]));
+                                    res.Append(new Line(j == 1 ? ptStart : poly[j - 1], poly[j]));
                             }
                             else
                             {
@@ -515,7 +515,7 @@ namespace ZenviNia.Geometry
                                 if (l1.ClosestPoint(pts[k], false).DistanceTo(pts[k]) > tol)
                                     return false;
                             }
-                            pts.RemoveRange(j, pts.Count - j);
+                            pts.RemoveRange(j + 1, pts.Count - j - 1);
                             break;
                         }
                     }
@@ -528,7 +528,7 @@ namespace ZenviNia.Geometry
             }
 
             // The polyline is a sliver only if every excursion cancelled out.
-            return pts.Count == 0;
+            return pts.Count == 1;
         }
         /// <summary>
         /// Merges two outlines that share an edge. It first joins their planar faces and takes the
