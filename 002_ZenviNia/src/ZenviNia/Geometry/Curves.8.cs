@@ -131,7 +131,7 @@ namespace ZenviNia.Geometry
 						}
 						// Orients the first kept piece so its end faces the next input curve. This
 						// makes the chain run in one direction from here on.
-						Point3d pt0 = SC[0].PointAtStart, pt0B = SC[0].PointAtEnd, pt1A = crvs[j + 1].PointAtStart, pt1B = crvs[j + 1].PointAtEnd;
+						Point3d pt0 = SC[0].PointAtStart, pt0B = SC[0].PointAtEnd, pt1A = crvs[(j + 1) % crvs.Count].PointAtStart, pt1B = crvs[(j + 1) % crvs.Count].PointAtEnd;
 						if (Math.Min(pt0.DistanceTo(pt1A), pt0.DistanceTo(pt1B)) < Math.Min(pt0B.DistanceTo(pt1A), pt0B.DistanceTo(pt1B)))
 							SC[0].Reverse();
 						break;
@@ -434,7 +434,7 @@ namespace ZenviNia.Geometry
 					Vector3d tng = ci.TangentAt(ci.Domain.Mid);
 					List<Point3d> pts = new List<Point3d>(C.Count);
 					pts.Add(pt);
-					for (i = 1; i < nCurvs; ++i)
+					for (i = 1; i < C.Count; ++i)
 					{
 						ci = C[i];
 						pt = ci.PointAt(ci.Domain.Mid);
