@@ -205,9 +205,13 @@ namespace ZenviNia.Geometry
 
                 if ((curveLocationAtStartPoint > midParam && curveLocationAtEndPoint > midParam) || curveLocationAtStartPoint < midParam && curveLocationAtEndPoint < midParam)
                 {
-                    c1 = c1.Trim(intersect_start, intersect_end);
-                    if (!Curve.GetFilletPoints(c1, c1, radius, start, end, out curveLocationAtStartPoint, out curveLocationAtEndPoint, out planeOfFillet))
-                        return false;
+                    Curve trimmed = c1.Trim(intersect_start, intersect_end);
+                    if (trimmed != null)
+                    {
+                        c1 = trimmed;
+                        if (!Curve.GetFilletPoints(c1, c1, radius, start, end, out curveLocationAtStartPoint, out curveLocationAtEndPoint, out planeOfFillet))
+                            return false;
+                    }
                 }
                 start_pt = c1.PointAt(curveLocationAtStartPoint);
                 end_pt = c1.PointAt(curveLocationAtEndPoint);
