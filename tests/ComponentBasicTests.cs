@@ -170,6 +170,15 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void LinesToSegmentsSplitsAroundEveryShortLineInside()
+        {
+            var c = Solve.Run(new LinesToSegments(), new List<Curve> { new LineCurve(P(0, 0), P(10, 0)), new LineCurve(P(1, 0), P(2, 0)), new LineCurve(P(5, 0), P(6, 0)) });
+            var lines = Solve.Out(c, 0).Cast<Line>().ToList();
+            Assert.Equal(5, lines.Count);
+            Assert.Equal(10, lines.Sum(l => l.Length), 9);
+        }
+
+        [Fact]
         public void LinesToSegmentsWarnsOnACurvedInput()
         {
             var c = Solve.Run(new LinesToSegments(), new List<Curve> { Arc3() });
@@ -204,6 +213,14 @@ namespace ZenviNia.Tests
                 Assert.Equal(4, Solve.Out(twin, 0).Count);
                 Assert.Empty(Errors(twin));
             }
+        }
+
+        [Fact]
+        public void SplitIntersectKeepsAClosedCurveNothingCrosses()
+        {
+            var c = Solve.Run(new SplitIntersect(), new List<Curve> { new ArcCurve(new Circle(P(0, 0), 1)), new LineCurve(P(5, 0), P(6, 0)) });
+            Assert.Equal(2, Solve.Out(c, 0).Count);
+            Assert.Equal(2 * Math.PI, Length(Solve.Out(c, 0)[0]), 6);
         }
 
         // --- points ---

@@ -643,7 +643,7 @@ internal static partial class PolylineGeometry
             // A current that was split is not kept; its pieces go back into the pool and are
             // handled in later rounds.
             if (!merged) result.Add(current);
-            remaining = next;
+            remaining = next.OrderBy(line => line.Length).ToList();
         }
         return result;
     }
@@ -728,7 +728,7 @@ internal static partial class PolylineGeometry
             }
         }
         Point3d end = curve.PointAtEnd;
-        if (end.DistanceTo(last) > tolerance) {
+        if (end.DistanceTo(last) > tolerance || (segments.Count == 0 && curve.IsClosed)) {
             // The tail piece is never straightened.
             Curve tail = curve.Trim(t, curve.Domain.Max);
             segments.Add(tail);

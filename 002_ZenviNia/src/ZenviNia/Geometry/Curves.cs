@@ -280,9 +280,9 @@ namespace ZenviNia.Geometry
                             }
 
                             bool closedLoop = false;
-                            // Starts at 1, so the newest prepended point is never compared with
-                            // itself.
-                            for (int i = 1; i < pts.Count - 3; i++)
+                            // Starts at 3, so the three newest prepended points, which always lie
+                            // near the tip, are left out.
+                            for (int i = 3; i < pts.Count; i++)
                             {
                                 if (pts[i].DistanceTo(p0) < spacing)
                                 {
@@ -462,7 +462,7 @@ namespace ZenviNia.Geometry
                 int sCount = Math.Min(s.Count, prevList.Count);
                 for (int j = 0; j < sCount; j++)
                 {
-                    if (j >= cull)
+                    if (j >= returns.Count)
                         returns.Add(new List<Line>());
                     returns[j].Add(new Line(prevList[j], s[j]));
                 }
@@ -630,6 +630,9 @@ namespace ZenviNia.Geometry
             // gridH. The diagonal families are therefore spaced like the horizontal one.
             Vector3d rv = new Vector3d(-size * 3 / 4, -size * s33 / 4, 0);
             Vector3d pv = new Vector3d(size * 3 / 4, size * s33 / 4, 0);
+            // The first plane is the grid plane nearest the box centre, so it always meets the box.
+            rh += rv * Math.Round((b.Center - rh) * rv / (rv * rv));
+            Point3d rStart = rh;
 
             while (true)
             {
@@ -652,8 +655,8 @@ namespace ZenviNia.Geometry
                 rh += rv;
             }
             rv.Reverse();
-            rh = new Point3d(0, 0, 0);
-            // Starts one step out, because the origin plane was cut by the loop above.
+            rh = rStart;
+            // Starts one step out, because the first plane was cut by the loop above.
             rh += rv;
             while (true)
             {
@@ -683,6 +686,8 @@ namespace ZenviNia.Geometry
             // The mirrored direction gives the third family, at 60 degrees to the other two.
             rv = new Vector3d(size * 3 / 4, -size * s33 / 4, 0);
             pv = new Vector3d(-size * 3 / 4, size * s33 / 4, 0);
+            rh += rv * Math.Round((b.Center - rh) * rv / (rv * rv));
+            rStart = rh;
 
             while (true)
             {
@@ -705,7 +710,7 @@ namespace ZenviNia.Geometry
                 rh += rv;
             }
             rv.Reverse();
-            rh = new Point3d(0, 0, 0);
+            rh = rStart;
             rh += rv;
             while (true)
             {
@@ -816,9 +821,9 @@ namespace ZenviNia.Geometry
                         else if (closestPoint1.DistanceTo(ln.To) < intersectTol && closestPoint1.DistanceTo(large.From) > intersectTol)
                         {
                             nextLines.Add(new Line(ln.From, large.From));
+                            nextLines.Add(new Line(large.From, closestPoint1));
                             if (closestPoint1.DistanceTo(large.To) > intersectTol)
-                                nextLines.Add(new Line(large.From, closestPoint1));
-                            nextLines.Add(new Line(closestPoint1, large.To));
+                                nextLines.Add(new Line(closestPoint1, large.To));
                             setInSet = true;
                         }
                         else
@@ -832,7 +837,7 @@ namespace ZenviNia.Geometry
                 if (!setInSet)
                     returns.Add(large);
 
-                lns = nextLines;
+                lns = nextLines.OrderBy(x => x.Length).ToList();
             }
 
             return returns;
@@ -941,8 +946,9 @@ namespace ZenviNia.Geometry
 
             Point3d ept = curve.PointAtEnd;
 
-            // The tail piece is added only when it is longer than intersectTol.
-            if (ept.DistanceTo(spt) > intersectTol)
+            // The tail piece is added when it is longer than intersectTol, or when a closed curve
+            // has given no other piece.
+            if (ept.DistanceTo(spt) > intersectTol || (returns.Count == 0 && curve.IsClosed))
             {
                 Curve c = curve.Trim(t1, curve.Domain.Max);
                 returns.Add(c);
