@@ -145,9 +145,11 @@ namespace ZenviNia.Geometry
             if (brep == null) return false;
             Curve[] curves = null;
             Point3d[] ipts = null;
-            // Only a plane crossing counts. A box lying wholly on the positive side also reports
-            // disjoint, although testPoint would accept its points.
-            return !Intersection.BrepPlane(brep, Plane, tol, out curves, out ipts);
+            // Disjoint only when every corner lies on the negative side of the plane, beyond the
+            // tolerance. A crossing or a box on the positive side is not disjoint.
+            foreach (Point3d corner in boundingBox.GetCorners())
+                if (Plane.DistanceTo(corner) > -tol) return false;
+            return true;
         }
 
         public override List<Brep> GetBreps(BoundingBox boundingBox)
