@@ -37,6 +37,7 @@ namespace ZenviNia.Geometry
     private void setSrfToMesh( Rhino.Geometry.Brep face )
     {
       Rhino.Geometry.BrepFace srf = face.Faces[ 0 ] ;
+      mBrepFace = null ;
       if ( srf != null )
       {
         if ( !srf.IsPlanar() )
@@ -132,8 +133,10 @@ namespace ZenviNia.Geometry
         nDivsEdge1 = (int) ( edgeLength3 / mSize + 0.5 ) ;
         c3.DivideByCount( nDivsEdge1, false, out pt3vs ) ;
         int nE2Divs = pt3vs.GetUpperBound( 0 ) + 1 ;
+        e3nodeIds.Add( nodeV2Id ) ;
         for ( i = 0 ; i < nE2Divs ; i++ )
           e3nodeIds.Add( finddOrCreateVert( pt3vs[ i ] ) ) ;
+        e3nodeIds.Add( nodeV3Id ) ;
 
         // Edge 2 is capped at the combined interior count of edges 1 and 3, so its node list
         // cannot outgrow what the fan in meshFromTriEdgeNodes can pair.
@@ -268,9 +271,8 @@ namespace ZenviNia.Geometry
 
         nDivsEdge1 = (int) ( edgeLength3 / mSize + 0.5 ) ;
         ce3.DivideByCount( nDivsEdge1, false, out pt3s ) ;
-        // Edges 3 and 4 use GetUpperBound without +1, so their last interior point is dropped from
-        // the node list.
-        int nE3Divs = pt3s.GetUpperBound( 0 ) ;
+        // Edges 3 and 4 list every interior point, the same as edges 1 and 2.
+        int nE3Divs = pt3s.GetUpperBound( 0 ) + 1 ;
         e3nodeIds.Add( nodeV3Id ) ;
         for ( i = 0 ; i < nE3Divs ; i++ )
           e3nodeIds.Add( finddOrCreateVert( pt3s[ i ] ) ) ;
@@ -278,7 +280,7 @@ namespace ZenviNia.Geometry
 
         nDivsEdge1 = (int) ( edgeLength4 / mSize + 0.5 ) ;
         ce4.DivideByCount( nDivsEdge1, false, out pt4s ) ;
-        int nE4Divs = pt4s.GetUpperBound( 0 ) ;
+        int nE4Divs = pt4s.GetUpperBound( 0 ) + 1 ;
         e4nodeIds.Add( nodeV4Id ) ;
         for ( i = 0 ; i < nE4Divs ; i++ )
           e4nodeIds.Add( finddOrCreateVert( pt4s[ i ] ) ) ;
@@ -311,9 +313,9 @@ namespace ZenviNia.Geometry
         rv.ClosestPoint( start, out v ) ;
         rv.ClosestPoint( finish, out u ) ;
         if ( u < v )
-          rv.Trim( u, v ) ;
+          rv = rv.Trim( u, v ) ?? rv ;
         else
-          rv.Trim( v, u ) ;
+          rv = rv.Trim( v, u ) ?? rv ;
         if ( rv.PointAtEnd.DistanceTo( start ) < rv.PointAtStart.DistanceTo( start ) )
           rv.Reverse() ;
       }
