@@ -729,7 +729,14 @@ internal static class MeshUtilities
                             newNode.Neighbors.Add(new PositionedNode(adjacent, 0, elementId + 2));
                             element = new StructElem(elementId + 2, 1, newId, adjacent.objectId);
                             builder.AnalysisModel.Database.chu(element);
-                            neighbour.Neighbors[0] = new PositionedNode(newNode, 0, elementId);
+                            for (int n = 0; n < neighbour.Neighbors.Count; n++)
+                            {
+                                if (neighbour.Neighbors[n].Node.objectId == node.objectId)
+                                {
+                                    neighbour.Neighbors[n] = new PositionedNode(newNode, 0, elementId);
+                                    break;
+                                }
+                            }
                             node.Neighbors[k] = new PositionedNode(newNode, 0, node.Neighbors[k].Index);
                         }
                     }

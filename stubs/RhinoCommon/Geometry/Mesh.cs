@@ -1165,6 +1165,16 @@ namespace Rhino.Geometry.Collections
             return vertexToTopo[vertexIndex];
         }
 
+        // Moves every mesh vertex that shares this topology vertex.
+        public bool SetTopologyVertex(int topologyVertexIndex, Point3d position)
+        {
+            if (topologyVertexIndex < 0 || topologyVertexIndex >= Count)
+                return false;
+            foreach (int v in topoToVertices[topologyVertexIndex])
+                mesh.V[v] = position;
+            return true;
+        }
+
         public int[] ConnectedTopologyVertices(int topologyVertexIndex)
         {
             return vertexEdges[topologyVertexIndex].Select(e => edges[e].I == topologyVertexIndex ? edges[e].J : edges[e].I).ToArray();

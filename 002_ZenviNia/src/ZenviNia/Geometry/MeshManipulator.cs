@@ -93,9 +93,9 @@ namespace ZenviNia.Geometry
         }
 
         /// <summary>
-        /// Projects each vertex along world Z onto the brep. This assumes ProjectPointsToBreps
-        /// returns one result per input in the same order, with invalid points where nothing was
-        /// hit; those vertices stay where they are. The mesh is changed in place and returned.
+        /// Projects each vertex along world Z onto the brep, one vertex at a time. A vertex that
+        /// misses stays where it is; one with several hits moves to the nearest hit. The mesh is
+        /// changed in place and returned.
         /// </summary>
         internal static Mesh projectVertices(Mesh mesh, Brep brep)
         {
@@ -108,13 +108,19 @@ namespace ZenviNia.Geometry
             pts = new List<Point3d>();
             for (int i = 0; i < mesh.Vertices.Count; i++)
                 pts.Add((Point3d)mesh.Vertices[i]);
-            Point3d[] ptList = Rhino.Geometry.Intersect.Intersection.ProjectPointsToBreps(breps, pts, vector, tolerance);
-            if (ptList != null && ptList.Length > 0)
+            for (int i = 0; i < pts.Count; i++)
             {
-                for (int i = 0; i < ptList.Length; i++)
+                Point3d[] ptList = Rhino.Geometry.Intersect.Intersection.ProjectPointsToBreps(breps, new Point3d[] { pts[i] }, vector, tolerance);
+                if (ptList != null && ptList.Length > 0)
                 {
-                    if (ptList[i].IsValid)
-                        mesh.Vertices.SetVertex(i, ptList[i]);
+                    Point3d best = Point3d.Unset;
+                    for (int k = 0; k < ptList.Length; k++)
+                    {
+                        if (ptList[k].IsValid && (!best.IsValid || pts[i].DistanceTo(ptList[k]) < pts[i].DistanceTo(best)))
+                            best = ptList[k];
+                    }
+                    if (best.IsValid)
+                        mesh.Vertices.SetVertex(i, best);
                 }
             }
             return mesh;
@@ -291,7 +297,7 @@ namespace ZenviNia.Geometry
                 //////////////////////////////////////////////////////////////////////////////
                 int edgeCount = sdrMesh.mEdgeCountStatic;
                 // Lengths are measured on positions from before the splits. The collapse phase
-                // reads these same positions, even for vertices added in this pass.
+                // reads positions taken again after the splits.
                 List<Point3d> vertices = new List<Point3d>(weldedMesh.TopologyVertices.Count);
                 for (int i = 0; i < weldedMesh.TopologyVertices.Count; i++)
                     vertices.Add(new Point3d(weldedMesh.TopologyVertices[i]));
@@ -299,8 +305,8 @@ namespace ZenviNia.Geometry
                 // pass.
                 for (int i = 0; i < edgeCount; i++)
                 {
-                    IndexPair edge = weldedMesh.TopologyEdges.GetTopologyVertices(i);
-                    if (vertices[edge.I].DistanceTo(vertices[edge.J]) <= highBound)
+                    int[] edge = sdrMesh.mEdgeVertex[i];
+                    if (vertices[edge[0]].DistanceTo(vertices[edge[1]]) <= highBound)
                         continue;
                     sdrMesh.splitEdge(i);
                 }
@@ -309,6 +315,9 @@ namespace ZenviNia.Geometry
                 //////////////////////////////////////////////////////////////////////////////
                 sdrMesh = new SDRMeshTopology(weldedMesh);
                 edgeCount = sdrMesh.mEdgeCountStatic;
+                vertices = new List<Point3d>(weldedMesh.TopologyVertices.Count);
+                for (int i = 0; i < weldedMesh.TopologyVertices.Count; i++)
+                    vertices.Add(new Point3d(weldedMesh.TopologyVertices[i]));
                 for (int i = 0; i < edgeCount; i++)
                 {
                     int vertex1 = sdrMesh.mEdgeVertex[i][0], vertex2 = sdrMesh.mEdgeVertex[i][1];
@@ -747,7 +756,14 @@ namespace ZenviNia.Geometry
                                 node_perim.neighbours.Add(new NeighbourNode(nodeClock, 0, elemIDCount + 2));
                                 se = new StructElem(elemIDCount + 2, 1, maxPerimNodeID, nodeClock.mID);
                                 nwm.mStructModel.mDatabase.addElement(se);
-                                neighbour.neighbours[0] = new NeighbourNode(node_perim, 0, elemIDCount);
+                                for (int k = 0; k < neighbour.neighbours.Count; k++)
+                                {
+                                    if (neighbour.neighbours[k].node.mID == node.mID)
+                                    {
+                                        neighbour.neighbours[k] = new NeighbourNode(node_perim, 0, elemIDCount);
+                                        break;
+                                    }
+                                }
                                 node.neighbours[j] = new NeighbourNode(node_perim, 0, node.neighbours[j].mElemID);
                             }
                         }
@@ -1345,7 +1361,7 @@ namespace ZenviNia.Geometry
         /// Moves each vertex toward its neighbours for numLoops passes. Plain mode adds edgeRatio
         /// squared times each edge vector. Equal-length mode weights each edge vector by
         /// (length/longest)^2 * edgeRatio, so longer edges pull harder. Positions are read from
-        /// weldedMesh's topology, but the writes go to mesh.Vertices by topology index.
+        /// weldedMesh's topology, and the writes go back to weldedMesh's topology vertices.
         /// </summary>
         internal static Mesh repelVertices(Mesh mesh, float edgeRatio, bool locPlane, int numLoops, bool eqLength, Brep target)
         {
@@ -1413,7 +1429,7 @@ namespace ZenviNia.Geometry
                         }
                         if (target != null)
                             newPoint = target.ClosestPoint(newPoint);
-                        mesh.Vertices.SetVertex(j, newPoint);
+                        weldedMesh.TopologyVertices.SetTopologyVertex(j, newPoint);
                     }
                 }
                 flagDirtyMesh(weldedMesh);
