@@ -1218,7 +1218,7 @@ namespace ZenviNia.Geometry
                 {
                     tri = new List<int>();
                     tri.Add(degs1[n2]);
-                    LineCurve c = new LineCurve(pts1[running1], pts3[n4]);
+                    LineCurve c = new LineCurve(pts1[n2], pts3[n4]);
                     count = (int)(c.GetLength() / size);
                     if (count > 1)
                     {
@@ -2092,8 +2092,8 @@ namespace ZenviNia.Geometry
                 count = plo.Count - 1;
             // The first segment is compared with the closing segment from the last vertex back to
             // the start.
-            Vector3d v = plo[0] - plo[count], v2;
-            for(int i = 1; i < count; i++)
+            Vector3d v = plo[0] - plo[count - 1], v2;
+            for(int i = 1; i < plo.Count; i++)
             {
                 v2 = plo[i] - plo[i - 1];
                 if(BasicOpenNurbs.calcAngleBetweenVectors(v2, v) > maxAngle)
@@ -2129,7 +2129,7 @@ namespace ZenviNia.Geometry
                 if (BasicOpenNurbs.calcAngleBetweenVectors(v2, v) > maxAngle)
                     ln2.Add(crv[0]);
                 v = v2;
-                for (int j =2;j< upper; j++)
+                for (int j =2;j<= upper; j++)
                 {
                     v2 = crv[j]-crv[j-1];
                     if (BasicOpenNurbs.calcAngleBetweenVectors(v2, v) > maxAngle)
