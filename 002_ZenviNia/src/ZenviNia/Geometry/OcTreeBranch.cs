@@ -141,23 +141,23 @@ namespace ZenviNia.Geometry
       }
       if (isSubdivided)
       {
-        // Child pruning uses the interval in the opposite sense from the node test, so a child is
-        // only visited when its slab reaches more than interval into the band.
-        if (ChildXLoYLoZLo != null && ChildXLoYLoZLo.Z0 + interval < upperZ && ChildXLoYLoZLo.Z1 - interval > lowerZ)
+        // Child pruning widens each slab by the interval, matching the node test, so a child is
+        // visited whenever its slab reaches the widened band.
+        if (ChildXLoYLoZLo != null && ChildXLoYLoZLo.Z0 - interval <= upperZ && ChildXLoYLoZLo.Z1 + interval >= lowerZ)
           rc.AddRange(ChildXLoYLoZLo.CollectNodesInZRange(lowerZ, upperZ, interval));
-        if (ChildXHiYLoZLo != null && ChildXHiYLoZLo.Z0 + interval < upperZ && ChildXHiYLoZLo.Z1 - interval > lowerZ)
+        if (ChildXHiYLoZLo != null && ChildXHiYLoZLo.Z0 - interval <= upperZ && ChildXHiYLoZLo.Z1 + interval >= lowerZ)
           rc.AddRange(ChildXHiYLoZLo.CollectNodesInZRange(lowerZ, upperZ, interval));
-        if (ChildXLoYHiZLo != null && ChildXLoYHiZLo.Z0 + interval < upperZ && ChildXLoYHiZLo.Z1 - interval > lowerZ)
+        if (ChildXLoYHiZLo != null && ChildXLoYHiZLo.Z0 - interval <= upperZ && ChildXLoYHiZLo.Z1 + interval >= lowerZ)
           rc.AddRange(ChildXLoYHiZLo.CollectNodesInZRange(lowerZ, upperZ, interval));
-        if (ChildXHiYHiZLo != null && ChildXHiYHiZLo.Z0 + interval < upperZ && ChildXHiYHiZLo.Z1 - interval > lowerZ)
+        if (ChildXHiYHiZLo != null && ChildXHiYHiZLo.Z0 - interval <= upperZ && ChildXHiYHiZLo.Z1 + interval >= lowerZ)
           rc.AddRange(ChildXHiYHiZLo.CollectNodesInZRange(lowerZ, upperZ, interval));
-        if (ChildXLoYLoZHi != null && ChildXLoYLoZHi.Z0 + interval < upperZ && ChildXLoYLoZHi.Z1 - interval > lowerZ)
+        if (ChildXLoYLoZHi != null && ChildXLoYLoZHi.Z0 - interval <= upperZ && ChildXLoYLoZHi.Z1 + interval >= lowerZ)
           rc.AddRange(ChildXLoYLoZHi.CollectNodesInZRange(lowerZ, upperZ, interval));
-        if (ChildXHiYLoZHi != null && ChildXHiYLoZHi.Z0 + interval < upperZ && ChildXHiYLoZHi.Z1 - interval > lowerZ)
+        if (ChildXHiYLoZHi != null && ChildXHiYLoZHi.Z0 - interval <= upperZ && ChildXHiYLoZHi.Z1 + interval >= lowerZ)
           rc.AddRange(ChildXHiYLoZHi.CollectNodesInZRange(lowerZ, upperZ, interval));
-        if (ChildXLoYHiZHi != null && ChildXLoYHiZHi.Z0 + interval < upperZ && ChildXLoYHiZHi.Z1 - interval > lowerZ)
+        if (ChildXLoYHiZHi != null && ChildXLoYHiZHi.Z0 - interval <= upperZ && ChildXLoYHiZHi.Z1 + interval >= lowerZ)
           rc.AddRange(ChildXLoYHiZHi.CollectNodesInZRange(lowerZ, upperZ, interval));
-        if (ChildXHiYHiZHi != null && ChildXHiYHiZHi.Z0 + interval < upperZ && ChildXHiYHiZHi.Z1 - interval > lowerZ)
+        if (ChildXHiYHiZHi != null && ChildXHiYHiZHi.Z0 - interval <= upperZ && ChildXHiYHiZHi.Z1 + interval >= lowerZ)
           rc.AddRange(ChildXHiYHiZHi.CollectNodesInZRange(lowerZ, upperZ, interval));
       }
       return rc;
@@ -377,8 +377,9 @@ namespace ZenviNia.Geometry
       // this subtree from scratch.
       ChildXLoYLoZLo = null; ChildXHiYLoZLo = null; ChildXLoYHiZLo = null; ChildXHiYHiZLo = null; ChildXLoYLoZHi = null; ChildXHiYLoZHi = null; ChildXLoYHiZHi = null; ChildXHiYHiZHi = null;
       isSubdivided = false;
-      // At or under groupSize the node stays a leaf, which also ends the recursion.
-      if (tmp.Count <= groupSize)
+      // At or under groupSize, or when all nodes are coincident, the node stays a leaf, which also
+      // ends the recursion.
+      if (tmp.Count <= groupSize || tmp.All(t => t.Location.Coincident(tmp[0].Location, tol)))
       {
         for (int i = 0; i < tmp.Count; ++i)
           nodes.Add(tmp[i]);
