@@ -41,6 +41,7 @@ namespace ZenviNia.Geometry
             double dx = Math.Abs(min.X - max.X);
             double dy = Math.Abs(min.Y - max.Y);
             double dz = Math.Abs(min.Z - max.Z);
+            tol = Tolerance;
             if (dx < tol)
             {
                 if (dy < tol)
@@ -129,6 +130,9 @@ namespace ZenviNia.Geometry
                     double dx = mRoot.X1 - mRoot.X0;
                     double dy = mRoot.Y1 - mRoot.Y0;
                     double dz = mRoot.Z1 - mRoot.Z0;
+                    // A flat root takes its Z extent from the larger of X and Y so that it can grow.
+                    if (dz <= 0)
+                        dz = Math.Max(dx, dy);
                     // A coordinate within tolerance of a lower face counts as below it, so growth
                     // goes toward that face rather than away from it.
                     if (z <= mRoot.Z0 || (z - mRoot.Z0 <= Tolerance && z - mRoot.Z0 >= -Tolerance))
@@ -352,9 +356,9 @@ namespace ZenviNia.Geometry
                     l1 = l;
                 }
             }
-            // Children are skipped when they are farther from the line than the better of the two
+            // Children are skipped when they are farther from the line than the worse of the two
             // current distances.
-            double closest = Math.Min(l0, l1);
+            double closest = Math.Max(l0, l1);
             if (octree.ChildXLoYLoZLo != null && octree.ChildXLoYLoZLo.LineIntersects(line, closest))
                 FindNearestToLine(line, octree.ChildXLoYLoZLo, ref l0, ref l1, ref node1, ref node2);
             if (octree.ChildXHiYLoZLo != null && octree.ChildXHiYLoZLo.LineIntersects(line, closest))
@@ -384,7 +388,7 @@ namespace ZenviNia.Geometry
             {
                 PointLocation pl = new PointLocation(pt);
                 if (FindPointWithin(pl.Location, Tolerance) == null)
-                    AddPoint(NextPointId++, pl.Location);
+                    AddPoint(++NextPointId, pl.Location);
             }
         }
 
