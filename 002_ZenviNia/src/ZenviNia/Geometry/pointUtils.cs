@@ -40,10 +40,10 @@ namespace ZenviNia.Geometry
                 // Indexes pointListB with the same index because pointList() keeps the list order
                 // of secondSet. An empty second set gives -1 here.
                 closest_index = secondSet.closestPointIndex(A);
-                Vector3d VB = pointListB[closest_index] - A;
+                Vector3d VB = closest_index >= 0 ? pointListB[closest_index] - A : Vector3d.Unset;
                 // The test is strict, so a match exactly maxMove away is left off the line, which
                 // then carries only the first name.
-                if (VB.Length < maxMove)
+                if (closest_index >= 0 && VB.Length < maxMove)
                     str += '\t' + RhinoDoc.ActiveDoc.Objects.Find(secondSet[closest_index].Id).Attributes.Name + '\t' + VB.Length.ToString();
 
                 str += '\n';
@@ -372,7 +372,7 @@ namespace ZenviNia.Geometry
             Point3d[] oldPoints = new Point3d[4];
             // Index 0 is the original position; 1 flips X, 2 flips X and Y, 3 flips Y, all in
             // plane space.
-            oldPoints[0] = new Point3d(oldPointCal);
+            oldPoints[0] = new Point3d(oldPoint);
             oldPoints[1] = new Point3d(-oldPointCal.X, oldPointCal.Y, oldPointCal.Z);
             oldPoints[2] = new Point3d(-oldPointCal.X, -oldPointCal.Y, oldPointCal.Z);
             oldPoints[3] = new Point3d(oldPointCal.X, -oldPointCal.Y, oldPointCal.Z);
@@ -400,8 +400,8 @@ namespace ZenviNia.Geometry
             IEnumerable<RhinoObject> pts = RhinoDoc.ActiveDoc.Objects.GetObjectList(settings);
             foreach (RhinoObject obj in pts)
             {
-                // Reads oobj.Id although the name lookup above allows oobj to be null.
-                if (obj.Id != oobj.Id)
+                // Skips the moved object itself when one is given.
+                if (oobj == null || obj.Id != oobj.Id)
                 {
                     PointObject ptObj = obj as PointObject;
                     // A point within tol of several images, such as one on a mirror axis, joins
