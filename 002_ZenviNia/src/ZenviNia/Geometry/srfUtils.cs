@@ -18,8 +18,10 @@ namespace ZenviNia.Geometry
             GetObject rc = new GetObject();
             rc.SetCommandPrompt("Select multiple suface's for intersection:");
             rc.GeometryFilter = ObjectType.Surface | ObjectType.Brep;
-            rc.GetMultiple(1, 0);
             rc.AddOptionDouble("Seek Tolerance", ref tolerance);
+            Rhino.Input.GetResult rc_res = rc.GetMultiple(1, 0);
+            while (rc_res == Rhino.Input.GetResult.Option)
+                rc_res = rc.GetMultiple(1, 0);
             if (rc.CommandResult() != Result.Success)
                 return rc.CommandResult();
 
