@@ -103,6 +103,7 @@ namespace ZenviNia.Ifc
         {
             internal FormatIfcSerialization mFormat;
             internal System.IO.TextReader mTextReader;
+            internal IDisposable mArchive;
             internal FileStreamIfc(FormatIfcSerialization format, System.IO.TextReader sr)
             {
                 mFormat = format;
@@ -112,6 +113,8 @@ namespace ZenviNia.Ifc
             {
                 if (mTextReader != null)
                     mTextReader.Close();
+                if (mArchive != null)
+                    mArchive.Dispose();
             }
         }
         protected DatabaseIfc mDatabase = null;
@@ -147,6 +150,7 @@ namespace ZenviNia.Ifc
 				System.IO.Compression.ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(fileName);
 				if (archive.Entries.Count != 1) 
 				{
+					archive.Dispose();
 					return null;
 				}
 				string newFileName = archive.Entries[0].Name.ToLower();
@@ -160,7 +164,7 @@ namespace ZenviNia.Ifc
                 }
                 else
                     file = new System.IO.StreamReader(archive.Entries[0].Open());
-                return new SerializationIfc.FileStreamIfc(form, file);
+                return new SerializationIfc.FileStreamIfc(form, file) { mArchive = archive };
 			}
 			FormatIfcSerialization format = detectFormat(fileName);
             if(format == FormatIfcSerialization.STEP)
