@@ -72,7 +72,7 @@ namespace ZenviNia.Ifc
 			BaseCurve = dict[ParserSTEP.StripLink(str, ref ipos, forward)] as IfcBoundedCurve;
 			if (release == ReleaseVersion.IFC4X3_RC2)
 				Segments.AddRange(ParserSTEP.StripListLink(str, ref ipos, forward).ConvertAll(x => dict[x] as IfcCurveSegment));
-			EndPoint = dict[ParserSTEP.StripLink(str, ref ipos, forward)] as IfcPlacement;
+			EndPoint = dict.TryGetValue(ParserSTEP.StripLink(str, ref ipos, forward), out BaseClassIfc endPoint) ? endPoint as IfcPlacement : null;
 		}
 
 		internal override void WriteXml(XmlElement node, BaseClassIfc host, Dictionary<string, XmlElement> dUsed)
@@ -255,16 +255,16 @@ namespace ZenviNia.Ifc
 					mXmax = maxX;
 
 				// Stops at the last vertical segment even if mX lies beyond it.
-				while (mCurvesH[mindexH].PointAtStart.X + mOptions.DeviationTolerance < mX)
+				while (mCurvesH[mindexH].PointAtEnd.X + mOptions.DeviationTolerance < mX)
 				{
-					if (mindexH + 1 == mCurve.Segments.Count)
+					if (mindexH + 1 == mCurvesH.Count)
 						break;
 					mindexH++;
 				}
 				mcurveH = mCurvesH[mindexH];
 				mOrigin.Z = mcurveH.PointAtStart.Y;
 				mXaxis = mcurveH.TangentAtStart;
-				if (mX > mcurveH.PointAtEnd.X + mOptions.DeviationTolerance)
+				if (mX > mcurveH.PointAtStart.X + mOptions.DeviationTolerance)
 				{
 					mOrigin.Z = GetH(mX, options.DeviationTolerance, out double endh);
 					mXaxis = mcurveH.TangentAt(endh);
