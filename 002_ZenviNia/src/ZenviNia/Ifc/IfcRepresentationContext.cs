@@ -46,8 +46,8 @@ namespace ZenviNia.Ifc
     protected override string BuildStringSTEP(ReleaseVersion release)
     {
       // A null or empty value is written as the STEP unset marker $.
-      return (string.IsNullOrEmpty(mContextIdentifier) ? "$" : ",!" + ParserSTEP.Encode(mContextIdentifier) + ",!") + 
-        (string.IsNullOrEmpty(mContextType) ? "$" : ",!" + ParserSTEP.Encode(mContextType) + ",!");
+      return (string.IsNullOrEmpty(mContextIdentifier) ? "$" : "'" + ParserSTEP.Encode(mContextIdentifier) + "'") + "," +
+        (string.IsNullOrEmpty(mContextType) ? "$" : "'" + ParserSTEP.Encode(mContextType) + "'");
     }
     internal override void ReadStep(string arg, ref int pos, ReleaseVersion schema, int length, System.Collections.Concurrent.ConcurrentDictionary<int, BaseClassIfc> dictionary)
     {
