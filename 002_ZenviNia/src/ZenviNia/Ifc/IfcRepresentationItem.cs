@@ -58,6 +58,8 @@ namespace ZenviNia.Ifc
         mGenerateAdvancedBreparation = options.mGenerateAdvancedBreparation;
         mForce = options.mForce;
         mMeshUnweldAngle = options.mMeshUnweldAngle;
+        mMaxFacesFacetedAsBrep = options.mMaxFacesFacetedAsBrep;
+        mImproveAdvancedBreps = options.mImproveAdvancedBreps;
         MaxArcRadius = options.MaxArcRadius;
         SplitKinkyMaximumFaceCount = options.SplitKinkyMaximumFaceCount;
       }
@@ -135,6 +137,7 @@ namespace ZenviNia.Ifc
         IgnoreUnsuccessfulBooleanDifference = options.IgnoreUnsuccessfulBooleanDifference;
         ReviewIneffectiveBooleans = options.ReviewIneffectiveBooleans;
         ProfileFillets = options.ProfileFillets;
+        EnforceSolids = options.EnforceSolids;
         retainSourceGeometry = options.retainSourceGeometry;
       }
       internal override GeometryOptions CreateCopy() { return new GeometryGenerateOptions(this); }
@@ -257,7 +260,7 @@ namespace ZenviNia.Ifc
       foreach (XmlNode x in xmlElement.ChildNodes)
       {
         string sName = x.Name;
-        if (string.Compare(sName, "LayerAssignment") == 0)
+        if (string.Compare(sName, "LayerAssignment", StringComparison.OrdinalIgnoreCase) == 0)
         {
           List<IfcPresentationLayerAssignment> alLayers = new List<IfcPresentationLayerAssignment>(x.ChildNodes.Count);
           foreach (XmlNode xChild in x.ChildNodes)
@@ -267,7 +270,7 @@ namespace ZenviNia.Ifc
               layer.AssignedItems.Add(this);
           }
         }
-        else if (string.Compare(sName, "StyledByItem") == 0)
+        else if (string.Compare(sName, "StyledByItem", StringComparison.OrdinalIgnoreCase) == 0)
         {
           foreach (XmlNode xChild in x.ChildNodes)
           {
