@@ -186,7 +186,7 @@ namespace ZenviNia.SectionCatalogue
                 return "";
             {
                 // Only the first section is checked for I-section properties; any later section
-                // that is not one becomes null in the loops below.
+                // that is not one is skipped in the loops below.
                 List<StructBaseProperties> vals = System.Linq.Enumerable.ToList(mSectLib.Values);
                 StructIProperties v = vals[0] as StructIProperties;
                 if (v != null)
@@ -198,6 +198,8 @@ namespace ZenviNia.SectionCatalogue
                         for (int i = (vals.Count - 1); i >= 0; --i)
                         {
                             v = vals[i] as StructIProperties;
+                            if (v == null)
+                                continue;
                             double dh = v.Depth - ip.Depth;
                             // Depth and width must each differ by strictly less than tol; a tol of
                             // zero never matches.
@@ -209,6 +211,8 @@ namespace ZenviNia.SectionCatalogue
                         for (int i = 0; i < vals.Count; ++i)
                         {
                             v = vals[i] as StructIProperties;
+                            if (v == null)
+                                continue;
                             double dh = v.Depth - ip.Depth;
                             if (dh < tol && dh > -tol)
                                 if (Math.Abs(v.Width - ip.Width) < tol)
