@@ -191,6 +191,8 @@ namespace ZenviNia.SectionCatalogue
                 string fname = System.IO.Path.Combine(rootDir, fi.Name);
 
                 File3dm model = File3dm.Read(fname);
+                if (model == null)
+                    continue;
 
                 // Geometry is converted to metres. For a millimetre model the scale is 0.001.
                 double scale = RhinoMath.UnitScale(model.Settings.ModelUnitSystem, UnitSystem.Meters);
@@ -377,7 +379,7 @@ namespace ZenviNia.SectionCatalogue
             else if (src.StartsWith("MRS"))
                 src = "MTTS-" + src.Substring(3) + "-RHS";
             else if (src.StartsWith("MCHS"))
-                src = "MTTS-" + src.Substring(3) + "-CHS";
+                src = "MTTS-" + src.Substring(4) + "-CHS";
 
             string type = "";
             if (src.StartsWith("PFC"))
@@ -437,9 +439,9 @@ namespace ZenviNia.SectionCatalogue
                 if (src.StartsWith("PG") || src.StartsWith("LG") || src.StartsWith("LA") || src.StartsWith("PG"))
                 {
                     string first = src.Substring(0, 2);
-                    // The split is on either 'x' or '1', so only names that break into exactly two
+                    // The split is on 'x', so only names that break into exactly two
                     // parts are tried against the AS1594 plate catalogues.
-                    string[] vals = src.Substring(2).Split("x1".ToCharArray());
+                    string[] vals = src.Substring(2).Split("x".ToCharArray());
                     if (vals.Length == 2)
                     {
                         prof = LookupProperties("AS1594" + first, vals[0] + first + vals[1]);
@@ -561,7 +563,9 @@ namespace ZenviNia.SectionCatalogue
             || String.Compare(source, "AS/NZS", true) == 0
             || String.Compare(source, "AISG", true) == 0)
             {
-                return new StructRHSProperties(str1) { mIsCatalogue = true, Title = str1 };
+                StructCHSProperties chs = StructCHSProperties.TryParse(str1);
+                if (chs != null) { chs.mIsCatalogue = true; chs.Title = str1; }
+                return chs;
             }
             else
             {
