@@ -247,6 +247,12 @@ namespace Rhino.Input.Custom
             m_defaultNumber = defaultNumber;
         }
 
+        // Input is typed, not clicked, so the view it came from is the document's active view.
+        public RhinoView View()
+        {
+            return RhinoDoc.ActiveDoc?.Views.ActiveView;
+        }
+
         private int Add(OptionEntry entry, string englishName)
         {
             entry.Option = new CommandLineOption(m_options.Count + 1, englishName);

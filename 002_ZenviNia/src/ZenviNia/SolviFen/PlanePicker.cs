@@ -56,6 +56,11 @@ internal class PlanePicker
     if(result == GetResult.Point)
     {
       origin = originPicker.OriginPlane;
+      if(!origin.IsValid)
+      {
+        RhinoView view = originPicker.View();
+        origin = view != null ? view.ActiveViewport.ConstructionPlane() : Plane.WorldXY;
+      }
       // The orientation comes from the construction plane seen on the last mouse move. The origin
       // is then replaced with the exact picked point.
       origin.Origin = originPicker.Point();
