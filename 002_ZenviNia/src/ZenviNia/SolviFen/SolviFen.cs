@@ -92,6 +92,8 @@ namespace ZenviNia.SolviFen
             // still close small gaps between border pieces.
             double joinTol = Math.Max(1e-5, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
             Curve[] joined = Curve.JoinCurves(crvs, joinTol);
+            if (joined == null || joined.Length == 0)
+                return null;
 
             //use the biggest extents
             BoundingBox bbox = joined[0].GetBoundingBox(false);
@@ -100,10 +102,10 @@ namespace ZenviNia.SolviFen
             double maxExt = bbox.Max.DistanceTo(bbox.Min);
             for (int i = 1; i <= lastIndex; ++i)
             {
-                // Each later curve is measured from its own Max to the first curve's Min, not
-                // across its own box, so the pick favours curves lying far from the first one
-                // rather than the largest diagonal.
-                double newExt = joined[i].GetBoundingBox(false).Max.DistanceTo(bbox.Min);
+                // Each later curve is measured across its own box, so the pick favours the
+                // largest diagonal.
+                BoundingBox curBox = joined[i].GetBoundingBox(false);
+                double newExt = curBox.Max.DistanceTo(curBox.Min);
                 if (newExt > maxExt)
                 {
                     maxExt = newExt;
@@ -619,7 +621,11 @@ namespace ZenviNia.SolviFen
                     Point3d newStartPt = c2.PointAt(t);
                     Vector3d startTangent = c2.TangentAt(t);
                     if (startVect.IsParallelTo(startTangent, Math.PI / 2) < 0)
+                    {
                         c2.Reverse();
+                        c2.ClosestPoint(newStartPt, out t);
+                        startTangent = c2.TangentAt(t);
+                    }
                     Point3d end = c2.PointAtStart;
                     double startDiff = end.DistanceTo(newStartPt);
                     double len = c2.GetLength();
