@@ -21,7 +21,7 @@ namespace ZenviNia.SolviFen
         /// </summary>
         protected override void CalculateBoundingBox(CalculateBoundingBoxEventArgs e)
         {
-            e.BoundingBox.Union(mMesh.GetBoundingBox(false));
+            e.IncludeBoundingBox(mMesh.GetBoundingBox(false));
         }
         protected override void PostDrawObjects(DrawEventArgs e)
         {
