@@ -121,8 +121,8 @@ namespace ZenviNia.Structure.Elements
                 // The supplied curve is copied before it is transformed, so the caller's curve is
                 // never changed.
                 mAxisCurve = (value == null ? null : value.DuplicateCurve());
-                if (mAxisCurve != null)
-                    mAxisCurve.Transform(SolviFen.SolviFen.mXformToCAD);
+                if (mAxisCurve != null && SolviFen.SolviFen.mXformToCAD.TryGetInverse(out Transform toModel))
+                    mAxisCurve.Transform(toModel);
             }
         }
         public Mesh MeshRep
