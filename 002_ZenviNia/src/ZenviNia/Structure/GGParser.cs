@@ -10,9 +10,9 @@ namespace ZenviNia.Structure
   internal static class GGParser
   {
     /// <summary>
-    /// Returns the text before the first '.', or before the first ':' when there is no '.', or the
-    /// whole text when neither occurs. Sets version to 1 when there is no '.'; otherwise version is
-    /// left unchanged when neither occurs.
+    /// Returns the text before the first '.', or before the first ':' when no '.' precedes it, or the
+    /// whole text when neither occurs. Sets version to 1 unless the key ends at a '.', in which
+    /// case the digits after the '.' give the version.
     /// </summary>
     internal static string getKeyWord(string text, ref int version)
     {
@@ -27,6 +27,11 @@ namespace ZenviNia.Structure
       else
       {
         int iColon = text.IndexOf(":");
+        if (iColon >= 0 && iColon < iPeriod)
+        {
+          version = 1;
+          return text.Substring(0, iColon);
+        }
         string strPost = "";
         if (iColon < 0)
           strPost = text.Substring(iPeriod + 1);
@@ -46,6 +51,9 @@ namespace ZenviNia.Structure
     internal static string getKeyWord(string text)
     {
       int iPeriod = text.IndexOf(".");
+      int iColon = text.IndexOf(":");
+      if (iColon >= 0 && iColon < iPeriod)
+        iPeriod = iColon;
       if (iPeriod < 0)
       {     
         iPeriod = text.IndexOf(":");
@@ -58,10 +66,11 @@ namespace ZenviNia.Structure
     internal static string lineAfterField(string text, int iField)
     {
       List<string> tok = split(text);
-      // Keeps the first Count - iField - 1 tokens, so the last iField + 1 tokens are dropped. E.g.
-      // with 6 tokens and iField 2, tokens 0..2 are kept. If iField + 1 exceeds Count, GetRange
-      // throws.
-      List<string> fields = tok.GetRange(0, tok.Count - iField - 1);
+      // Keeps the Count - iField - 1 tokens after field iField. E.g. with 6 tokens and iField 2,
+      // tokens 3..5 are kept. If iField + 1 exceeds Count, GetRange throws.
+      List<string> fields = tok.GetRange(iField + 1, tok.Count - iField - 1);
+      if (fields.Count == 0)
+        return "";
       return concatFields(fields);
     }
 
@@ -118,8 +127,8 @@ namespace ZenviNia.Structure
         ch = str[cur++];
         if (Char.IsLetter(ch))
         {
-          // A letter run that reaches the end of the string is never returned, so "IPE" or "12HEB"
-          // gives "".
+          // A letter run that reaches the end of the string is returned as well, so "12HEB"
+          // gives "HEB".
           string post = ch.ToString();
           while (cur < len)
           {
@@ -128,6 +137,7 @@ namespace ZenviNia.Structure
               return post;
             post += ch.ToString();
           }
+          return post;
         }
       }
       return "";
@@ -273,11 +283,12 @@ namespace ZenviNia.Structure
       {
         if (text[i] == '"')
         {
-          tok = "\"";
+          tok += "\"";
+          i++;
           while (i < text.Length && text[i] != '"')
             tok += text[i++];
         }
-        if (text[i] == delim)
+        if (i < length && text[i] == delim)
         {
           toks.Add(tok);
           tok = "";
@@ -428,6 +439,8 @@ namespace ZenviNia.Structure
         string tagPost = "", valuePost = "";
         char ch;
         while (iPosText < len && '{' != (ch = sid[iPosText++])) prevold += ch;
+        if (iPosText >= len && sid[len - 1] != '{')
+          break;
         while (iPosText < len && ':' != (ch = sid[iPosText++])) tagPost += ch;
         while (iPosText < len && '}' != (ch = sid[iPosText++])) valuePost += ch;
         if (string.Compare(tagPost, tag, true) != 0)
@@ -451,6 +464,8 @@ namespace ZenviNia.Structure
         string tagPost = "", valuePost = "";
         char ch;
         while (iPosText < len && '{' != (ch = sid[iPosText++])) prevold += ch;
+        if (iPosText >= len && sid[len - 1] != '{')
+          break;
         while (iPosText < len && ':' != (ch = sid[iPosText++])) tagPost += ch;
         prevold += "{" + tagPost + ":";
         while (iPosText < len && '}' != (ch = sid[iPosText++])) valuePost += ch;
