@@ -873,16 +873,16 @@ namespace ZenviNia.Structure.Models
                             NeighbourNode neigh = nn.neighbours[b];
                             NetworkNode tempNN = neigh.node;
                             nn.gap[b] = NeighbourGap.VISITED;
-                            // A made-up perimeter edge with mElemID 0 points to the element in
-                            // slot 0 of the element array.
-                            Curve crv = mStructModel.mDatabase.mArrElements[neigh.mElemID].SweepAxis;
+                            // A made-up perimeter edge with mElemID 0 has no element in slot 0,
+                            // so a straight line between its nodes stands in for its axis.
+                            Curve crv = edgeAxis(neigh.mElemID, nn.mPoint, tempNN.mPoint);
                             int numEdges = 1;
                             crvs.Add(crv);
                             while (tempNN.mID != nn.mID)
                             {
                                 int nextGap = tempNN.getNextAntiClockwise(lastNN.mID);
                                 tempNN.gap[nextGap] = NeighbourGap.VISITED;
-                                crv = mStructModel.mDatabase.mArrElements[tempNN.neighbours[nextGap].mElemID].SweepAxis;
+                                crv = edgeAxis(tempNN.neighbours[nextGap].mElemID, tempNN.mPoint, tempNN.neighbours[nextGap].node.mPoint);
                                 crvs.Add(crv);
                                 lastNN = tempNN;
                                 tempNN = tempNN.neighbours[nextGap].node;
@@ -895,6 +895,13 @@ namespace ZenviNia.Structure.Models
                 }
             }
             return ans;
+        }
+        private Curve edgeAxis(int elemID, Point3d from, Point3d to)
+        {
+            StructElem elem = mStructModel.mDatabase.mArrElements[elemID];
+            if (elem != null)
+                return elem.SweepAxis;
+            return new LineCurve(from, to);
         }
         /// <summary>
         /// One joined PolyCurve per cell of up to mMaxFaceEdge edges.
@@ -924,7 +931,7 @@ namespace ZenviNia.Structure.Models
                             nn.gap[b] = NeighbourGap.VISITED;
                             // The axis is duplicated because Reverse below would otherwise flip
                             // the model element's own axis.
-                            Curve crv = mStructModel.mDatabase.mArrElements[neigh.mElemID].SweepAxis.DuplicateCurve();
+                            Curve crv = edgeAxis(neigh.mElemID, nn.mPoint, tempNN.mPoint).DuplicateCurve();
                             int numEdges = 1;
                             // Each segment is turned to start at the node the walk is leaving, so
                             // that PolyCurve.Append gets segments that meet end to start.
@@ -935,7 +942,7 @@ namespace ZenviNia.Structure.Models
                             {
                                 int nextGap = tempNN.getNextAntiClockwise(lastNN.mID);
                                 tempNN.gap[nextGap] = NeighbourGap.VISITED;
-                                crv = mStructModel.mDatabase.mArrElements[tempNN.neighbours[nextGap].mElemID].SweepAxis.DuplicateCurve();
+                                crv = edgeAxis(tempNN.neighbours[nextGap].mElemID, tempNN.mPoint, tempNN.neighbours[nextGap].node.mPoint).DuplicateCurve();
                                 if (crv.PointAtStart.DistanceTo(tempNN.mPoint) > crv.PointAtEnd.DistanceTo(tempNN.mPoint))
                                     crv.Reverse();
                                 pc.Append(crv);
@@ -995,7 +1002,7 @@ namespace ZenviNia.Structure.Models
             {
                 int numEdges = 1;
                 List<Curve> crvs = new List<Curve>();
-                Curve crv = mStructModel.mDatabase.mArrElements[neigh.mElemID].SweepAxis;
+                Curve crv = edgeAxis(neigh.mElemID, nnode.mPoint, tempNN.mPoint);
                 crvs.Add(crv);
                 while (tempNN.mID != nnode.mID)
                 {
@@ -1008,7 +1015,7 @@ namespace ZenviNia.Structure.Models
                     else
                         ints.Add(nextGap + 1);
                     tempNN.gap[nextGap] = NeighbourGap.VISITED;
-                    crv = mStructModel.mDatabase.mArrElements[tempNN.neighbours[nextGap].mElemID].SweepAxis;
+                    crv = edgeAxis(tempNN.neighbours[nextGap].mElemID, tempNN.mPoint, tempNN.neighbours[nextGap].node.mPoint);
                     crvs.Add(crv);
                     lastNN = tempNN;
                     tempNN = tempNN.neighbours[nextGap].node;
