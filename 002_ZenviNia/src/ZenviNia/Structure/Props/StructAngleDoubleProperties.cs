@@ -106,7 +106,7 @@ namespace ZenviNia.Structure.Props
          mGeom = calcXSectFromCurve(extWebProfiles, new List<Curve>(new Curve[] { extWebProfile, c }), forceSecCentroid, tol);
       }
       /// <summary>
-      /// Builds one 8-point outline; the two mesh pairs are duplicates, since no root-radius
+      /// Builds one 8-point outline, or two 6-point outlines when Spacing is non-zero; the two mesh pairs are duplicates, since no root-radius
       /// variant is generated here.
       /// </summary>
       internal override bool GenerateSectionMeshes(double profileLength, ref Mesh msh, ref Mesh msh2, ref Mesh msh3, ref Mesh msh4)
@@ -126,6 +126,27 @@ namespace ZenviNia.Structure.Props
          // into the eight side edges, closing 7 back to 0.
          List<int> outLine = new List<int>(new int[] { 0, 1, 2, 7, 3, 4, 5, 6 }),
             segLine = new List<int>(new int[] { 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 6, 6, 7, 7, 0 });
+         if (Spacing != 0)
+         {
+            double h = Spacing / 2;
+            p = new List<Point3d>(12)
+            {
+               new Point3d(0,  h,    LocalCentroidU/2),
+               new Point3d(0,  h + LocalCentroidV,    LocalCentroidU/2),
+               new Point3d(0,  h + LocalCentroidV,    LocalCentroidU/2-FlangeThickness),
+               new Point3d(0,  h + WebThickness,  LocalCentroidU/2-FlangeThickness),
+               new Point3d(0,  h + WebThickness,  -LocalCentroidU/2),
+               new Point3d(0,  h,  -LocalCentroidU/2),
+               new Point3d(0,  -h - LocalCentroidV,    LocalCentroidU/2),
+               new Point3d(0,  -h,    LocalCentroidU/2),
+               new Point3d(0,  -h,  -LocalCentroidU/2),
+               new Point3d(0,  -h - WebThickness,  -LocalCentroidU/2),
+               new Point3d(0,  -h - WebThickness,  LocalCentroidU/2-FlangeThickness),
+               new Point3d(0,  -h - LocalCentroidV,    LocalCentroidU/2-FlangeThickness)
+            };
+            outLine = new List<int>(new int[] { 0, 1, 2, 3, 0, 3, 4, 5, 6, 7, 10, 11, 7, 8, 9, 10 });
+            segLine = new List<int>(new int[] { 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 0, 6, 7, 7, 8, 8, 9, 9, 10, 10, 11, 11, 6 });
+         }
          StructSectMesh ssm = new StructSectMesh(p, outLine, segLine);
          msh = GeomXsect.BuildSectMesh(ssm, profileLength);
          // An empty fill list produces a mesh with side walls only, without end caps.
