@@ -76,9 +76,9 @@ namespace ZenviNia.Structure.Props
         internal override Ifc.IfcProfileDef BuildIfcProfile(Ifc.DatabaseIfc db, string n, double scl, List<int> entIds)
         {
             // The channel origin is offset by half of spacing plus width, so each channel sits
-            // clear of the mirror axis. This offset is not multiplied by scl while the dimensions
+            // clear of the mirror axis. This offset is multiplied by scl, as the dimensions
             // are.
-            Ifc.IfcCartesianPoint pt1c = new Ifc.IfcCartesianPoint(db, (Spacing + LocalCentroidV) / 2, 0);
+            Ifc.IfcCartesianPoint pt1c = new Ifc.IfcCartesianPoint(db, (Spacing + LocalCentroidV) / 2 * scl, 0);
             entIds.Add(pt1c.StepId);
             Ifc.IfcAxis2Placement2D pl1 = new Ifc.IfcAxis2Placement2D(pt1c);
             entIds.Add(pl1.StepId);
