@@ -38,6 +38,8 @@ namespace ZenviNia.Structure.Props
             cmd = props.FlangeThickness;
             FilletRadius = props.FilletRadius;
             EdgeRadius = props.EdgeRadius;
+            FlangeAngle = props.FlangeAngle;
+            PivotY = props.PivotY;
         }
         public StructChannelProperties(string name, double depth, double width, double webThick, double flangeThick, double rootRadius, double toeRadius)
             : this(name, depth, width, webThick, flangeThick)
@@ -138,7 +140,7 @@ namespace ZenviNia.Structure.Props
                     // Each corner is drawn as an arc only when its radius is non-zero, and a
                     // square corner is used otherwise.
                     if (EdgeRadius == 0)
-                        poly.Append(new Line(end, new Point3d(0, LocalCentroidV / 2, -LocalCentroidU / 2 + FlangeThickness)));
+                        poly.Append(new Line(end, end = new Point3d(0, LocalCentroidV / 2, -LocalCentroidU / 2 + FlangeThickness)));
                     else
                     {
                         start = end;
