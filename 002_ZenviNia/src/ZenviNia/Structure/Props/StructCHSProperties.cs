@@ -29,12 +29,12 @@ namespace ZenviNia.Structure.Props
                 // 0.00149.
                 CrossSectionArea = Math.PI * (Math.Pow(DiameterValue, 2) - Math.Pow(DiameterValue - 2 * WallThickness, 2)) / 4;
             }
-            if (MomentOfInertiaY == 0 || MomentOfInertiaZ == 0)
-            {
-                // Both axes take the same value because the section is symmetric about every
-                // diameter; if either is zero both are overwritten.
-                MomentOfInertiaZ = MomentOfInertiaY = Math.PI * (Math.Pow(DiameterValue, 4) - Math.Pow(DiameterValue - 2 * WallThickness, 4)) / 64;
-            }
+            // Both axes take the same value because the section is symmetric about every
+            // diameter; each is filled only when zero.
+            if (MomentOfInertiaY == 0)
+                MomentOfInertiaY = Math.PI * (Math.Pow(DiameterValue, 4) - Math.Pow(DiameterValue - 2 * WallThickness, 4)) / 64;
+            if (MomentOfInertiaZ == 0)
+                MomentOfInertiaZ = Math.PI * (Math.Pow(DiameterValue, 4) - Math.Pow(DiameterValue - 2 * WallThickness, 4)) / 64;
             if (TorsionalConstantX == 0)
                 TorsionalConstantX = Math.PI * Math.Pow(DiameterValue - WallThickness, 3) * WallThickness / 4;
             // Shear areas are half the gross area, so CrossSectionArea must already be set, which

@@ -27,9 +27,11 @@ namespace ZenviNia.Structure.Props
                 StructCircProperties s = this;
                 s.CrossSectionArea = Math.PI * Math.Pow(DiameterValue, 2) / 4.0;
             }
-            // Iz is set from Iy only when Iy is zero, so a preset Iy leaves Iz unfilled.
+            // Iy and Iz are each filled only when zero.
             if (MomentOfInertiaY == 0)
-                MomentOfInertiaY = MomentOfInertiaZ = Math.PI * Math.Pow(DiameterValue, 4) / 64.0;
+                MomentOfInertiaY = Math.PI * Math.Pow(DiameterValue, 4) / 64.0;
+            if (MomentOfInertiaZ == 0)
+                MomentOfInertiaZ = Math.PI * Math.Pow(DiameterValue, 4) / 64.0;
             if (TorsionalConstantX == 0)
                 TorsionalConstantX = Math.PI * Math.Pow(DiameterValue, 4) / 32.0;
             // Shear area is 0.85714 of the area, about 6/7; Z copies Y after it is filled.
