@@ -22,7 +22,7 @@ namespace ZenviNia.Structure.Props
         internal List<UPFabricatedSeg> mSegments = new List<UPFabricatedSeg>();
         internal StructGeoFabricatedSeg() : base() { }
         internal StructGeoFabricatedSeg(StructGeoFabricatedSeg p) : base(p)
-        { }
+        { mSegments = p.mSegments.Select(s => new UPFabricatedSeg(s.mStart, s.mEnd, s.mThick)).ToList(); }
         internal StructGeoFabricatedSeg(string def, double scaleFactor) : base(def, scaleFactor)
         {
             // Anything shorter than six characters cannot hold the "GEO" prefix plus a segment, so
@@ -117,9 +117,9 @@ namespace ZenviNia.Structure.Props
                 IfcRectangleProfileDef ifcProfile = new IfcRectangleProfileDef(db, "", mThick*scale, l.Length* scale);
                 genData.Add(ifcProfile.StepId);
                 // The rectangle is centred on the strip midpoint. The midpoint coordinates are
-                // written without the scale factor, unlike the dimensions.
+                // written with the same scale factor as the dimensions.
                 Point3d pt = (l.From + l.To) / 2;
-                IfcCartesianPoint ifcLocation = new IfcCartesianPoint(db, pt.X, pt.Y);
+                IfcCartesianPoint ifcLocation = new IfcCartesianPoint(db, pt.X * scale, pt.Y * scale);
                 genData.Add(ifcLocation.StepId);
                 IfcAxis2Placement2D ifcAxis = new IfcAxis2Placement2D(ifcLocation);
                 genData.Add(ifcAxis.StepId);
