@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;
@@ -14,7 +15,7 @@ namespace ZenviNia.Structure.Props
         /// <summary>
         /// The perimeter is copied so later edits to the source section do not change this one.
         /// </summary>
-        internal StructGeoPerim(StructGeoPerim a) : base(a) { mPerimeter = new Polyline(a.mPerimeter); }
+        internal StructGeoPerim(StructGeoPerim a) : base(a) { mPerimeter = a.mPerimeter == null ? null : new Polyline(a.mPerimeter); }
         /// <summary>
         /// The scale argument is ignored; only a copy of the polyline is kept.
         /// </summary>
@@ -126,7 +127,7 @@ namespace ZenviNia.Structure.Props
                 // Each field is cut from its third character up to, but not including, its last
                 // one before splitting into two numbers.
                 string[] coords = field.Substring(2, field.Length - 3).Split(separators);
-                if (!double.TryParse(coords[0].Trim(), out x) || !double.TryParse(coords[1].Trim(), out y))
+                if (!double.TryParse(coords[0].Trim(), NumberStyles.Float | NumberStyles.AllowThousands, valleBex.niDOT, out x) || !double.TryParse(coords[1].Trim(), NumberStyles.Float | NumberStyles.AllowThousands, valleBex.niDOT, out y))
                     return null;
                 current.Add(new Point3d(x, y, 0));
                 for (int j = 3; j < fields.Length; j++)
@@ -140,7 +141,7 @@ namespace ZenviNia.Structure.Props
                         current = new Polyline();
                     }
                     coords = field.Substring(2, field.Length - 3).Split(separators);
-                    if (!double.TryParse(coords[0].Trim(), out x) || !double.TryParse(coords[1].Trim(), out y))
+                    if (!double.TryParse(coords[0].Trim(), NumberStyles.Float | NumberStyles.AllowThousands, valleBex.niDOT, out x) || !double.TryParse(coords[1].Trim(), NumberStyles.Float | NumberStyles.AllowThousands, valleBex.niDOT, out y))
                         return null;
                     current.Add(new Point3d(x, y, 0));
                 }
