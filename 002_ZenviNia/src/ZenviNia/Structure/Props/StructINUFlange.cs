@@ -128,11 +128,20 @@ namespace ZenviNia.Structure.Props
 
 		/// <summary>
 		/// Uniform scale of every dimension, unlike extrapSect2d(double), which keeps thicknesses
-		/// fixed. The outline points are not carried over.
+		/// fixed. The outline points are scaled too.
 		/// </summary>
 		public override StructBaseProperties scale(double scale)
 		{
-			return new StructINUFlange(LocalCentroidU * scale, LocalCentroidV * scale, WebThick * scale, cmd * scale, RootRadius * scale, RootRadius2 * scale, WebHeight * scale, FlangeOffset * scale);
+			StructINUFlange r = new StructINUFlange(LocalCentroidU * scale, LocalCentroidV * scale, WebThick * scale, cmd * scale, RootRadius * scale, RootRadius2 * scale, WebHeight * scale, FlangeOffset * scale);
+			r.FilletStartY = FilletStartY * scale;
+			r.FilletStartZ = FilletStartZ * scale;
+			r.RootY = RootY * scale;
+			r.RootZ = RootZ * scale;
+			r.TipY = TipY * scale;
+			r.TipZ = TipZ * scale;
+			r.ArcEndY = ArcEndY * scale;
+			r.ArcEndZ = ArcEndZ * scale;
+			return r;
 		}
 
 		/// <summary>
