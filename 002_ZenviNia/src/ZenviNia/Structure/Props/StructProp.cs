@@ -32,9 +32,8 @@ namespace ZenviNia.Structure.Props
         {
             string strPrefix = StringTable.nqc(972);
             // Pads the number with filler tokens to the prefix length; with prefixLength 3 and
-            // objectId 5 the loop runs four times, and objectId 0 makes Log10 negative infinity so
-            // the loop never ends.
-            for (int i = 0; i < prefixLength - Math.Floor(Math.Log10(objectId)); i++)
+            // objectId 5 the loop runs four times, and objectId 0 is counted as one digit like 1.
+            for (int i = 0; i < prefixLength - Math.Floor(Math.Log10(objectId == 0 ? 1 : objectId)); i++)
                 strPrefix += StringTable.nqc(961);
             return strPrefix + objectId.ToString() + StringTable.nqc(963) + label;
         }
