@@ -43,7 +43,7 @@ namespace ZenviNia.Structure.Props
             {
                 return area.ToString(valleBex.CurrentNumberFormat) + "\t" + i1.ToString(valleBex.CurrentNumberFormat) + "\t" + i2.ToString(valleBex.CurrentNumberFormat) + "\t" + torsion.ToString(valleBex.CurrentNumberFormat) + "\t" + shear1.ToString(valleBex.CurrentNumberFormat) + "\t" + shear2.ToString(valleBex.CurrentNumberFormat);
             }
-            public Section_Analysis(Section_Analysis psm) { area = psm.area; i1 = psm.i1; i2 = psm.i2; torsion = psm.torsion; shear1 = psm.shear1; shear2 = psm.shear2; }
+            public Section_Analysis(Section_Analysis psm) { area = psm.area; i1 = psm.i1; i2 = psm.i2; torsion = psm.torsion; shear1 = psm.shear1; shear2 = psm.shear2; mass = psm.mass; weight = psm.weight; valid = psm.valid; }
             public Section_Analysis(double areaMod, double shear1Mod, double shear2Mod, double JMod, double I1Mod, double I2Mod, double massMod, double weightMod) { area = areaMod; shear1 = shear1Mod; shear2 = shear2Mod; torsion = JMod; i1 = I1Mod; i2 = I2Mod; mass = massMod; weight = weightMod; }
         }
         public enum PlateType { NO_PLATE, FLAME_CUT, AS_ROLLED };
@@ -924,7 +924,7 @@ namespace ZenviNia.Structure.Props
                     {
                         Curve[] joined = Curve.JoinCurves(nakedCrvs, doTolerance);
                         int count = joined.Length;
-                        if (count >= 1)
+                        if (count >= 2)
                         {
                             // Each closed profile swept along an open rail leaves two naked loops,
                             // one per end; the first joined loop feeds the start cap list and the
