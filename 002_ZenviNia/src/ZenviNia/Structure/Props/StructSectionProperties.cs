@@ -84,8 +84,8 @@ namespace ZenviNia.Structure.Props
                 new Point3d(0, -WebThickBot, cmd),
                 new Point3d(0, -WebThickTop, LocalCentroidU)
             };
-            // Two quads taken as groups of four indices: web tip (0,1,4,5) and flange (4,1,2,3).
-            List<int> faces = new List<int>(new int[] { 0, 1, 4, 5, 4, 1, 2, 3 });
+            // Two quads taken as groups of four indices: web (0,1,2,5) and flange (2,3,4,5).
+            List<int> faces = new List<int>(new int[] { 0, 1, 2, 5, 2, 3, 4, 5 });
             // Edge pairs walk the six corners and close from 5 back to 0.
             List<int> edge = new List<int>(new int[] { 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 0 });
             mesh = GeomXsect.BuildSectMesh(new StructSectMesh(pts, faces, edge), 1);
@@ -252,22 +252,22 @@ namespace ZenviNia.Structure.Props
                 Curve inside;
                 // The arc middle points are pulled in from the corner by ToeRadius or RootRadius
                 // times (1 - ArcSettings.afm).
-                double f = 1.0 - ArcSettings.afm, yRad = depth - ToeRadius * f, xRad = xr - ToeRadius * f, ydRad = yd - RootRadius * f, xiRad = xm - RootRadius * f;
+                double f = 1.0 - ArcSettings.afm, yRad = depth - ToeRadius * f, xRad = xm + ToeRadius * f, ydRad = y + RootRadius * f, xiRad = xm - RootRadius * f;
                 Point3d pt;
                 PolyCurve pCrv = new PolyCurve();
                 // The top half is traced from the bottom of the web toward -Y. The bottom half
                 // mirrors it through the origin with y and z both negated, so the section has
                 // point symmetry.
                 pCrv.Append(new LineCurve(new Point3d(0, -y, -xr), pt = new Point3d(0, -y, xi)));
-                pCrv.Append(new ArcCurve(new Arc(pt, new Point3d(0, -yRad, xRad), pt = new Point3d(0, -yd, xm))));
+                pCrv.Append(new ArcCurve(new Arc(pt, new Point3d(0, -ydRad, xiRad), pt = new Point3d(0, -yd, xm))));
                 pCrv.Append(new LineCurve(pt, pt = new Point3d(0, -yi, xm)));
-                pCrv.Append(new ArcCurve(new Arc(pt, new Point3d(0, -ydRad, xiRad), pt = new Point3d(0, -depth, x))));
+                pCrv.Append(new ArcCurve(new Arc(pt, new Point3d(0, -yRad, xRad), pt = new Point3d(0, -depth, x))));
                 pCrv.Append(new LineCurve(pt, pt = new Point3d(0, -depth, xr)));
                 pCrv.Append(new LineCurve(pt, pt = new Point3d(0, y, xr)));
                 pCrv.Append(new LineCurve(pt, pt = new Point3d(0, y, -xi)));
-                pCrv.Append(new ArcCurve(new Arc(pt, new Point3d(0, yRad, -xRad), pt = new Point3d(0, yd, -xm))));
+                pCrv.Append(new ArcCurve(new Arc(pt, new Point3d(0, ydRad, -xiRad), pt = new Point3d(0, yd, -xm))));
                 pCrv.Append(new LineCurve(pt, pt = new Point3d(0, yi, -xm)));
-                pCrv.Append(new ArcCurve(new Arc(pt, new Point3d(0, ydRad, -xiRad), pt = new Point3d(0, depth, -x))));
+                pCrv.Append(new ArcCurve(new Arc(pt, new Point3d(0, yRad, -xRad), pt = new Point3d(0, depth, -x))));
                 pCrv.Append(new LineCurve(pt, pt = new Point3d(0, depth, -xr)));
                 // The final segment returns to the start point, closing the loop.
                 pCrv.Append(new LineCurve(pt, pt = new Point3d(0, -y, -xr)));
