@@ -55,9 +55,9 @@ namespace ZenviNia.Structure.Props
                         return null;
                     default:
                         int i = 0;
-                        // Unless field 3 matches the reference keyword, field 4 is read as an
-                        // integer mass type, so it must then be an integer.
-                        if (string.Compare(arrText[3], StringTable.nqc(370), true) != 0) i = int.Parse(arrText[4]);
+                        // Unless the record has 11 fields or field 3 matches the reference keyword,
+                        // field 4 is read as an integer mass type, so it must then be an integer.
+                        if (arrText.Count != 11 && string.Compare(arrText[3], StringTable.nqc(370), true) != 0) i = int.Parse(arrText[4]);
                         // An 11-field record takes its seven values from fields 4 to 10. Any other
                         // count reads fields 5 to 11, so it needs at least 12 fields.
                         if (arrText.Count == 11) return new StructPropMass(int.Parse(arrText[1]), arrText[2], System.Drawing.Color.Empty, i, double.Parse(arrText[4], valleBex.CurrentNumberFormat), double.Parse(arrText[5], valleBex.CurrentNumberFormat), double.Parse(arrText[6], valleBex.CurrentNumberFormat), double.Parse(arrText[7], valleBex.CurrentNumberFormat), double.Parse(arrText[8], valleBex.CurrentNumberFormat), double.Parse(arrText[9], valleBex.CurrentNumberFormat), double.Parse(arrText[10], valleBex.CurrentNumberFormat));
