@@ -18,9 +18,8 @@ namespace ZenviNia.Structure.Props { using ZenviNia.Structure.Elements; using Sy
 			switch (TextParser.TruncateAtMarker(arrText[0]))
 			{
 				case var expression when string.Compare(expression, StringTable.nqc(810), true) == 0:
-					// This parses field 0, the same field that was just matched as the keyword, so
-					// it throws FormatException unless that text is also a valid integer.
-					objectId = int.Parse(arrText[0]);
+					// This parses field 1, the field that follows the matched keyword.
+					objectId = int.Parse(arrText[1]);
 					break;
 				default:
 					return;
