@@ -266,6 +266,7 @@ namespace ZenviNia.Structure
                 }
             }
             lastObj = null;
+            _dicName = null;
             lastID = 0;
             // After a reset, one slot remains for the unused index 0.
             objs = new T[1];
