@@ -28,11 +28,11 @@ namespace ZenviNia.Structure.Truss
                 // With divs = 4, A gets 6 segments and 5 interior points; keeping every second one
                 // (indices 0, 2, 4) gives 3 points, against 3 on B, so each B point falls midway
                 // between A points.
-                double[] tas = a.DivideByCount((2 * (divs - 1)), false);
+                double[] tas = a.DivideByCount((2 * (divs - 1)), false) ?? new double[0];
                 List<double> tastemp = new List<double>(divs);
                 for (int i = 0; i < tas.Length; i += 2)
                     tastemp.Add(tas[i]);
-                double[] tbs = b.DivideByCount((divs - 1), false);
+                double[] tbs = b.DivideByCount((divs - 1), false) ?? new double[0];
                 return genTruss(A, B, tastemp.ToArray(), tbs, nature, out chordsA, out chordsB, out diags, out verts, tol);
             }
             double[] tAs = a.DivideByCount(divs, false), tBs = null;
@@ -44,7 +44,7 @@ namespace ZenviNia.Structure.Truss
                 for (int i = 0; i < tAs.Length; i++)
                 {
                     Plane pl = new Plane(A.PointAt(tAs[i]), A.TangentAt(tAs[i]));
-                    CurveIntersections cis = Intersection.CurvePlane(B, pl, tol);
+                    CurveIntersections cis = Intersection.CurvePlane(b, pl, tol);
                     if (cis != null && cis.Count > 0)
                     {
                         if (cis[0].IsPoint)
@@ -133,7 +133,8 @@ namespace ZenviNia.Structure.Truss
                     diags.Add(new LineCurve(a.PointAt(tAs[i]), b.PointAt(tBs[i + 1])));
                 }
                 // Middle vertical; this indexes tAs[count / 2], so count must be at least 1.
-                verts.Add(new LineCurve(a.PointAt(tAs[i]), b.PointAt(tBs[i])));
+                if (count > 0)
+                    verts.Add(new LineCurve(a.PointAt(tAs[i]), b.PointAt(tBs[i])));
                 i++;
                 for (; i < count; i++)
                 {
@@ -170,7 +171,8 @@ namespace ZenviNia.Structure.Truss
                     verts.Add(new LineCurve(a.PointAt(tAs[i]), b.PointAt(tBs[i])));
                     diags.Add(new LineCurve(a.PointAt(tAs[i + 1]), b.PointAt(tBs[i])));
                 }
-                verts.Add(new LineCurve(a.PointAt(tAs[i]), b.PointAt(tBs[i])));
+                if (count > 0)
+                    verts.Add(new LineCurve(a.PointAt(tAs[i]), b.PointAt(tBs[i])));
                 i++;
                 for (; i < count; i++)
                 {
@@ -333,7 +335,8 @@ namespace ZenviNia.Structure.Truss
                     verts.Add(new LineCurve(a.PointAt(tAs[i]), b.PointAt(tBs[i])));
                     diags.Add(new LineCurve(a.PointAt(tAs[i]), b.PointAt(tBs[i + 1])));
                 }
-                verts.Add(new LineCurve(a.PointAt(tAs[i]), b.PointAt(tBs[i])));
+                if (count > 0)
+                    verts.Add(new LineCurve(a.PointAt(tAs[i]), b.PointAt(tBs[i])));
 
                 if (a.PointAtEnd.DistanceTo(b.PointAtEnd) > tol)
                 {
