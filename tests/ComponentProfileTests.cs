@@ -259,6 +259,11 @@ namespace ZenviNia.Tests
             Assert.Equal(0, box.Max.X - box.Min.X, 6);
             Assert.Equal(200, box.Max.Y - box.Min.Y, 6);
             Assert.Equal(100, box.Max.Z - box.Min.Z, 6);
+            // A point on the Vector input turns the profile's top towards it.
+            c = Assert.IsAssignableFrom<Curve>(Assert.Single(Solve.Out(Solve.Run(new ProfileOnCurve(), sec, Beam(), 0.0, new GH_Point(new Point3d(0, 1000, 0))), 0)));
+            box = c.GetBoundingBox(true);
+            Assert.Equal(100, box.Max.Y - box.Min.Y, 6);
+            Assert.Equal(200, box.Max.Z - box.Min.Z, 6);
         }
 
         [Fact]

@@ -216,10 +216,9 @@ namespace ZenviNia
             Point3d direction = Point3d.Unset;
             if (DA.GetData(3, ref vec))
             {
-                // A direct GH_Point input resolves to the curve start point, not to the point's
-                // own value.
+                // A direct GH_Point input is used as the direction point as is.
                 if (vec is GH_Point)
-                    direction = curve.PointAtStart;
+                    direction = ((GH_Point)vec).Value;
                 else if (vec.CastTo(out GH_Vector v))
                     direction = curve.PointAtStart + v.Value * curve.GetLength();
                 else if (vec.CastTo(out GH_Point p))
