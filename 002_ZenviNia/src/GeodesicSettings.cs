@@ -60,7 +60,7 @@ internal class GeodesicSettings
 			bool currentValue = BuckyClassValue == BuckyClassTYPE.ONE;
 			if (IsBucky)
 			{
-				buckyClassOption = new OptionToggle(currentValue, BuckyClassTYPE.ONE.ToString(), BuckyClassTYPE.TWO.ToString());
+				buckyClassOption = new OptionToggle(currentValue, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());
 				buckyClassIndex = AddOptionToggle(StringTable.nqc(60649), ref buckyClassOption);
 			}
 			frequencyOption = new OptionInteger(Frequency);
@@ -89,7 +89,7 @@ internal class GeodesicSettings
 				IsBucky = buckyOption.CurrentValue;
 				// The class toggle is registered only once. While BasePoint is still unset the
 				// prompt stays unchanged and this getter is reused. Here the toggle values are
-				// ordered TWO/ONE with current true, which is the reverse of the constructor.
+				// ordered TWO/ONE with current true, as in the constructor.
 				if (IsBucky && buckyClassIndex < 0)
 				{
 					buckyClassOption = new OptionToggle(currentValue: true, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());

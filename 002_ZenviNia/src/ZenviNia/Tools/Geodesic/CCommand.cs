@@ -133,7 +133,7 @@ namespace ZenviNia.Tools.Geodesic
 				bool currentClasstIndex = CCommand.GetGeodesicSphere.mBuckyClass == BuckyClassTYPE.ONE;
 				if (mBuckyBall)
 				{
-					mOptClass = new Rhino.Input.Custom.OptionToggle(currentClasstIndex, BuckyClassTYPE.ONE.ToString(), BuckyClassTYPE.TWO.ToString());
+					mOptClass = new Rhino.Input.Custom.OptionToggle(currentClasstIndex, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());
 					mOptClassIndex = AddOptionToggle("Class", ref mOptClass);
 				}
 
@@ -162,8 +162,8 @@ namespace ZenviNia.Tools.Geodesic
 					// when it was absent at construction.
 					if (mBuckyBall && mOptClassIndex < 0)
 					{
-						// This toggle lists TWO first, unlike the one in the constructor, while
-						// processOptions still reads true as ONE.
+						// This toggle lists TWO first, like the one in the constructor, and
+						// processOptions reads true as ONE.
 						mOptClass = new Rhino.Input.Custom.OptionToggle(true, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());
 						mOptClassIndex = AddOptionToggle("Class", ref mOptClass);
 					}
