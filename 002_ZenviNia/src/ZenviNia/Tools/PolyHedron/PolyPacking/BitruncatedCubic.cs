@@ -74,9 +74,10 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
         {
             Point3d ggUnitCenter = mPoly.mOrig;
             ggUnitCenter.Transform(xform);
+            bool ggAdded = false;
             if (this.checkPointEnclosed(ggUnitCenter))
             {
-                return mAddPoly(mPoly, xform, mCol, intersectPos);
+                ggAdded = mAddPoly(mPoly, xform, mCol, intersectPos);
             }
             ggUnitCenter = mTO1.mOrig;
             ggUnitCenter.Transform(xform);
@@ -84,7 +85,7 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
             {
                 mAddPoly(mTO1, xform, mCol2, intersectPos);
             }
-            return false;
+            return ggAdded;
         }
     }
 }
