@@ -271,7 +271,6 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
                                     mUnitPack(orient * unit, unit);
                                 }
                                 dbZ += dZ;
-                                dbX += dYx;
                             }
                             dbY += dY;
                             dbX += dYx;
