@@ -104,7 +104,7 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
             ggUnitCenter.Transform(xform);
             if (this.checkPointEnclosed(ggUnitCenter))
             {
-                return mAddPoly(mPoly, xform, mCol, intersectPos);
+                mAddPoly(mPoly, xform, mCol, intersectPos);
             }
             ggUnitCenter = mRO1.mOrig;
             ggUnitCenter.Transform(xform);
