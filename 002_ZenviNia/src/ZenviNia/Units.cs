@@ -84,9 +84,9 @@ namespace ZenviNia
         /// trailing 0 slot has no enum member.
         /// </summary>
         internal static double[] LengthFactors = new double[] { 1, 100, 1000, Units.MetreToFeet, 39.3708, 0 };
-        internal static double[] AreaFactors = new double[] { 1, 1000000, 10.7639111056, 39.3708, 1.19599005 };
+        internal static double[] AreaFactors = new double[] { 1, 1000000, 10.7639111056, 39.3708 * 39.3708, 1.19599005 };
         internal static double[] VolumeFactors = new double[] { 1, 1000000, 1000000000, 1.30795062, 35.3146667, 61023.7441, 1000, 264.172052 };
-        internal static double[] MassFactors = new double[] { 1, 0.001, 0.000001, 1000, 2.20462262185, 0.000984207, 0.0685401 };
+        internal static double[] MassFactors = new double[] { 1, 0.001, 0.000001, 1000, 2.20462262185, 2.20462262185 / 2000, 0.0685401 };
         internal static double[] TemperatureFactors = new double[] { 1, 1, 0.55555, 1 };
         /// <summary>
         /// Indexed by the Stress enum and given per pascal, e.g. 1 MPa is 1e6 Pa times 0.000001 =
@@ -94,6 +94,13 @@ namespace ZenviNia
         /// </summary>
         internal static double[] StressFactors = new double[] { 1, 0.001, 0.000001, 0.000000001, 1, 0.000001, 1.4503773800721813e-07, 0.00014503773800721815, 0.020884417972831127, 1.4503773800721813e-07, 1 };
         internal static double[] dACCELERATIONUNITF = new double[] { 1, 1000, 175.13, 14.59389, 175130, 14594 };
+        internal static double[] ForcePerLengthFactors = new double[] {
+            ForceFactors[(int)Force.Newton] / LengthFactors[(int)Length.Metre],
+            ForceFactors[(int)Force.KiloNewton] / LengthFactors[(int)Length.Metre],
+            ForceFactors[(int)Force.PoundForce] / LengthFactors[(int)Length.inch],
+            ForceFactors[(int)Force.PoundForce] / LengthFactors[(int)Length.Foot],
+            ForceFactors[(int)Force.Kip] / LengthFactors[(int)Length.inch],
+            ForceFactors[(int)Force.Kip] / LengthFactors[(int)Length.Foot] };
 
         /// <summary>
         /// Each getter indexes its table by the enum's integer value, so the enum order and the
@@ -116,12 +123,12 @@ namespace ZenviNia
             return StressFactors[(int)s];
         }
         /// <summary>
-        /// This getter reads dACCELERATIONUNITF, indexed by the ForcePerLength value, which has six
+        /// This getter reads ForcePerLengthFactors, indexed by the ForcePerLength value, which has six
         /// members against the table's six entries.
         /// </summary>
         public static double getForcePerLengthUnitFactor(ForcePerLength s)
         {
-            return dACCELERATIONUNITF[(int)s];
+            return ForcePerLengthFactors[(int)s];
         }
         public static double getMassFactor(Mass m)
         {
