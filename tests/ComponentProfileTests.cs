@@ -206,6 +206,7 @@ namespace ZenviNia.Tests
             var c = Solve.Run(new ggCreateSectionProperty(), rhs, "Steel", "");
             // Without a title the name is the material and the profile's name.
             Assert.EndsWith("Steel RHS200", Goo(c).ToString());
+            Assert.EndsWith("Steel RHS200", Goo(Solve.Run(new ggCreateSectionProperty(), rhs, "Steel")).ToString());
             var sec = Assert.IsAssignableFrom<ZenviNia.Structure.Props.StructPropSec>(Solve.Out(c, 0)[0]);
             // Its profile, in metres: the same hollow section 0.2 by 0.1.
             Assert.Contains("IFCRECTANGLEHOLLOWPROFILEDEF(.AREA.,'Steel RHS200',$,0.2,0.1,0.008,", sec.Profile.StringSTEP());

@@ -43,9 +43,10 @@ namespace ZenviNia
 		    // This input is generic, so the shape type is not checked when the wire is connected.
 		    pManager.AddGenericParameter("SectionShape", "sect", "MaterialShape, Profile (bullant or IFC) or SectionShape", GH_ParamAccess.item);
 		    pManager.AddTextParameter("Material", "MAT", "Defining Material - Defaults to 2% steel", GH_ParamAccess.item);
-            // Only Material is optional; Title has no default and is not marked optional.
+            // Material and Title are optional.
             pManager[1].Optional = true;
             pManager.AddTextParameter("Title", "Title", "Unique Title, defaults to Material and SectionShape title", GH_ParamAccess.item);
+            pManager[2].Optional = true;
             pManager.AddBooleanParameter("Rigid Shape", "Rigid Shape", "If shape is rigid. If false it uses 85% of concrete stiffness", GH_ParamAccess.item, true);
             pManager.AddBooleanParameter("IsPad", "IsPad", "If isPad", GH_ParamAccess.item, false);
             pManager.AddBooleanParameter("Show", "Show", "If shape is shown", GH_ParamAccess.item, true);
