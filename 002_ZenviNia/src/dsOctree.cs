@@ -638,6 +638,10 @@ internal class OctreeNode
         if (count > 10)
         {
             DepthExceeded = true;
+            for (int i = 0; i < locList.Count; i++)
+            {
+                NodeIds.Add(locList[i].objectId);
+            }
         }
         else
         {
