@@ -157,7 +157,10 @@ namespace ZenviNia.JalroRel.Plugin
             else
             {
                 if (System.IO.File.Exists(filename2))
+                {
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filename1));
                     System.IO.File.Copy(filename2, filename1, true);
+                }
                 else
                     valleBex.printMessage("XX Missing ZenviNia Rhino User Interface file!");
             }
@@ -188,7 +191,8 @@ namespace ZenviNia.JalroRel.Plugin
                 gO2.SetCommandPrompt("Select Object in splitting plane :");
                 gO2.DisablePreSelect();
                 gO2.GeometryFilter = Rhino.DocObjects.ObjectType.Surface|Rhino.DocObjects.ObjectType.Brep;
-                gO2.Get();
+                if (gO2.Get() != GetResult.Object)
+                    return gO2.CommandResult();
                 // Only the first face is tested for planarity; a brep whose first face is curved
                 // ends the command with no change.
                 Rhino.Geometry.Brep bb = gO2.Object(0).Brep();
