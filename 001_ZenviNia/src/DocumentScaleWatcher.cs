@@ -16,15 +16,15 @@ class DocumentScaleWatcher
     /// </summary>
     internal void SubscribeDocumentEvents()
     {
-        Rhino.RhinoDoc.DocumentPropertiesChanged += new EventHandler<DocumentEventArgs>(myDropEventHandler);
-        Rhino.RhinoDoc.EndOpenDocument += new EventHandler<DocumentOpenEventArgs>(onBeginOpenDoc);
+        Rhino.RhinoDoc.DocumentPropertiesChanged += new EventHandler<DocumentEventArgs>(onDocumentPropertiesChanged);
+        Rhino.RhinoDoc.EndOpenDocument += new EventHandler<DocumentOpenEventArgs>(onEndOpenDoc);
     }
 
-    private void onBeginOpenDoc(object sender, DocumentOpenEventArgs e)
+    private void onEndOpenDoc(object sender, DocumentOpenEventArgs e)
     {
         ZenviNia.SolviFen.SolviFen.setScales(e.Document);
     }
-    private void myDropEventHandler(object sender, DocumentEventArgs e)
+    private void onDocumentPropertiesChanged(object sender, DocumentEventArgs e)
     {
         ZenviNia.SolviFen.SolviFen.setScales(e.Document);
     }
