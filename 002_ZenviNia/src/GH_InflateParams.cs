@@ -14,10 +14,6 @@ class InflateParams
     public double Stress;
     public double Ratio;
     public double Density;
-    // The names the older components read the same three values by.
-    internal double ali => Stress;
-    internal double alj => Ratio;
-    internal double alk => Density;
     
     /// <summary>
     /// The defaults 1000, 0.25 and 0 match the constants hard coded in inflateMesh3_OBSOLETE.

@@ -1095,7 +1095,7 @@ namespace ZenviNia
         /// </summary>
         internal static StructBaseProperties FromIfcProfile(IfcProfileDef profileDef)
         {
-          double value = profileDef.djl == null ? 1 : profileDef.djl.ScaleSI;
+          double value = profileDef.Database == null ? 1 : profileDef.Database.ScaleSI;
           double tol = profileDef.Database == null ? 1e-5 : profileDef.Database.Tolerance;
           string name = profileDef.Name;
           if (profileDef is IfcCircleHollowProfileDef)
@@ -1310,7 +1310,7 @@ namespace ZenviNia
           // entity's step id is appended to props.
           if (CrossSectionArea > 0)
           {
-            if (profileDef.djl == null || profileDef.djl.Release < ReleaseVersion.IFC4)
+            if (profileDef.Database == null || profileDef.Database.Release < ReleaseVersion.IFC4)
               props.Add(new IfcStructuralProfileProperties(profileDef) { CrossSectionArea = this.CrossSectionArea, MomentOfInertiaY = this.MomentOfInertiaY, MomentOfInertiaZ = this.MomentOfInertiaZ, TorsionalConstantX = this.TorsionalConstantX, ShearDeformationAreaY = this.ShearDeformationAreaY, ShearDeformationAreaZ = this.ShearDeformationAreaZ }.StepId);
             else
               props.Add(new Pset_ProfileMechanical(profileDef) { CrossSectionArea = this.CrossSectionArea, MomentOfInertiaY = this.MomentOfInertiaY, MomentOfInertiaZ = this.MomentOfInertiaZ, TorsionalConstantX = this.TorsionalConstantX, ShearAreaY = this.ShearDeformationAreaY, ShearAreaZ = this.ShearDeformationAreaZ }.StepId);

@@ -22,7 +22,6 @@ namespace ZenviNia.Ifc
         internal List<IfcProfileProperties> mHasProperties = new List<IfcProfileProperties>();
         private List<IfcExternalReferenceRelationship> mHasExternalReference = new List<IfcExternalReferenceRelationship>();
         public string ProfileName { get { return Name; } set { Name = value; } }
-        public DatabaseIfc djl { get { return mDatabase; } }
         public List<IfcProfileProperties> HasProperties { get { return mHasProperties; } }
         public List<IfcExternalReferenceRelationship> HasExternalReference { get { return mHasExternalReference; } }
         internal IfcProfileDef() { }

@@ -305,7 +305,7 @@ namespace ZenviNia.GH.BullAnt
                     List<GeometryBase> target = GeometryConversion.ToGeometryBases(lstGeo);
                     // The tolerance input is the target grid ratio and is passed to the inflation
                     // as a number, not as a model tolerance.
-                    Mesh mesh = FenraRix.inflateMesh(m, ZL.Value, inflateParams.Value.ali, inflateParams.Value.alj, inflateParams.Value.alk, target, tolerance.Value, fill.Value);
+                    Mesh mesh = FenraRix.inflateMesh(m, ZL.Value, inflateParams.Value.Stress, inflateParams.Value.Ratio, inflateParams.Value.Density, target, tolerance.Value, fill.Value);
                     if (mesh != null)
                     {
                         if (userTransform)
