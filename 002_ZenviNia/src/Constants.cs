@@ -32,13 +32,13 @@ internal static class ConstNames
 
 /// <summary>
 /// Three-point fillet arcs: for a quarter arc of radius r in a corner, the arc's middle point
-/// lies r * afm from the arc centre along each axis, which is r * DiagonalFactor from the two
+/// lies r * MidpointFactor from the arc centre along each axis, which is r * DiagonalFactor from the two
 /// tangent points' corner.
 /// </summary>
 internal static class ArcSettings
 {
-    internal const double afm = 0.70710678118654752;
-    internal const double DiagonalFactor = 1 - afm;
+    internal const double MidpointFactor = 0.70710678118654752;
+    internal const double DiagonalFactor = 1 - MidpointFactor;
 }
 
 /// <summary>

@@ -69,9 +69,9 @@ namespace ZenviNia.Structure.Props
                 // Outer corners use the inner radius plus the thickness, so the inner and outer
                 // arcs share a centre and the wall keeps a constant thickness.
                 double r1 = FilletRadius + WebThick;
-                // The arc midpoints are pulled in by the factor 1 - ArcSettings.afm, measured from
+                // The arc midpoints are pulled in by the factor 1 - ArcSettings.MidpointFactor, measured from
                 // the corner. This sets the third point of each three-point arc.
-                double scl1 = 1 - ArcSettings.afm;
+                double scl1 = 1 - ArcSettings.MidpointFactor;
                 double v2v = hv - r1 * scl1, v2u = hu - r1 * scl1, v3v = hvr - FilletRadius * scl1, v3u = hur - FilletRadius * scl1;
                 double v3vr = hv - r1, v3ur = hu - r1;
                 double v2vr = hvr - FilletRadius, v2ur = hur - FilletRadius;

@@ -153,7 +153,7 @@ namespace ZenviNia.Structure.Props
 		{
 			// zs and zt are the middle points of the four web-to-flange fillet arcs; Y and Z signs
 			// are flipped per quadrant.
-			double xs = 0, zs = WebThick / 2 + RootRadius * ArcSettings.afm, zt = WebHeight / 2 + RootRadius - RootRadius * ArcSettings.afm;
+			double xs = 0, zs = WebThick / 2 + RootRadius * ArcSettings.MidpointFactor, zt = WebHeight / 2 + RootRadius - RootRadius * ArcSettings.MidpointFactor;
 			Point3d s, n, t;
 			PolyCurve pc = new PolyCurve();
 			Point3d start = new Point3d(0, WebThick / 2, -WebHeight / 2);

@@ -251,8 +251,8 @@ namespace ZenviNia.Structure.Props
             {
                 Curve inside;
                 // The arc middle points are pulled in from the corner by ToeRadius or RootRadius
-                // times (1 - ArcSettings.afm).
-                double f = 1.0 - ArcSettings.afm, yRad = depth - ToeRadius * f, xRad = xm + ToeRadius * f, ydRad = y + RootRadius * f, xiRad = xm - RootRadius * f;
+                // times (1 - ArcSettings.MidpointFactor).
+                double f = 1.0 - ArcSettings.MidpointFactor, yRad = depth - ToeRadius * f, xRad = xm + ToeRadius * f, ydRad = y + RootRadius * f, xiRad = xm - RootRadius * f;
                 Point3d pt;
                 PolyCurve pCrv = new PolyCurve();
                 // The top half is traced from the bottom of the web toward -Y. The bottom half
