@@ -9,7 +9,7 @@ using Xunit;
 namespace ZenviNia.Tests
 {
     /// <summary>
-    /// The curve, point and layer commands (issue 3), run from typed sessions on geometry drawn in the same session.
+    /// The curve, point and layer commands run from typed sessions on geometry drawn in the same session.
     /// </summary>
     public class CurvePointLayerCommandTests
     {
