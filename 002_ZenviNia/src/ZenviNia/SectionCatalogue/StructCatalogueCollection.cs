@@ -28,7 +28,7 @@ namespace ZenviNia.SectionCatalogue
             return catalogues.Values.Select(u => u.Title).ToList();
         }
 
-        // Other names the callers use for the members above and in the .2.cs piece.
+        // Other names the callers use for the members above and in StructCatalogueCollection.FilesAndLookup.cs.
         internal string TITLE => StringTable.Get(nameof(TITLE));
         internal static readonly string id = StringTable.Get(nameof(id)), ie = StringTable.Get(nameof(ie));
         internal SortedDictionary<string, StructRegCollection> collectionList => RegionCollections;
