@@ -34,8 +34,8 @@ class ShellSolver : ElementSet
      : base(materials, nodes, new List<ElementSet.Constraint>(), loads, section)
     {
         YoungsModulus = youngsModulus; PoissonRatio = poissonRatio; BodyForce = bodyForce; ElementCount = elements.Count; Elements = elements;
-        BaseMatrix = new double[dfp + 1, 4];
-        for (int node = 1; node <= dfp; node++)
+        BaseMatrix = new double[NodeCount + 1, 4];
+        for (int node = 1; node <= NodeCount; node++)
             for (int axis = 1; axis <= 3; axis++)
                 BaseMatrix[node, axis] = 0;
         for (int k = 0; k < ElementCount; k++)
@@ -56,11 +56,11 @@ class ShellSolver : ElementSet
             node = element.NodeIndices[corner];
             for (int axis = 1; axis <= 3; axis++)
             {
-                dof = dfv[node, axis];
-                // Degrees of freedom numbered above dfq are fixed, so their value comes from dgb
+                dof = DofNumbers[node, axis];
+                // Degrees of freedom numbered above FreeDofCount are fixed, so their value comes from FixedValues
                 // instead of the solution vector.
-                if (dof > dfq)
-                    positions[corner, axis] = dgb[node, axis];
+                if (dof > FreeDofCount)
+                    positions[corner, axis] = FixedValues[node, axis];
                 else
                     positions[corner, axis] = displacements[dof];
             }
@@ -95,11 +95,11 @@ class ShellSolver : ElementSet
     internal override void ComputeEnergyAndGradient(int freeCount, out double energy, double[] displacements, double[] gradient)
     {
         energy = 0;
-        for (int node = 1; node <= dfp; node++)
+        for (int node = 1; node <= NodeCount; node++)
         {
             for (int axis = 1; axis <= 3; axis++)
             {
-                int dof = dfv[node, axis];
+                int dof = DofNumbers[node, axis];
                 // Only free degrees of freedom, those up to freeCount, enter the energy and the
                 // gradient.
                 if (dof <= freeCount)
@@ -122,7 +122,7 @@ class ShellSolver : ElementSet
                 for (int axis = 1; axis <= 3; axis++)
                 {
                     component++;
-                    int dof = dfv[node, axis];
+                    int dof = DofNumbers[node, axis];
                     if (dof <= freeCount)
                         gradient[dof] += elementGradient[component];
                 }
@@ -130,43 +130,43 @@ class ShellSolver : ElementSet
         }
     }
     /// <summary>
-    /// Must run before any energy evaluation. It renumbers dfv from flags to degree-of-freedom
+    /// Must run before any energy evaluation. It renumbers DofNumbers from flags to degree-of-freedom
     /// indices, which means calling it twice would misread those indices as flags.
     /// </summary>
     internal void PrepareGeometry()
     {
         int node1, node2, node3, freeIndex, fixedIndex; double factor, length, cosA, cosB, cosC, sinA, sinB, sinC; double[] edge = new double[4];
-        // dfq counts the free degrees of freedom. Every entry flagged 1 takes one away from the
+        // FreeDofCount counts the free degrees of freedom. Every entry flagged 1 takes one away from the
         // total of 3 per node.
-        dfq = 3 * dfp;
-        for (int node = 1; node <= dfp; node++)
+        FreeDofCount = 3 * NodeCount;
+        for (int node = 1; node <= NodeCount; node++)
             for (int axis = 1; axis <= 3; axis++)
-                if (dfv[node, axis] == 1)
-                    dfq -= 1;
-        dfo.dgp = dfq * 10;
-        freeIndex = 0; fixedIndex = dfq;
-        // Free entries are numbered 1..dfq and the rest dfq+1..3*dfp. Any nonzero flag counts as
+                if (DofNumbers[node, axis] == 1)
+                    FreeDofCount -= 1;
+        Settings.WorkspaceSize = FreeDofCount * 10;
+        freeIndex = 0; fixedIndex = FreeDofCount;
+        // Free entries are numbered 1..FreeDofCount and the rest FreeDofCount+1..3*NodeCount. Any nonzero flag counts as
         // fixed here, although only the value 1 was subtracted above.
-        for (int node = 1; node <= dfp; node++)
+        for (int node = 1; node <= NodeCount; node++)
             for (int axis = 1; axis <= 3; axis++)
-                if (dfv[node, axis] == 0)
-                    dfv[node, axis] = freeIndex = freeIndex + 1;
+                if (DofNumbers[node, axis] == 0)
+                    DofNumbers[node, axis] = freeIndex = freeIndex + 1;
                 else
-                    dfv[node, axis] = fixedIndex = fixedIndex + 1;
+                    DofNumbers[node, axis] = fixedIndex = fixedIndex + 1;
         // E/(1-nu^2)/2. For example, E = 200 and nu = 0.25 give 200/0.9375/2 ≈ 106.67.
         factor = YoungsModulus / (1 - Math.Pow(PoissonRatio, 2)) / 2;
         for (int k = 0; k < ElementCount; k++)
         {
             node1 = Elements[k].NodeIndices[1]; node2 = Elements[k].NodeIndices[2]; node3 = Elements[k].NodeIndices[3];
-            edge[1] = dfw[node3] - dfw[node2]; edge[2] = dfx[node3] - dfx[node2]; edge[3] = dfy[node3] - dfy[node2];
+            edge[1] = NodeX[node3] - NodeX[node2]; edge[2] = NodeY[node3] - NodeY[node2]; edge[3] = NodeZ[node3] - NodeZ[node2];
             length = Math.Sqrt(edge[1] * edge[1] + edge[2] * edge[2] + edge[3] * edge[3]);
             for (int axis = 1; axis <= 3; axis++) Elements[k].EdgeDirection1[axis] = edge[axis] / length;
             Elements[k].EdgeLength1 = length;
-            edge[1] = dfw[node1] - dfw[node3]; edge[2] = dfx[node1] - dfx[node3]; edge[3] = dfy[node1] - dfy[node3];
+            edge[1] = NodeX[node1] - NodeX[node3]; edge[2] = NodeY[node1] - NodeY[node3]; edge[3] = NodeZ[node1] - NodeZ[node3];
             length = Math.Sqrt(edge[1] * edge[1] + edge[2] * edge[2] + edge[3] * edge[3]);
             for (int axis = 1; axis <= 3; axis++) Elements[k].EdgeDirection2[axis] = edge[axis] / length;
             Elements[k].EdgeLength2 = length;
-            edge[1] = dfw[node2] - dfw[node1]; edge[2] = dfx[node2] - dfx[node1]; edge[3] = dfy[node2] - dfy[node1];
+            edge[1] = NodeX[node2] - NodeX[node1]; edge[2] = NodeY[node2] - NodeY[node1]; edge[3] = NodeZ[node2] - NodeZ[node1];
             length = Math.Sqrt(edge[1] * edge[1] + edge[2] * edge[2] + edge[3] * edge[3]);
             for (int axis = 1; axis <= 3; axis++) Elements[k].EdgeDirection3[axis] = edge[axis] / length;
             Elements[k].EdgeLength3 = length;
@@ -195,12 +195,12 @@ class ShellSolver : ElementSet
             // sides 3 and 4 at a right angle give an area of 6.
             Elements[k].Area = Elements[k].EdgeLength1 * Elements[k].EdgeLength2 * sinC / 2;
         }
-        dfz = new double[dfq + 1];
-        for (int k = 1; k <= dfq; k++) dfz[k] = 0;
-        dga = new double[dfq + 1];
-        for (int k = 1; k <= dfq; k++) dga[k] = 0;
-        LoadMatrix = new double[dfp + 1, 4];
-        for (int node = 1; node <= dfp; node++)
+        Variables = new double[FreeDofCount + 1];
+        for (int k = 1; k <= FreeDofCount; k++) Variables[k] = 0;
+        Gradient = new double[FreeDofCount + 1];
+        for (int k = 1; k <= FreeDofCount; k++) Gradient[k] = 0;
+        LoadMatrix = new double[NodeCount + 1, 4];
+        for (int node = 1; node <= NodeCount; node++)
             for (int axis = 1; axis <= 3; axis++)
                 LoadMatrix[node, axis] = 0;
     }
@@ -211,10 +211,10 @@ class ShellSolver : ElementSet
     internal void AssembleLoadMatrix()
     {
         int node; double share; double[] position1, position2, position3; double[] edgeA = new double[4]; double[] edgeB = new double[4]; double[] normal = new double[4];
-        for (node = 1; node <= dfp; node++)
+        for (node = 1; node <= NodeCount; node++)
             for (int axis = 1; axis <= 3; axis++)
                 LoadMatrix[node, axis] = 0;
-        for (node = 1; node <= dfp; node++)
+        for (node = 1; node <= NodeCount; node++)
             for (int axis = 1; axis <= 3; axis++)
                 LoadMatrix[node, axis] = LoadMatrix[node, axis] + BaseMatrix[node, axis];
         for (int k = 0; k < ElementCount; k++)
@@ -232,9 +232,9 @@ class ShellSolver : ElementSet
         }
         for (int k = 0; k < ElementCount; k++)
         {
-            // Uses positions from dgd, so the pressure direction and magnitude follow the deformed
+            // Uses positions from GetNodePosition, so the pressure direction and magnitude follow the deformed
             // shape on every reassembly.
-            node = Elements[k].NodeIndices[1]; dgd(node, out position1); node = Elements[k].NodeIndices[2]; dgd(node, out position2); node = Elements[k].NodeIndices[3]; dgd(node, out position3);
+            node = Elements[k].NodeIndices[1]; GetNodePosition(node, out position1); node = Elements[k].NodeIndices[2]; GetNodePosition(node, out position2); node = Elements[k].NodeIndices[3]; GetNodePosition(node, out position3);
             for (int axis = 1; axis <= 3; axis++)
             {
                 edgeA[axis] = position3[axis] - position2[axis];
@@ -260,70 +260,70 @@ class ShellSolver : ElementSet
     }
     /// <summary>
     /// Alternates minimisation passes with load reassembly until the displacements stop changing,
-    /// or until dfo.dgs passes have run.
+    /// or until Settings.MaxIterations passes have run.
     /// </summary>
     internal List<StructNode> SolveIteratively(out bool converged)
     {
         converged = false;
         PrepareGeometry();
         AssembleLoadMatrix();
-        ComputeEnergyAndGradient(dfq, out dft, dfz, dga);
-        // A nonpositive dgn makes the tolerance relative to the initial gradient norm. Otherwise
-        // dgn is used as an absolute value.
-        if (dfo.dgn <= 0)
-            dfu = dfo.dgm * VectorUtil.dgt(dfq, dga);
+        ComputeEnergyAndGradient(FreeDofCount, out Energy, Variables, Gradient);
+        // A nonpositive ForceTolerance makes the tolerance relative to the initial gradient norm. Otherwise
+        // ForceTolerance is used as an absolute value.
+        if (Settings.ForceTolerance <= 0)
+            GradientTolerance = Settings.GradientFactor * VectorMath.Norm(FreeDofCount, Gradient);
         else
-            dfu = dfo.dgm * dfo.dgn;
-        dfr = 0;
-        double residual = VectorUtil.dgt(dfq, dga);
-        double[] previous = new double[dfz.Length];
-        while (dfr < dfo.dgs && residual > dfu)
+            GradientTolerance = Settings.GradientFactor * Settings.ForceTolerance;
+        IterationCount = 0;
+        double residual = VectorMath.Norm(FreeDofCount, Gradient);
+        double[] previous = new double[Variables.Length];
+        while (IterationCount < Settings.MaxIterations && residual > GradientTolerance)
         {
-            dfr += 1;
-            __nff8c0dca41cfb35f2bafe21d(dfo.dgr, dfq, dfo.dgp, dfo.dgq, out dfs, dfu, dfo.dgl, out dft, dfz, dga, out converged);
+            IterationCount += 1;
+            Minimize(Settings.HistorySize, FreeDofCount, Settings.WorkspaceSize, Settings.MaxEvaluations, out EvaluationCount, GradientTolerance, Settings.LineSearchTolerance, out Energy, Variables, Gradient, out converged);
             int index = 1;
             // After pass 10, the largest change is checked only on even passes. A value of 0 marks
-            // the set as not settled. The fallback value of 1 is never above dfq when at least one
+            // the set as not settled. The fallback value of 1 is never above FreeDofCount when at least one
             // degree of freedom is free.
-            if (dfr > 10 && dfr % 2 == 0)
+            if (IterationCount > 10 && IterationCount % 2 == 0)
             {
-                double maxChange = Math.Abs(dfz[1] - previous[1]);
+                double maxChange = Math.Abs(Variables[1] - previous[1]);
                 index = 2;
-                while (index <= dfq)
+                while (index <= FreeDofCount)
                 {
-                    double change = Math.Abs(dfz[index] - previous[index]);
+                    double change = Math.Abs(Variables[index] - previous[index]);
                     if (change > maxChange)
                         maxChange = change;
                     index += 1;
                 }
-                if (maxChange >= dfo.dgo)
+                if (maxChange >= Settings.DisplacementTolerance)
                     index = 0;
             }
-            else if (dfr == 1)
+            else if (IterationCount == 1)
             {
-                // On the first pass, index ends above dfq only when every change is within dgo.
+                // On the first pass, index ends above FreeDofCount only when every change is within DisplacementTolerance.
                 index = 1;
-                while (index <= dfq)
+                while (index <= FreeDofCount)
                 {
-                    if (Math.Abs(dfz[index] - previous[index]) > dfo.dgo)
+                    if (Math.Abs(Variables[index] - previous[index]) > Settings.DisplacementTolerance)
                         break;
                     index += 1;
                 }
             }
-            if (index > dfq)
+            if (index > FreeDofCount)
             {
                 converged = true;
-                return dge();
+                return CollectNodes();
             }
             // Copies the solution, so the next comparison is against this pass and not against a
             // shared array.
-            previous = new List<double>(dfz).ToArray();
+            previous = new List<double>(Variables).ToArray();
             // The loads must be rebuilt before the energy is evaluated, because pressure depends
             // on the geometry just updated.
             AssembleLoadMatrix();
-            ComputeEnergyAndGradient(dfq, out dft, dfz, dga);
+            ComputeEnergyAndGradient(FreeDofCount, out Energy, Variables, Gradient);
         }
         ClearScratch();
-        return dge();
+        return CollectNodes();
     }
 }
