@@ -62,9 +62,9 @@ class MixedElementSolver : ElementSet
             int node = beam.NodeIndices[end];
             for (int axis = 1; axis <= 3; axis++)
             {
-                int dof = dfv[node, axis];
-                if (dof > dfq)
-                    positions[end, axis] = dgb[node, axis];
+                int dof = DofNumbers[node, axis];
+                if (dof > FreeDofCount)
+                    positions[end, axis] = FixedValues[node, axis];
                 else
                     positions[end, axis] = displacements[dof];
             }
@@ -92,9 +92,9 @@ class MixedElementSolver : ElementSet
             int node = face.NodeIndices[corner];
             for (int axis = 1; axis <= 3; axis++)
             {
-                int dof = dfv[node, axis];
-                if (dof > dfq)
-                    positions[corner, axis] = dgb[node, axis];
+                int dof = DofNumbers[node, axis];
+                if (dof > FreeDofCount)
+                    positions[corner, axis] = FixedValues[node, axis];
                 else
                     positions[corner, axis] = displacements[dof];
             }
@@ -137,9 +137,9 @@ class MixedElementSolver : ElementSet
             int node = tetrahedron.NodeIndices[corner];
             for (int axis = 1; axis <= 3; axis++)
             {
-                int dof = dfv[node, axis];
-                if (dof > dfq)
-                    positions[corner, axis] = dgb[node, axis];
+                int dof = DofNumbers[node, axis];
+                if (dof > FreeDofCount)
+                    positions[corner, axis] = FixedValues[node, axis];
                 else
                     positions[corner, axis] = displacements[dof];
             }
@@ -191,7 +191,7 @@ class MixedElementSolver : ElementSet
                     for (int axis = 1; axis <= 3; axis++)
                     {
                         component += 1;
-                        int dof = dfv[node, axis];
+                        int dof = DofNumbers[node, axis];
                         if (dof <= freeCount)
                             gradient[dof] += beamForces[component];
                     }
@@ -214,7 +214,7 @@ class MixedElementSolver : ElementSet
                     for (int axis = 1; axis <= 3; axis++)
                     {
                         component += 1;
-                        int dof = dfv[node, axis];
+                        int dof = DofNumbers[node, axis];
                         if (dof <= freeCount)
                             gradient[dof] += faceForces[component];
                     }
@@ -237,7 +237,7 @@ class MixedElementSolver : ElementSet
                     for (int axis = 1; axis <= 3; axis++)
                     {
                         component += 1;
-                        int dof = dfv[node, axis];
+                        int dof = DofNumbers[node, axis];
                         if (dof <= freeCount)
                             gradient[dof] += tetraForces[component];
                     }
@@ -253,26 +253,26 @@ class MixedElementSolver : ElementSet
     /// </summary>
     internal List<StructNode> SolveDirectly(out bool converged)
     {
-        // The renumbering is the same as in ShellSolver. It rewrites dfv, so this method must run
+        // The renumbering is the same as in ShellSolver. It rewrites DofNumbers, so this method must run
         // only once per solver.
-        dfq = 3 * dfp;
-        for (int node = 1; node <= dfp; node++)
+        FreeDofCount = 3 * NodeCount;
+        for (int node = 1; node <= NodeCount; node++)
             for (int axis = 1; axis <= 3; axis++)
-                if (dfv[node, axis] == 1)
-                    dfq -= 1;
-        dfo.dgp = dfq * 10;
-        int freeIndex = 0; int fixedIndex = dfq;
-        for (int node = 1; node <= dfp; node++)
+                if (DofNumbers[node, axis] == 1)
+                    FreeDofCount -= 1;
+        Settings.WorkspaceSize = FreeDofCount * 10;
+        int freeIndex = 0; int fixedIndex = FreeDofCount;
+        for (int node = 1; node <= NodeCount; node++)
             for (int axis = 1; axis <= 3; axis++)
-                if (dfv[node, axis] == 0)
+                if (DofNumbers[node, axis] == 0)
                 {
                     freeIndex += 1;
-                    dfv[node, axis] = freeIndex;
+                    DofNumbers[node, axis] = freeIndex;
                 }
                 else
                 {
                     fixedIndex += 1;
-                    dfv[node, axis] = fixedIndex;
+                    DofNumbers[node, axis] = fixedIndex;
                 }
         int count = 0;
         if (Beams != null)
@@ -281,7 +281,7 @@ class MixedElementSolver : ElementSet
             for (int k = 0; k < count; k++)
             {
                 int node1 = Beams[k].NodeIndices[1]; int node2 = Beams[k].NodeIndices[2];
-                Beams[k].EdgeVector[1] = dfw[node2] - dfw[node1]; Beams[k].EdgeVector[2] = dfx[node2] - dfx[node1]; Beams[k].EdgeVector[3] = dfy[node2] - dfy[node1];
+                Beams[k].EdgeVector[1] = NodeX[node2] - NodeX[node1]; Beams[k].EdgeVector[2] = NodeY[node2] - NodeY[node1]; Beams[k].EdgeVector[3] = NodeZ[node2] - NodeZ[node1];
             }
         }
         if (Faces != null)
@@ -290,8 +290,8 @@ class MixedElementSolver : ElementSet
             for (int k = 0; k < count; k++)
             {
                 int node1 = Faces[k].NodeIndices[1]; int node2 = Faces[k].NodeIndices[2]; int node3 = Faces[k].NodeIndices[3];
-                Faces[k].Edge1Vector[1] = dfw[node3] - dfw[node2]; Faces[k].Edge1Vector[2] = dfx[node3] - dfx[node2]; Faces[k].Edge1Vector[3] = dfy[node3] - dfy[node2];
-                Faces[k].Edge2Vector[1] = dfw[node1] - dfw[node3]; Faces[k].Edge2Vector[2] = dfx[node1] - dfx[node3]; Faces[k].Edge2Vector[3] = dfy[node1] - dfy[node3];
+                Faces[k].Edge1Vector[1] = NodeX[node3] - NodeX[node2]; Faces[k].Edge1Vector[2] = NodeY[node3] - NodeY[node2]; Faces[k].Edge1Vector[3] = NodeZ[node3] - NodeZ[node2];
+                Faces[k].Edge2Vector[1] = NodeX[node1] - NodeX[node3]; Faces[k].Edge2Vector[2] = NodeY[node1] - NodeY[node3]; Faces[k].Edge2Vector[3] = NodeZ[node1] - NodeZ[node3];
                 Faces[k].Normal[1] = Faces[k].Edge1Vector[2] * Faces[k].Edge2Vector[3] - Faces[k].Edge1Vector[3] * Faces[k].Edge2Vector[2];
                 Faces[k].Normal[2] = Faces[k].Edge1Vector[3] * Faces[k].Edge2Vector[1] - Faces[k].Edge1Vector[1] * Faces[k].Edge2Vector[3];
                 Faces[k].Normal[3] = Faces[k].Edge1Vector[1] * Faces[k].Edge2Vector[2] - Faces[k].Edge1Vector[2] * Faces[k].Edge2Vector[1];
@@ -303,19 +303,19 @@ class MixedElementSolver : ElementSet
             for (int k = 0; k < count; k++)
             {
                 int node1 = Tetrahedra[k].NodeIndices[1]; int node2 = Tetrahedra[k].NodeIndices[2]; int node3 = Tetrahedra[k].NodeIndices[3]; int node4 = Tetrahedra[k].NodeIndices[4];
-                Tetrahedra[k].Vector1[1] = dfw[node1] - dfw[node4]; Tetrahedra[k].Vector1[2] = dfx[node1] - dfx[node4]; Tetrahedra[k].Vector1[3] = dfy[node1] - dfy[node4];
-                Tetrahedra[k].Vector2[1] = dfw[node2] - dfw[node4]; Tetrahedra[k].Vector2[2] = dfx[node2] - dfx[node4]; Tetrahedra[k].Vector2[3] = dfy[node2] - dfy[node4];
-                Tetrahedra[k].Vector3[1] = dfw[node3] - dfw[node4]; Tetrahedra[k].Vector3[2] = dfx[node3] - dfx[node4]; Tetrahedra[k].Vector3[3] = dfy[node3] - dfy[node4];
+                Tetrahedra[k].Vector1[1] = NodeX[node1] - NodeX[node4]; Tetrahedra[k].Vector1[2] = NodeY[node1] - NodeY[node4]; Tetrahedra[k].Vector1[3] = NodeZ[node1] - NodeZ[node4];
+                Tetrahedra[k].Vector2[1] = NodeX[node2] - NodeX[node4]; Tetrahedra[k].Vector2[2] = NodeY[node2] - NodeY[node4]; Tetrahedra[k].Vector2[3] = NodeZ[node2] - NodeZ[node4];
+                Tetrahedra[k].Vector3[1] = NodeX[node3] - NodeX[node4]; Tetrahedra[k].Vector3[2] = NodeY[node3] - NodeY[node4]; Tetrahedra[k].Vector3[3] = NodeZ[node3] - NodeZ[node4];
             }
         }
         // New arrays start at zero, which makes the undeformed geometry the starting point.
-        dfz = new double[dfq + 1]; dga = new double[dfq + 1];
-        ComputeEnergyAndGradient(dfq, out dft, dfz, dga);
-        if (dfo.dgn <= 0)
-            dfu = dfo.dgm * VectorUtil.dgt(dfq, dga);
+        Variables = new double[FreeDofCount + 1]; Gradient = new double[FreeDofCount + 1];
+        ComputeEnergyAndGradient(FreeDofCount, out Energy, Variables, Gradient);
+        if (Settings.ForceTolerance <= 0)
+            GradientTolerance = Settings.GradientFactor * VectorMath.Norm(FreeDofCount, Gradient);
         else
-            dfu = dfo.dgm * dfo.dgn;
-        __nff8c0dca41cfb35f2bafe21d(dfo.dgr, dfq, dfo.dgp, dfo.dgq, out dfs, dfu, dfo.dgl, out dft, dfz, dga, out converged);
-        return dge();
+            GradientTolerance = Settings.GradientFactor * Settings.ForceTolerance;
+        Minimize(Settings.HistorySize, FreeDofCount, Settings.WorkspaceSize, Settings.MaxEvaluations, out EvaluationCount, GradientTolerance, Settings.LineSearchTolerance, out Energy, Variables, Gradient, out converged);
+        return CollectNodes();
     }
 }
