@@ -26,13 +26,13 @@ using ZenviNia.Geometry ;
    
       internal      void  MeshBrepFaces(Brep brep, double maximumLength) 
              {
-                 int num =brep.Faces.Count;
+                 int faceCount =brep.Faces.Count;
                  // Shrinking is done on a copy so the caller's brep is left unchanged. Each face
                  // is then meshed as its own single-face brep.
-                 Brep brep2 = brep.DuplicateBrep();
-                 brep2.Faces.ShrinkFaces();
-                 for (int count = 0; count < num; count++)
-                     addFace(brep2.Faces[count].DuplicateFace(false), maximumLength);
+                 Brep shrunk = brep.DuplicateBrep();
+                 shrunk.Faces.ShrinkFaces();
+                 for (int count = 0; count < faceCount; count++)
+                     addFace(shrunk.Faces[count].DuplicateFace(false), maximumLength);
             }
 
         private void    addFace(Brep face, double maximumLength)
@@ -86,50 +86,50 @@ using ZenviNia.Geometry ;
 							,  d2 = bottomLeftCrv.PointAtStart.DistanceTo(bottomRightCrv.PointAtEnd)
 							,  d3 =	bottomLeftCrv.PointAtEnd.DistanceTo(bottomRightCrv.PointAtStart)
 							,  d4 = bottomLeftCrv.PointAtEnd.DistanceTo(bottomRightCrv.PointAtEnd);
-						      double delta1 = Math.Min(d1, d2);
-						      delta1 = Math.Min(delta1, d3);
-						      delta1 = Math.Min(delta1, d4);
+						      double closest = Math.Min(d1, d2);
+						      closest = Math.Min(closest, d3);
+						      closest = Math.Min(closest, d4);
 							// The two bottom curves are flipped so that both start at their shared
 							// corner, which is whichever end pair lies closest.
-							if (delta1 == d2) bottomRightCrv.Reverse();
-							else if (delta1 == d3) bottomLeftCrv.Reverse();
-							else if (delta1 == d4) { bottomLeftCrv.Reverse(); bottomRightCrv.Reverse(); }
+							if (closest == d2) bottomRightCrv.Reverse();
+							else if (closest == d3) bottomLeftCrv.Reverse();
+							else if (closest == d4) { bottomLeftCrv.Reverse(); bottomRightCrv.Reverse(); }
 
                         // The side curve is made to start at the far end of bottomLeft, so the
                         // rows a, b and c chain around the triangle.
                         if (bottomLeftCrv.PointAtEnd.DistanceTo(sideCrv.PointAtEnd) < bottomLeftCrv.PointAtEnd.DistanceTo(sideCrv.PointAtStart)) sideCrv.Reverse();
                         int start = GetOrAddVertex(bottomLeftCrv.PointAtStart);
                         int end = GetOrAddVertex(bottomLeftCrv.PointAtEnd);
-                        int ll = GetOrAddVertex(bottomRightCrv.PointAtEnd);
+                        int bottomRightEnd = GetOrAddVertex(bottomRightCrv.PointAtEnd);
 
                         List<int> a, b, c ;
                         a = new  List<int>() ; b = new  List<int>() ; c= new List<int>() ;
                         // Adding 0.5 before the cast rounds the segment count to the nearest whole
                         // number. For example, a length of 3.4 with a target of 1 gives 3
                         // segments.
-                        int num = (int)(bottomLeftLength / TargetEdgeLength + 0.5); 
-                        Point3d[] array1, array2 ,array3 ;
-                        array1 = new Point3d[0] ; array2 = new Point3d[0]  ; array3 = new Point3d[0] ;
-                        bottomLeftCrv.DivideByCount( num, false , out array1); 
-                        int num1 = array1 == null ? 0 : array1.GetUpperBound(0) + 1  ;
+                        int segments = (int)(bottomLeftLength / TargetEdgeLength + 0.5); 
+                        Point3d[] bottomLeftPts, bottomRightPts ,sidePts ;
+                        bottomLeftPts = new Point3d[0] ; bottomRightPts = new Point3d[0]  ; sidePts = new Point3d[0] ;
+                        bottomLeftCrv.DivideByCount( segments, false , out bottomLeftPts); 
+                        int bottomLeftCount = bottomLeftPts == null ? 0 : bottomLeftPts.GetUpperBound(0) + 1  ;
                         a.Add(start) ;
-                        for (int q = 0; q < num1; q++) a.Add(GetOrAddVertex(array1[q])) ;
+                        for (int q = 0; q < bottomLeftCount; q++) a.Add(GetOrAddVertex(bottomLeftPts[q])) ;
                         a.Add(end) ;
 
-                        num = (int)(sideLength / TargetEdgeLength + 0.5); 
-                        sideCrv.DivideByCount( num, false , out array3); 
-                        int num2 = array3 == null ? 0 : array3.GetUpperBound(0) + 1  ;
-                        for (int q = 0; q < num2; q++) c.Add(GetOrAddVertex(array3[q])) ;
+                        segments = (int)(sideLength / TargetEdgeLength + 0.5); 
+                        sideCrv.DivideByCount( segments, false , out sidePts); 
+                        int sideCount = sidePts == null ? 0 : sidePts.GetUpperBound(0) + 1  ;
+                        for (int q = 0; q < sideCount; q++) c.Add(GetOrAddVertex(sidePts[q])) ;
            
-                        // The count on the longest edge is capped at num1 + num2 interior points.
+                        // The count on the longest edge is capped at bottomLeftCount + sideCount interior points.
                         // This keeps the third row from having more points than the other two rows
                         // can be stitched to.
-                        num =  Math.Min((int)(bottomRightLength / TargetEdgeLength + 0.5), num1 + num2);
-                        bottomRightCrv.DivideByCount( num, false , out array2); 
-                        int num3 = array2 == null ? 0 : array2.GetUpperBound(0) + 1  ;
+                        segments =  Math.Min((int)(bottomRightLength / TargetEdgeLength + 0.5), bottomLeftCount + sideCount);
+                        bottomRightCrv.DivideByCount( segments, false , out bottomRightPts); 
+                        int bottomRightCount = bottomRightPts == null ? 0 : bottomRightPts.GetUpperBound(0) + 1  ;
                         b.Add(start) ;
-                        for (int q = 0; q < num3; q++) b.Add(GetOrAddVertex(array2[q])) ;
-                        b.Add(ll) ;
+                        for (int q = 0; q < bottomRightCount; q++) b.Add(GetOrAddVertex(bottomRightPts[q])) ;
+                        b.Add(bottomRightEnd) ;
                         StitchTriangleBoundaries(a, b, c); 
                  }
                  else if (face.Edges.Count == 4) {
@@ -221,38 +221,38 @@ using ZenviNia.Geometry ;
                    List<int> bottomRow,rightRow,topRow, leftRow ; 
                    bottomRow =  new  List<int>() ; rightRow = new  List<int>() ; topRow= new  List<int>() ; leftRow = new List<int>() ;
  
-                        int num = (int)(bottomLeftLength / TargetEdgeLength + 0.5);
-                        Point3d[] array1, array2, array3, array4, array5, array6;
-                        array1 = new Point3d[0]; array2 = new Point3d[0]; array3 = new Point3d[0]; array4 = new Point3d[0]; array5 = new Point3d[0]; array6 = new Point3d[0];
+                        int segments = (int)(bottomLeftLength / TargetEdgeLength + 0.5);
+                        Point3d[] bottomLeftPts, bottomRightPts, upperRightPts, array4, upperLeftPts, array6;
+                        bottomLeftPts = new Point3d[0]; bottomRightPts = new Point3d[0]; upperRightPts = new Point3d[0]; array4 = new Point3d[0]; upperLeftPts = new Point3d[0]; array6 = new Point3d[0];
                    
         
-                   bottomLeftCrv.DivideByCount( num, false , out array1); 
-                   int num1 = array1 == null ? 0 : array1.GetUpperBound(0) + 1  ;
+                   bottomLeftCrv.DivideByCount( segments, false , out bottomLeftPts); 
+                   int bottomLeftCount = bottomLeftPts == null ? 0 : bottomLeftPts.GetUpperBound(0) + 1  ;
                    bottomRow.Add(bottomLeft) ;
-                   for (int i= 0; i < num1; i++) bottomRow.Add(GetOrAddVertex(array1[i])) ;
+                   for (int i= 0; i < bottomLeftCount; i++) bottomRow.Add(GetOrAddVertex(bottomLeftPts[i])) ;
                    bottomRow.Add(bottomRight) ;
 
-                   num = (int)(bottomRightLength / TargetEdgeLength + 0.5); 
-                   bottomRightCrv.DivideByCount( num, false , out array2); 
-                   int num2 = array2 == null ? 0 : array2.GetUpperBound(0) + 1  ;
+                   segments = (int)(bottomRightLength / TargetEdgeLength + 0.5); 
+                   bottomRightCrv.DivideByCount( segments, false , out bottomRightPts); 
+                   int bottomRightCount = bottomRightPts == null ? 0 : bottomRightPts.GetUpperBound(0) + 1  ;
                    rightRow.Add(bottomRight) ;
-                   for (int i = 0; i < num2; i++) rightRow.Add(GetOrAddVertex(array2[i])) ;
+                   for (int i = 0; i < bottomRightCount; i++) rightRow.Add(GetOrAddVertex(bottomRightPts[i])) ;
                    rightRow.Add(upperRight) ;
 
-                   num = (int)(upperRightLength / TargetEdgeLength + 0.5);
-                   UpperRightCrv.DivideByCount( num, false , out array3); 
-                   // Like num1 and num2, this counts every interior point.
-                   int num3 = array3 == null ? 0 : array3.GetUpperBound(0) + 1;
+                   segments = (int)(upperRightLength / TargetEdgeLength + 0.5);
+                   UpperRightCrv.DivideByCount( segments, false , out upperRightPts); 
+                   // Like bottomLeftCount and bottomRightCount, this counts every interior point.
+                   int upperRightCount = upperRightPts == null ? 0 : upperRightPts.GetUpperBound(0) + 1;
                    topRow.Add(upperRight) ;
-                   for (int i = 0; i < num3; i++) topRow.Add(GetOrAddVertex(array3[i])) ;
+                   for (int i = 0; i < upperRightCount; i++) topRow.Add(GetOrAddVertex(upperRightPts[i])) ;
                    topRow.Add(upperLeft) ;
 
-                   num = (int)(upperLeftLength / TargetEdgeLength + 0.5);
-                   UpperLeftCrv.DivideByCount( num, false , out array5); 
-                   // This is taken the same way as num3.
-                   int num5 = array5 == null ? 0 : array5.GetUpperBound(0) + 1;
+                   segments = (int)(upperLeftLength / TargetEdgeLength + 0.5);
+                   UpperLeftCrv.DivideByCount( segments, false , out upperLeftPts); 
+                   // This is taken the same way as upperRightCount.
+                   int upperLeftCount = upperLeftPts == null ? 0 : upperLeftPts.GetUpperBound(0) + 1;
                    leftRow.Add(upperLeft) ;
-                   for (int i = 0; i < num5; i++) leftRow.Add(GetOrAddVertex(array5[i])) ;
+                   for (int i = 0; i < upperLeftCount; i++) leftRow.Add(GetOrAddVertex(upperLeftPts[i])) ;
                    leftRow.Add(bottomLeft) ;
                    
                    StitchQuadBoundaries(bottomRow, rightRow, topRow, leftRow);
@@ -264,7 +264,7 @@ using ZenviNia.Geometry ;
             // The mid point of the straight segment is used to pick the face point whose normal
             // orients the cutting plane.
             Point3d mid = BasicOpenNurbs.calcMidPoint( start, end) ;
-            Curve temp  = new LineCurve(start, end) ;
+            Curve seam  = new LineCurve(start, end) ;
             if (NonPlanarFace != null) 
                 {
                     double t0 = 0 , t1 =0 ;
@@ -279,21 +279,21 @@ using ZenviNia.Geometry ;
                     Rhino.Geometry.Intersect.Intersection.BrepPlane(NonPlanarFace.DuplicateFace(false), plane, IntersectionTolerance, out crvs, out ptArray);
                     // Only the first intersection curve is taken. A plane that misses the face
                     // leaves crvs empty, and then the straight line is kept.
-                    if (crvs == null || crvs.Length == 0) return temp ;
-                    temp = crvs[0] ; 
-                    temp.ClosestPoint(start , out t1) ;
-                    temp.ClosestPoint(end , out t0) ;
+                    if (crvs == null || crvs.Length == 0) return seam ;
+                    seam = crvs[0] ; 
+                    seam.ClosestPoint(start , out t1) ;
+                    seam.ClosestPoint(end , out t0) ;
                     // Trim needs its parameters in increasing order. A failed trim (null) keeps
                     // the untrimmed curve.
-                    if (t0 < t1 ) temp = temp.Trim(t0, t1) ?? temp ; else temp = temp.Trim(t1 , t0) ?? temp ;
+                    if (t0 < t1 ) seam = seam.Trim(t0, t1) ?? seam ; else seam = seam.Trim(t1 , t0) ?? seam ;
 
                    // The curve is turned so it always runs from start to end, because callers
                    // index the divided points in that direction.
-                   if (temp.PointAtEnd.DistanceTo(start) < temp.PointAtStart.DistanceTo(start))
-                   { temp.Reverse(); }
+                   if (seam.PointAtEnd.DistanceTo(start) < seam.PointAtStart.DistanceTo(start))
+                   { seam.Reverse(); }
                 }
            
-            return temp ;
+            return seam ;
         }
         internal    int  GetOrAddVertex(Point3d vert)
             {
@@ -318,19 +318,19 @@ using ZenviNia.Geometry ;
                 {
                     Point3d v1  = (Point3d) OutputMesh.Vertices[a]  , v2  = (Point3d) OutputMesh.Vertices[b] ;
                     Curve crvHL = BuildSeamCurve(v1, v2);
-                    double num = crvHL.GetLength() ;
+                    double length = crvHL.GetLength() ;
                     // The seam is split into segments of about TargetEdgeLength. For example, a
                     // length of 2.6 with a target of 1 gives 3 segments, and the list becomes a,
                     // two inner points, b. When len is 0 or 1 only a and b are returned.
-                    int len = (int)(num / TargetEdgeLength + 0.5);
+                    int len = (int)(length / TargetEdgeLength + 0.5);
                     List<int> vertArrayHL = new List<int>(len + 1);
                     vertArrayHL.Add(a);
                     if (len > 1) {
-                            double[] params1 = crvHL.DivideByCount(len, false);
+                            double[] divisionParams = crvHL.DivideByCount(len, false);
                             // DivideByCount without end points returns len-1 interior parameters.
                             // Decrementing len makes the loop walk exactly those parameters.
                             len--;
-                            for (int i = 0; i < (len); i++) vertArrayHL.Add(GetOrAddVertex( crvHL.PointAt(params1[i])));
+                            for (int i = 0; i < (len); i++) vertArrayHL.Add(GetOrAddVertex( crvHL.PointAt(divisionParams[i])));
                         }
                         vertArrayHL.Add(b);
                     return vertArrayHL;
@@ -422,12 +422,12 @@ using ZenviNia.Geometry ;
             if ( i >= count1 - 1)   together.Add(row2) ;
                 else 
                     {
-                    List<int> vertArray2 = DivideEdgeVertices(row2[0], row1[i]) ;
-                    together.Add(vertArray2);
-                    List<int> arrayList2 = new List<int>();
+                    List<int> seam = DivideEdgeVertices(row2[0], row1[i]) ;
+                    together.Add(seam);
+                    List<int> row1Rest = new List<int>();
                     for (int index = i; index < count1; index++)
-                    arrayList2.Add(row1[index]);
-                    StitchTriangleBoundaries(vertArray2, row2, arrayList2);
+                    row1Rest.Add(row1[index]);
+                    StitchTriangleBoundaries(seam, row2, row1Rest);
                     }
    
             var count = together.Count - 1;
@@ -442,97 +442,97 @@ using ZenviNia.Geometry ;
         /// </summary>
         internal    void    StitchQuadBoundaries(List<int> top, List<int> upperRight, List<int> bottom, List<int> UpperLeft)
                             {
-                                int num1 = top.Count ;
-                                int num2 = upperRight.Count ;
-                                int num3 = bottom.Count  ;
-                                int num4 = UpperLeft.Count;
-                                int num6 = num1;
+                                int topCount = top.Count ;
+                                int upperRightCount = upperRight.Count ;
+                                int bottomCount = bottom.Count  ;
+                                int upperLeftCount = UpperLeft.Count;
+                                int topRowCount = topCount;
                                 List<int> topRow = top ;
-                                if (num1 > num2) {
-                                    if (num1 > num3) {
-                                        if (num1 <= num4) {
-                                            num1 = num4;
+                                if (topCount > upperRightCount) {
+                                    if (topCount > bottomCount) {
+                                        if (topCount <= upperLeftCount) {
+                                            topCount = upperLeftCount;
                                             top = UpperLeft;
-                                            num4 = num3;
+                                            upperLeftCount = bottomCount;
                                             UpperLeft = bottom;
-                                            num3 = num2;
+                                            bottomCount = upperRightCount;
                                             bottom = upperRight;
-                                            num2 = num6;
+                                            upperRightCount = topRowCount;
                                             upperRight = topRow;
                                             }
                                     }
-                                    else if (num3 > num4) {
-                                        num1 = num3;
+                                    else if (bottomCount > upperLeftCount) {
+                                        topCount = bottomCount;
                                         top = bottom;
-                                        num3 = num6;
+                                        bottomCount = topRowCount;
                                         bottom = topRow;
-                                        num6 = num2;
+                                        topRowCount = upperRightCount;
                                         topRow = upperRight;
-                                        num2 = num4;
+                                        upperRightCount = upperLeftCount;
                                         upperRight = UpperLeft;
-                                        num4 = num6;
+                                        upperLeftCount = topRowCount;
                                         UpperLeft = topRow; }
                                     else {
-                                        num1 = num4;
+                                        topCount = upperLeftCount;
                                         top = UpperLeft;
-                                        num4 = num3;
+                                        upperLeftCount = bottomCount;
                                         UpperLeft = bottom;
-                                        num3 = num2;
+                                        bottomCount = upperRightCount;
                                         bottom = upperRight;
-                                        num2 = num6;
+                                        upperRightCount = topRowCount;
                                         upperRight = topRow; }
                                     }
                                 else {
-                                    if (num2 > num3) {
-                                        if (num2 > num4) {
-                                            num1 = num2;
+                                    if (upperRightCount > bottomCount) {
+                                        if (upperRightCount > upperLeftCount) {
+                                            topCount = upperRightCount;
                                             top = upperRight;
-                                            num2 = num3;
+                                            upperRightCount = bottomCount;
                                             upperRight = bottom;
-                                            num3 = num4;
+                                            bottomCount = upperLeftCount;
                                             bottom = UpperLeft;
-                                            num4 = num6;
+                                            upperLeftCount = topRowCount;
                                             UpperLeft = topRow; }
                                         else {
-                                            num1 = num4;
+                                            topCount = upperLeftCount;
                                             top = UpperLeft;
-                                            num4 = num3;
+                                            upperLeftCount = bottomCount;
                                             UpperLeft = bottom;
-                                            num3 = num2;
+                                            bottomCount = upperRightCount;
                                             bottom = upperRight;
-                                            num2 = num6;
+                                            upperRightCount = topRowCount;
                                             upperRight = topRow; }
                                         }
                                     else {
-                                        if (num3 > num4) {
-                                            num1 = num3;
+                                        if (bottomCount > upperLeftCount) {
+                                            topCount = bottomCount;
                                             top = bottom;
-                                            num3 = num6;
+                                            bottomCount = topRowCount;
                                             bottom = topRow;
-                                            num6 = num2;
+                                            topRowCount = upperRightCount;
                                             topRow = upperRight;
-                                            num2 = num4;
+                                            upperRightCount = upperLeftCount;
                                             upperRight = UpperLeft;
-                                            num4 = num6;
+                                            upperLeftCount = topRowCount;
                                             UpperLeft = topRow; }
                                         else {
-                                            num1 = num4;
+                                            topCount = upperLeftCount;
                                             top = UpperLeft;
-                                            num4 = num3;
+                                            upperLeftCount = bottomCount;
                                             UpperLeft = bottom;
-                                            num3 = num2;
+                                            bottomCount = upperRightCount;
                                             bottom = upperRight;
-                                            num2 = num6 ;
+                                            upperRightCount = topRowCount ;
                                             upperRight = topRow; }
                                         }
                             }
 
-                        List<List<int>> together  = new List<List<int>>(num3)  ; 
-                        if (num3 == num1)
+                        List<List<int>> together  = new List<List<int>>(bottomCount)  ; 
+                        if (bottomCount == topCount)
                         {
                             // A strip with no interior points on the sides is filled directly
                             // between the top row and the reversed bottom row.
-                            if (num2 == 2  && num4 == 2) 
+                            if (upperRightCount == 2  && upperLeftCount == 2) 
                             {
                                 bottom = new List<int>(bottom) ;
                                 bottom.Reverse();
@@ -542,22 +542,22 @@ using ZenviNia.Geometry ;
                             {
                             together.Add(UpperLeft) ;
                             // When the top and bottom counts are equal, seams join
-                            // bottom[num3-1-i] to top[i], since the bottom row runs the opposite
+                            // bottom[bottomCount-1-i] to top[i], since the bottom row runs the opposite
                             // way.
-                            for (int i = 1; i < num1 - 1; i++)
+                            for (int i = 1; i < topCount - 1; i++)
                                 {
-                                    together.Add(DivideEdgeVertices(bottom[num3 - 1 - i], top[i]));
+                                    together.Add(DivideEdgeVertices(bottom[bottomCount - 1 - i], top[i]));
                                 
                                     }
                                 upperRight = new List<int>(upperRight) ;
                                 upperRight.Reverse();
                                 together.Add(upperRight);
-                                for (int i = 0; i < num1 - 1; i++) AddMesh(together[i], together[i + 1]); 
+                                for (int i = 0; i < topCount - 1; i++) AddMesh(together[i], together[i + 1]); 
                                 }
                         
 
                         }
-                        else if (num2 == 2  && num4 == 2) 
+                        else if (upperRightCount == 2  && upperLeftCount == 2) 
                             {
                                 bottom = new List<int>(bottom) ;
                                 bottom.Reverse();
@@ -567,20 +567,20 @@ using ZenviNia.Geometry ;
                             // The extra top points are split between two triangular end regions,
                             // with the centre filled by quad strips. For example, a top of 9 and a
                             // bottom of 5 give tilesLeft = 2.
-                            int tilesLeft = (num1 - num3) / 2 ;
+                            int tilesLeft = (topCount - bottomCount) / 2 ;
                             List<int> arrayListLeft = new List<int> ();
                             for (int i = tilesLeft; i >= 0 ; i-- ) arrayListLeft.Add(top[i]);
-                            List<int> vertArray2 = DivideEdgeVertices(UpperLeft[0], top[tilesLeft]);
-                            if ( tilesLeft > 0)  StitchTriangleBoundaries(vertArray2, UpperLeft, arrayListLeft);
-                            together.Add(vertArray2);
-                            for (int i = 1; i < num3; i++) together.Add(DivideEdgeVertices(bottom[num3 - i - 1], top[tilesLeft+i]));
-                            int num5 = together.Count - 1;
-                            for (int i = 0; i < num5; i++) AddMesh(together[i], together[i + 1]);
+                            List<int> seam = DivideEdgeVertices(UpperLeft[0], top[tilesLeft]);
+                            if ( tilesLeft > 0)  StitchTriangleBoundaries(seam, UpperLeft, arrayListLeft);
+                            together.Add(seam);
+                            for (int i = 1; i < bottomCount; i++) together.Add(DivideEdgeVertices(bottom[bottomCount - i - 1], top[tilesLeft+i]));
+                            int stripCount = together.Count - 1;
+                            for (int i = 0; i < stripCount; i++) AddMesh(together[i], together[i + 1]);
                             List<int> right = new List<int>() ; 
-                            for (int i = tilesLeft+num3 - 1; i < num1 ; i++) right.Add(top[i]);
+                            for (int i = tilesLeft+bottomCount - 1; i < topCount ; i++) right.Add(top[i]);
                             // This reverses the caller's upperRight list in place.
                             upperRight.Reverse() ; 
-                            if (num1 - tilesLeft - num3 > 0)  StitchTriangleBoundaries(together[num3-1], upperRight, right);
+                            if (topCount - tilesLeft - bottomCount > 0)  StitchTriangleBoundaries(together[bottomCount-1], upperRight, right);
                         }
 
             }
@@ -588,21 +588,21 @@ using ZenviNia.Geometry ;
         private void       AddMesh(List<int> bottom, List<int> top)
             {   int count0 = bottom.Count ;
                 int count1 = top.Count ;
-                int num3 = System.Math.Min(count0, count1);
+                int minCount = System.Math.Min(count0, count1);
                 int j ;
                 // Each pair of neighbouring points on the two rows becomes one quad, wound
                 // bottom[j], bottom[j-1], top[j-1], top[j] so that all quads face the same way.
                 // With rows of 5 and 3 points this gives 2 quads, then 2 triangles.
-                for (j = 1; j < num3; j++)  OutputMesh.Faces.AddFace(bottom[j], bottom[j - 1], top[j - 1], top[j]);
+                for (j = 1; j < minCount; j++)  OutputMesh.Faces.AddFace(bottom[j], bottom[j - 1], top[j - 1], top[j]);
                 // When one row is longer, its leftover points fan out as triangles to the last
-                // point of the shorter row. An empty row gives num3 of 0 and no faces.
-                if (count0 > num3) {
+                // point of the shorter row. An empty row gives minCount of 0 and no faces.
+                if (count0 > minCount) {
                     for (; j < count0; j++) 
-                    {  OutputMesh.Faces.AddFace(bottom[j], bottom[j - 1], top[num3 - 1]); }
+                    {  OutputMesh.Faces.AddFace(bottom[j], bottom[j - 1], top[minCount - 1]); }
                 }
-                else if (count1 > num3) {
+                else if (count1 > minCount) {
                     for (; j < count1; j++) 
-                    {  OutputMesh.Faces.AddFace(bottom[num3 - 1], top[j - 1], top[j]); }
+                    {  OutputMesh.Faces.AddFace(bottom[minCount - 1], top[j - 1], top[j]); }
                 }
             }
        
