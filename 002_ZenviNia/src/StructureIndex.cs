@@ -295,9 +295,9 @@ internal class StructureIndex
     /// </summary>
     internal bool SetNodeFlag(StructNode node, bool renumber)
     {
-        SpatialIndex x = this.nodeIndex;
+        SpatialIndex index = this.nodeIndex;
         StructNode n = node;
-        x.Remove(n);
+        index.Remove(n);
         this.Nodes.RemoveByID(node.objectId, renumber);
         return true;
     }
@@ -313,9 +313,9 @@ internal class StructureIndex
 
     internal bool SetSupportNodeFlag(StructNode node, bool renumber)
     {
-        SpatialIndex x = this.supportNodeIndex;
+        SpatialIndex index = this.supportNodeIndex;
         StructNode n = node;
-        x.Remove(n);
+        index.Remove(n);
         this.SupportNodes.RemoveByID(node.objectId, renumber);
         return true;
 
@@ -369,16 +369,16 @@ internal class StructureIndex
     public void RemoveLine(int lineId)
     {
         ZenviNia.Structure.StructLine sl = this.Lines[lineId];
-        List<int> lis = new List<int>();
+        List<int> endIds = new List<int>();
         if (sl != null)
         {
             if (sl.EndpointIndices != null)
-                lis.AddRange(sl.EndpointIndices);
+                endIds.AddRange(sl.EndpointIndices);
             this.DetachLine(sl, false);
         }
-        for (int i = 0; i < lis.Count; i++)
+        for (int i = 0; i < endIds.Count; i++)
         {
-            ZenviNia.Structure.StructNode node = this.Nodes[lis[i]];
+            ZenviNia.Structure.StructNode node = this.Nodes[endIds[i]];
             if (node != null)
             {
                 // Together with the decrement inside RemoveNodeIfUnused, this lowers Status2 by
@@ -415,22 +415,22 @@ internal class StructureIndex
     /// </summary>
     internal StructLine FindLine(StructLine.LINETYPE type, int node1, int node2, int node3)
     {
-        int num = this.Lines.Last;
-        while (num > 0)
+        int lineId = this.Lines.Last;
+        while (lineId > 0)
         {
-            if (this.Lines[num] != null && this.Lines[num].LineType == type)
-                if ((this.Lines[num].EndpointIndices[2] == node3))
+            if (this.Lines[lineId] != null && this.Lines[lineId].LineType == type)
+                if ((this.Lines[lineId].EndpointIndices[2] == node3))
                 {
-                    if (this.Lines[num].EndpointIndices[0] == node1 && this.Lines[num].EndpointIndices[1] == node2)
+                    if (this.Lines[lineId].EndpointIndices[0] == node1 && this.Lines[lineId].EndpointIndices[1] == node2)
                         break;
-                    if (this.Lines[num].EndpointIndices[0] == node2 && this.Lines[num].EndpointIndices[1] == node1)
+                    if (this.Lines[lineId].EndpointIndices[0] == node2 && this.Lines[lineId].EndpointIndices[1] == node1)
                         break;
                 }
-            num--;
+            lineId--;
         }
-        if (num < 1)
+        if (lineId < 1)
             return null;
-        return this.Lines[num];
+        return this.Lines[lineId];
 
     }
 
