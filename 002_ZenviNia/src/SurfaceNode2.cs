@@ -140,11 +140,11 @@ internal class SurfaceNode2 : StructNode
             // turns the same way at every node.
             if (ReferenceNormal.IsValid)
             {
-                int loc = z.IsParallelTo(ReferenceNormal);
-                if (loc == -1) z.Reverse();
+                int parallel = z.IsParallelTo(ReferenceNormal);
+                if (parallel == -1) z.Reverse();
                 else
                 {
-                    if (loc == 0)
+                    if (parallel == 0)
                     {
                         double radians = ZenviNia.Geometry.BasicOpenNurbs.calcAngleBetweenVectors(z, ReferenceNormal);
                         if (radians > Math.PI / 2)
