@@ -79,11 +79,11 @@ internal class PanelSurfaceBuilder {
   /// </summary>
   private bool calcGraph() {
     IsGraphBuilt = true;
-    int num = AnalysisModel.Database.Nodes.Last;
+    int lastNodeId = AnalysisModel.Database.Nodes.Last;
 
     // GraphNodes is indexed by node id, so the array is sized Last + 1 and gaps stay null.
-    GraphNodes = new StructureArray<SurfaceNode2>(null, num + 1);
-    for (int x = 0; x <= num; x++) {
+    GraphNodes = new StructureArray<SurfaceNode2>(null, lastNodeId + 1);
+    for (int x = 0; x <= lastNodeId; x++) {
       StructNode node = AnalysisModel.Database.Nodes[x];
       if (node != null)
         GraphNodes[x] = new SurfaceNode2(node.objectId, node.Coordinates);
@@ -415,10 +415,10 @@ internal class PanelSurfaceBuilder {
         Point3d p = g.Coordinates;
         // This needs a non-empty OpenNodes list, meaning ExtractPlanarBreps has run and rejected
         // at least one loop; otherwise the call returns null.
-        SurfaceNode2 g2 = findClosestRelevantNode(p);
-        if (g2 == null)
+        SurfaceNode2 nearest = findClosestRelevantNode(p);
+        if (nearest == null)
           return false;
-        double d = g2.Coordinates.DistanceTo(p);
+        double d = nearest.Coordinates.DistanceTo(p);
         g.ArcStart = d;
         if (d > maxEdgeDistanceFromNbr)
           maxEdgeDistanceFromNbr = d;
@@ -937,11 +937,11 @@ internal class PanelSurfaceBuilder {
   /// angle in that plane.
   /// </summary>
   private void calcSurfaceGraph(double tolerance) {
-    int num = AnalysisModel.Database.Nodes.Last;
-    GraphNodes = new StructureArray<SurfaceNode2>(null, num + 1);
+    int lastNodeId = AnalysisModel.Database.Nodes.Last;
+    GraphNodes = new StructureArray<SurfaceNode2>(null, lastNodeId + 1);
     int x = 0;
     StructNode node = null;
-    for (; x <= num; x++) {
+    for (; x <= lastNodeId; x++) {
       node = AnalysisModel.Database.Nodes[x];
       if (node != null)
         break;
@@ -949,7 +949,7 @@ internal class PanelSurfaceBuilder {
     // Requires at least one node; with none, node is null here.
     Point3d p = node.Coordinates;
     double minX = p.X, maxX = p.X, minY = p.Y, maxY = p.Y, minZ = p.Z, maxZ = p.Z;
-    for (x++; x <= num; x++) {
+    for (x++; x <= lastNodeId; x++) {
       node = AnalysisModel.Database.Nodes[x];
       if (node != null) {
         p = node.Coordinates;
@@ -970,9 +970,9 @@ internal class PanelSurfaceBuilder {
       }
     }
     Point3d centre = new Point3d((minX + maxX) / 2.0, (minY + maxY) / 2.0, (minZ + maxZ) / 2.0);
-    List<int>[] neighbourIds = new List<int>[num + 1];
-    List<int>[] elementIds = new List<int>[num + 1];
-    for (x = 0; x <= num; x++) {
+    List<int>[] neighbourIds = new List<int>[lastNodeId + 1];
+    List<int>[] elementIds = new List<int>[lastNodeId + 1];
+    for (x = 0; x <= lastNodeId; x++) {
       node = AnalysisModel.Database.Nodes[x];
       if (node != null) {
         Point3d origin = node.Coordinates;
@@ -1016,7 +1016,7 @@ internal class PanelSurfaceBuilder {
         GraphNodes[x] = g;
       }
     }
-    for (x = 0; x <= num; x++) {
+    for (x = 0; x <= lastNodeId; x++) {
       node = AnalysisModel.Database.Nodes[x];
       SurfaceNode2 g = GraphNodes[x];
       if (node != null) {
@@ -1028,8 +1028,8 @@ internal class PanelSurfaceBuilder {
         }
       }
     }
-    num = GraphNodes.Last;
-    for (x = 0; x <= num; x++) {
+    lastNodeId = GraphNodes.Last;
+    for (x = 0; x <= lastNodeId; x++) {
       if (GraphNodes[x] != null)
         GraphNodes[x].SortedEdges = new global::EdgeSegment[GraphNodes[x].Neighbors.Count + 1];
     }
