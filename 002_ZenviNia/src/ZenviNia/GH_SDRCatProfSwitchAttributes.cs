@@ -80,19 +80,19 @@ namespace ZenviNia
 
         protected override void Render(GH_Canvas canvas, System.Drawing.Graphics graphics, GH_CanvasChannel channel)
         {
-            bool num = channel == GH_CanvasChannel.Objects;
-            if (num)
+            bool objectsChannel = channel == GH_CanvasChannel.Objects;
+            if (objectsChannel)
             {
                 RectangleF bounds = this.Bounds;
-                bool flag = canvas.Viewport.IsVisible(ref bounds, 10f);
-                if (flag)
+                bool visible = canvas.Viewport.IsVisible(ref bounds, 10f);
+                if (visible)
                 {
                     this.mObjectCapsule.Render(canvas.Graphics, this.Selected, this.Owner.Locked, true);
                     this.mSwithCapsule.Render(canvas.Graphics, this.Selected, this.Owner.Locked, false);
                     // The profile name is drawn only above 0.4 zoom; below that the text would be
                     // too small to read.
-                    bool flag3 = canvas.Viewport.Zoom > 0.4;  
-                    if (flag3)
+                    bool zoomedIn = canvas.Viewport.Zoom > 0.4;  
+                    if (zoomedIn)
                     {
                         Rectangle r = this.mSwithCapsule.Box;
                         // profileDef may be null or hold a value that is not an IfcProfileDef; in
