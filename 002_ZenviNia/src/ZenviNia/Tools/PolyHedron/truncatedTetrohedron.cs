@@ -48,8 +48,8 @@ namespace ZenviNia.Tools.PolyHedron
         virtual internal void Transform(Transform xform)
         {   mOrig.Transform(xform);
             mPoly.Transform(xform);
-            int num = mPerimLines.Count;
-            for (int i = 0; i < num; i++)
+            int count = mPerimLines.Count;
+            for (int i = 0; i < count; i++)
             {   Line l = mPerimLines[i];
                 l.Transform(xform);
                 mPerimLines[i] = l;
@@ -62,9 +62,9 @@ namespace ZenviNia.Tools.PolyHedron
         /// </summary>
         protected Brep createPlanarFace(params int[] indices)
         {
-            int num = indices.GetUpperBound(0) + 1;
-            List<Point3d> pts = new List<Point3d>(num);
-            for (int i = 0; i < num; i++)
+            int count = indices.GetUpperBound(0) + 1;
+            List<Point3d> pts = new List<Point3d>(count);
+            for (int i = 0; i < count; i++)
                 pts.Add(mArrPts[indices[i]]);
             pts.Add(mArrPts[indices[0]]);
             PolylineCurve instance = new PolylineCurve(pts);
@@ -79,16 +79,16 @@ namespace ZenviNia.Tools.PolyHedron
 
     class Cube : Polyhedra
     {internal Cube(double size, double tol) : base(size)
-        {   double num1 = size / 2.0;
+        {   double half = size / 2.0;
             mArrPts = new List<Point3d>();
-            mArrPts.Add(new Point3d(num1, num1, num1));
-            mArrPts.Add(new Point3d(num1, num1, -num1));
-            mArrPts.Add(new Point3d(num1, -num1, num1));
-            mArrPts.Add(new Point3d(num1, -num1, -num1));
-            mArrPts.Add(new Point3d(-num1, num1, num1));
-            mArrPts.Add(new Point3d(-num1, num1, -num1));
-            mArrPts.Add(new Point3d(-num1, -num1, num1));
-            mArrPts.Add(new Point3d(-num1, -num1, -num1));
+            mArrPts.Add(new Point3d(half, half, half));
+            mArrPts.Add(new Point3d(half, half, -half));
+            mArrPts.Add(new Point3d(half, -half, half));
+            mArrPts.Add(new Point3d(half, -half, -half));
+            mArrPts.Add(new Point3d(-half, half, half));
+            mArrPts.Add(new Point3d(-half, half, -half));
+            mArrPts.Add(new Point3d(-half, -half, half));
+            mArrPts.Add(new Point3d(-half, -half, -half));
             mArrFaces = new List<Brep>(6);
             Brep brep = createPlanarFace(new int[4] { 0, 1, 3, 2 });
             // Only the first face is checked; if a later face fails, its null entry is still added
@@ -122,32 +122,32 @@ namespace ZenviNia.Tools.PolyHedron
     }
     class TruncatedCube : Polyhedra
     {   internal TruncatedCube(double size, double tol) : base(size)
-        {   double num1 = ξ / 2.0 * size;
-            double num2 = 0.5 * size;
-            mArrPts.Add(new Point3d(num1, num2, num2));
-            mArrPts.Add(new Point3d(num1, num2, -num2));
-            mArrPts.Add(new Point3d(num1, -num2, num2));
-            mArrPts.Add(new Point3d(num1, -num2, -num2));
-            mArrPts.Add(new Point3d(-num1, num2, num2));
-            mArrPts.Add(new Point3d(-num1, num2, -num2));
-            mArrPts.Add(new Point3d(-num1, -num2, num2));
-            mArrPts.Add(new Point3d(-num1, -num2, -num2));
-            mArrPts.Add(new Point3d(num2, num1, num2));
-            mArrPts.Add(new Point3d(num2, num1, -num2));
-            mArrPts.Add(new Point3d(num2, -num1, num2));
-            mArrPts.Add(new Point3d(num2, -num1, -num2));
-            mArrPts.Add(new Point3d(-num2, num1, num2));
-            mArrPts.Add(new Point3d(-num2, num1, -num2));
-            mArrPts.Add(new Point3d(-num2, -num1, num2));
-            mArrPts.Add(new Point3d(-num2, -num1, -num2));
-            mArrPts.Add(new Point3d(num2, num2, num1));
-            mArrPts.Add(new Point3d(num2, num2, -num1));
-            mArrPts.Add(new Point3d(num2, -num2, num1));
-            mArrPts.Add(new Point3d(num2, -num2, -num1));
-            mArrPts.Add(new Point3d(-num2, num2, num1));
-            mArrPts.Add(new Point3d(-num2, num2, -num1));
-            mArrPts.Add(new Point3d(-num2, -num2, num1));
-            mArrPts.Add(new Point3d(-num2, -num2, -num1));
+        {   double inner = ξ / 2.0 * size;
+            double half = 0.5 * size;
+            mArrPts.Add(new Point3d(inner, half, half));
+            mArrPts.Add(new Point3d(inner, half, -half));
+            mArrPts.Add(new Point3d(inner, -half, half));
+            mArrPts.Add(new Point3d(inner, -half, -half));
+            mArrPts.Add(new Point3d(-inner, half, half));
+            mArrPts.Add(new Point3d(-inner, half, -half));
+            mArrPts.Add(new Point3d(-inner, -half, half));
+            mArrPts.Add(new Point3d(-inner, -half, -half));
+            mArrPts.Add(new Point3d(half, inner, half));
+            mArrPts.Add(new Point3d(half, inner, -half));
+            mArrPts.Add(new Point3d(half, -inner, half));
+            mArrPts.Add(new Point3d(half, -inner, -half));
+            mArrPts.Add(new Point3d(-half, inner, half));
+            mArrPts.Add(new Point3d(-half, inner, -half));
+            mArrPts.Add(new Point3d(-half, -inner, half));
+            mArrPts.Add(new Point3d(-half, -inner, -half));
+            mArrPts.Add(new Point3d(half, half, inner));
+            mArrPts.Add(new Point3d(half, half, -inner));
+            mArrPts.Add(new Point3d(half, -half, inner));
+            mArrPts.Add(new Point3d(half, -half, -inner));
+            mArrPts.Add(new Point3d(-half, half, inner));
+            mArrPts.Add(new Point3d(-half, half, -inner));
+            mArrPts.Add(new Point3d(-half, -half, inner));
+            mArrPts.Add(new Point3d(-half, -half, -inner));
 
             // There are 6 octagons and 8 triangles, so 14 faces; the capacity of 12 is only a
             // starting size.
@@ -223,20 +223,20 @@ namespace ZenviNia.Tools.PolyHedron
     }
     class TruncatedTetrahedron : Polyhedra
     {   internal TruncatedTetrahedron(double size, double tol) : base(size)
-        {   double num1 = size / 6;
-            double num2 = size / 2;
-            mArrPts.Add(new Point3d(num2, num1, num1));
-            mArrPts.Add(new Point3d(num1, num2, num1));
-            mArrPts.Add(new Point3d(num1, num1, num2));
-            mArrPts.Add(new Point3d(-num2, -num1, num1));
-            mArrPts.Add(new Point3d(-num1, -num2, num1));
-            mArrPts.Add(new Point3d(-num1, -num1, num2));
-            mArrPts.Add(new Point3d(-num2, num1, -num1));
-            mArrPts.Add(new Point3d(-num1, num2, -num1));
-            mArrPts.Add(new Point3d(-num1, num1, -num2));
-            mArrPts.Add(new Point3d(num2, -num1, -num1));
-            mArrPts.Add(new Point3d(num1, -num2, -num1));
-            mArrPts.Add(new Point3d(num1, -num1, -num2));
+        {   double sixth = size / 6;
+            double half = size / 2;
+            mArrPts.Add(new Point3d(half, sixth, sixth));
+            mArrPts.Add(new Point3d(sixth, half, sixth));
+            mArrPts.Add(new Point3d(sixth, sixth, half));
+            mArrPts.Add(new Point3d(-half, -sixth, sixth));
+            mArrPts.Add(new Point3d(-sixth, -half, sixth));
+            mArrPts.Add(new Point3d(-sixth, -sixth, half));
+            mArrPts.Add(new Point3d(-half, sixth, -sixth));
+            mArrPts.Add(new Point3d(-sixth, half, -sixth));
+            mArrPts.Add(new Point3d(-sixth, sixth, -half));
+            mArrPts.Add(new Point3d(half, -sixth, -sixth));
+            mArrPts.Add(new Point3d(sixth, -half, -sixth));
+            mArrPts.Add(new Point3d(sixth, -sixth, -half));
 
             // Four triangles at the truncated corners followed by four hexagons, which makes the
             // eight faces of the solid.
