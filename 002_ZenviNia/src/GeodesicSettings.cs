@@ -138,19 +138,19 @@ internal class GeodesicSettings
 
 		internal void BuildGeometry(bool drawLine, double atolerance, double angleTolerance)
 		{
-			// Geometry is built at the origin, scaled, then translated. The product transform *
-			// transform2 applies the scale first and then the move to BasePoint.
-			Transform transform = Transform.Translation(BasePoint.X, BasePoint.Y, BasePoint.Z);
-			Transform transform2;
+			// Geometry is built at the origin, scaled, then translated. The product translation *
+			// scaling applies the scale first and then the move to BasePoint.
+			Transform translation = Transform.Translation(BasePoint.X, BasePoint.Y, BasePoint.Z);
+			Transform scaling;
 			if (drawLine)
 			{
 				// The preview keeps unit radius because OnDynamicDraw scales each frame, and
 				// scaling here too would square the radius.
-				transform2 = Transform.Identity;
+				scaling = Transform.Identity;
 			}
 			else
 			{
-				transform2 = Transform.Scale(Point3d.Origin, MousePoint.DistanceTo(BasePoint));
+				scaling = Transform.Scale(Point3d.Origin, MousePoint.DistanceTo(BasePoint));
 			}
 			GeodesicMesh geodesicMesh = new GeodesicMesh(new GeodesicSettings(GeoTypeValue, IsBucky, Frequency, BuckyClassValue));
 			geodesicMesh.ComputeFrequencyCounts();
@@ -165,41 +165,41 @@ internal class GeodesicSettings
 				geodesicMesh.BuildEdgeTable();
 				geodesicMesh.BuildFaceTable();
 			}
-			List<Line> list = new List<Line>();
+			List<Line> lines = new List<Line>();
 			if (IsBucky)
 			{
 				// Solid output is only added on the final pass. Preview passes always produce
 				// lines.
 				if (!drawLine && IsSolid)
 				{
-					Brep brep = geodesicMesh.CreateSegmentBrep(transform * transform2, atolerance, angleTolerance);
+					Brep brep = geodesicMesh.CreateSegmentBrep(translation * scaling, atolerance, angleTolerance);
 					RhinoDoc.ActiveDoc.Objects.AddBrep(brep);
 				}
 				else
 				{
-					list = geodesicMesh.GetOrientedSegmentLines(transform * transform2);
+					lines = geodesicMesh.GetOrientedSegmentLines(translation * scaling);
 				}
 			}
 			else if (IsSolid && !drawLine)
 			{
-				Brep brep2 = geodesicMesh.CreateJoinedSphereBrep(transform * transform2);
-				RhinoDoc.ActiveDoc.Objects.AddBrep(brep2);
+				Brep sphere = geodesicMesh.CreateJoinedSphereBrep(translation * scaling);
+				RhinoDoc.ActiveDoc.Objects.AddBrep(sphere);
 			}
 			else
 			{
-				list = geodesicMesh.GetSegmentLines(transform * transform2);
+				lines = geodesicMesh.GetSegmentLines(translation * scaling);
 			}
-			int count = list.Count;
+			int count = lines.Count;
 			// The preview just replaces the cached lines. Nothing is added to the document until
 			// the final call with drawLine false.
 			if (drawLine)
 			{
-				Lines = list;
+				Lines = lines;
 				return;
 			}
 			for (int i = 0; i < count; i++)
 			{
-				RhinoDoc.ActiveDoc.Objects.AddLine(list[i]);
+				RhinoDoc.ActiveDoc.Objects.AddLine(lines[i]);
 			}
 		}
 	}
@@ -250,21 +250,21 @@ internal class GeodesicSettings
 
 	internal static Result RunCommand()
 	{
-		double num = 0.0001;
-		double num2 = Math.PI / 180.0;
+		double tolerance = 0.0001;
+		double angleTolerance = Math.PI / 180.0;
 		RhinoDoc activeDoc = RhinoDoc.ActiveDoc;
 		if (activeDoc != null)
 		{
 			// Takes the smaller of 0.0001 and the document tolerance. The angle tolerance falls
 			// back to one degree in radians when there is no active document.
-			num = Math.Min(num, activeDoc.ModelAbsoluteTolerance);
-			num2 = activeDoc.ModelAngleToleranceRadians;
+			tolerance = Math.Min(tolerance, activeDoc.ModelAbsoluteTolerance);
+			angleTolerance = activeDoc.ModelAngleToleranceRadians;
 		}
 		GeodesicPointGetter geodesicPointGetter = new GeodesicPointGetter();
 		GetResult getResult = geodesicPointGetter.Get();
 		while (getResult == GetResult.Option)
 		{
-			geodesicPointGetter.HandleOption(num, num2);
+			geodesicPointGetter.HandleOption(tolerance, angleTolerance);
 			getResult = geodesicPointGetter.Get();
 		}
 		if (getResult != GetResult.Point)
@@ -274,12 +274,12 @@ internal class GeodesicSettings
 		// The first point picked is the centre. The loop below then treats the second point as
 		// defining the radius.
 		geodesicPointGetter.BasePoint = geodesicPointGetter.Point();
-		geodesicPointGetter.BuildGeometry(drawLine: true, num, num2);
+		geodesicPointGetter.BuildGeometry(drawLine: true, tolerance, angleTolerance);
 		geodesicPointGetter.SetCommandPrompt(StringTable.nqc(60803));
 		getResult = geodesicPointGetter.Get();
 		while (getResult == GetResult.Option)
 		{
-			geodesicPointGetter.HandleOption(num, num2);
+			geodesicPointGetter.HandleOption(tolerance, angleTolerance);
 			getResult = geodesicPointGetter.Get();
 		}
 		if (getResult != GetResult.Point)
@@ -288,7 +288,7 @@ internal class GeodesicSettings
 		}
 		// The final radius is the distance from BasePoint to this second pick.
 		geodesicPointGetter.MousePoint = geodesicPointGetter.Point();
-		geodesicPointGetter.BuildGeometry(drawLine: false, num, num2);
+		geodesicPointGetter.BuildGeometry(drawLine: false, tolerance, angleTolerance);
 		RhinoDoc.ActiveDoc.Views.Redraw();
 		return Result.Success;
 	}
@@ -302,10 +302,10 @@ internal class GeodesicSettings
 	{
 		if (Triangulate)
 		{
-			int num = Frequency % 3;
-			if (num != 0)
+			int remainder = Frequency % 3;
+			if (remainder != 0)
 			{
-				Frequency += 3 - num;
+				Frequency += 3 - remainder;
 			}
 			IsNormalized = true;
 			BuckyClass = BuckyClassTYPE.ONE;
@@ -316,8 +316,8 @@ internal class GeodesicSettings
 		}
 		// Class TWO needs an even frequency, so an odd one is bumped by one, for example 5 becomes
 		// 6.
-		int num2 = Frequency % 2;
-		if (num2 != 0)
+		int parity = Frequency % 2;
+		if (parity != 0)
 		{
 			Frequency++;
 		}
