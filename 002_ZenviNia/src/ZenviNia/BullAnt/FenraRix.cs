@@ -132,23 +132,23 @@ namespace ZenviNia.BullAnt
 			{
 				if (propCurve.IsPlanar(tol))
 				{
-					Curve curve2 = propCurve.DuplicateCurve();
+					Curve profile = propCurve.DuplicateCurve();
 					Plane plane = default(Plane);
-					curve2.TryGetPlane(out plane);
+					profile.TryGetPlane(out plane);
 					// A profile lying in world XY at Z=0 is rotated into world YZ. Any profile not
 					// already in the YZ plane through X=0 is mapped from its own plane to YZ. A
 					// profile already in YZ is left unchanged.
 					if (Math.Abs(plane.OriginZ) < tol && plane.ZAxis.IsParallelTo(Vector3d.ZAxis, modelAngleToleranceRadians) != 0)
 					{
-						curve2.Transform(Transform.ChangeBasis(Plane.WorldYZ, Plane.WorldXY));
+						profile.Transform(Transform.ChangeBasis(Plane.WorldYZ, Plane.WorldXY));
 					}
 					else if (!(Math.Abs(plane.Origin.X) < tol) || plane.ZAxis.IsParallelTo(Vector3d.XAxis, modelAngleToleranceRadians) == 0)
 					{
-						curve2.Transform(Transform.ChangeBasis(Plane.WorldYZ, plane));
+						profile.Transform(Transform.ChangeBasis(Plane.WorldYZ, plane));
 					}
 					// Reorientation happens in document units, before the conversion from CAD
 					// units.
-					curve2.Transform(SolviFen.SolviFen.mXformFromCAD);
+					profile.Transform(SolviFen.SolviFen.mXformFromCAD);
 					bp = new StructPropSec();
 					bp.parseDefinition = false;
 					// savedIP holds the new section's default IP so the cardinal point can be put
@@ -156,35 +156,35 @@ namespace ZenviNia.BullAnt
 					// caller's IP, which is put back after the sweep.
 					savedIP = bp.IP;
 					bp.IP = ip;
-					bp.sectionProperties = new StructUserCurveProperties("", new List<Curve> { curve2 });
+					bp.sectionProperties = new StructUserCurveProperties("", new List<Curve> { profile });
 				}
 			}
 			else if (propBrep != null)
 			{
 				Brep brep = propBrep.DuplicateBrep();
 				brep.Transform(SolviFen.SolviFen.mXformFromCAD);
-				Plane unset = Plane.Unset;
+				Plane facePlane = Plane.Unset;
 				// Orientation is taken from the first face only, and only when that face is
 				// planar.
-				if (brep.Faces[0].TryGetPlane(out unset))
+				if (brep.Faces[0].TryGetPlane(out facePlane))
 				{
-					if (Math.Abs(unset.OriginZ) < tol && unset.ZAxis.IsParallelTo(Vector3d.ZAxis, modelAngleToleranceRadians) != 0)
+					if (Math.Abs(facePlane.OriginZ) < tol && facePlane.ZAxis.IsParallelTo(Vector3d.ZAxis, modelAngleToleranceRadians) != 0)
 					{
 						brep.Transform(Transform.ChangeBasis(Plane.WorldYZ, Plane.WorldXY));
 					}
-					else if (!(Math.Abs(unset.Origin.X) < tol) || unset.ZAxis.IsParallelTo(Vector3d.XAxis, modelAngleToleranceRadians) == 0)
+					else if (!(Math.Abs(facePlane.Origin.X) < tol) || facePlane.ZAxis.IsParallelTo(Vector3d.XAxis, modelAngleToleranceRadians) == 0)
 					{
-						brep.Transform(Transform.ChangeBasis(Plane.WorldYZ, unset));
+						brep.Transform(Transform.ChangeBasis(Plane.WorldYZ, facePlane));
 					}
 				}
-				List<Curve> list = SolviFen.SolviFen.duplicateBrepBorders(brep);
-				if (list != null)
+				List<Curve> borders = SolviFen.SolviFen.duplicateBrepBorders(brep);
+				if (borders != null)
 				{
 					bp = new StructPropSec();
 					bp.parseDefinition = false;
 					savedIP = bp.IP;
 					bp.IP = ip;
-					bp.sectionProperties = new StructUserCurveProperties("", list);
+					bp.sectionProperties = new StructUserCurveProperties("", borders);
 				}
 			}
 			else if (bp == null)
@@ -192,11 +192,11 @@ namespace ZenviNia.BullAnt
 			// A non-planar propCurve leaves the caller's bp in use, so bp is checked again here.
 			if (bp == null)
 				return null;
-			Curve curve3 = curve.DuplicateCurve();
+			Curve path = curve.DuplicateCurve();
 			// The path is scaled into internal units, and the result is scaled back with
 			// mScaleToCAD.
-			curve3.Scale(scale);
-			GeometryBase geometryBase = bp.CreateGeometryAlongCurve(curve3, orientPoint, orientAngle, 0.0001, true, ip);
+			path.Scale(scale);
+			GeometryBase geometryBase = bp.CreateGeometryAlongCurve(path, orientPoint, orientAngle, 0.0001, true, ip);
 			bp.IP = savedIP;
 			if (geometryBase == null)
 				return null;
@@ -222,40 +222,40 @@ namespace ZenviNia.BullAnt
 			{
 				if (propCurve.IsPlanar(tol))
 				{
-					Curve curve2 = propCurve.DuplicateCurve();
+					Curve profile = propCurve.DuplicateCurve();
 					Plane plane = default(Plane);
-					curve2.TryGetPlane(out plane);
+					profile.TryGetPlane(out plane);
 					// Unlike the overload above, an XY profile is not treated specially; it is
 					// mapped from its own plane to YZ.
 					if (!(Math.Abs(plane.Origin.X) < tol) || plane.ZAxis.IsParallelTo(Vector3d.XAxis, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) == 0)
 					{
-						curve2.Transform(Transform.ChangeBasis(Plane.WorldYZ, plane));
+						profile.Transform(Transform.ChangeBasis(Plane.WorldYZ, plane));
 					}
-					curve2.Transform(SolviFen.SolviFen.mXformFromCAD);
+					profile.Transform(SolviFen.SolviFen.mXformFromCAD);
 					structPropSec = new StructPropSec();
 					structPropSec.parseDefinition = false;
 					structPropSec.IP = IfcCardinalPointReference.DEFAULT;
-					structPropSec.sectionProperties = new StructUserCurveProperties("", new List<Curve> { curve2 });
+					structPropSec.sectionProperties = new StructUserCurveProperties("", new List<Curve> { profile });
 				}
 			}
 			else if (propBrep != null)
 			{
 				Brep brep = propBrep.DuplicateBrep();
 				brep.Transform(SolviFen.SolviFen.mXformFromCAD);
-				List<Curve> list = SolviFen.SolviFen.duplicateBrepBorders(brep);
-				if (list != null)
+				List<Curve> borders = SolviFen.SolviFen.duplicateBrepBorders(brep);
+				if (borders != null)
 				{
 					structPropSec = new StructPropSec();
 					structPropSec.parseDefinition = false;
 					structPropSec.IP = IfcCardinalPointReference.DEFAULT;
-					structPropSec.sectionProperties = new StructUserCurveProperties("", list);
+					structPropSec.sectionProperties = new StructUserCurveProperties("", borders);
 				}
 			}
 			if (structPropSec == null)
 				return null;
-			Curve curve3 = curve.DuplicateCurve();
-			curve3.Scale(scale);
-			GeometryBase geometryBase = structPropSec.CreateGeometryAlongCurve(curve3, orientPoint, orientAngle, tol * scale, true, IfcCardinalPointReference.DEFAULT);
+			Curve path = curve.DuplicateCurve();
+			path.Scale(scale);
+			GeometryBase geometryBase = structPropSec.CreateGeometryAlongCurve(path, orientPoint, orientAngle, tol * scale, true, IfcCardinalPointReference.DEFAULT);
 			if (geometryBase == null)
 				return null;
 			geometryBase.Scale(SolviFen.SolviFen.mScaleToCAD);
@@ -266,61 +266,61 @@ namespace ZenviNia.BullAnt
 		{
 			if (curve == null)
 				return null;
-			Point3d point3d = Point3d.Unset;
+			Point3d orientPoint = Point3d.Unset;
 			// Only an exactly Unset point skips the conversion; other invalid points are still
 			// transformed.
 			if (orientPt != Point3d.Unset)
 			{
-				point3d = new Point3d(orientPt.X, orientPt.Y, orientPt.Z);
-				point3d.Transform(SolviFen.SolviFen.mXformFromCAD);
+				orientPoint = new Point3d(orientPt.X, orientPt.Y, orientPt.Z);
+				orientPoint.Transform(SolviFen.SolviFen.mXformFromCAD);
 			}
 			// A section property is oriented as it is; a curve or Brep profile replaces it.
-			StructPropSec structPropSec2 = bp;
+			StructPropSec section = bp;
 			double tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 			double angTol = RhinoDoc.ActiveDoc.ModelAngleToleranceRadians;
 			if (propCurve != null)
 			{
 				if (propCurve.IsPlanar(tol))
 				{
-					Curve curve2 = propCurve.DuplicateCurve();
+					Curve profile = propCurve.DuplicateCurve();
 					Plane plane = default(Plane);
-					curve2.TryGetPlane(out plane);
+					profile.TryGetPlane(out plane);
 					if (Math.Abs(plane.OriginZ) < tol && plane.ZAxis.IsParallelTo(Vector3d.ZAxis, angTol) != 0)
 					{
-						curve2.Transform(Transform.ChangeBasis(Plane.WorldYZ, Plane.WorldXY));
+						profile.Transform(Transform.ChangeBasis(Plane.WorldYZ, Plane.WorldXY));
 					}
 					else if (!(Math.Abs(plane.Origin.X) < tol) || plane.ZAxis.IsParallelTo(Vector3d.XAxis, angTol) == 0)
 					{
-						curve2.Transform(Transform.ChangeBasis(Plane.WorldYZ, plane));
+						profile.Transform(Transform.ChangeBasis(Plane.WorldYZ, plane));
 					}
-					curve2.Transform(SolviFen.SolviFen.mXformFromCAD);
-					structPropSec2 = new StructPropSec();
-					structPropSec2.parseDefinition = false;
-					structPropSec2.IP = ip;
-					structPropSec2.sectionProperties = new StructUserCurveProperties("", new List<Curve> { curve2 });
+					profile.Transform(SolviFen.SolviFen.mXformFromCAD);
+					section = new StructPropSec();
+					section.parseDefinition = false;
+					section.IP = ip;
+					section.sectionProperties = new StructUserCurveProperties("", new List<Curve> { profile });
 				}
 			}
 			else if (propBrep != null)
 			{
 				Brep brep = propBrep.DuplicateBrep();
 				brep.Transform(SolviFen.SolviFen.mXformFromCAD);
-				List<Curve> list = SolviFen.SolviFen.duplicateBrepBorders(brep);
-				if (list != null)
+				List<Curve> borders = SolviFen.SolviFen.duplicateBrepBorders(brep);
+				if (borders != null)
 				{
-					structPropSec2 = new StructPropSec();
-					structPropSec2.parseDefinition = false;
-					structPropSec2.IP = ip;
-					structPropSec2.sectionProperties = new StructUserCurveProperties("", list);
+					section = new StructPropSec();
+					section.parseDefinition = false;
+					section.IP = ip;
+					section.sectionProperties = new StructUserCurveProperties("", borders);
 				}
 			}
-			if (structPropSec2 == null)
+			if (section == null)
 			{
 				return null;
 			}
 			// The section must be initialised before its sectionProperties are read.
-			structPropSec2.initSection(true);
-			if (structPropSec2.sectionProperties != null)
-				return StructPropSec.CreateGeometry(structPropSec2.sectionProperties, curve, t, point3d, orientAngle, ip, genCurve, fillets);
+			section.initSection(true);
+			if (section.sectionProperties != null)
+				return StructPropSec.CreateGeometry(section.sectionProperties, curve, t, orientPoint, orientAngle, ip, genCurve, fillets);
 			return null;
 		}
 
@@ -394,23 +394,23 @@ namespace ZenviNia.BullAnt
 		public static List<Brep> packPolys(Tools.PolyHedron.Polys polyType, Tools.PolyHedron.Arrange arr, Tools.PolyHedron.Nature nature, List<Brep> objs, double size, Plane orient, double tol, ref List<Line> lines)
 		{
 			BoundingBox boundingBox = BoundingBox.Empty;
-			List<Brep> list = new List<Brep>();
-			Transform transform = Transform.Translation(0.0, 0.0, 0.0);
+			List<Brep> breps = new List<Brep>();
+			Transform mapBack = Transform.Translation(0.0, 0.0, 0.0);
 			// Objects are mapped into the orientation plane's local frame for packing. The inverse
 			// basis change is passed on so results can be mapped back. Valid inputs are duplicated
 			// first, so the caller's breps are not moved.
 			if (orient.IsValid)
 			{
-				transform = Transform.ChangeBasis(orient, Plane.WorldXY);
-				Transform transform2 = Transform.ChangeBasis(Plane.WorldXY, orient);
+				mapBack = Transform.ChangeBasis(orient, Plane.WorldXY);
+				Transform toLocal = Transform.ChangeBasis(Plane.WorldXY, orient);
 				for (int i = 0; i < objs.Count; i++)
 				{
 					Brep brep = objs[i];
 					if (brep != null)
 					{
 						brep = brep.DuplicateBrep();
-						brep.Transform(transform2);
-						list.Add(brep);
+						brep.Transform(toLocal);
+						breps.Add(brep);
 						// Null entries are skipped and don't add to the bounding box. With no
 						// objects the box stays Empty.
 						boundingBox.Union(brep.GetBoundingBox(true));
@@ -421,15 +421,15 @@ namespace ZenviNia.BullAnt
 			{
 				for (int j = 0; j < objs.Count; j++)
 				{
-					Brep brep2 = objs[j];
-					if (brep2 != null)
+					Brep brep = objs[j];
+					if (brep != null)
 					{
-						list.Add(brep2);
-						boundingBox.Union(brep2.GetBoundingBox(true));
+						breps.Add(brep);
+						boundingBox.Union(brep.GetBoundingBox(true));
 					}
 				}
 			}
-			return PatternBuilder.CreatePattern(polyType, arr, boundingBox, nature, list, size, transform, tol, ref lines, false);
+			return PatternBuilder.CreatePattern(polyType, arr, boundingBox, nature, breps, size, mapBack, tol, ref lines, false);
 		}
 
 		public static List<List<Curve>> splitIntersectCurves(List<Curve> curves, double intersectTol, bool splitPoly, List<Curve> splitCurves)
@@ -557,7 +557,7 @@ namespace ZenviNia.BullAnt
 			double angTol;
 			FenraRix.getTolerances(out absTol, out angTol);
 			Transform translation = Transform.Translation(origin.X, origin.Y, origin.Z);
-			Transform transform = Transform.Scale(Plane.WorldXY, radius, radius, radius);
+			Transform scaling = Transform.Scale(Plane.WorldXY, radius, radius, radius);
 			// The integer is cast straight to BuckyClassTYPE without a range check.
 			GeodesicSettings geodesic = new GeodesicSettings(type, buckyBall, frequency, (Tools.Geodesic.BuckyClassTYPE)buckyClass);
 			GeodesicMesh geodesicMesh = new GeodesicMesh(geodesic);
@@ -573,30 +573,30 @@ namespace ZenviNia.BullAnt
 				geodesicMesh.BuildEdgeTable();
 				geodesicMesh.BuildFaceTable();
 			}
-			List<Curve> list = new List<Curve>();
+			List<Curve> curves = new List<Curve>();
 			if (geodesic.Triangulate)
 			{
 				if (lines)
 				{
 					// Translation * scale applies the radius first and then moves to origin, for a
 					// unit-sphere construction.
-					list = geodesicMesh.GetOrientedSegmentLines(translation * transform).ConvertAll<Curve>((Line a) => new LineCurve(a));
+					curves = geodesicMesh.GetOrientedSegmentLines(translation * scaling).ConvertAll<Curve>((Line a) => new LineCurve(a));
 				}
 				else
 				{
-					list = geodesicMesh.CreateOrientedCurves(translation * transform, absTol, angTol);
+					curves = geodesicMesh.CreateOrientedCurves(translation * scaling, absTol, angTol);
 				}
-				return list;
+				return curves;
 			}
 			if (lines)
 			{
-				list = geodesicMesh.GetSegmentLines(translation * transform).ConvertAll<Curve>((Line a) => new LineCurve(a));
+				curves = geodesicMesh.GetSegmentLines(translation * scaling).ConvertAll<Curve>((Line a) => new LineCurve(a));
 			}
 			else
 			{
-				list = geodesicMesh.CreateSegmentCurves(translation * transform, absTol, angTol);
+				curves = geodesicMesh.CreateSegmentCurves(translation * scaling, absTol, angTol);
 			}
-			return list;
+			return curves;
 		}
 
 		public static bool geodesicDome(Point3d origin, double radius, Tools.Geodesic.GeoTYPE type, bool buckyBall, int frequency, bool faces, Tools.Geodesic.BuckyClassTYPE buckyClass, ref List<Curve> lines, ref Brep brep)
@@ -605,7 +605,7 @@ namespace ZenviNia.BullAnt
 			double angTol;
 			FenraRix.getTolerances(out absTol, out angTol);
 			Transform translation = Transform.Translation(origin.X, origin.Y, origin.Z);
-			Transform transform = Transform.Scale(Plane.WorldXY, radius, radius, radius);
+			Transform scaling = Transform.Scale(Plane.WorldXY, radius, radius, radius);
 			GeodesicSettings geodesic = new GeodesicSettings(type, buckyBall, frequency, buckyClass);
 			GeodesicMesh geodesicMesh = new GeodesicMesh(geodesic);
 			geodesicMesh.ComputeFrequencyCounts();
@@ -623,21 +623,21 @@ namespace ZenviNia.BullAnt
 			{
 				if (faces)
 				{
-					brep = geodesicMesh.CreateSegmentBrep(translation * transform, absTol, angTol);
+					brep = geodesicMesh.CreateSegmentBrep(translation * scaling, absTol, angTol);
 				}
 				else
 				{
-					lines = geodesicMesh.GetOrientedSegmentLines(translation * transform).ConvertAll<Curve>((Line a) => new LineCurve(a));
+					lines = geodesicMesh.GetOrientedSegmentLines(translation * scaling).ConvertAll<Curve>((Line a) => new LineCurve(a));
 				}
 				return true;
 			}
 			if (faces)
 			{
-				brep = geodesicMesh.CreateJoinedSphereBrep(translation * transform);
+				brep = geodesicMesh.CreateJoinedSphereBrep(translation * scaling);
 			}
 			else
 			{
-				lines = geodesicMesh.GetSegmentLines(translation * transform).ConvertAll<Curve>((Line a) => new LineCurve(a));
+				lines = geodesicMesh.GetSegmentLines(translation * scaling).ConvertAll<Curve>((Line a) => new LineCurve(a));
 			}
 			return true;
 		}
@@ -675,9 +675,9 @@ namespace ZenviNia.BullAnt
 		{
 			if (mesh == null)
 				return null;
-			List<Point3d> list = new List<Point3d>();
-			List<Curve> list2 = new List<Curve>();
-			List<Brep> list3 = new List<Brep>();
+			List<Point3d> points = new List<Point3d>();
+			List<Curve> curves = new List<Curve>();
+			List<Brep> breps = new List<Brep>();
 			// Restraints are sorted by type. Point, Curve and Brep are kept; any other geometry
 			// type is dropped without notice.
 			if (restraints != null)
@@ -686,34 +686,34 @@ namespace ZenviNia.BullAnt
 				{
 					if (geometryBase is Rhino.Geometry.Point)
 					{
-						list.Add(((Rhino.Geometry.Point)geometryBase).Location);
+						points.Add(((Rhino.Geometry.Point)geometryBase).Location);
 					}
 					else if (geometryBase is Curve)
 					{
-						list2.Add((Curve)geometryBase);
+						curves.Add((Curve)geometryBase);
 					}
 					else if (geometryBase is Brep)
 					{
-						list3.Add((Brep)geometryBase);
+						breps.Add((Brep)geometryBase);
 					}
 				}
 			}
-			Mesh mesh2 = MeshUtilities.TryBuildMesh(mesh, pressure, E, poisson, density, list, list2, list3, restraintProximity, redraw);
-			if (mesh2 == null)
+			Mesh inflated = MeshUtilities.TryBuildMesh(mesh, pressure, E, poisson, density, points, curves, breps, restraintProximity, redraw);
+			if (inflated == null)
 				return null;
 			// If the face count did not grow, or the vertex count changed, the solver's mesh is
 			// returned as it stands. Otherwise its first vertices are copied onto a copy of the
 			// input so the input's faces are kept.
-			if (mesh2.Faces.Count <= mesh.Faces.Count || mesh2.Vertices.Count != mesh.Vertices.Count)
+			if (inflated.Faces.Count <= mesh.Faces.Count || inflated.Vertices.Count != mesh.Vertices.Count)
 			{
-				return mesh2;
+				return inflated;
 			}
-			Mesh meshGeometryBase = mesh.DuplicateMesh();
-			for (int i = 0; i < mesh2.Vertices.Count; i++)
+			Mesh copy = mesh.DuplicateMesh();
+			for (int i = 0; i < inflated.Vertices.Count; i++)
 			{
-				meshGeometryBase.Vertices.SetVertex(i, mesh2.Vertices[i]);
+				copy.Vertices.SetVertex(i, inflated.Vertices[i]);
 			}
-			return meshGeometryBase;
+			return copy;
 		}
 		public static Mesh inflateMesh(Mesh mesh, Plane basePlane, double targetHeight, double accept, int permissibleLoops, double initialPressure, out double pressure, List<GeometryBase> restraints, double restraintProximity, bool redraw)
 		{
@@ -726,109 +726,109 @@ namespace ZenviNia.BullAnt
 			}
 			if (mesh == null)
 				return null;
-			List<Point3d> list = new List<Point3d>();
-			List<Curve> list2 = new List<Curve>();
-			List<Brep> list3 = new List<Brep>();
+			List<Point3d> points = new List<Point3d>();
+			List<Curve> curves = new List<Curve>();
+			List<Brep> breps = new List<Brep>();
 			if (restraints != null)
 			{
 				foreach (GeometryBase geometryBase in restraints)
 				{
 					if (geometryBase is Rhino.Geometry.Point)
 					{
-						list.Add(((Rhino.Geometry.Point)geometryBase).Location);
+						points.Add(((Rhino.Geometry.Point)geometryBase).Location);
 					}
 					else if (geometryBase is Curve)
 					{
-						list2.Add((Curve)geometryBase);
+						curves.Add((Curve)geometryBase);
 					}
 					else if (geometryBase is Brep)
 					{
-						list3.Add((Brep)geometryBase);
+						breps.Add((Brep)geometryBase);
 					}
 				}
 			}
 			// This overload uses fixed material values (E 1000, Poisson 0.25, density 0) because
 			// only the achieved height matters here.
-			Mesh mesh2 = MeshUtilities.TryBuildMesh(mesh, pressure, 1000.0, 0.25, 0.0, list, list2, list3, restraintProximity, redraw);
-			if (mesh2 == null)
+			Mesh inflated = MeshUtilities.TryBuildMesh(mesh, pressure, 1000.0, 0.25, 0.0, points, curves, breps, restraintProximity, redraw);
+			if (inflated == null)
 				return null;
-			int num = 0;
-			double num2 = 0.0;
+			int loop = 0;
+			double height = 0.0;
 			if (basePlane.IsValid)
 			{
-				Box empty = Box.Empty;
-				BoundingBox boundingBox = mesh2.GetBoundingBox(basePlane, out empty);
+				Box worldBox = Box.Empty;
+				BoundingBox boundingBox = inflated.GetBoundingBox(basePlane, out worldBox);
 				// Height is the larger distance above or below the base plane, so inflation on
 				// either side counts.
-				num2 = Math.Max(boundingBox.Max.Z, -boundingBox.Min.Z);
+				height = Math.Max(boundingBox.Max.Z, -boundingBox.Min.Z);
 			}
 			else
 			{
 				// With no base plane, height is the largest distance from any inflated vertex back
 				// to the original mesh.
-				foreach (Point3d point3d in mesh2.Vertices.ToList<Point3f>().ConvertAll<Point3d>((Point3f a) => new Point3d((double)a.X, (double)a.Y, (double)a.Z)))
+				foreach (Point3d vertex in inflated.Vertices.ToList<Point3f>().ConvertAll<Point3d>((Point3f a) => new Point3d((double)a.X, (double)a.Y, (double)a.Z)))
 				{
-					Point3d point3d2 = mesh.ClosestPoint(point3d);
-					double num3 = point3d2.DistanceTo(point3d);
-					if (num3 > num2)
+					Point3d closest = mesh.ClosestPoint(vertex);
+					double distance = closest.DistanceTo(vertex);
+					if (distance > height)
 					{
-						num2 = num3;
+						height = distance;
 					}
 				}
 			}
-			while (num <= permissibleLoops && permissibleLoops > 0)
+			while (loop <= permissibleLoops && permissibleLoops > 0)
 			{
 				// A height below model tolerance means the shape did not inflate. That would also
 				// make the next scale factor divide by near zero, so the method gives up.
-				if (num2 < RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
+				if (height < RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
 				{
 					return null;
 				}
 				// Converges once the measured height is within accept of the target. If more faces
 				// came back than the input had with the same vertex count, the vertices are
 				// copied onto the input topology.
-				if (Math.Abs(targetHeight - num2) < accept)
+				if (Math.Abs(targetHeight - height) < accept)
 				{
-					if (mesh2.Faces.Count > mesh.Faces.Count && mesh2.Vertices.Count == mesh.Vertices.Count)
+					if (inflated.Faces.Count > mesh.Faces.Count && inflated.Vertices.Count == mesh.Vertices.Count)
 					{
-						Mesh mesh3 = mesh.DuplicateMesh();
-						for (int i = 0; i < mesh2.Vertices.Count; i++)
+						Mesh copy = mesh.DuplicateMesh();
+						for (int i = 0; i < inflated.Vertices.Count; i++)
 						{
-							mesh3.Vertices.SetVertex(i, mesh2.Vertices[i]);
+							copy.Vertices.SetVertex(i, inflated.Vertices[i]);
 						}
-						return mesh3;
+						return copy;
 					}
-					return mesh2;
+					return inflated;
 				}
-				if (num == permissibleLoops)
+				if (loop == permissibleLoops)
 					break;
 				// Pressure scales by target/measured height, treating height as roughly
 				// proportional to pressure. Example: pressure 50 gives height 2, target 3, so the
 				// next pressure is 75.
-				pressure *= targetHeight / num2;
-				mesh2 = MeshUtilities.TryBuildMesh(mesh, pressure, 1000.0, 0.25, 0.0, list, list2, list3, restraintProximity, redraw);
-				if (mesh2 == null)
+				pressure *= targetHeight / height;
+				inflated = MeshUtilities.TryBuildMesh(mesh, pressure, 1000.0, 0.25, 0.0, points, curves, breps, restraintProximity, redraw);
+				if (inflated == null)
 					return null;
-				num2 = 0.0;
+				height = 0.0;
 				if (basePlane.IsValid)
 				{
-					Box empty2 = Box.Empty;
-					BoundingBox boundingBox2 = mesh2.GetBoundingBox(basePlane, out empty2);
-					num2 = Math.Max(boundingBox2.Max.Z, -boundingBox2.Min.Z);
+					Box worldBox = Box.Empty;
+					BoundingBox boundingBox = inflated.GetBoundingBox(basePlane, out worldBox);
+					height = Math.Max(boundingBox.Max.Z, -boundingBox.Min.Z);
 				}
 				else
 				{
-					foreach (Point3d point3d3 in mesh2.Vertices.ToList<Point3f>().ConvertAll<Point3d>((Point3f a) => new Point3d((double)a.X, (double)a.Y, (double)a.Z)))
+					foreach (Point3d vertex in inflated.Vertices.ToList<Point3f>().ConvertAll<Point3d>((Point3f a) => new Point3d((double)a.X, (double)a.Y, (double)a.Z)))
 					{
-						Point3d point3d4 = mesh.ClosestPoint(point3d3);
-						double num4 = point3d4.DistanceTo(point3d3);
-						if (num4 > num2)
+						Point3d closest = mesh.ClosestPoint(vertex);
+						double distance = closest.DistanceTo(vertex);
+						if (distance > height)
 						{
-							num2 = num4;
+							height = distance;
 						}
 					}
 				}
-				num++;
+				loop++;
 			}
 			// Returns null when permissibleLoops runs out, including when permissibleLoops is zero
 			// or less.
@@ -845,30 +845,30 @@ namespace ZenviNia.BullAnt
 		{
 			if (mesh == null)
 				return null;
-			List<Point3d> list = new List<Point3d>();
-			List<Curve> list2 = new List<Curve>();
-			List<Brep> list3 = new List<Brep>();
+			List<Point3d> points = new List<Point3d>();
+			List<Curve> curves = new List<Curve>();
+			List<Brep> breps = new List<Brep>();
 			if (restraints != null)
 			{
 				foreach (GeometryBase geometryBase in restraints)
 				{
 					if (geometryBase is Rhino.Geometry.Point)
 					{
-						list.Add(((Rhino.Geometry.Point)geometryBase).Location);
+						points.Add(((Rhino.Geometry.Point)geometryBase).Location);
 					}
 					else if (geometryBase is Curve)
 					{
-						list2.Add((Curve)geometryBase);
+						curves.Add((Curve)geometryBase);
 					}
 					else if (geometryBase is Brep)
 					{
-						list3.Add((Brep)geometryBase);
+						breps.Add((Brep)geometryBase);
 					}
 				}
 			}
 			// Null strength factors default to a single factor of 1; null displacements default to
 			// an empty list.
-			return MeshUtilities.RelaxMeshWithLists(mesh, list, list2, list3, restraintProximity, (strengthFactors == null) ? new List<double> { 1.0 } : strengthFactors, modifyCurves, (displacements == null) ? new List<Curve>() : displacements, p, redraw);
+			return MeshUtilities.RelaxMeshWithLists(mesh, points, curves, breps, restraintProximity, (strengthFactors == null) ? new List<double> { 1.0 } : strengthFactors, modifyCurves, (displacements == null) ? new List<Curve>() : displacements, p, redraw);
 		}
 		public static Mesh meshBrep(Brep brep, double size, double tol)
 		{
@@ -896,71 +896,71 @@ namespace ZenviNia.BullAnt
 			Mesh mesh = m.DuplicateMesh();
 			// Only as many vertices as there are values get coloured; extra values are still used
 			// for the min and max.
-			int num2 = Math.Min(mesh.Vertices.Count, vals.Count);
-			List<double> list;
-			double num4;
-			double num5;
+			int count = Math.Min(mesh.Vertices.Count, vals.Count);
+			List<double> values;
+			double min;
+			double max;
 			if (absolute)
 			{
-				double num3 = Math.Abs(vals[0]);
-				num4 = num3;
-				num5 = num3;
-				list = new List<double>(vals.Count);
-				list.Add(num3);
+				double value = Math.Abs(vals[0]);
+				min = value;
+				max = value;
+				values = new List<double>(vals.Count);
+				values.Add(value);
 				for (int i = 1; i < vals.Count; i++)
 				{
-					num3 = Math.Abs(vals[i]);
-					if (num3 < num4)
+					value = Math.Abs(vals[i]);
+					if (value < min)
 					{
-						num4 = num3;
+						min = value;
 					}
-					if (num3 > num5)
+					if (value > max)
 					{
-						num5 = num3;
+						max = value;
 					}
-					list.Add(num3);
+					values.Add(value);
 				}
 			}
 			else
 			{
 				// In non-absolute mode the caller's list is used directly and is only read.
-				list = vals;
-				num5 = vals[0];
-				num4 = vals[0];
+				values = vals;
+				max = vals[0];
+				min = vals[0];
 				for (int j = 1; j < vals.Count; j++)
 				{
-					if (vals[j] < num4)
+					if (vals[j] < min)
 					{
-						num4 = vals[j];
+						min = vals[j];
 					}
-					if (vals[j] > num5)
+					if (vals[j] > max)
 					{
-						num5 = vals[j];
+						max = vals[j];
 					}
 				}
 			}
 			// All values equal give a zero range, so the method returns null rather than divide by
 			// zero.
-			if (num5 == num4)
+			if (max == min)
 			{
 				return null;
 			}
-			double num6 = num5 - num4;
-			double num7 = 0.0;
-			double num8 = 1.0;
+			double range = max - min;
+			double low = 0.0;
+			double high = 1.0;
 			if (intvl.IsValid)
 			{
-				num7 = intvl.Min;
-				num8 = intvl.Max;
+				low = intvl.Min;
+				high = intvl.Max;
 			}
-			double num9 = num8 - num7;
+			double span = high - low;
 			int k = 0;
 			mesh.VertexColors.Clear();
-			for (; k < num2; k++)
+			for (; k < count; k++)
 			{
 				// Each value is mapped linearly into the interval before colouring. Example:
 				// values 2..6 in [0,1]; a value of 5 maps to 0.75.
-				mesh.VertexColors.Add(valleBex.contourColour(num7 + (list[k] - num4) / num6 * num9));
+				mesh.VertexColors.Add(valleBex.contourColour(low + (values[k] - min) / range * span));
 			}
 			// Vertices beyond the supplied values get Color.Empty, so the colour count always
 			// matches the vertex count.
