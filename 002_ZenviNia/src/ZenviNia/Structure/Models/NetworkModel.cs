@@ -133,14 +133,14 @@ namespace ZenviNia.Structure.Models
                     }
                 }
             }
-            int mLast1 = mNodeNetwork.Last;
+            int networkLast = mNodeNetwork.Last;
             List<int> equivalentNodes = new List<int>();
             List<int> newNodes = null;
             // Perimeter interpretation needs the neighbours sorted first, because interpretPerim
             // walks with getNextAntiClockwise.
             if (mInterpretPerim)
             {
-                for (int a = 0; a <= mLast1; a++)
+                for (int a = 0; a <= networkLast; a++)
                 {
                     NetworkNode nn = mNodeNetwork[a];
                     if (nn != null && !nn.mSorted)
@@ -173,7 +173,7 @@ namespace ZenviNia.Structure.Models
                     }
                 }
                 string txt = "";
-                for (int a = 0; a <= mLast1; a++)
+                for (int a = 0; a <= networkLast; a++)
                 {
                     NetworkNode nn = mNodeNetwork[a];
                     if (nn != null)
@@ -194,7 +194,7 @@ namespace ZenviNia.Structure.Models
             }
             // Final sort. Every walk below depends on this neighbour order being consistent, and
             // it runs whether or not perimeter interpretation happened.
-            for (int a = 0; a <= mLast1; a++)
+            for (int a = 0; a <= networkLast; a++)
             {
                 NetworkNode nn = mNodeNetwork[a];
                 if (nn != null && !nn.mSorted)
@@ -233,20 +233,20 @@ namespace ZenviNia.Structure.Models
         {
             string txt = "";
             int ic = nn.neighbours[0].node.getNextAntiClockwise(nn.mID);
-            int num = 1;
+            int steps = 1;
             NetworkNode tempNN = nn.neighbours[0].node.neighbours[ic].node, lastNetLine = nn.neighbours[0].node;
-            // num caps the walk so that an outline that never reaches another single-neighbour
+            // steps caps the walk so that an outline that never reaches another single-neighbour
             // node cannot loop forever.
-            while (tempNN.neighbours.Count > 1 && num <= mMaxFaceEdge)
+            while (tempNN.neighbours.Count > 1 && steps <= mMaxFaceEdge)
             {
-                num++;
+                steps++;
                 ic = tempNN.getNextAntiClockwise(lastNetLine.mID);
                 lastNetLine = tempNN;
                 tempNN = tempNN.neighbours[ic].node;
             }
             // Nothing is linked when the walk returns to nn itself or runs past the limit. nn is
             // still marked as perimeter.
-            if (tempNN.mID != nn.mID && num <= mMaxFaceEdge)
+            if (tempNN.mID != nn.mID && steps <= mMaxFaceEdge)
             {
                 // The far end is handled first, recursively, so a chain of dangling ends is closed
                 // one pair at a time.
@@ -596,20 +596,20 @@ namespace ZenviNia.Structure.Models
                                 mesh.Faces.AddFace(edgeMeshVertices[0], edgeMeshVertices[1], edgeMeshVertices[2]);
                             else if (numEdges == 5)
                             {
-                                // Finds the shortest edge of the pentagon. dist1 starts with the
+                                // Finds the shortest edge of the pentagon. shortest starts with the
                                 // closing edge vertices[4]-vertices[0], which bestVertex 0 stands
                                 // for. Any other bestVertex b stands for the edge
                                 // vertices[b-1]-vertices[b]. The split keeps that short edge
                                 // inside the triangle.
-                                double dist1 = vertices[0].DistanceTo(vertices[vertices.Count - 1]);
+                                double shortest = vertices[0].DistanceTo(vertices[vertices.Count - 1]);
                                 int bestVertex = 0;
                                 double dist;
                                 for (int b = 1; b < vertices.Count; b++)
                                 {
                                     dist = vertices[b].DistanceTo(vertices[b - 1]);
-                                    if (dist < dist1)
+                                    if (dist < shortest)
                                     {
-                                        dist1 = dist;
+                                        shortest = dist;
                                         bestVertex = b;
                                     }
                                 }
@@ -740,34 +740,34 @@ namespace ZenviNia.Structure.Models
                                         // crossed with a short diagonal, and the one whose
                                         // crossing point lies closest to the area centroid is
                                         // chosen. The hexagon is split into two quads along it.
-                                        Line line = new Line(vertices[0], vertices[3]), ln2 = new Line(vertices[2], vertices[4]);
-                                        double dist1 = double.MaxValue;
+                                        Line line = new Line(vertices[0], vertices[3]), shortDiagonal = new Line(vertices[2], vertices[4]);
+                                        double closest = double.MaxValue;
                                         double dist;
                                         double a1, b1;
                                         int best = 0;
-                                        // A failed intersection leaves dist1 at MaxValue, so that
+                                        // A failed intersection leaves closest at MaxValue, so that
                                         // diagonal can never win.
-                                        if (Intersection.LineLine(line, ln2, out a1, out b1))
+                                        if (Intersection.LineLine(line, shortDiagonal, out a1, out b1))
                                         {
-                                            dist1 = line.PointAt(a1).DistanceTo(polyCentroid);
+                                            closest = line.PointAt(a1).DistanceTo(polyCentroid);
                                         }
                                         line = new Line(vertices[1], vertices[4]);
-                                        ln2 = new Line(vertices[3], vertices[5]);
-                                        if (Intersection.LineLine(line, ln2, out a1, out b1))
+                                        shortDiagonal = new Line(vertices[3], vertices[5]);
+                                        if (Intersection.LineLine(line, shortDiagonal, out a1, out b1))
                                         {
                                             dist = line.PointAt(a1).DistanceTo(polyCentroid);
-                                            if (dist < dist1)
+                                            if (dist < closest)
                                             {
-                                                dist1 = dist;
+                                                closest = dist;
                                                 best = 1;
                                             }
                                         }
                                         line = new Line(vertices[2], vertices[5]);
-                                        ln2 = new Line(vertices[4], vertices[0]);
-                                        if (Intersection.LineLine(line, ln2, out a1, out b1))
+                                        shortDiagonal = new Line(vertices[4], vertices[0]);
+                                        if (Intersection.LineLine(line, shortDiagonal, out a1, out b1))
                                         {
                                             dist = line.PointAt(a1).DistanceTo(polyCentroid);
-                                            if (dist < dist1)
+                                            if (dist < closest)
                                             {
                                                 best = 2;
                                             }
@@ -1037,28 +1037,28 @@ namespace ZenviNia.Structure.Models
                         else
                         {
                             // Larger cells are grouped into four sides. The remainder goes to the
-                            // first sides: 6 edges gives num 1 and rem 2, so the sides hold 2, 2,
+                            // first sides: 6 edges gives perSide 1 and rem 2, so the sides hold 2, 2,
                             // 1 and 1 edges. Groups of two or more are joined, and only the first
                             // joined piece is kept.
                             int rem = 0;
-                            int num = Math.DivRem(numEdges, 4, out rem);
+                            int perSide = Math.DivRem(numEdges, 4, out rem);
                             List<Curve> newCrvs = new List<Curve>();
                             int idx = 0;
                             for(int a = 0; a < 4; a++)
                             {
-                                int num1 = num;
+                                int sideEdges = perSide;
                                 if (a < rem)
-                                    num1++;
-                                if(num1 < 2)
+                                    sideEdges++;
+                                if(sideEdges < 2)
                                     newCrvs.Add(crvs[idx++]);
                                 else
                                 {
-                                    List<Curve> crvs1 = new List<Curve>();
-                                    for (int b = 0; b < num1; b++)
+                                    List<Curve> sideCrvs = new List<Curve>();
+                                    for (int b = 0; b < sideEdges; b++)
                                     {
-                                        crvs1.Add(crvs[idx++]);
+                                        sideCrvs.Add(crvs[idx++]);
                                     }
-                                    newCrvs.Add(Curve.JoinCurves(crvs1)[0]);
+                                    newCrvs.Add(Curve.JoinCurves(sideCrvs)[0]);
                                 }
                             }
                             Brep brp = Brep.CreateEdgeSurface(newCrvs);
@@ -1150,30 +1150,30 @@ namespace ZenviNia.Structure.Models
         {
             Transform xform = Transform.Identity;
             double mtol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, angleTol = RhinoDoc.ActiveDoc.ModelAngleToleranceRadians;
-            int num, a;
+            int count, a;
             int last = mStructModel.mDatabase.mArrNodes.Last;
             mNodeNetwork = new StructureArray<NetworkNode>(null,last + 1);
             a = 0;
-            StructNode sn1 = null;
+            StructNode node = null;
             while (a <= last)
             {
-                sn1 = mStructModel.mDatabase.mArrNodes[a];
-                if (sn1 != null)
+                node = mStructModel.mDatabase.mArrNodes[a];
+                if (node != null)
                 {
                     break;
                 }
                 a++;
             }
-            Point3d pt = sn1.mPoint;
+            Point3d pt = node.mPoint;
             double xMin = pt.X, xMax = pt.X, yMin = pt.Y, yMax = pt.Y, zMin = pt.Z, zMax = pt.Z;
             a++;
             // Else-if is enough here because min and max both start at the first point.
             while (a <= last)
             {
-                sn1 = mStructModel.mDatabase.mArrNodes[a];
-                if (sn1 != null)
+                node = mStructModel.mDatabase.mArrNodes[a];
+                if (node != null)
                 {
-                    pt = sn1.mPoint;
+                    pt = node.mPoint;
                     if (pt.X < xMin)
                         xMin = pt.X;
                     else if (pt.X > xMax)
@@ -1197,15 +1197,15 @@ namespace ZenviNia.Structure.Models
             a = 0;
             while (a <= last)
             {
-                sn1 = mStructModel.mDatabase.mArrNodes[a];
-                if (sn1 != null)
+                node = mStructModel.mDatabase.mArrNodes[a];
+                if (node != null)
                 {
-                    Point3d nodePt = sn1.mPoint;
-                    num = sn1.mElementsConnected.Count;
+                    Point3d nodePt = node.mPoint;
+                    count = node.mElementsConnected.Count;
                     List<int> conn = new List<int>(), eges = new List<int>();
-                    for (int b = 0; b < num; b++)
+                    for (int b = 0; b < count; b++)
                     {
-                        StructElem elem = mStructModel.mDatabase.mArrElements[sn1.mElementsConnected[b]];
+                        StructElem elem = mStructModel.mDatabase.mArrElements[node.mElementsConnected[b]];
                         if (elem != null)
                         {
                             List<int> ns = elem.getConnectedNodes(a);
@@ -1219,21 +1219,21 @@ namespace ZenviNia.Structure.Models
                     }
                     neighbourNodes[a] = conn;
                     neighbourEdges[a] = eges;
-                    List<Point3d> ptList1 = new List<Point3d>();
-                    num = conn.Count;
-                    for (int b = 0; b < num; b++)
+                    List<Point3d> planePts = new List<Point3d>();
+                    count = conn.Count;
+                    for (int b = 0; b < count; b++)
                     {
-                        sn1 = mStructModel.mDatabase.mArrNodes[conn[b]];
-                        if (sn1 != null)
+                        node = mStructModel.mDatabase.mArrNodes[conn[b]];
+                        if (node != null)
                         {
-                            pt = sn1.mPoint;
+                            pt = node.mPoint;
                             if (pt != Point3d.Unset)
-                                ptList1.Add(pt);
+                                planePts.Add(pt);
                         }
                     }
-                    ptList1.Add(nodePt);
+                    planePts.Add(nodePt);
                     Plane plane;
-                    Plane.FitPlaneToPoints(ptList1, out plane);
+                    Plane.FitPlaneToPoints(planePts, out plane);
                     // Flips the plane so its Z axis points toward the model's centre, giving all
                     // node planes a matching side.
                     if (centroid.DistanceTo(nodePt + plane.ZAxis) > centroid.DistanceTo(nodePt - plane.ZAxis))
@@ -1248,18 +1248,18 @@ namespace ZenviNia.Structure.Models
             a = 0;
             while (a <= last)
             {
-                sn1 = mStructModel.mDatabase.mArrNodes[a];
+                node = mStructModel.mDatabase.mArrNodes[a];
                 NetworkNode nn = mNodeNetwork[a];
-                if (sn1 != null)
+                if (node != null)
                 {
-                    List<int> ns = neighbourNodes[a], ns1 = neighbourEdges[a];
-                    num = ns.Count;
-                    for (int b = 0; b < num; b++)
+                    List<int> ns = neighbourNodes[a], edges = neighbourEdges[a];
+                    count = ns.Count;
+                    for (int b = 0; b < count; b++)
                     {
-                        NetworkNode nn1 = mNodeNetwork[ns[b]];
+                        NetworkNode neighbour = mNodeNetwork[ns[b]];
                         // addNeighbourLocalPlane runs only after every node exists, because
                         // neighbours are looked up by ID in mNodeNetwork.
-                        nn.addNeighbourLocalPlane(nn1, ns1[b]);
+                        nn.addNeighbourLocalPlane(neighbour, edges[b]);
                     }
                 }
                 a++;
