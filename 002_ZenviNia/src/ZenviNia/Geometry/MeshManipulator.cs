@@ -285,9 +285,9 @@ namespace ZenviNia.Geometry
             double highBound = size * 2.0;
             double proxBound = size / 100.0;
             double tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
-            bool flag = true;
+            bool running = true;
             int loopCount = 0;
-            while (flag)
+            while (running)
             {
                 if (loopCount >= maxLoops)
                     break;
@@ -1374,7 +1374,7 @@ namespace ZenviNia.Geometry
             {
                 for (int j = 0; j < weldedMesh.TopologyVertices.Count; j++)
                 {
-                    bool flag = true;
+                    bool move = true;
 
                     int[] vertices = weldedMesh.TopologyVertices.ConnectedTopologyVertices(j);//indices of vertices that are connected to this vertex
                     Point3d ptVertex = (Point3d)weldedMesh.TopologyVertices[j];
@@ -1405,7 +1405,7 @@ namespace ZenviNia.Geometry
                             shift = new Vector3d(shift.X + evector.X, shift.Y + evector.Y, shift.Z + evector.Z);
                         }
                     }
-                    if (flag)
+                    if (move)
                     {
                         if (eqLength)
                         {
@@ -1694,17 +1694,17 @@ namespace ZenviNia.Geometry
             /// </summary>
             internal int thirdWheel(int face, int v1, int v2)
             {
-                MeshFace MeshFace = mMesh.Faces[face];
+                MeshFace meshFace = mMesh.Faces[face];
                 int vertex1, vertex2, vertex3;
-                vertex1 = MeshFace.A;
-                vertex2 = MeshFace.B;
-                vertex3 = MeshFace.C;
+                vertex1 = meshFace.A;
+                vertex2 = meshFace.B;
+                vertex3 = meshFace.C;
                 if (vertex1 != v1 && vertex1 != v2)
                     return vertex1;
-                vertex1 = MeshFace.B;
+                vertex1 = meshFace.B;
                 if (vertex1 != v1 && vertex1 != v2)
                     return vertex1;
-                return MeshFace.C;
+                return meshFace.C;
             }
             /// <summary>
             /// Changes one end of an edge and reorders the pair so the lower index stays first.
@@ -1748,11 +1748,11 @@ namespace ZenviNia.Geometry
             /// </summary>
             private int replaceNode(int face, int vOld, int VNew, int vAdj)
             {
-                MeshFace MeshFace = mMesh.Faces[face];
+                MeshFace meshFace = mMesh.Faces[face];
                 int vertex1, vertex2, vertex3;
-                vertex1 = MeshFace.A;
-                vertex2 = MeshFace.B;
-                vertex3 = MeshFace.C;
+                vertex1 = meshFace.A;
+                vertex2 = meshFace.B;
+                vertex3 = meshFace.C;
                 if (vertex1 == vOld)
                 {
                     mMesh.Faces.SetFace(face, VNew, vertex2, vertex3);
@@ -1996,11 +1996,11 @@ namespace ZenviNia.Geometry
                 //     \ f /			\ / 2
                 //		  v4			v4 \f
                 //					     \
-                MeshFace MeshFace = mMesh.Faces[f];
-                int vertex1 = MeshFace.A;
-                int vertex2 = MeshFace.B;
-                int vertex3 = MeshFace.C;
-                int vertex4 = MeshFace.D;
+                MeshFace meshFace = mMesh.Faces[f];
+                int vertex1 = meshFace.A;
+                int vertex2 = meshFace.B;
+                int vertex3 = meshFace.C;
+                int vertex4 = meshFace.D;
                 Point3d pt1 = new Point3d(mMesh.Vertices[vertex1]);
                 Point3d pt2 = new Point3d(mMesh.Vertices[vertex2]);
                 Point3d pt3 = new Point3d(mMesh.Vertices[vertex3]);
