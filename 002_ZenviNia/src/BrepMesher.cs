@@ -222,8 +222,8 @@ using ZenviNia.Geometry ;
                    bottomRow =  new  List<int>() ; rightRow = new  List<int>() ; topRow= new  List<int>() ; leftRow = new List<int>() ;
  
                         int segments = (int)(bottomLeftLength / TargetEdgeLength + 0.5);
-                        Point3d[] bottomLeftPts, bottomRightPts, upperRightPts, array4, upperLeftPts, array6;
-                        bottomLeftPts = new Point3d[0]; bottomRightPts = new Point3d[0]; upperRightPts = new Point3d[0]; array4 = new Point3d[0]; upperLeftPts = new Point3d[0]; array6 = new Point3d[0];
+                        Point3d[] bottomLeftPts, bottomRightPts, upperRightPts, upperLeftPts;
+                        bottomLeftPts = new Point3d[0]; bottomRightPts = new Point3d[0]; upperRightPts = new Point3d[0]; upperLeftPts = new Point3d[0];
                    
         
                    bottomLeftCrv.DivideByCount( segments, false , out bottomLeftPts); 
@@ -303,7 +303,7 @@ using ZenviNia.Geometry ;
                 // share their boundary points.
                 for (int count = 0; count < VertexCount; count++)
                     {
-                    Point3d ptAtCount = (Point3d)OutputMesh.Vertices[count];
+                    Point3d ptAtCount = OutputMesh.Vertices[count];
                     if (ptAtCount.DistanceTo(vert) < VertexTolerance)
                         return count;
                     }
@@ -316,7 +316,7 @@ using ZenviNia.Geometry ;
         
         internal    List<int> DivideEdgeVertices(int a, int b) 
                 {
-                    Point3d v1  = (Point3d) OutputMesh.Vertices[a]  , v2  = (Point3d) OutputMesh.Vertices[b] ;
+                    Point3d v1  = OutputMesh.Vertices[a]  , v2  = OutputMesh.Vertices[b] ;
                     Curve crvHL = BuildSeamCurve(v1, v2);
                     double length = crvHL.GetLength() ;
                     // The seam is split into segments of about TargetEdgeLength. For example, a
