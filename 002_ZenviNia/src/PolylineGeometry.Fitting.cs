@@ -41,8 +41,8 @@ internal static partial class PolylineGeometry
         var line2 = new Line(
             new Point3d(b.X + normvbc.X, b.Y + normvbc.Y, 0),
           v2w);
-        _ = Intersection.LineLine(line1, line2, out var num, out _);
-        var intersectPoint = line1.PointAt(num);
+        _ = Intersection.LineLine(line1, line2, out var centreParameter, out _);
+        var intersectPoint = line1.PointAt(centreParameter);
         // Tangent points are the centre moved back along each normal by d, so both lie exactly d
         // from the centre.
         var p1 = new Point3d(intersectPoint.X - normvad.X, intersectPoint.Y - normvad.Y, 0);
@@ -52,8 +52,8 @@ internal static partial class PolylineGeometry
         var basePlane = new Plane(intersectPoint, v1wnew, v2wnew);
         // Sweep angle is the angle between the two radius vectors, measured from the plane's X
         // axis (toward p1).
-        var d3 = ZenviNia.Geometry.BasicOpenNurbs.calcAngleBetweenVectors(v2wnew, v1wnew);
-        var result = new Arc(new Circle(basePlane, d), d3);
+        var sweepAngle = ZenviNia.Geometry.BasicOpenNurbs.calcAngleBetweenVectors(v2wnew, v1wnew);
+        var result = new Arc(new Circle(basePlane, d), sweepAngle);
         return result;
     }
 
@@ -194,18 +194,18 @@ internal static partial class PolylineGeometry
     private static PolyCurve SplitToBoundedArcs(Curve curve, double tol, double minDist)
     {
         var result = new PolyCurve();
-        var flag = double.IsNaN(minDist);
+        var nanDist = double.IsNaN(minDist);
         // Without a usable minDist (NaN, below tol, or MaxValue) the curve is returned as one
         // piece.
-        var flag2 = minDist < tol || minDist == double.MaxValue;
-        if (flag || flag2)
+        var outOfRange = minDist < tol || minDist == double.MaxValue;
+        if (nanDist || outOfRange)
         {
             _ = result.Append(curve);
             return result;
         }
         var pointAt = curve.PointAt(curve.Domain.Mid);
-        var unset = Point3d.Unset;
-        var unset2 = Point3d.Unset;
+        var hitPoint = Point3d.Unset;
+        var otherHit = Point3d.Unset;
         var arc = new Arc(curve.PointAtStart, pointAt, curve.PointAtEnd);
         // An arc tighter than minDist is returned as is and is not split further.
         if (arc.Radius < minDist)
@@ -215,19 +215,19 @@ internal static partial class PolylineGeometry
         }
         var sphere = new Sphere(curve.PointAtStart, minDist);
         var line = new Line(arc.Center, pointAt);
-        var lineSphereIntersection = Intersection.LineSphere(line, sphere, out unset, out unset2);
+        var lineSphereIntersection = Intersection.LineSphere(line, sphere, out hitPoint, out otherHit);
         if (lineSphereIntersection == LineSphereIntersection.None)
         {
             _ = result.Append(curve);
             return result;
         }
         if (lineSphereIntersection == LineSphereIntersection.Multiple)
-            unset = ((unset.DistanceTo(arc.Center) < unset2.DistanceTo(arc.Center)) ? unset : unset2);
-        var vector3d = line.To - line.From;
-        _ = vector3d.Unitize();
+            hitPoint = ((hitPoint.DistanceTo(arc.Center) < otherHit.DistanceTo(arc.Center)) ? hitPoint : otherHit);
+        var direction = line.To - line.From;
+        _ = direction.Unitize();
         // Moves the sphere hit point outward by minDist along centre-to-midpoint to build a
         // flatter trial arc through the same end points.
-        var pointNew = unset + vector3d * minDist;
+        var pointNew = hitPoint + direction * minDist;
         var arcNew = new Arc(curve.PointAtStart, pointNew, curve.PointAtEnd);
         var newArcCurve = new ArcCurve(arcNew);
         var distNew = CurveHausdorffDistance(curve, newArcCurve, tol);
@@ -238,12 +238,12 @@ internal static partial class PolylineGeometry
         }
         // When the trial arc deviates by tol or more, each half is split recursively at the domain
         // midpoint.
-        var polynurbs1 = SplitToBoundedArcs(curve.Trim(curve.Domain.Min, curve.Domain.Mid), tol, minDist);
-        for (var i = 0; i < polynurbs1.SegmentCount; i++)
-            _ = result.Append(polynurbs1.SegmentCurve(i));
-        var polynurbs2 = SplitToBoundedArcs(curve.Trim(curve.Domain.Mid, curve.Domain.Max), tol, minDist);
-        for (var j = 0; j < polynurbs2.SegmentCount; j++)
-            _ = result.Append(polynurbs2.SegmentCurve(j));
+        var firstHalf = SplitToBoundedArcs(curve.Trim(curve.Domain.Min, curve.Domain.Mid), tol, minDist);
+        for (var i = 0; i < firstHalf.SegmentCount; i++)
+            _ = result.Append(firstHalf.SegmentCurve(i));
+        var secondHalf = SplitToBoundedArcs(curve.Trim(curve.Domain.Mid, curve.Domain.Max), tol, minDist);
+        for (var j = 0; j < secondHalf.SegmentCount; j++)
+            _ = result.Append(secondHalf.SegmentCurve(j));
         return result;
     }
 
@@ -307,7 +307,7 @@ internal static partial class PolylineGeometry
                     plnew = ToDensePolyline(smoothCrv, divideCount * minDist, minDist, maxDist * 5);
 
                 crv = Curve.CreateInterpolatedCurve(plnew, 3, knotStyle);
-                var flag = true;
+                var fits = true;
                 foreach (var pt in polyline.Skip(1))
                 {
                     _ = crv.ClosestPoint(pt, out var t);
@@ -315,19 +315,19 @@ internal static partial class PolylineGeometry
                     var dist = crvpt.DistanceTo(pt);
                     if (dist > middist)
                     {
-                        flag = false;
+                        fits = false;
                         break;
                     }
                 }
 
-                if (flag)
+                if (fits)
                 {
                     break;
                 }
                 divideCount = divideCount / 2;
             }
-            var curveNew2 = FitCurveWithinLength(crv, middist, maxDist);
-            if (curveNew2 != null) crv = curveNew2;
+            var refit = FitCurveWithinLength(crv, middist, maxDist);
+            if (refit != null) crv = refit;
         }
         else crv = _crv;
         // The result is simplified to a line or arc when it lies within tol of one.
@@ -415,15 +415,15 @@ internal static partial class PolylineGeometry
         var polylineCurve = new PolylineCurve(polyline);
         if (!polylineCurve.TryGetPlane(out plForNurb, tol))
             return Rhino.Geometry.Arc.Unset;
-        bool flag;
+        bool closed;
         // Closed polylines (ends within tol) are tested as full circles; open ones as a
         // three-point arc through the first, middle and last vertices.
         if (polyline[0].DistanceTo(polyline[polyline.Count() - 1]) < tol)
-            flag = true;
+            closed = true;
         else
-            flag = false;
+            closed = false;
         //check if the polyline is arc-like
-        if (flag)
+        if (closed)
         {
             var x = 0D;
             var y = 0D;
