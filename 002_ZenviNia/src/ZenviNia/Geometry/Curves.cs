@@ -357,7 +357,7 @@ namespace ZenviNia.Geometry
                         if (mindist > minDist)
                         {
                             double mindistCompMax = minDist;
-                            double pdist1 = mindist;
+                            double nearestDist = mindist;
                             int startMinCentroid = i;
 
                             for (int j = 1; j < paths.Count; j++)
@@ -371,9 +371,9 @@ namespace ZenviNia.Geometry
                                 }
                                 else
                                 {
-                                    pdist1 = Math.Min(mindist, pdist1);
-                                    if (pdist1 > mindistCompMax)
-                                        mindistCompMax = pdist1;
+                                    nearestDist = Math.Min(mindist, nearestDist);
+                                    if (nearestDist > mindistCompMax)
+                                        mindistCompMax = nearestDist;
                                 }
                             }
 
@@ -753,7 +753,7 @@ namespace ZenviNia.Geometry
             while (start < sortedLines.Count && sortedLines[start].Length < intersectTol) start++;
             for (int i = start; i < sortedLines.Count; i++)
                 lns.Add(sortedLines[i]);
-            double intersectionAngularTolerance2 = RhinoMath.ToRadians(0.1);
+            double angleTolerance = RhinoMath.ToRadians(0.1);
 
             List<Line> returns = new List<Line>();
             while (lns.Count > 0)
@@ -790,40 +790,40 @@ namespace ZenviNia.Geometry
                     // IsParallelTo returns 1 for same-direction lines, -1 for opposite ones and 0
                     // otherwise, within 0.1 degrees. Opposite lines are flipped so that From and
                     // To line up.
-                    if (0 != lnDir.IsParallelTo(curveDir, intersectionAngularTolerance2))
+                    if (0 != lnDir.IsParallelTo(curveDir, angleTolerance))
                     {
-                        if (-1 == lnDir.IsParallelTo(curveDir, intersectionAngularTolerance2))
+                        if (-1 == lnDir.IsParallelTo(curveDir, angleTolerance))
                             ln.Flip();
-                        Point3d closestPoint = large.ClosestPoint(ln.From, true);
-                        Point3d closestPoint1 = large.ClosestPoint(ln.To, true);
+                        Point3d closestFrom = large.ClosestPoint(ln.From, true);
+                        Point3d closestTo = large.ClosestPoint(ln.To, true);
                         // ln starts on the longest line, away from its end. The longest line is
                         // cut at ln's start and, when ln ends on it too, at ln's end as well.
                         // Otherwise the line is extended out to ln.To.
-                        if (closestPoint.DistanceTo(large.To) > intersectTol && closestPoint.DistanceTo(ln.From) < intersectTol)
+                        if (closestFrom.DistanceTo(large.To) > intersectTol && closestFrom.DistanceTo(ln.From) < intersectTol)
                         {
-                            if (closestPoint.DistanceTo(large.From) > intersectTol)
-                                nextLines.Add(new Line(large.From, closestPoint));
+                            if (closestFrom.DistanceTo(large.From) > intersectTol)
+                                nextLines.Add(new Line(large.From, closestFrom));
 
-                            if (closestPoint1.DistanceTo(ln.To) < intersectTol)
+                            if (closestTo.DistanceTo(ln.To) < intersectTol)
                             {
-                                nextLines.Add(new Line(closestPoint, closestPoint1));
-                                if (closestPoint1.DistanceTo(large.To) > intersectTol)
-                                    nextLines.Add(new Line(closestPoint1, large.To));
+                                nextLines.Add(new Line(closestFrom, closestTo));
+                                if (closestTo.DistanceTo(large.To) > intersectTol)
+                                    nextLines.Add(new Line(closestTo, large.To));
                                 setInSet = true;
                             }
                             else
                             {
-                                nextLines.Add(new Line(closestPoint, large.To));
+                                nextLines.Add(new Line(closestFrom, large.To));
                                 nextLines.Add(new Line(large.To, ln.To));
                                 setInSet = true;
                             }
                         }
-                        else if (closestPoint1.DistanceTo(ln.To) < intersectTol && closestPoint1.DistanceTo(large.From) > intersectTol)
+                        else if (closestTo.DistanceTo(ln.To) < intersectTol && closestTo.DistanceTo(large.From) > intersectTol)
                         {
                             nextLines.Add(new Line(ln.From, large.From));
-                            nextLines.Add(new Line(large.From, closestPoint1));
-                            if (closestPoint1.DistanceTo(large.To) > intersectTol)
-                                nextLines.Add(new Line(closestPoint1, large.To));
+                            nextLines.Add(new Line(large.From, closestTo));
+                            if (closestTo.DistanceTo(large.To) > intersectTol)
+                                nextLines.Add(new Line(closestTo, large.To));
                             setInSet = true;
                         }
                         else
@@ -932,11 +932,11 @@ namespace ZenviNia.Geometry
 
                 Curve c = curve.Trim(t1, d);
                 length = c.GetLength();
-                double l1 = c.PointAtStart.DistanceTo(c.PointAtEnd);
+                double chord = c.PointAtStart.DistanceTo(c.PointAtEnd);
                 // A piece whose arc length exceeds its chord by less than tol becomes a straight
                 // line. For example, length 10.001 against a chord of 10 becomes a line when tol
                 // is 0.01.
-                if (length - l1 < tol)
+                if (length - chord < tol)
                     c = new LineCurve(c.PointAtStart, c.PointAtEnd);
 
                 returns.Add(c);
