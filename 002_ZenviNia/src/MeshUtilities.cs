@@ -229,8 +229,8 @@ internal static class MeshUtilities
         OptionDouble optionDouble = new OptionDouble(meshSize);
         int dblOpt = go.AddOptionDouble("TargetEdgeSize", ref optionDouble, "Model length units");
 
-        int num = DrawOptionsHolder.Instance.DrawOptions.iMeshResizeLoops;
-        OptionInteger optionInteger = new OptionInteger(num);
+        int loops = DrawOptionsHolder.Instance.DrawOptions.iMeshResizeLoops;
+        OptionInteger optionInteger = new OptionInteger(loops);
         int intOpt = go.AddOptionInteger("NumberOfIterations", ref optionInteger, "Number of times to repeat the procedure");
 
         GetResult result = go.Get();
@@ -241,8 +241,8 @@ internal static class MeshUtilities
             int index = go.Option().Index;
             if (index == intOpt)
             {
-                num = optionInteger.CurrentValue;
-                DrawOptionsHolder.Instance.DrawOptions.iMeshResizeLoops = num;
+                loops = optionInteger.CurrentValue;
+                DrawOptionsHolder.Instance.DrawOptions.iMeshResizeLoops = loops;
             }
             else
             {
@@ -258,17 +258,17 @@ internal static class MeshUtilities
         // Saved again after the loop so the scaled value shown is written back even if the size
         // option was never clicked.
         DrawOptionsHolder.Instance.DrawOptions.dMeshEdgeSize = meshSize / scale;
-        Mesh rMesh = RefineMeshEdges(mesh, meshSize, num);
+        Mesh rMesh = RefineMeshEdges(mesh, meshSize, loops);
 
-        ZenviNia.valleBex.printMessage(num.ToString() + " different meshes were generated");
+        ZenviNia.valleBex.printMessage(loops.ToString() + " different meshes were generated");
         return rMesh;
     }
     /// <summary>
-    /// Repeats split, collapse and diagonal swap num times. The thresholds come from the target
+    /// Repeats split, collapse and diagonal swap loops times. The thresholds come from the target
     /// size: with a target of 10, edges longer than 20 are split, edges shorter than 5 are
     /// candidates for collapse, and 0.1 is the straightness tolerance.
     /// </summary>
-    internal static Mesh RefineMeshEdges(Mesh oMesh, double tolerance, int num)
+    internal static Mesh RefineMeshEdges(Mesh oMesh, double tolerance, int loops)
     {
         // Resets the alternation used by CollapseEdge so each run starts the same way.
         MeshTopology.moveFirstVertex = false;
@@ -283,8 +283,8 @@ internal static class MeshUtilities
         int count = 0;
         while (doUpper)
         {
-            // num of zero or less returns the welded mesh unchanged.
-            if (count >= num)
+            // loops of zero or less returns the welded mesh unchanged.
+            if (count >= loops)
                 break;
 
             MeshTopology MTEL = new MeshTopology(wMesh);
@@ -333,14 +333,14 @@ internal static class MeshUtilities
                         if (wMesh.Faces[face].IsQuad)
                             MTEL.SplitQuadFace(face, node1, node2);
                         int opposite = MTEL.GetOppositeVertex(face, node1, node2);
-                        int nextFace = MTEL.FindEdgeIndex(node1, opposite);
-                        if (MTEL.GetEdgeFaceCount(nextFace) == 2)
+                        int nextEdge = MTEL.FindEdgeIndex(node1, opposite);
+                        if (MTEL.GetEdgeFaceCount(nextEdge) == 2)
                         {
-                            int nextFace1 = MTEL.faceLists[nextFace][0];
-                            if (nextFace1 == face) nextFace1 = MTEL.faceLists[nextFace][1];
-                            if (wMesh.Faces[nextFace1].IsQuad)
-                                MTEL.SplitQuadFace(nextFace1, node1, opposite);
-                            int oppositeNew = MTEL.GetOppositeVertex(nextFace1, node1, opposite);
+                            int nextFace = MTEL.faceLists[nextEdge][0];
+                            if (nextFace == face) nextFace = MTEL.faceLists[nextEdge][1];
+                            if (wMesh.Faces[nextFace].IsQuad)
+                                MTEL.SplitQuadFace(nextFace, node1, opposite);
+                            int oppositeNew = MTEL.GetOppositeVertex(nextFace, node1, opposite);
                             if (MTEL.boundaryFlags[oppositeNew] == true)
                             {
                                 Point3d p3 = vertices[oppositeNew];
@@ -350,7 +350,7 @@ internal static class MeshUtilities
                                     {
                                         if (line.DistanceTo(p1, true) < tol)
                                         {
-                                            MTEL.SwapEdgeDiagonal(node1, node2, opposite, oppositeNew, face, nextFace1, edgeCounter, nextFace);
+                                            MTEL.SwapEdgeDiagonal(node1, node2, opposite, oppositeNew, face, nextFace, edgeCounter, nextEdge);
                                             // After the first swap, the edge's first end is now
                                             // oppositeNew. The second check must measure from that
                                             // point.
@@ -361,14 +361,14 @@ internal static class MeshUtilities
                                 }
                             }
                         }
-                        nextFace = MTEL.FindEdgeIndex(node2, opposite);
-                        if (MTEL.GetEdgeFaceCount(nextFace) == 2)
+                        nextEdge = MTEL.FindEdgeIndex(node2, opposite);
+                        if (MTEL.GetEdgeFaceCount(nextEdge) == 2)
                         {
-                            int nextFace1 = MTEL.faceLists[nextFace][0];
-                            if (nextFace1 == face) nextFace1 = MTEL.faceLists[nextFace][1];
-                            if (wMesh.Faces[nextFace1].IsQuad)
-                                MTEL.SplitQuadFace(nextFace1, node2, opposite);
-                            int oppositeNew = MTEL.GetOppositeVertex(nextFace1, node2, opposite);
+                            int nextFace = MTEL.faceLists[nextEdge][0];
+                            if (nextFace == face) nextFace = MTEL.faceLists[nextEdge][1];
+                            if (wMesh.Faces[nextFace].IsQuad)
+                                MTEL.SplitQuadFace(nextFace, node2, opposite);
+                            int oppositeNew = MTEL.GetOppositeVertex(nextFace, node2, opposite);
                             if (MTEL.boundaryFlags[oppositeNew] == true)
                             {
                                 Point3d p3 = vertices[oppositeNew];
@@ -376,7 +376,7 @@ internal static class MeshUtilities
                                 if (line.Length < tolerance)
                                 {
                                     if (line.DistanceTo(vertices[node2], true) < tol)
-                                        MTEL.SwapEdgeDiagonal(node2, node1, opposite, oppositeNew, face, nextFace1, edgeCounter, nextFace);
+                                        MTEL.SwapEdgeDiagonal(node2, node1, opposite, oppositeNew, face, nextFace, edgeCounter, nextEdge);
                                 }
                             }
                         }
@@ -396,21 +396,21 @@ internal static class MeshUtilities
                 int face1 = MTEL.faceLists[i][0];
                 int face2 = MTEL.faceLists[i][1];
                 MeshFace face = wMesh.Faces[face1];
-                MeshFace face11 = wMesh.Faces[face2];
+                MeshFace otherFace = wMesh.Faces[face2];
                 if (!face.IsTriangle)
                     continue;
-                if (!face11.IsTriangle)
+                if (!otherFace.IsTriangle)
                     continue;
                 int node1 = MTEL.edgeVertices[i][0];
                 int node2 = MTEL.edgeVertices[i][1];
                 Point3d p1 = (Point3d)wMesh.Vertices[node1];
                 Point3d p2 = (Point3d)wMesh.Vertices[node2];
                 Line line = new Line(p1, p2);
-                int ptr1 = MTEL.GetOppositeVertex(face1, node1, node2);
-                Point3d p3 = (Point3d)wMesh.Vertices[ptr1];
+                int opposite1 = MTEL.GetOppositeVertex(face1, node1, node2);
+                Point3d p3 = (Point3d)wMesh.Vertices[opposite1];
                 double d3 = line.DistanceTo(p3, true);
-                int ptr2 = MTEL.GetOppositeVertex(face2, node1, node2);
-                Point3d p4 = (Point3d)wMesh.Vertices[ptr2];
+                int opposite2 = MTEL.GetOppositeVertex(face2, node1, node2);
+                Point3d p4 = (Point3d)wMesh.Vertices[opposite2];
                 double d4 = line.DistanceTo(p4, true);
                 // A diagonal is flipped only when one opposite corner lies closer than the
                 // collapse threshold to the edge line, the other diagonal is shorter, and the two
@@ -418,12 +418,12 @@ internal static class MeshUtilities
                 // within 1 of its midpoint.
                 if (Math.Min(d3, d4) < maxLength)
                 {
-                    Line line1 = new Line(p3, p4);
-                    if (line1.Length < line.Length)
+                    Line diagonal = new Line(p3, p4);
+                    if (diagonal.Length < line.Length)
                     {
                         double a = 0;
                         double b = 0;
-                        if (Rhino.Geometry.Intersect.Intersection.LineLine(line, line1, out a, out b, nullTolerance, true))
+                        if (Rhino.Geometry.Intersect.Intersection.LineLine(line, diagonal, out a, out b, nullTolerance, true))
                         {
                             Point3d p = line.PointAt(a);
                             if (BasicOpenNurbs.calcMidPoint(p1, p2).DistanceTo(p) < (line.Length / 8))
@@ -431,22 +431,22 @@ internal static class MeshUtilities
                                 // Both triangles are rewritten around the new diagonal. The two
                                 // side edges that changed owners have their face lists updated so
                                 // later edges in this loop see the flipped faces.
-                                wMesh.Faces.SetFace(face1, node1, ptr2, ptr1);
-                                int edge = MTEL.FindEdgeIndex(node2, ptr1);
+                                wMesh.Faces.SetFace(face1, node1, opposite2, opposite1);
+                                int edge = MTEL.FindEdgeIndex(node2, opposite1);
                                 if (MTEL.faceLists[edge][0] == face1)
                                     MTEL.faceLists[edge][0] = face2;
                                 else
                                     MTEL.faceLists[edge][1] = face2;
 
-                                wMesh.Faces.SetFace(face2, ptr1, ptr2, node2);
-                                edge = MTEL.FindEdgeIndex(node1, ptr2);
+                                wMesh.Faces.SetFace(face2, opposite1, opposite2, node2);
+                                edge = MTEL.FindEdgeIndex(node1, opposite2);
                                 if (MTEL.faceLists[edge][0] == face2)
                                     MTEL.faceLists[edge][0] = face1;
                                 else
                                     MTEL.faceLists[edge][1] = face1;
 
-                                MTEL.edgeVertices[i][0] = ptr1;
-                                MTEL.edgeVertices[i][1] = ptr2;
+                                MTEL.edgeVertices[i][0] = opposite1;
+                                MTEL.edgeVertices[i][1] = opposite2;
                             }
                         }
                     }
