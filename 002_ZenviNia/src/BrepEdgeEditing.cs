@@ -37,7 +37,7 @@ static class BrepEdgeEditing
             return gs.CommandResult();
 
         double dTol = RH_Doc.ModelAbsoluteTolerance;
-        double e = dSnap.CurrentValue;
+        double snap = dSnap.CurrentValue;
         List<ObjRef> group = new List<ObjRef>(gs.Objects());
         List<Brep> breps = new List<Brep>();
         List<List<Point3d>> pts = new List<List<Point3d>>();
@@ -53,7 +53,7 @@ static class BrepEdgeEditing
             BoundingBox box = brep.GetBoundingBox(true);
             // Each box is grown by ten snap distances so that corners of other solids lying just
             // outside a solid still fall inside its box.
-            box.Inflate(10 * e);
+            box.Inflate(10 * snap);
             cutbox.Union(box);
             boxes.Add(box);
         }
@@ -68,70 +68,70 @@ static class BrepEdgeEditing
 
         for (int i = 0; i < breps.Count; i++)
         {
-            Brep brep1 = breps[i];
+            Brep brep = breps[i];
             BoundingBox box = boxes[i];
             // A per-solid octree merges edge ends that meet at one corner, so each corner of this
             // solid is stored once.
-            NodeOctree nodeOctreeE1 = new NodeOctree(e, box);
+            NodeOctree solidOctree = new NodeOctree(snap, box);
 
-            foreach (Curve crv in brep1.DuplicateEdgeCurves())
+            foreach (Curve crv in brep.DuplicateEdgeCurves())
             {
-                if (nodeOctreeE1.FindPoint(crv.PointAtStart) == null)
+                if (solidOctree.FindPoint(crv.PointAtStart) == null)
                 {
                     if (nodeOctreeVertices.FindPoint(crv.PointAtStart) == null)
                         nodeOctreeVertices.AddPoint(nodeOctreeVertices.NextPointId + 1, crv.PointAtStart);
-                    nodeOctreeE1.AddPoint(nodeOctreeE1.NextPointId + 1, crv.PointAtStart);
+                    solidOctree.AddPoint(solidOctree.NextPointId + 1, crv.PointAtStart);
                 }
-                if (nodeOctreeE1.FindPoint(crv.PointAtEnd) == null)
+                if (solidOctree.FindPoint(crv.PointAtEnd) == null)
                 {
                     if (nodeOctreeVertices.FindPoint(crv.PointAtEnd) == null)
                         nodeOctreeVertices.AddPoint(nodeOctreeVertices.NextPointId + 1, crv.PointAtEnd);
-                    nodeOctreeE1.AddPoint(nodeOctreeE1.NextPointId + 1, crv.PointAtEnd);
+                    solidOctree.AddPoint(solidOctree.NextPointId + 1, crv.PointAtEnd);
                 }
             }
             // pts[i] holds the distinct corners of breps[i], keeping the same index as breps,
             // boxes and group.
-            pts.Add(nodeOctreeE1.GetAllPoints());
+            pts.Add(solidOctree.GetAllPoints());
         }
 
         for (int i = 0; i < breps.Count; i++)
         {
-            Brep brep1 = breps[i];
-            BoundingBox box1 = boxes[i];
-            List<Point3d> pts1 = pts[i];
+            Brep brep = breps[i];
+            BoundingBox box = boxes[i];
+            List<Point3d> corners = pts[i];
 
             // Rebuilt from this solid's own corners so that a corner it already has is never
             // treated as a split point.
-            NodeOctree nodeOctreeE1 = new NodeOctree(e, box1);
-            nodeOctreeE1.AddPoints(pts1);
+            NodeOctree solidOctree = new NodeOctree(snap, box);
+            solidOctree.AddPoints(corners);
 
-            List<Point3d> ptsIntersect = nodeOctreeVertices.GetPointsInBox(box1);
+            List<Point3d> ptsIntersect = nodeOctreeVertices.GetPointsInBox(box);
             // No corner of any solid falls inside this solid's box, so it has nothing to split.
             if (ptsIntersect.Count == 0)
                 continue;
 
             List<List<double>> ondividors = new List<List<double>>();
-            for (int j = 0; j < brep1.Edges.Count; j++)
+            for (int j = 0; j < brep.Edges.Count; j++)
                 ondividors.Add(new List<double>());
 
             foreach (Point3d p in ptsIntersect)
             {
                 // The point is already a corner of this solid, or was used as a split point
                 // before.
-                if (nodeOctreeE1.FindPoint(p) != null)
+                if (solidOctree.FindPoint(p) != null)
                     continue;
                 double t = 0;
-                for (int j = 0; j < brep1.Edges.Count; j++)
+                for (int j = 0; j < brep.Edges.Count; j++)
                 {
-                    BrepEdge crv = brep1.Edges[j];
+                    BrepEdge crv = brep.Edges[j];
                     // The point counts for an edge only when it lies within the snap distance of
                     // it; t is that edge's parameter at the closest point.
-                    if (crv.ClosestPoint(p, out t, e))
+                    if (crv.ClosestPoint(p, out t, snap))
                     {
                         ondividors[j].Add(t);
                         // Adding the point stops a later point within the snap distance from
                         // splitting the same place again.
-                        nodeOctreeE1.AddPoint(nodeOctreeE1.NextPointId + 1, p);
+                        solidOctree.AddPoint(solidOctree.NextPointId + 1, p);
                     }
                 }
             }
@@ -140,13 +140,13 @@ static class BrepEdgeEditing
             int edgeCount = 0;
             for (int j = 0; j < ondividors.Count; j++)
             {
-                List<double> dividors1 = ondividors[j];
-                if (dividors1.Count == 0)
+                List<double> splitParams = ondividors[j];
+                if (splitParams.Count == 0)
                     continue;
                 // Split parameters are gathered per edge first and applied in one call per edge;
                 // the edge index j is read from ondividors, which was sized from the edge count
                 // before any split.
-                edgeCount += brep1.Edges.SplitEdgeAtParameters(j, dividors1);
+                edgeCount += brep.Edges.SplitEdgeAtParameters(j, splitParams);
                 bSplit = true;
             }
             if (!bSplit)
@@ -155,15 +155,15 @@ static class BrepEdgeEditing
             // A single planar untrimmed face is rebuilt from its edges so the result is a plain
             // planar face with the new corners in its outline; if that does not give exactly one
             // solid, the split copy is kept.
-            if (brep1.Faces.Count == 1 && brep1.Faces[0].IsSurface && brep1.Faces[0].IsPlanar(dTol))
+            if (brep.Faces.Count == 1 && brep.Faces[0].IsSurface && brep.Faces[0].IsPlanar(dTol))
             {
-                Brep[] brep2 = Brep.CreatePlanarBreps(brep1.DuplicateEdgeCurves(), dTol);
-                if (brep2 != null && brep2.Length == 1)
-                    brep1 = brep2[0];
+                Brep[] rebuilt = Brep.CreatePlanarBreps(brep.DuplicateEdgeCurves(), dTol);
+                if (rebuilt != null && rebuilt.Length == 1)
+                    brep = rebuilt[0];
             }
             // group[i] lines up with breps[i] only while every picked object gave a Brep; the loop
             // above skips those that did not.
-            if (!RH_Doc.Objects.Replace(group[i].ObjectId, brep1))
+            if (!RH_Doc.Objects.Replace(group[i].ObjectId, brep))
                 valleBex.printMessage(StringTable.GetString(5562) + group[i].ObjectId.ToString());
         }
         return Result.Success;
@@ -437,15 +437,15 @@ static class BrepEdgeEditing
             if (pc != null)
             {
                 edgCrv = pc.SegmentCurve(0);
-                double d0 = Math.Min(edgCrv.PointAtStart.DistanceTo(splitter.PointAtStart) + edgCrv.PointAtEnd.DistanceTo(splitter.PointAtEnd), edgCrv.PointAtStart.DistanceTo(splitter.PointAtEnd) + edgCrv.PointAtEnd.DistanceTo(splitter.PointAtStart));
+                double bestGap = Math.Min(edgCrv.PointAtStart.DistanceTo(splitter.PointAtStart) + edgCrv.PointAtEnd.DistanceTo(splitter.PointAtEnd), edgCrv.PointAtStart.DistanceTo(splitter.PointAtEnd) + edgCrv.PointAtEnd.DistanceTo(splitter.PointAtStart));
                 for (int i = 1; i < pc.SegmentCount; i++)
                 {
                     Curve c = pc.SegmentCurve(i);
-                    double tmp = Math.Min(c.PointAtStart.DistanceTo(splitter.PointAtStart) + c.PointAtEnd.DistanceTo(splitter.PointAtEnd), c.PointAtStart.DistanceTo(splitter.PointAtEnd) + c.PointAtEnd.DistanceTo(splitter.PointAtStart));
-                    if (tmp < d0)
+                    double gap = Math.Min(c.PointAtStart.DistanceTo(splitter.PointAtStart) + c.PointAtEnd.DistanceTo(splitter.PointAtEnd), c.PointAtStart.DistanceTo(splitter.PointAtEnd) + c.PointAtEnd.DistanceTo(splitter.PointAtStart));
+                    if (gap < bestGap)
                     {
                         edgCrv = c;
-                        d0 = tmp;
+                        bestGap = gap;
                     }
                 }
             }
@@ -455,13 +455,13 @@ static class BrepEdgeEditing
                 if (edgCrv.TryGetPolyline(out pl))
                 {
                     edgCrv = new LineCurve(pl[0], pl[1]);
-                    double d0 = Math.Min(pl[0].DistanceTo(splitter.PointAtStart) + pl[1].DistanceTo(splitter.PointAtEnd), pl[0].DistanceTo(splitter.PointAtEnd) + pl[1].DistanceTo(splitter.PointAtStart));
+                    double bestGap = Math.Min(pl[0].DistanceTo(splitter.PointAtStart) + pl[1].DistanceTo(splitter.PointAtEnd), pl[0].DistanceTo(splitter.PointAtEnd) + pl[1].DistanceTo(splitter.PointAtStart));
                     for (int i = 2; i < pl.Count; i++)
                     {
-                        double tmp = Math.Min(pl[i - 1].DistanceTo(splitter.PointAtStart) + pl[i].DistanceTo(splitter.PointAtEnd), pl[i - 1].DistanceTo(splitter.PointAtEnd) + pl[i].DistanceTo(splitter.PointAtStart));
-                        if (tmp < d0)
+                        double gap = Math.Min(pl[i - 1].DistanceTo(splitter.PointAtStart) + pl[i].DistanceTo(splitter.PointAtEnd), pl[i - 1].DistanceTo(splitter.PointAtEnd) + pl[i].DistanceTo(splitter.PointAtStart));
+                        if (gap < bestGap)
                         {
-                            d0 = tmp;
+                            bestGap = gap;
                             edgCrv = new LineCurve(pl[i - 1], pl[i]);
                         }
                     }
@@ -472,34 +472,34 @@ static class BrepEdgeEditing
         double dTol = RH_Doc.ModelAbsoluteTolerance;
         for (int j = 0; j < crvs.Count; j++)
         {
-            Curve c1 = crvs[j];
+            Curve segment = crvs[j];
             // A segment matching the edge in either direction is the one to replace; a segment
             // touching the edge's end is the neighbour, and one touching its start is the other
             // adjacent edge. bNeighbourStart and bEdgeStart record which end of that segment meets
             // the edge.
-            if (c1.PointAtStart.DistanceTo(edgCrv.PointAtStart) < dTol && c1.PointAtEnd.DistanceTo(edgCrv.PointAtEnd) < dTol)
+            if (segment.PointAtStart.DistanceTo(edgCrv.PointAtStart) < dTol && segment.PointAtEnd.DistanceTo(edgCrv.PointAtEnd) < dTol)
                 jSplitter = j;
-            else if (c1.PointAtEnd.DistanceTo(edgCrv.PointAtStart) < dTol && c1.PointAtStart.DistanceTo(edgCrv.PointAtEnd) < dTol)
+            else if (segment.PointAtEnd.DistanceTo(edgCrv.PointAtStart) < dTol && segment.PointAtStart.DistanceTo(edgCrv.PointAtEnd) < dTol)
                 jSplitter = j;
-            else if (c1.PointAtStart.DistanceTo(edgCrv.PointAtEnd) < dTol)
+            else if (segment.PointAtStart.DistanceTo(edgCrv.PointAtEnd) < dTol)
             {
-                neighbourCurve = c1;
+                neighbourCurve = segment;
                 iNeighbour = j;
             }
-            else if (c1.PointAtEnd.DistanceTo(edgCrv.PointAtEnd) < dTol)
+            else if (segment.PointAtEnd.DistanceTo(edgCrv.PointAtEnd) < dTol)
             {
-                neighbourCurve = c1;
+                neighbourCurve = segment;
                 iNeighbour = j;
                 bNeighbourStart = true;
             }
-            else if (c1.PointAtEnd.DistanceTo(edgCrv.PointAtStart) < dTol)
+            else if (segment.PointAtEnd.DistanceTo(edgCrv.PointAtStart) < dTol)
             {
-                edgeCurve = c1;
+                edgeCurve = segment;
                 iEdge = j;
             }
-            else if (c1.PointAtStart.DistanceTo(edgCrv.PointAtStart) < dTol)
+            else if (segment.PointAtStart.DistanceTo(edgCrv.PointAtStart) < dTol)
             {
-                edgeCurve = c1;
+                edgeCurve = segment;
                 iEdge = j;
                 bEdgeStart = true;
             }
@@ -527,13 +527,13 @@ static class BrepEdgeEditing
             splitter = new ArcCurve(new Arc(pln.ClosestPoint(splitter.PointAtStart), pln.ClosestPoint(splitter.PointAt(splitter.Domain.Mid)), pln.ClosestPoint(splitter.PointAtEnd)));
 
         bb.Union(splitter.GetBoundingBox(true));
-        double diag0 = bb.Diagonal.Length;
+        double diagonal = bb.Diagonal.Length;
         // The box is grown by its full diagonal on each side, so the smoothly extended splitter
         // reaches well past the solid and can cross both neighbours.
-        bb.Inflate(diag0, diag0, diag0);
+        bb.Inflate(diagonal, diagonal, diagonal);
 
-        Brep box0 = bb.ToBrep();
-        geos.Add(box0);
+        Brep boxBrep = bb.ToBrep();
+        geos.Add(boxBrep);
         splitter = splitter.Extend(CurveEnd.Both, CurveExtensionStyle.Smooth, geos);
         geos.Clear();
         geos.Add(splitter);
@@ -553,56 +553,56 @@ static class BrepEdgeEditing
         if (cix1 == null || cix1.Count == 0)
             return Result.Failure;
 
-        IntersectionEvent ccx0 = cix1[0];
+        IntersectionEvent edgeCross = cix1[0];
         if (cix1.Count > 1)
         {
             // With several crossings, the one nearest the edge's start is used.
             Point3d ptEvalEdge = edge1.PointAtStart;
-            double tmp = cix1[0].PointA.DistanceTo(ptEvalEdge);
+            double nearest = cix1[0].PointA.DistanceTo(ptEvalEdge);
             for (int i = 1; i < cix1.Count; i++)
             {
-                if (cix1[i].PointA.DistanceTo(ptEvalEdge) < tmp)
+                if (cix1[i].PointA.DistanceTo(ptEvalEdge) < nearest)
                 {
-                    tmp = cix1[i].PointA.DistanceTo(ptEvalEdge);
-                    ccx0 = cix1[i];
+                    nearest = cix1[i].PointA.DistanceTo(ptEvalEdge);
+                    edgeCross = cix1[i];
                 }
             }
         }
 
         // We know the intersect on edge1 and the splitter
         if (bEdgeStart)
-            split1 = split1.Trim(new Interval(ccx0.ParameterA, split1.Domain.Max));
+            split1 = split1.Trim(new Interval(edgeCross.ParameterA, split1.Domain.Max));
         else
-            split1 = split1.Trim(new Interval(split1.Domain.Min, ccx0.ParameterA));
+            split1 = split1.Trim(new Interval(split1.Domain.Min, edgeCross.ParameterA));
         // Dropping the splitter before this crossing leaves a piece that starts on the first
         // neighbour.
-        splitter = splitter.Trim(new Interval(ccx0.ParameterB, splitter.Domain.Max));
+        splitter = splitter.Trim(new Interval(edgeCross.ParameterB, splitter.Domain.Max));
 
         CurveIntersections cix2 = Intersection.CurveCurve(splitter, split2, dTol, dTol);
         if (cix2 == null || cix2.Count == 0)
             return Result.Failure;
 
-        IntersectionEvent ccx = cix2[0];
+        IntersectionEvent neighbourCross = cix2[0];
         if (cix2.Count > 1)
         {
             // In the same way, the crossing nearest the edge's end is used.
             Point3d ptEvalEdge = edge1.PointAtEnd;
-            double tmp = cix2[0].PointA.DistanceTo(ptEvalEdge);
+            double nearest = cix2[0].PointA.DistanceTo(ptEvalEdge);
             for (int i = 1; i < cix2.Count; i++)
             {
-                if (cix2[i].PointA.DistanceTo(ptEvalEdge) < tmp)
+                if (cix2[i].PointA.DistanceTo(ptEvalEdge) < nearest)
                 {
-                    tmp = cix2[i].PointA.DistanceTo(ptEvalEdge);
-                    ccx = cix2[i];
+                    nearest = cix2[i].PointA.DistanceTo(ptEvalEdge);
+                    neighbourCross = cix2[i];
                 }
             }
         }
 		// We know the intersect on neighbour and the splitter
         if (bNeighbourStart)
-            split2 = split2.Trim(new Interval(split2.Domain.Min, ccx.ParameterB));
+            split2 = split2.Trim(new Interval(split2.Domain.Min, neighbourCross.ParameterB));
         else
-            split2 = split2.Trim(new Interval(ccx.ParameterB, split2.Domain.Max));
-        splitter = splitter.Trim(new Interval(splitter.Domain.Min, ccx.ParameterA));
+            split2 = split2.Trim(new Interval(neighbourCross.ParameterB, split2.Domain.Max));
+        splitter = splitter.Trim(new Interval(splitter.Domain.Min, neighbourCross.ParameterA));
 
         // If the splitter segment was also matched as a neighbour, these writes overlap and the
         // last one wins.
@@ -616,8 +616,8 @@ static class BrepEdgeEditing
         if (joined == null || joined.Length != 1)
             return Result.Failure;
 
-        RhinoObject r0 = RH_Doc.Objects.Find(gsEdge.Object(0).ObjectId);
-        RH_Doc.Objects.Replace(r0.Id, joined[0]);
+        RhinoObject solidObject = RH_Doc.Objects.Find(gsEdge.Object(0).ObjectId);
+        RH_Doc.Objects.Replace(solidObject.Id, joined[0]);
         RH_Doc.Views.Redraw();
         return Result.Success;
     }
@@ -698,13 +698,13 @@ static class BrepEdgeEditing
             }
         }
         mesh = MeshUtilities.TryBuildMesh(mesh, dSmooth, 1000, 0.25, 0, vertices, curves, breps, dEdge, keepEdgeRows);
-        NurbsSurface ns1 = new NurbsSurface(ns);
+        NurbsSurface conformed = new NurbsSurface(ns);
         int iVertex = 0;
         for (int i = 0; i < ns.Points.CountU; i++)
         {
             for (int j = 0; j < ns.Points.CountV; j++)
-                ns1.Points.SetControlPoint(i, j, (Point3d)mesh.Vertices[iVertex++]);
+                conformed.Points.SetControlPoint(i, j, (Point3d)mesh.Vertices[iVertex++]);
         }
-        return ns1;
+        return conformed;
     }
 }
