@@ -67,50 +67,50 @@ internal class StructureIndex
         return ret;
     }
     /// <summary>
-    /// num is the starting slot for the search and, when a node is created, comes back as one past
+    /// nextId is the starting slot for the search and, when a node is created, comes back as one past
     /// the slot used.
     /// </summary>
-    internal StructNode FindOrCreateNode(Point3d pt, ref int num, out bool isNewNode)
+    internal StructNode FindOrCreateNode(Point3d pt, ref int nextId, out bool isNewNode)
     {
         StructNode ret = this.FindNodeByPoint(pt);
         isNewNode = false;
         if (ret == null)
         {
             isNewNode = true;
-            ret = this.CreateNodeAt(pt, ref num);
+            ret = this.CreateNodeAt(pt, ref nextId);
         }
         return ret;
     }
-    internal StructNode findOrCreateNode(Point3d pt, ref int num, out bool isNewNode) { return FindOrCreateNode(pt, ref num, out isNewNode); }
-    internal StructNode chk(Point3d pt, ref int num, out bool isNewNode) { return FindOrCreateNode(pt, ref num, out isNewNode); }
+    internal StructNode findOrCreateNode(Point3d pt, ref int nextId, out bool isNewNode) { return FindOrCreateNode(pt, ref nextId, out isNewNode); }
+    internal StructNode chk(Point3d pt, ref int nextId, out bool isNewNode) { return FindOrCreateNode(pt, ref nextId, out isNewNode); }
     /// <summary>
     /// A negative tolerance skips the search, so a new node is always created even on top of an
     /// existing one.
     /// </summary>
-    internal StructNode FindOrCreateNodeWithTolerance(Point3d pt, ref int num, double tol, out bool isNewNode)
+    internal StructNode FindOrCreateNodeWithTolerance(Point3d pt, ref int nextId, double tol, out bool isNewNode)
     {
         if (tol < 0)
         {
             isNewNode = true;
-            return this.CreateNodeAt(pt, ref num);
+            return this.CreateNodeAt(pt, ref nextId);
         }
         StructNode ret = this.FindNodeWithinTolerance(pt, tol);
         isNewNode = false;
         if (ret == null)
         {
             isNewNode = true;
-            ret = this.CreateNodeAt(pt, ref num);
+            ret = this.CreateNodeAt(pt, ref nextId);
         }
         return ret;
     }
     /// <summary>
-    /// FindFreeSlot moves num forward to a free slot; the post-increment then leaves num ready for
+    /// FindFreeSlot moves nextId forward to a free slot; the post-increment then leaves nextId ready for
     /// the next call.
     /// </summary>
-    internal StructNode CreateNodeAt(Point3d pt, ref int num)
+    internal StructNode CreateNodeAt(Point3d pt, ref int nextId)
     {
-        num = this.Nodes.FindFreeSlot(num);
-        StructNode ret = new StructNode(num++, pt);
+        nextId = this.Nodes.FindFreeSlot(nextId);
+        StructNode ret = new StructNode(nextId++, pt);
         this.AddNode(ret);
         return ret;
     }
@@ -156,12 +156,12 @@ internal class StructureIndex
     /// <summary>
     /// With tol of zero or more the search uses the support index's own tolerance, not tol.
     /// </summary>
-    internal StructNode GetOrAddSupportNodeWithTolerance(Point3d pt, ref int num, double tol, out bool isNewNode)
+    internal StructNode GetOrAddSupportNodeWithTolerance(Point3d pt, ref int nextId, double tol, out bool isNewNode)
     {
         if (tol < 0)
         {
             isNewNode = true;
-            return this.CreateSupportNodeAt(pt, ref num);
+            return this.CreateSupportNodeAt(pt, ref nextId);
         }
         else
         {
@@ -170,9 +170,9 @@ internal class StructureIndex
             if (n == null)
             {
                 isNewNode = true;
-                num = SupportNodes.FindFreeSlot(num);
-                n = new ZenviNia.Structure.StructNode(num, pt);
-                num = SupportNodes.FindFreeSlot(num);
+                nextId = SupportNodes.FindFreeSlot(nextId);
+                n = new ZenviNia.Structure.StructNode(nextId, pt);
+                nextId = SupportNodes.FindFreeSlot(nextId);
                 AddSupportNode(n);
                 return n;
             }
@@ -192,10 +192,10 @@ internal class StructureIndex
         return null;
     }
 
-    internal StructNode CreateSupportNodeAt(Point3d pt, ref int num)
+    internal StructNode CreateSupportNodeAt(Point3d pt, ref int nextId)
     {
-        num = this.SupportNodes.FindFreeSlot(num);
-        StructNode ret = new StructNode(num++, pt);
+        nextId = this.SupportNodes.FindFreeSlot(nextId);
+        StructNode ret = new StructNode(nextId++, pt);
         this.AddSupportNode(ret);
         return ret;
 
@@ -301,9 +301,9 @@ internal class StructureIndex
         this.Nodes.RemoveByID(node.objectId, renumber);
         return true;
     }
-    internal bool SetNodeFlagById(int num, bool renumber)
+    internal bool SetNodeFlagById(int nodeId, bool renumber)
     {
-        StructNode node = this.Nodes[num];
+        StructNode node = this.Nodes[nodeId];
         if (node == null)
             return false;
         this.nodeIndex.Remove(node);
@@ -320,9 +320,9 @@ internal class StructureIndex
         return true;
 
     }
-    internal bool SetSupportNodeFlagById(int num, bool renumber)
+    internal bool SetSupportNodeFlagById(int nodeId, bool renumber)
     {
-        StructNode node = this.SupportNodes[num];
+        StructNode node = this.SupportNodes[nodeId];
         if (node == null)
             return false;
         this.supportNodeIndex.Remove(node);
