@@ -948,50 +948,6 @@ namespace Rhino.Geometry
             return r;
         }
 
-        // Gauss-Jordan elimination with partial pivoting; false when the matrix is singular.
-        public bool TryGetInverse(out Transform inverse)
-        {
-            Transform a = this;
-            inverse = Identity;
-            for (int c = 0; c < 4; c++)
-            {
-                int pivot = c;
-                for (int r = c + 1; r < 4; r++)
-                {
-                    if (Math.Abs(a[r, c]) > Math.Abs(a[pivot, c]))
-                        pivot = r;
-                }
-                if (Math.Abs(a[pivot, c]) < 1e-12)
-                {
-                    inverse = Unset;
-                    return false;
-                }
-                for (int j = 0; j < 4; j++)
-                {
-                    double swap = a[c, j]; a[c, j] = a[pivot, j]; a[pivot, j] = swap;
-                    swap = inverse[c, j]; inverse[c, j] = inverse[pivot, j]; inverse[pivot, j] = swap;
-                }
-                double d = a[c, c];
-                for (int j = 0; j < 4; j++)
-                {
-                    a[c, j] /= d;
-                    inverse[c, j] /= d;
-                }
-                for (int r = 0; r < 4; r++)
-                {
-                    double f = a[r, c];
-                    if (r == c || f == 0.0)
-                        continue;
-                    for (int j = 0; j < 4; j++)
-                    {
-                        a[r, j] -= f * a[c, j];
-                        inverse[r, j] -= f * inverse[c, j];
-                    }
-                }
-            }
-            return true;
-        }
-
         public static Transform operator *(Transform a, Transform b)
         {
             return Multiply(a, b);

@@ -121,8 +121,8 @@ namespace ZenviNia.Structure.Elements
                 // The supplied curve is copied before it is transformed, so the caller's curve is
                 // never changed.
                 mAxisCurve = (value == null ? null : value.DuplicateCurve());
-                if (mAxisCurve != null && SolviFen.SolviFen.mXformToCAD.TryGetInverse(out Transform toModel))
-                    mAxisCurve.Transform(toModel);
+                if (mAxisCurve != null)
+                    mAxisCurve.Transform(SolviFen.SolviFen.mXformFromCAD);
             }
         }
         public Mesh MeshRep

@@ -77,8 +77,7 @@ namespace ZenviNia.Structure.Models
                 }
             }
             // Makes Z the signed distance along lRef's normal.
-            if (SolviFen.SolviFen.mXformToCAD.TryGetInverse(out Transform toModel))
-                xp.Transform(toModel);
+            xp.Transform(SolviFen.SolviFen.mXformFromCAD);
             xp.Transform(Transform.ChangeBasis(Plane.WorldXY, mLRef));
             return xp.Z;
         }
