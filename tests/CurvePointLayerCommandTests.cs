@@ -182,6 +182,18 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void ggPCReadsCommaSpaceSeparatedValues()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "zenvinia-cloud-comma-space-test.txt");
+            File.WriteAllText(path, "1, 2, 3, 255, 0, 0\n7, 8, 9, 0, 0, 255\n");
+            string output = Typed.Run("ggPC", path);
+            Assert.Contains("#1 PointCloud 2 points", output);
+            PointCloud cloud = (PointCloud)Obj(1).Geometry;
+            Assert.Equal(new Point3d(1, 2, 3), cloud.GetBoundingBox(true).Min);
+            Assert.Equal(new Point3d(7, 8, 9), cloud.GetBoundingBox(true).Max);
+        }
+
+        [Fact]
         public void ggPCFailsWhenTheDialogIsCancelled()
         {
             string output = Typed.Run("ggPC", "");

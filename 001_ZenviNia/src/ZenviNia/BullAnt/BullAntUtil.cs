@@ -198,9 +198,8 @@ namespace ZenviNia.BullAnt
                 char[] delim = ", ".ToCharArray();
                 while (text != null && text != "")
                 {
-                    // Consecutive delimiters give empty fields, so a line with ", " between values
-                    // shifts the indices.
-                    string[] array = text.Split(delim);
+                    // Empty fields are dropped, so ", " between values counts as one separator.
+                    string[] array = text.Split(delim, StringSplitOptions.RemoveEmptyEntries);
 
                     pointCloud1.Add(new Rhino.Geometry.Point3d(double.Parse(array[0]), double.Parse(array[1]), double.Parse(array[2])), System.Drawing.Color.FromArgb(int.Parse(array[3]), int.Parse(array[4]), int.Parse(array[5])));
                     text = reader.ReadLine();
