@@ -261,6 +261,19 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void ggGeoDesicDomeClassTwoWithoutBucky()
+        {
+            // Bucky off offers the class; class two takes frequency 3 up to 4 and gives 360 struts (class one: 270).
+            // The second run puts class one and bucky back for the other cases.
+            string output = Typed.Run("ggGeoDesicDome", "S60546", "S60605=TWO", "0,0,0", "0,0,1000",
+                "ggGeoDesicDome", "S60649=ONE", "S60546", "cancel");
+            Assert.Contains("ggGeoDesicDome: Success", output);
+            List<Curve> lines = All<Curve>();
+            Assert.Equal(360, lines.Count);
+            Assert.All(lines, l => Assert.Equal(1000, l.PointAtStart.DistanceTo(Point3d.Origin), 3));
+        }
+
+        [Fact]
         public void ggGeoDesicDomeCancelledAddsNothing()
         {
             string output = Typed.Run("ggGeoDesicDome", "cancel");

@@ -58,7 +58,9 @@ internal class GeodesicSettings
 			int listCurrentIndex = (int)GeoTypeValue;
 			geoTypeIndex = AddOptionList(StringTable.nqc(60841), listValues, listCurrentIndex);
 			bool currentValue = BuckyClassValue == BuckyClassTYPE.ONE;
-			if (IsBucky)
+			// The class is offered only without bucky mode, since NormalizeFrequency keeps bucky
+			// domes at class ONE.
+			if (!IsBucky)
 			{
 				buckyClassOption = new OptionToggle(currentValue, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());
 				buckyClassIndex = AddOptionToggle(StringTable.nqc(60649), ref buckyClassOption);
@@ -87,12 +89,13 @@ internal class GeodesicSettings
 			else if (commandLineOption.Index == buckyIndex)
 			{
 				IsBucky = buckyOption.CurrentValue;
-				// The class toggle is registered only once. While BasePoint is still unset the
-				// prompt stays unchanged and this getter is reused. Here the toggle values are
-				// ordered TWO/ONE with current true, as in the constructor.
-				if (IsBucky && buckyClassIndex < 0)
+				// The class toggle is registered only once, the first time bucky mode is switched
+				// off. While BasePoint is still unset the prompt stays unchanged and this getter is
+				// reused. Here the toggle values are ordered TWO/ONE with current true for ONE, as in
+				// the constructor.
+				if (!IsBucky && buckyClassIndex < 0)
 				{
-					buckyClassOption = new OptionToggle(currentValue: true, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());
+					buckyClassOption = new OptionToggle(BuckyClassValue == BuckyClassTYPE.ONE, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());
 					buckyClassIndex = AddOptionToggle(StringTable.nqc(60605), ref buckyClassOption);
 				}
 			}

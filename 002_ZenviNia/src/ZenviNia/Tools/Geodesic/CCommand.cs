@@ -131,7 +131,9 @@ namespace ZenviNia.Tools.Geodesic
 				mOptTypeIndex= AddOptionList("Type", strs, currentTypeIndex);
 
 				bool currentClasstIndex = CCommand.GetGeodesicSphere.mBuckyClass == BuckyClassTYPE.ONE;
-				if (mBuckyBall)
+				// The class is offered only without bucky balls, since validate keeps those at
+				// class ONE.
+				if (!mBuckyBall)
 				{
 					mOptClass = new Rhino.Input.Custom.OptionToggle(currentClasstIndex, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());
 					mOptClassIndex = AddOptionToggle("Class", ref mOptClass);
@@ -158,13 +160,13 @@ namespace ZenviNia.Tools.Geodesic
 				else if (opt.Index == mOptBuckyIndex)
 				{
 					CCommand.GetGeodesicSphere.mBuckyBall= mOptBucky.CurrentValue;
-					// The Class toggle is added only once, the first time Bucky is switched on
+					// The Class toggle is added only once, the first time Bucky is switched off
 					// when it was absent at construction.
-					if (mBuckyBall && mOptClassIndex < 0)
+					if (!mBuckyBall && mOptClassIndex < 0)
 					{
 						// This toggle lists TWO first, like the one in the constructor, and
 						// processOptions reads true as ONE.
-						mOptClass = new Rhino.Input.Custom.OptionToggle(true, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());
+						mOptClass = new Rhino.Input.Custom.OptionToggle(CCommand.GetGeodesicSphere.mBuckyClass == BuckyClassTYPE.ONE, BuckyClassTYPE.TWO.ToString(), BuckyClassTYPE.ONE.ToString());
 						mOptClassIndex = AddOptionToggle("Class", ref mOptClass);
 					}
 				}
