@@ -221,6 +221,16 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void ggSrfRandomPointsEndsOnAFaceNarrowerThanTheEdgeMargins()
+        {
+            // A strip 0.2 wide with spacing 1 needs 2 points, but none lies 1/6 away from both long edges.
+            var run = System.Threading.Tasks.Task.Run(() => Typed.Run("PlaneSrf", "0,0,0", "10,0.2,0", "ggSrfRandomPoints", "S40194=1", "1"));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(60)));
+            Assert.Contains("ggSrfRandomPoints: Success", run.Result);
+            Assert.Equal(1, Doc.Objects.Count);
+        }
+
+        [Fact]
         public void ggVoronoiRandom()
         {
             string output = Typed.Run("PlaneSrf", "0,0,0", "4,3,0", "ggVoronoiRandom", "0.7", "1");

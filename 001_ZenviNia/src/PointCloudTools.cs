@@ -373,8 +373,11 @@ static class PointCloudTools
         double zrange = b.Max.Z - b.Min.Z;
         Random rnd = new Random();
         int count = 0;
-        // The loop runs until enough face points pass the edge test and has no attempt limit.
-        while (count < k_samplePoint)
+        int misses = 0;
+        // The loop runs until enough face points pass the edge test, or until 100000 tries in a
+        // row give no point, as on a face narrower than a third of r, where every point is too
+        // near an edge; then the points found so far are returned.
+        while (count < k_samplePoint && misses++ < 100000)
         {
             double xnew = b.Min.X + (rnd.NextDouble()) * xrange;
             double ynew = b.Min.Y + (rnd.NextDouble()) * yrange;
@@ -409,6 +412,7 @@ static class PointCloudTools
                     if (tooclose)
                     {
                         count++;
+                        misses = 0;
                         inPts.Add(p);
                     }
                 }

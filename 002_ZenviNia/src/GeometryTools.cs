@@ -238,9 +238,11 @@ internal static class GeometryTools
         double dz = brepBounds.Max.Z - brepBounds.Min.Z;
 
         Random grandRand = new Random();
-        // The loop only ends once enough points have passed the face and edge tests. The number of
-        // tries is not limited.
-        while (pointsCount < pointsToGenerate)
+        int misses = 0;
+        // The loop ends once enough points have passed the face and edge tests, or once 100000
+        // tries in a row have failed them, as on a face narrower than a third of pointDist, where
+        // every point is too near an edge; then the points found so far are returned.
+        while (pointsCount < pointsToGenerate && misses++ < 100000)
         {
             //Hit a random point within the bounds of the Brep
             //This boundary is a bit over-ambitious
@@ -285,6 +287,7 @@ internal static class GeometryTools
                     if (addPoint)
                     {
                         pointsCount++;
+                        misses = 0;
                         pointCollection.Add(closestPoint);
                     }
                 }
