@@ -689,9 +689,11 @@ internal class StructOcTreeLeaf
         }
         if (generation > 10)
         {
-            // When the cell gives up here, mLeaves is unchanged and the nodes passed in are not
-            // added to mNodes.
+            // When the cell gives up here, mLeaves is unchanged and the nodes passed in are kept
+            // in mNodes.
             mPreventOverflow = true;
+            for (int i = 0; i < nodes.Count; i++)
+                mNodes.Add(nodes[i].mID);
             return;//all points in nodes are within the tolerance of this point
         }
         // Any existing children are dropped, so the cell is rebuilt from nodes alone.
