@@ -182,10 +182,12 @@ internal class StructureIndex
     }
 
     /// <summary>
-    /// Needs supportNodeIndex to have been created before the first call.
+    /// The support index is built on first use, as the node index is.
     /// </summary>
     internal StructNode FindSupportNode(Point3d pt)
     {
+        if (this.supportNodeIndex == null)
+            this.supportNodeIndex = new SpatialIndex(this, false, this.PointTolerance);
         int fuzzynum = this.supportNodeIndex.Find(pt, this.supportNodeIndex.Tolerance);
         if (fuzzynum >= 1)
             return this.SupportNodes[fuzzynum];
@@ -285,6 +287,8 @@ internal class StructureIndex
                 node.Lines.Add(sl);
             this.supportNodeIndex.Remove(old);
         }
+        if (this.supportNodeIndex == null)
+            this.supportNodeIndex = new SpatialIndex(this, false, this.PointTolerance);
         this.supportNodeIndex.Insert(node, this.supportNodeIndex.Tolerance);
         return this.SupportNodes.Add(node);
     }

@@ -162,7 +162,9 @@ namespace ZenviNia.Structure
     }
     internal StructNode findPoint(Point3d coords)
     {
-      // mPointTree must already be set, since it is not created here.
+      // The point tree is built on first use, as the node tree is.
+      if (mPointTree == null)
+        mPointTree = new StructOctTree(this, false, mNodeTol);
       int id = mPointTree.Find(coords, mPointTree.mTol);
       if (id < 1)
         return null;
@@ -252,6 +254,8 @@ namespace ZenviNia.Structure
         mPointTree.Remove(prev);
       }
 
+      if (mPointTree == null)
+        mPointTree = new StructOctTree(this, false, mNodeTol);
       mPointTree.Insert(point, mPointTree.mTol);
       return mArrPoints.Add(point);
     }
