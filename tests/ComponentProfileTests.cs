@@ -221,6 +221,18 @@ namespace ZenviNia.Tests
             Assert.Empty(Solve.Out(unknown, 0));
         }
 
+        // The profile of a section property made from a section text, in metres.
+        private static string Described(string text) =>
+            Assert.IsAssignableFrom<ZenviNia.Structure.Props.StructPropSec>(Assert.Single(Solve.Out(Solve.Run(new ggCreateSectionProperty(), text, "Steel", "X"), 0))).Profile.StringSTEP();
+
+        [Fact]
+        public void SectionTextInInchesOrFeet()
+        {
+            // Keyword (S12708 is the stand-in's text for it), type with its unit, then depth, width and walls.
+            Assert.Contains("IFCRECTANGLEHOLLOWPROFILEDEF(.AREA.,'X',$,0.1016,0.2032,0.0254,", Described("S12708 RHS1inch 8 4 1 1"));
+            Assert.Contains("IFCRECTANGLEHOLLOWPROFILEDEF(.AREA.,'X',$,0.3048,0.6096,0.3048,", Described("S12708 RHS1ft 2 1 1 1"));
+        }
+
         [Fact]
         public void SweepProfile()
         {

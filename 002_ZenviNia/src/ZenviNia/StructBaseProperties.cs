@@ -662,11 +662,11 @@ namespace ZenviNia
           // The unit keywords in the second token are checked in sequence, and the last one that
           // matches sets uf.
           if (!splits[1].IndexOf("inch", System.StringComparison.CurrentCultureIgnoreCase).Equals(-1))
-            uf = 1;
+            uf = 0.0254;
           if (!splits[1].IndexOf(valleBex.mMetric, System.StringComparison.CurrentCultureIgnoreCase).Equals(-1))
             uf = 0.001;
           if (!splits[1].IndexOf("ft", System.StringComparison.CurrentCultureIgnoreCase).Equals(-1))
-            uf = 0.0254;
+            uf = 0.3048;
           if (!splits[1].IndexOf(valleBex.gl, System.StringComparison.CurrentCultureIgnoreCase).Equals(-1))
             uf = 0.3048;
           // The section type is the text before the first digit of the second token. For example,
