@@ -234,6 +234,13 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void HollowSectionTextWithFiveValues()
+        {
+            // Depth, web, flange, width and a fifth value: a hollow section 200 by 100 with 8 mm walls.
+            Assert.Contains("IFCRECTANGLEHOLLOWPROFILEDEF(.AREA.,'X',$,0.1,0.2,0.008,", Described("RHS200x8x10x100x0"));
+        }
+
+        [Fact]
         public void SweepProfile()
         {
             IGH_Goo rhs = Goo(Solve.Run(new GenerateRHS(), "R", 200.0, 100.0, 8.0));

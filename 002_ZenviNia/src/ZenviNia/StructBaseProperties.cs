@@ -288,9 +288,9 @@ namespace ZenviNia
             if (defUp.Length > 2)
             {
               // c keeps the last character read by any digit scan and is shared by the rules that
-              // follow. Each scan stops on the first non-digit, and that character decides whether
-              // an 'x' separator was found.
-              char c = ' ';
+              // follow; it stays '\0' while no scan has run. Each scan stops on the first non-digit,
+              // and that character decides whether an 'x' separator was found.
+              char c = '\0';
               int i = 3;
               // "R<width>x<depth>" gives a rectangle. For example, "R200x100" gives width 0.2 and
               // depth 0.1.
