@@ -241,6 +241,14 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void JoistTextIsSplitOnX()
+        {
+            // Depth, width and wall after the prefix: a hollow section 200 by 100 with 8 mm walls.
+            Assert.Contains("IFCRECTANGLEHOLLOWPROFILEDEF(.AREA.,'X',$,0.1,0.2,0.008,", Described("Joist200x100x8"));
+            Assert.Contains("IFCRECTANGLEHOLLOWPROFILEDEF(.AREA.,'X',$,0.1,0.2,0.008,", Described("HQQ200x100x8"));
+        }
+
+        [Fact]
         public void SweepProfile()
         {
             IGH_Goo rhs = Goo(Solve.Run(new GenerateRHS(), "R", 200.0, 100.0, 8.0));

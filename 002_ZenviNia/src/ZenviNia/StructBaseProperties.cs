@@ -553,11 +553,12 @@ namespace ZenviNia
                     double.Parse(splits[3], valleBex.CurrentNumberFormat) * 0.001, double.Parse(splits[2], valleBex.CurrentNumberFormat) * 0.001, 0);
                 }
               }
-              // This rule and the next two use double.Parse without a count check. Malformed or
-              // short text throws instead of falling through to later rules.
+              // This rule and the next two split the text after the prefix on 'x' into depth, width
+              // and thickness, and use double.Parse without a count check. Malformed or short text
+              // throws instead of falling through to later rules.
               if (defUp.StartsWith("Joist"))
               {
-                splits = defUp.Substring(7).Split(" -,.".ToCharArray());
+                splits = defUp.Substring(5).Split("xX".ToCharArray());
                 double d = double.Parse(splits[0], valleBex.CurrentNumberFormat) * 0.001;
                 double w1 = double.Parse(splits[1], valleBex.CurrentNumberFormat) * 0.001;
                 double w2 = double.Parse(splits[2], valleBex.CurrentNumberFormat) * 0.001;
@@ -565,7 +566,7 @@ namespace ZenviNia
               }
               if (defUp.StartsWith("HLQ"))
               {
-                splits = defUp.Substring(7).Split(" -,.".ToCharArray());
+                splits = defUp.Substring(3).Split("xX".ToCharArray());
                 double d = double.Parse(splits[0], valleBex.CurrentNumberFormat) * 0.001;
                 double w1 = double.Parse(splits[1], valleBex.CurrentNumberFormat) * 0.001;
                 double w2 = double.Parse(splits[2], valleBex.CurrentNumberFormat) * 0.001;
@@ -573,7 +574,7 @@ namespace ZenviNia
               }
               if (defUp.StartsWith("HQQ"))
               {
-                splits = defUp.Substring(2).Split(" -,.".ToCharArray());
+                splits = defUp.Substring(3).Split("xX".ToCharArray());
                 double d = double.Parse(splits[0], valleBex.CurrentNumberFormat) * 0.001;
                 double w1 = double.Parse(splits[1], valleBex.CurrentNumberFormat) * 0.001;
                 double w2 = double.Parse(splits[2], valleBex.CurrentNumberFormat) * 0.001;
