@@ -249,6 +249,15 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void JDTaperTextReadsAfterThePrefix()
+        {
+            // Depth 200 with widths 10 and 100 after "JD": swept along the 3000 beam, a trapezoid of 200 x 110 / 2.
+            var sec = Solve.Run(new ggCreateSectionProperty(), "JD200x10x100", "Steel", "X");
+            var swept = (Brep)Assert.Single(Solve.Out(Solve.Run(new SweepProfile(), Beam(), Goo(sec)), 0));
+            Assert.Equal(200 * 110 / 2 * 3000.0, VolumeMassProperties.Compute(swept).Volume, 0);
+        }
+
+        [Fact]
         public void SweepProfile()
         {
             IGH_Goo rhs = Goo(Solve.Run(new GenerateRHS(), "R", 200.0, 100.0, 8.0));

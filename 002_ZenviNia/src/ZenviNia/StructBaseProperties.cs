@@ -602,7 +602,7 @@ namespace ZenviNia
               // Parse exceptions propagate to the caller.
               if (defUp.StartsWith("JD"))
               {
-                splits = defUp.Substring(5).Split("xX".ToCharArray());
+                splits = defUp.Substring(2).Split("xX".ToCharArray());
                 double d = double.Parse(splits[0], valleBex.CurrentNumberFormat) * 0.001;
                 double t = double.Parse(splits[1], valleBex.CurrentNumberFormat) * 0.001;
                 double ft = double.Parse(splits[2], valleBex.CurrentNumberFormat) * 0.001;
