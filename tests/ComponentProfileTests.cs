@@ -258,6 +258,13 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void GameTextReadsAfterThePrefix()
+        {
+            // Width 200 and depth 100 follow the prefix, as for Field.
+            Assert.EndsWith("=IFCRECTANGLEPROFILEDEF(.AREA.,'X',$,0.1,0.2);", Described("Game200x100"));
+        }
+
+        [Fact]
         public void SweepProfile()
         {
             IGH_Goo rhs = Goo(Solve.Run(new GenerateRHS(), "R", 200.0, 100.0, 8.0));

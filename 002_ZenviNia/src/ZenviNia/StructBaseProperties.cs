@@ -355,7 +355,7 @@ namespace ZenviNia
               else if (defUp.StartsWith("Game"))
               {
                 pResult = true;
-                i = 6;
+                i = 4;
               }
               // The first number is passed as the first rectangle dimension and the second number
               // as the second. This is the opposite order to the "R" rule above.
