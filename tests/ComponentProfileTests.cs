@@ -311,6 +311,18 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void ProfileOnCurveFaceWithoutFillets()
+        {
+            // Neither the middle curve nor the centroid: the IPE300's face without its root fillets, where the filleted face lies.
+            IGH_Goo ipe = Goo(Solve.Run(new ggCreateSectionProperty(), Goo(Solve.Run(new ggCatalogueProfileSearch(), "EuroProfile", "IPE300")), "Steel", "B"));
+            var plain = Assert.IsType<Brep>(Assert.Single(Solve.Out(Solve.Run(new ProfileOnCurve(), ipe, Beam(), 0.0, null, null, null, false, false), 0)));
+            var filleted = Assert.IsType<Brep>(Assert.Single(Solve.Out(Solve.Run(new ProfileOnCurve(), ipe, Beam(), 0.0, null, null, null, false, true), 0)));
+            BoundingBox box = plain.GetBoundingBox(true), expected = filleted.GetBoundingBox(true);
+            Assert.Equal(0, box.Max.X - box.Min.X, 6);
+            Assert.Equal(expected.Min.DistanceTo(box.Min) + expected.Max.DistanceTo(box.Max), 0, 6);
+        }
+
+        [Fact]
         public void baInsertPoint()
         {
             Assert.Equal("CENTROID", Goo(Solve.Run(new baInsertPoint(), 10)).ToString());

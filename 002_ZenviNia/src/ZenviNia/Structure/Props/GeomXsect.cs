@@ -223,6 +223,7 @@ namespace ZenviNia.Structure.Props
                 {
                     cappedBrep = BrepUtilities.ExtrudeFaces(plainSectionBrep, Vector3d.YAxis, true, tol);
                     cappedBrep.Transform(trFromWorldYZ);
+                    plainSectionBrep.Transform(trFromWorldYZ);
                 }
                 else
                 {
