@@ -42,6 +42,10 @@ namespace ZenviNia.Structure.Props
                 cappedFilletMesh = g.cappedFilletMesh.DuplicateMesh();
             if (g.filletMesh != null)
                 filletMesh = g.filletMesh.DuplicateMesh();
+            if (g.cappedMesh != null)
+                cappedMesh = g.cappedMesh.DuplicateMesh();
+            if (g.plainMesh != null)
+                plainMesh = g.plainMesh.DuplicateMesh();
             OuterCurves = g.OuterCurves;
             InnerCurves = g.InnerCurves;
             ProfileName = g.ProfileName;
