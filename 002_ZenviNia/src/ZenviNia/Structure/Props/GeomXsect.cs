@@ -46,8 +46,8 @@ namespace ZenviNia.Structure.Props
                 cappedMesh = g.cappedMesh.DuplicateMesh();
             if (g.plainMesh != null)
                 plainMesh = g.plainMesh.DuplicateMesh();
-            OuterCurves = g.OuterCurves;
-            InnerCurves = g.InnerCurves;
+            OuterCurves = g.OuterCurves.ConvertAll<Curve>(delegate (Curve c) { return c.DuplicateCurve(); });
+            InnerCurves = g.InnerCurves.ConvertAll<Curve>(delegate (Curve c) { return c.DuplicateCurve(); });
             ProfileName = g.ProfileName;
         }
         internal GeomXsect()
