@@ -11,7 +11,7 @@ namespace ZenviNia.Structure.Props
 	/// <summary>
 	/// I-section with sloped flanges. Depth is stored in LocalCentroidU and overall width in
 	/// LocalCentroidV. The outline is built from the precomputed fillet, root, tip and arc-end
-	/// points, which are only filled in by the catalogue constructor.
+	/// points, which only the catalogue constructor fills in; scale and extrapSect2d carry them over.
 	/// </summary>
 	public class StructINUFlange : StructIProperties
     {
@@ -114,8 +114,8 @@ namespace ZenviNia.Structure.Props
 			double b = LocalCentroidU + (a.LocalCentroidU - LocalCentroidU) * scale;
 			double c = LocalCentroidV + (a.LocalCentroidV - LocalCentroidV) * scale;
 			// FlangeOffset is rederived from the new width, e.g. width 200 and web 8 give (200 -
-			// 8) / 4 = 48. The outline points are not carried over.
-			return new StructINUFlange(b, c, WebThick, cmd, RootRadius, RootRadius2, WebHeight, (c - WebThick) / 4);
+			// 8) / 4 = 48. The outline points are carried over by carryOutline.
+			return carryOutline(new StructINUFlange(b, c, WebThick, cmd, RootRadius, RootRadius2, WebHeight, (c - WebThick) / 4));
 		}
 
 		/// <summary>
@@ -123,7 +123,28 @@ namespace ZenviNia.Structure.Props
 		/// </summary>
 		public override StructBaseProperties extrapSect2d(double scale)
 		{
-			return new StructINUFlange(LocalCentroidU * scale, LocalCentroidV * scale, WebThick, cmd, RootRadius, RootRadius2, WebHeight, (LocalCentroidV * scale - WebThick)/4);
+			return carryOutline(new StructINUFlange(LocalCentroidU * scale, LocalCentroidV * scale, WebThick, cmd, RootRadius, RootRadius2, WebHeight, (LocalCentroidV * scale - WebThick)/4));
+		}
+
+		/// <summary>
+		/// Gives r, a section of new depth and width with this section's web, flange and radii, this
+		/// section's outline points moved with the faces they lie on: the root, tip and arc-end
+		/// points near the flange tip with the outer corner, the fillet start beside the web with
+		/// the flange only. The straight part of the web grows with the depth.
+		/// </summary>
+		private StructINUFlange carryOutline(StructINUFlange r)
+		{
+			double du = (r.LocalCentroidU - LocalCentroidU) / 2, dv = (r.LocalCentroidV - LocalCentroidV) / 2;
+			r.WebHeight = WebHeight + 2 * du;
+			r.FilletStartY = FilletStartY;
+			r.FilletStartZ = FilletStartZ + du;
+			r.RootY = RootY + dv;
+			r.RootZ = RootZ + du;
+			r.TipY = TipY + dv;
+			r.TipZ = TipZ + du;
+			r.ArcEndY = ArcEndY + dv;
+			r.ArcEndZ = ArcEndZ + du;
+			return r;
 		}
 
 		/// <summary>
