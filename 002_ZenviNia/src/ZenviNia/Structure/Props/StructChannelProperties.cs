@@ -81,10 +81,10 @@ namespace ZenviNia.Structure.Props
         public override StructBaseProperties extrapSect2d(StructBaseProperties sect2, double scale)
         {
             StructChannelProperties another = (StructChannelProperties)sect2;
-            // This uses the ratio of the two depths times scale, not the linear blend used for
-            // circular sections; thicknesses are kept unchanged.
-            double d = (LocalCentroidU / another.LocalCentroidU) * scale;
-            double e = (LocalCentroidV / another.LocalCentroidV) * scale;
+            // Blends depth and width linearly toward sect2 (scale 0 keeps this one, 1 gives
+            // sect2's); thicknesses are kept unchanged.
+            double d = LocalCentroidU + (another.LocalCentroidU - LocalCentroidU) * scale;
+            double e = LocalCentroidV + (another.LocalCentroidV - LocalCentroidV) * scale;
             return new StructChannelProperties("", d, e, WebThickness, FlangeThickness);
         }
         public override StructBaseProperties extrapSect2d(double scale)
