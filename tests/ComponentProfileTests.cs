@@ -265,6 +265,14 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void IfcTextSectionKeepsItsRadii()
+        {
+            // An IFC line in the document's millimetres gives a section property in metres, its radii too.
+            Func<string, string> step = t => Assert.IsAssignableFrom<ZenviNia.Structure.Props.StructPropSec>(Solve.Out(Solve.Run(new ggCreateSectionProperty(), t, "Steel", "X"), 0)[0]).Profile.StringSTEP();
+            Assert.EndsWith("'X',$,0.2,0.075,0.008,0.008,0.012,0.006,$);", step("#1=IFCUSHAPEPROFILEDEF(.AREA.,'U',$,200.,75.,8.,8.,12.,6.,$,$);"));
+        }
+
+        [Fact]
         public void SweepProfile()
         {
             IGH_Goo rhs = Goo(Solve.Run(new GenerateRHS(), "R", 200.0, 100.0, 8.0));

@@ -82,18 +82,18 @@ namespace ZenviNia.Structure.Props
         {
             StructChannelProperties another = (StructChannelProperties)sect2;
             // Blends depth and width linearly toward sect2 (scale 0 keeps this one, 1 gives
-            // sect2's); thicknesses are kept unchanged.
+            // sect2's); thicknesses, radii and the flange taper are kept unchanged.
             double d = LocalCentroidU + (another.LocalCentroidU - LocalCentroidU) * scale;
             double e = LocalCentroidV + (another.LocalCentroidV - LocalCentroidV) * scale;
-            return new StructChannelProperties("", d, e, WebThickness, FlangeThickness);
+            return new StructChannelProperties("", d, e, WebThickness, FlangeThickness, FilletRadius, EdgeRadius, FlangeAngle) { PivotY = PivotY };
         }
         public override StructBaseProperties extrapSect2d(double scale)
         {
-            return new StructChannelProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness, FlangeThickness);
+            return new StructChannelProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness, FlangeThickness, FilletRadius, EdgeRadius, FlangeAngle) { PivotY = PivotY };
         }
         public override StructBaseProperties scale(double scale)
         {
-            return new StructChannelProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness * scale, FlangeThickness * scale);
+            return new StructChannelProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness * scale, FlangeThickness * scale, FilletRadius * scale, EdgeRadius * scale, FlangeAngle) { PivotY = PivotY * scale };
         }
         protected override void genGeomXSectWorker(bool forceSecCentroid, double tol)
         {
