@@ -47,8 +47,8 @@ namespace ZenviNia.Structure.Props
       }
       public override string ToString() => mIsCatalogue ? mName : StringTable.GetString(6216) + LocalCentroidU.ToString(valleBex.CurrentNumberFormat) + StringTable.GetString(6210) + LocalCentroidV.ToString(valleBex.CurrentNumberFormat) + StringTable.GetString(6210) + WebThickness.ToString(valleBex.CurrentNumberFormat) + StringTable.GetString(6210) + FlangeThickness.ToString(valleBex.CurrentNumberFormat);
       /// <summary>
-      /// Interpolates only the two overall dimensions; thicknesses and spacing are kept from this
-      /// section. Scale 0.5 between U=100 and U=150 gives 125.
+      /// Interpolates only the two overall dimensions; thicknesses, radii and spacing are kept from
+      /// this section. Scale 0.5 between U=100 and U=150 gives 125.
       /// </summary>
       public override StructBaseProperties extrapSect2d(StructBaseProperties sect2, double scale)
       {
@@ -57,18 +57,19 @@ namespace ZenviNia.Structure.Props
          // the constructor's depth argument, so the order stays U then V.
          double totwidth = LocalCentroidU + (ap.LocalCentroidU - LocalCentroidU) * scale;
          double totdepth = LocalCentroidV + (ap.LocalCentroidV - LocalCentroidV) * scale;
-         return new StructAngleDoubleProperties("", totwidth, totdepth, WebThickness, FlangeThickness, Spacing);
+         return new StructAngleDoubleProperties("", totwidth, totdepth, WebThickness, FlangeThickness, Spacing) { RootRadiusValue = RootRadiusValue, EdgeRadiusValue = EdgeRadiusValue };
       }
       /// <summary>
-      /// Scales the overall dimensions only; unlike scale, thicknesses and spacing stay unchanged.
+      /// Scales the overall dimensions only; unlike scale, thicknesses, radii and spacing stay
+      /// unchanged.
       /// </summary>
       public override StructBaseProperties extrapSect2d(double scale)
       {
-         return new StructAngleDoubleProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness, FlangeThickness, Spacing);
+         return new StructAngleDoubleProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness, FlangeThickness, Spacing) { RootRadiusValue = RootRadiusValue, EdgeRadiusValue = EdgeRadiusValue };
       }
       public override StructBaseProperties scale(double scale)
       {
-         return new StructAngleDoubleProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness * scale, FlangeThickness * scale, Spacing * scale);
+         return new StructAngleDoubleProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness * scale, FlangeThickness * scale, Spacing * scale) { RootRadiusValue = RootRadiusValue * scale, EdgeRadiusValue = EdgeRadiusValue * scale };
       }
       /// <summary>
       /// Each outline is mirrored about XY, shifted by V/2, then duplicated and mirrored about ZX

@@ -71,17 +71,17 @@ namespace ZenviNia.Structure.Props
         /// <returns>Profile at specified x axis</returns>
         public override StructBaseProperties extrapSect2d(StructBaseProperties sect2, double scale)
         {
-            // Only the leg lengths are interpolated. Thicknesses are kept, and the root and edge
-            // radii are dropped to zero because the shorter constructor is used.
+            // Only the leg lengths are interpolated. Thicknesses and the root and edge radii are
+            // kept.
             StructAngleProperties c = (StructAngleProperties)sect2;
             double d = LocalCentroidU + (c.LocalCentroidU - LocalCentroidU) * scale, w = LocalCentroidV + (c.LocalCentroidV - LocalCentroidV) * scale;
-            return new StructAngleProperties("", d, w, WebThickness, FlangeThickness);
+            return new StructAngleProperties("", d, w, WebThickness, FlangeThickness, RootRadiusValue, EdgeRadiusValue);
         }
-        public override StructBaseProperties extrapSect2d(double scale) { return new StructAngleProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness, FlangeThickness); }
+        public override StructBaseProperties extrapSect2d(double scale) { return new StructAngleProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness, FlangeThickness, RootRadiusValue, EdgeRadiusValue); }
         /// <summary>
-        /// Thicknesses scale but the radii are not carried over, so the result is sharp-cornered.
+        /// Thicknesses and radii scale with the legs.
         /// </summary>
-        public override StructBaseProperties scale(double scale) { return new StructAngleProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness * scale, FlangeThickness * scale); }
+        public override StructBaseProperties scale(double scale) { return new StructAngleProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness * scale, FlangeThickness * scale, RootRadiusValue * scale, EdgeRadiusValue * scale); }
         protected Curve getCurve(bool fillet)
         {
             PolyCurve pc = new PolyCurve();

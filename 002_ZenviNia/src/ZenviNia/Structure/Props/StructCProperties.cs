@@ -47,10 +47,7 @@ namespace ZenviNia.Structure.Props
             return new StructCProperties("", d, w, g, WebThick, FilletRadius);
         }
         public override StructBaseProperties extrapSect2d(double scale) { return new StructCProperties("", LocalCentroidU * scale, LocalCentroidV * scale, Girth * scale, WebThick * scale, FilletRadius); }
-        /// <summary>
-        /// The fillet radius is not scaled here even though the other dimensions are.
-        /// </summary>
-        public override StructBaseProperties scale(double scale) { return new StructCProperties("", LocalCentroidU * scale, LocalCentroidV * scale, Girth * scale, WebThick * scale, FilletRadius); }
+        public override StructBaseProperties scale(double scale) { return new StructCProperties("", LocalCentroidU * scale, LocalCentroidV * scale, Girth * scale, WebThick * scale, FilletRadius * scale); }
 
         protected override Curve getCurve(bool fillets)
         {

@@ -223,7 +223,7 @@ namespace ZenviNia.Structure.Props
         }
         public override StructBaseProperties scale(double scale)
         {
-            return new StructZProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness, FlangeThickness, RootRadius, ToeRadius);
+            return new StructZProperties("", LocalCentroidU * scale, LocalCentroidV * scale, WebThickness * scale, FlangeThickness * scale, RootRadius * scale, ToeRadius * scale);
         }
         /// <summary>
         /// Dimensions are multiplied by scale on export. The profile's StepId is appended to the
