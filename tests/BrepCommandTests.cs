@@ -292,6 +292,20 @@ namespace ZenviNia.Tests
             Assert.All(lines, l => Assert.InRange(l.GetLength(), 2000, 8000));
         }
 
+        // The second command of each run puts the saved packing options back to their defaults and is cancelled.
+        private static readonly string[] PackDefaults = { "ggPackPolygons", "Pollyhedron=WeairePhelan", "Nature=WireFrame", "PolyhedronSize=20000", "", "cancel" };
+
+        [Fact]
+        public void ggPackPolygonsStaggeredRowsStayOverTheBox()
+        {
+            // Bisymmetric hendecahedra of size 1000 round a 4000 box: alternate rows are staggered 1000 along x and back.
+            string output = Run(new[] { "Box", "0,0,0", "4000,4000,0", "4000", "ggPackPolygons", "Pollyhedron=BiSymmetricHendecahedron", "Nature=Planar", "PolyhedronSize=1000", "", "1" }, PackDefaults);
+            Assert.Contains("ggPackPolygons: Success", output);
+            List<Brep> cells = All<Brep>().Skip(1).ToList();
+            Assert.NotEmpty(cells);
+            Assert.All(cells, c => Assert.InRange(c.GetBoundingBox(true).Center.X, -2000, 8000));
+        }
+
         // A 10 x 10 square of lines with one diagonal (#1 to #5), in metres.
         private static readonly string[] Network = { "Line", "0,0,0", "10,0,0", "Line", "10,0,0", "10,10,0", "Line", "10,10,0", "0,10,0", "Line", "0,10,0", "0,0,0", "Line", "0,0,0", "10,10,0" };
 

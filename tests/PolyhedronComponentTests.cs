@@ -161,6 +161,15 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void TessellationStaggeredRowsStayOverTheBox()
+        {
+            // Bisymmetric hendecahedra: alternate rows are staggered one size along x and back, so every row covers the box.
+            List<Brep> cells = Breps(Solve.Run(new Tessellation(), new List<Brep> { Box(4) }, 1.0, (int)Polys.BiSymmetricHendecahedron, (int)Arrange.Grid, (int)Nature.Planar));
+            Assert.NotEmpty(cells);
+            Assert.All(cells, c => Assert.InRange(c.GetBoundingBox(true).Center.X, -2, 8));
+        }
+
+        [Fact]
         public void TessellationWithoutShapesGivesNothing()
         {
             Tessellation c = Solve.Run(new Tessellation(), new List<Brep>(), 1.0);

@@ -188,6 +188,7 @@ internal class PatternBuilder {
             } else {
                 while (dbl <= maxX) {
                     double i = y;
+                    bool reverse = false;
                     while (i <= maxY) {
                         double j = minZ;
                         while (j <= maxZ) {
@@ -200,13 +201,11 @@ internal class PatternBuilder {
                                 placer(transform * tr, tr);
                             }
                             j += cellSizeZ;
-                            // With a valid transform, the stagger is added on every z step and
-                            // again on every y step, and dbl is only reset from x when the column
-                            // ends. The shift therefore builds up through the whole column.
-                            dbl += staggerOffset;
                         }
                         i += cellSizeY;
-                        dbl += staggerOffset;
+                        // As above, alternate rows swing x by staggerOffset and back.
+                        if (reverse) { reverse = false; dbl -= staggerOffset; }
+                        else {reverse = true; dbl += staggerOffset; }
                     }
                     x += cellSizeX;
                     dbl = x;

@@ -257,6 +257,7 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
                     while (dbX <= x)
                     {
                         dbY = dbLoopY0;
+                        bool oTemp = false;
                         while (dbY <= y)
                         {
                             dbZ = dbLoopZ;
@@ -273,11 +274,21 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
                                 dbZ += dZ;
                             }
                             dbY += dY;
-                            dbX += dYx;
+                            // Zig-zags by dYx as in the unoriented loops above.
+                            if (oTemp)
+                            {
+                                oTemp = false;
+                                dbX -= dYx;
+                            }
+                            else
+                            {
+                                oTemp = true;
+                                dbX += dYx;
+                            }
                         }
                         dbLoopX0 += dX;
                         dbX = dbLoopX0;
-                        // In the oriented skew, Y starts also drift by dXy on each X column.
+                        // In the oriented skew, Y starts drift by dXy on each X column.
                         dbLoopY0 += dXy;
                     }
                 }
