@@ -306,6 +306,17 @@ namespace ZenviNia.Tests
             Assert.All(cells, c => Assert.InRange(c.GetBoundingBox(true).Center.X, -2000, 8000));
         }
 
+        [Fact]
+        public void ggPackPolygonsSingleFacesOpensTheWeairePhelanCells()
+        {
+            // 27 units of six fourteen-faced cells round a 1000 box: the first of each unit is closed, the other five keep a subset of their faces, open.
+            string output = Run(new[] { "Box", "0,0,0", "1000,1000,0", "1000", "ggPackPolygons", "Nature=SingleFaces", "PolyhedronSize=1000", "", "1" }, PackDefaults);
+            Assert.Contains("ggPackPolygons: Success", output);
+            List<Brep> cells = All<Brep>().Skip(1).ToList();
+            Assert.Equal(162, cells.Count);
+            Assert.Equal(27, cells.Count(c => c.IsSolid));
+        }
+
         // A 10 x 10 square of lines with one diagonal (#1 to #5), in metres.
         private static readonly string[] Network = { "Line", "0,0,0", "10,0,0", "Line", "10,0,0", "10,10,0", "Line", "10,10,0", "0,10,0", "Line", "0,10,0", "0,0,0", "Line", "0,0,0", "10,10,0" };
 

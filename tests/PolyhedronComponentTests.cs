@@ -170,6 +170,15 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void TessellationSingleFacesOpensTheWeairePhelanCells()
+        {
+            // 27 units of six fourteen-faced cells: the first of each unit is closed, the other five keep a subset of their faces, open.
+            List<Brep> cells = Breps(Solve.Run(new Tessellation(), new List<Brep> { Box(1) }, 1.0, (int)Polys.WeairePhelan, (int)Arrange.Grid, (int)Nature.SingleFaces));
+            Assert.Equal(162, cells.Count);
+            Assert.Equal(27, cells.Count(c => c.IsSolid));
+        }
+
+        [Fact]
         public void TessellationWithoutShapesGivesNothing()
         {
             Tessellation c = Solve.Run(new Tessellation(), new List<Brep>(), 1.0);

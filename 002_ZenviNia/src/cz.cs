@@ -59,7 +59,7 @@ internal class PatternBuilder {
             // Original is the first pattern, the one the Type input defaults to (value 0).
             case Polys.Original:
             case Polys.WeairePhelan:
-                r = new WeairePhelanPattern(size, tol); break;
+                r = new WeairePhelanPattern(size, tol, natureType); break;
             case Polys.CantitruncatedCubic:
                 r = new CrossCell(size, tol); break;
             case Polys.CantitruncatedAltCubic:
@@ -367,13 +367,14 @@ internal class WeairePhelanPattern : PatternBuilder {
     SnubCubeSolid solid0 = null, solid1 = null, solid2 = null, solid3 = null, solid4 = null, solid5 = null;
     System.Drawing.Color colour0 = valleBex.contourColour(0), colour1 = valleBex.contourColour(1.0 / 7), colour2 = valleBex.contourColour(2.0 / 7), colour3 = valleBex.contourColour(3.0 / 7), colour4 = valleBex.contourColour(4.0 / 7), colour5 = valleBex.contourColour(5.0 / 7), colour6 = valleBex.contourColour(6.0 / 7), colour7 = valleBex.contourColour(1);
 
-    internal WeairePhelanPattern(double size, double tol) : base(size, tol) {
+    internal WeairePhelanPattern(double size, double tol, Nature natureType) : base(size, tol) {
+        nature = natureType;
         solid0 = new SnubCubeSolid(cellSize, 0, tol);
         radiusA = solid0.RadiusA; radiusB = solid0.RadiusB; radiusC = solid0.RadiusC; offsetA = solid0.OffsetA; offsetB = solid0.OffsetB; radiusD = solid0.RadiusD; offsetC = solid0.OffsetC; offsetD = solid0.OffsetD; radiusE = solid0.RadiusE; offsetE = solid0.OffsetE;
         dodecahedronA = new Dodecahedron2(cellSize, tol);
         dodecahedronB = new Dodecahedron2(cellSize, tol);
-        // nature is still unset while the constructor runs, because BuildPattern sets it later, so
-        // this test always sees the default value.
+        // nature is set above, ahead of BuildPattern, so that SingleFaces builds each solid from
+        // its own faces.
         if (nature == Nature.SingleFaces) {
             solid1 = new SnubCubeSolid(cellSize, 1, tol); solid2 = new SnubCubeSolid(cellSize, 2, tol); solid3 = new SnubCubeSolid(cellSize, 3, tol); solid4 = new SnubCubeSolid(cellSize, 4, tol); solid5 = new SnubCubeSolid(cellSize, 5, tol);
         } else {

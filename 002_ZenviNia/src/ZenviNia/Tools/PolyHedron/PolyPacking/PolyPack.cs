@@ -78,7 +78,7 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
                 // Original is the first pattern, the one the Type input defaults to (value 0).
                 case Polys.Original:
                 case Polys.WeairePhelan:
-                    polypack = new WeairePhelan(size, tol);
+                    polypack = new WeairePhelan(size, tol, nature);
                     break;
                 case Polys.CantitruncatedCubic:
                     polypack = new CantitruncatedCubic(size, tol);

@@ -34,8 +34,9 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
         private Color mCol6 = valleBex.contourColour(5d / 7);
         private Color mCol7 = valleBex.contourColour(6d / 7);
         private Color mCol8 = valleBex.contourColour(1);
-        internal WeairePhelan(double size, double tol) : base(size, tol)
+        internal WeairePhelan(double size, double tol, Nature nature) : base(size, tol)
         {
+            mNature = nature;
             mTetrakaidecahedron = new Tetrakaidecahedron(mSize, 0, tol);
             // The x1..x10 dimensions are read from the first tetrakaidecahedron before any
             // transform is applied, so they describe the cell in its construction pose. Every
