@@ -133,6 +133,29 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void curveNetworkForceEqLength_ACornerSplitTurningTheOtherWayKeepsTheBoundaryChain()
+        {
+            // Corner splits whose other fixed neighbour comes before the boundary node: the new
+            // boundary midpoint must join the chain, or a later split runs off it and fails, and its
+            // link must name its own member, or a later split rewires another one and lines cross.
+            var net = Net(5, 15, new Point3d(3.1, 3.2, 0));
+            net.Add(new LineCurve(new Point3d(15, 6, 0), new Point3d(12, 9, 0)));
+            net.Add(new LineCurve(new Point3d(15, 3, 0), new Point3d(12, 6, 0)));
+            var c = Solve.Run(new curveNetworkForceEqLength(), net, null, 7);
+            Assert.Empty(c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.NotEmpty(Solve.Out(c, 0));
+
+            net = Net(5, 15, new Point3d(1.8, 2.9, 0));
+            net.Add(new LineCurve(new Point3d(15, 0, 0), new Point3d(12, 3, 0)));
+            var lines = Solve.Out(Solve.Run(new curveNetworkForceEqLength(), net, null, 7), 0).Cast<Curve>().Select(x => new Line(x.PointAtStart, x.PointAtEnd)).ToList();
+            Assert.NotEmpty(lines);
+            for (int i = 0; i < lines.Count; i++)
+                for (int j = i + 1; j < lines.Count; j++)
+                    if (Rhino.Geometry.Intersect.Intersection.LineLine(lines[i], lines[j], out double a, out double b, 1e-9, true))
+                        Assert.False(a > 1e-6 && a < 1 - 1e-6 && b > 1e-6 && b < 1 - 1e-6, lines[i] + " crosses " + lines[j]);
+        }
+
+        [Fact]
         public void curveNetworkForceDensity_NeedsFourCurves()
         {
             var c = Solve.Run(new curveNetworkForceDensity(), Net().Take(3).ToList());

@@ -1197,8 +1197,18 @@ internal static class MeshUtilities
                                             edgeNode2.Branches[0] = branch;
                                             edgeNode2.Branches[1] = neighbour.Branches[0];
                                             edgeNode2.Neighbors.Add(new PositionedNode(branch, 0, 0));
-                                            edgeNode2.Neighbors.Add(new PositionedNode(newNode, 0, elementId + 2));
+                                            edgeNode2.Neighbors.Add(new PositionedNode(newNode, 0, elementId + 3));
                                             edgeNode2.Neighbors.Add(new PositionedNode(neighbour.Branches[0], 0, 0));
+                                            branch = neighbour.Branches[0];
+                                            branch.Branches[0] = edgeNode2;
+                                            for (int n = 0; n < branch.Neighbors.Count; n++)
+                                            {
+                                                if (branch.Neighbors[n].Node.objectId == edgeNode2.Branches[0].objectId)
+                                                {
+                                                    branch.Neighbors[n].Node = edgeNode2;
+                                                    break;
+                                                }
+                                            }
 
                                             int index = 0;
                                             for (; index < opposite.Neighbors.Count; index++)

@@ -1246,8 +1246,18 @@ namespace ZenviNia.Geometry
                                                 perimNew2.mPerimNeighbours[0] = otherPerim;
                                                 perimNew2.mPerimNeighbours[1] = neighbour.mPerimNeighbours[0];
                                                 perimNew2.neighbours.Add(new NeighbourNode(otherPerim, 0, 0));
-                                                perimNew2.neighbours.Add(new NeighbourNode(node_int, 0, elemIDCount + 2));
+                                                perimNew2.neighbours.Add(new NeighbourNode(node_int, 0, elemIDCount + 3));
                                                 perimNew2.neighbours.Add(new NeighbourNode(neighbour.mPerimNeighbours[0], 0, 0));
+                                                otherPerim = neighbour.mPerimNeighbours[0];
+                                                otherPerim.mPerimNeighbours[0] = perimNew2;
+                                                for (int k = 0; k < otherPerim.neighbours.Count; k++)
+                                                {
+                                                    if (otherPerim.neighbours[k].node.mID == perimNew2.mPerimNeighbours[0].mID)
+                                                    {
+                                                        otherPerim.neighbours[k].node = perimNew2;
+                                                        break;
+                                                    }
+                                                }
 
                                                 int adjacentIndex = 0;
                                                 for (; adjacentIndex < nodeAdjacent.neighbours.Count; adjacentIndex++)
