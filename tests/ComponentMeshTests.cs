@@ -203,6 +203,20 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void MeshInflateParams_ScalesThePressureAdjustmentByTheUnitOnly()
+        {
+            // 1 kPa with 0.001 kPa inflates as 1000 Pa with 1 Pa does, and Verify Results does not change it.
+            double Middle(double e, double adjust, int unit, bool verify)
+            {
+                IGH_Goo goo = Solve.Run(new MeshInflateParams(), e, null, adjust, unit, verify).Params.Output[0].VolatileData.AllData(true).Single();
+                return First<Mesh>(Solve.Run(new inflateMesh(), Grid(), 2.0, null, null, null, null, goo)).Vertices[24].Z;
+            }
+            double pa = Middle(1000, 1, 0, true);
+            Assert.Equal(pa, Middle(1, 0.001, 1, true), 6);
+            Assert.Equal(pa, Middle(1000, 1, 0, false), 6);
+        }
+
+        [Fact]
         public void inflateMesh_RaisesTheMiddleAndKeepsTheNakedEdges()
         {
             // The result keeps the input's faces, so vertex i must still be vertex i.

@@ -59,9 +59,9 @@ namespace ZenviNia.GH.BullAnt
             }
             if (u != Units.Stress.Pascal)
                 dFactor = 1 / Units.GetPressureUnitFactor(u);
-            // Only decay time is unit scaled; when Verify Results is false the pressure adjustment
-            // is multiplied by 16.02, so 0 stays 0.
-            InflateParams ip = new InflateParams(decayTime.Value * dFactor, poisson.Value, pres.Value * (verify.Value? 1.0 : 16.02));
+            // Decay time and pressure adjustment are both unit scaled. Verify Results is read but
+            // InflateParams has no field for it, so it is not passed on.
+            InflateParams ip = new InflateParams(decayTime.Value * dFactor, poisson.Value, pres.Value * dFactor);
             AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Inflate Parameters created, connect to Solver");
             da.SetData(0, new InflateParamsGoo(ip));
         }
