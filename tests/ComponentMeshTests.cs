@@ -156,6 +156,21 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void curveNetworkForceEqLength_WithTheFixedNodesIncludedKeepsAMovedGridWhole()
+        {
+            // Checkpoint (and the older twin, always) lets the fixed nodes push their free
+            // neighbours; a long boundary member between two fixed nodes is not split.
+            foreach (GH_Component c in new GH_Component[] { Solve.Run(new curveNetworkForceEqLength(), Net(moved: new Point3d(4.5, 4.2, 0)), null, 10, null, null, true),
+                Solve.Run(new curveNetworkForceEqLengthSS_OBSOLETE(), Net(moved: new Point3d(4.5, 4.2, 0)), null, 10) })
+            {
+                Assert.Empty(c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+                var ends = Ends(Solve.Out(c, 0)).ToList();
+                foreach (Point3d corner in new[] { new Point3d(0, 0, 0), new Point3d(9, 0, 0), new Point3d(9, 9, 0), new Point3d(0, 9, 0) })
+                    Assert.True(Nearest(ends, corner) < 1e-9);
+            }
+        }
+
+        [Fact]
         public void curveNetworkForceDensity_NeedsFourCurves()
         {
             var c = Solve.Run(new curveNetworkForceDensity(), Net().Take(3).ToList());

@@ -678,7 +678,7 @@ internal static class MeshUtilities
                         // three members connect it to the fixed node and to the free node's next
                         // and previous neighbours. Insert positions keep each adjacent node's
                         // neighbour list in ring order.
-                        if (pt.DistanceTo(neighbour.Coordinates) > length)
+                        if (!node.IsVisited && pt.DistanceTo(neighbour.Coordinates) > length)
                         {
                             Vector3d direction = neighbour.Coordinates - pt;
                             direction.Unitize();
@@ -888,7 +888,7 @@ internal static class MeshUtilities
                     SurfaceNode2 neighbour = node.Neighbors[k].Node;
                     if (neighbour.IsVisited)
                     {
-                        if (pt.DistanceTo(neighbour.Coordinates) > length)
+                        if (!node.IsVisited && pt.DistanceTo(neighbour.Coordinates) > length)
                         {
                             // The number of fixed neighbours tells the case apart. With one, the
                             // new node is hooked to both boundary neighbours of the fixed node.

@@ -626,9 +626,9 @@ namespace ZenviNia.Geometry
         /// Relaxes a network toward equal edge lengths, with a target given or taken as the mean
         /// edge length. A node pushes each interior neighbour's mShift, and every mShift is
         /// subtracted together at the end of the pass. In the first third of the passes, pushes are
-        /// scaled by the node's perimeter proximity over the neighbour's maximum. When an edge to a
-        /// perimeter node is longer than the target, a node is added at the target distance along
-        /// it and stitched into both rings. The last pass also writes residual lines into resid,
+        /// scaled by the node's perimeter proximity over the neighbour's maximum. When an edge from
+        /// an interior node to a perimeter node is longer than the target, a node is added at the
+        /// target distance along it and stitched into both rings. The last pass also writes residual lines into resid,
         /// and the perimeter points are added to restraintPts.
         /// </summary>
         internal static List<LineCurve> curveNetworkEqLengths(List<Curve> curves, int numLoops, Brep target, int maxFaceEdge, double ratio, bool repelFirstIntern, bool repelShort, bool equilTriangle, double targetLen, ref List<Line> resid, double collapseTolerance, ref List<Point3d> restraintPts)
@@ -700,7 +700,7 @@ namespace ZenviNia.Geometry
                         if (neighbour.mPerim)
                         {
                             //Make it so edges to perimeter => equilateral triangles
-                            if (pt.DistanceTo(neighbour.mPoint) > targetLenAdjust)
+                            if (!node.mPerim && pt.DistanceTo(neighbour.mPoint) > targetLenAdjust)
                             {
                                 Vector3d ptvec = neighbour.mPoint - pt;
                                 ptvec.Unitize();
@@ -924,7 +924,7 @@ namespace ZenviNia.Geometry
                         if (neighbour.mPerim)
                         {
                             //Make it so edges to perimeter => equilateral triangles
-                            if (pt.DistanceTo(neighbour.mPoint) > targetLenAdjust)
+                            if (!node.mPerim && pt.DistanceTo(neighbour.mPoint) > targetLenAdjust)
                             {
                                 int perimNeighbours = 0;
                                 for (int k = 0; k < node.neighbours.Count; k++)
