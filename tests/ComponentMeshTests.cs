@@ -171,6 +171,19 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void curveNetworkForceEqLength_ATriangleAtACornerIsLeftAsItIs()
+        {
+            // A diagonal from an inner corner node to the boundary makes a corner cell that is no
+            // quad; it has nothing to split and comes back as it went in.
+            var net = Net(4, 12);
+            net.Add(new LineCurve(new Point3d(0, 3, 0), new Point3d(3, 6, 0)));
+            var c = Solve.Run(new curveNetworkForceEqLength(), net, null, 1);
+            Assert.Empty(c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.Equal(41, Solve.Out(c, 0).Count);
+            Assert.Equal(40, Solve.Out(c, 0).Cast<Curve>().Count(x => Math.Abs(x.GetLength() - 3) < 1e-6));
+        }
+
+        [Fact]
         public void curveNetworkForceDensity_NeedsFourCurves()
         {
             var c = Solve.Run(new curveNetworkForceDensity(), Net().Take(3).ToList());

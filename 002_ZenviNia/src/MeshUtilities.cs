@@ -892,8 +892,10 @@ internal static class MeshUtilities
                         {
                             // The number of fixed neighbours tells the case apart. With one, the
                             // new node is hooked to both boundary neighbours of the fixed node.
-                            // With two, the free node sits in a corner and a node is added between
-                            // it and the boundary, with two new fixed nodes at boundary midpoints.
+                            // With two, the free node sits in a corner and, when the corner cell
+                            // is closed by a neighbour also joined to the boundary, a node is added
+                            // between it and the boundary, with two new fixed nodes at boundary
+                            // midpoints.
                             int fixedCount = 0;
                             for (int n = 0; n < node.Neighbors.Count; n++)
                             {
@@ -999,7 +1001,7 @@ internal static class MeshUtilities
                                         if (opposite.Neighbors[n].Node.IsVisited)
                                             fixedCount++;
                                     }
-                                    if (fixedCount == 2)
+                                    if (fixedCount == 2 && opposite.Neighbors.Exists(p => p.Node == neighbour.Branches[1]))
                                     {
                                         // The new corner node sits halfway between the fixed node
                                         // and the average of two midpoints. With the fixed node at
@@ -1119,7 +1121,7 @@ internal static class MeshUtilities
                                             if (opposite.Neighbors[n].Node.IsVisited)
                                                 fixedCount++;
                                         }
-                                        if (fixedCount == 2)
+                                        if (fixedCount == 2 && opposite.Neighbors.Exists(p => p.Node == neighbour.Branches[0]))
                                         {
                                             Point3d mid1 = (node.Coordinates + neighbour.Coordinates) / 2;
                                             Point3d mid2 = (opposite.Coordinates + neighbour.Branches[0].Coordinates) / 2;

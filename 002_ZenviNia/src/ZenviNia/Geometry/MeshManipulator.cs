@@ -861,9 +861,9 @@ namespace ZenviNia.Geometry
         /// <summary>
         /// Same relaxation as curveNetworkEqLengths, with different perimeter handling. With one
         /// perimeter neighbour, a node is added at the target distance and joined to both perimeter
-        /// neighbours of that node. With two, an interior node and two perimeter midpoints are
-        /// added to close a quad. Other counts add nothing. Unlike the first version, the curve
-        /// list is handed on as is, not copied.
+        /// neighbours of that node. With two, where the corner cell is a quad, an interior node and
+        /// two perimeter midpoints are added to close it. Other counts add nothing. Unlike the
+        /// first version, the curve list is handed on as is, not copied.
         /// </summary>
         internal static List<LineCurve> curveNetworkEqLengths2(List<Curve> curves, int numLoops, Brep target, int maxFaceEdge, double ratio, bool repelFirstIntern, bool repelShort, bool equilTriangle, double targetLen, ref List<Line> resid, double collapseTolerance, ref List<Point3d> restraintPts)
         {
@@ -1037,7 +1037,7 @@ namespace ZenviNia.Geometry
                                             if (nodeAdjacent.neighbours[k].node.mPerim)
                                                 mult++;
                                         }
-                                        if (mult == 2)
+                                        if (mult == 2 && nodeAdjacent.neighbours.Exists(p => p.node == neighbour.mPerimNeighbours[1]))
                                         {
                                             Point3d pt1 = (node.mPoint + neighbour.mPoint) / 2;
                                             Point3d pt2 = (nodeAdjacent.mPoint + neighbour.mPerimNeighbours[1].mPoint) / 2;
@@ -1158,7 +1158,7 @@ namespace ZenviNia.Geometry
                                                 if (nodeAdjacent.neighbours[k].node.mPerim)
                                                     mult++;
                                             }
-                                            if (mult == 2)
+                                            if (mult == 2 && nodeAdjacent.neighbours.Exists(p => p.node == neighbour.mPerimNeighbours[0]))
                                             {
                                                 Point3d pt1 = (node.mPoint + neighbour.mPoint) / 2;
                                                 Point3d pt2 = (nodeAdjacent.mPoint + neighbour.mPerimNeighbours[0].mPoint) / 2;
