@@ -268,11 +268,10 @@ namespace ZenviNia.Tests
         public void IfcTextSectionKeepsItsRadii()
         {
             // An IFC line in the document's millimetres gives a section property in metres, its radii too.
-            Func<string, string> step = t => Assert.IsAssignableFrom<ZenviNia.Structure.Props.StructPropSec>(Solve.Out(Solve.Run(new ggCreateSectionProperty(), t, "Steel", "X"), 0)[0]).Profile.StringSTEP();
-            Assert.EndsWith("'X',$,0.2,0.075,0.008,0.008,0.012,0.006,$);", step("#1=IFCUSHAPEPROFILEDEF(.AREA.,'U',$,200.,75.,8.,8.,12.,6.,$,$);"));
-            Assert.EndsWith("'X',$,0.1,0.08,0.008,0.012,0.006,$);", step("#1=IFCLSHAPEPROFILEDEF(.AREA.,'L',$,100.,80.,8.,12.,6.,$,$,$);"));
-            Assert.EndsWith(",0.008,0.01,0.012,0.006);", step("#1=IFCZSHAPEPROFILEDEF(.AREA.,'Z',$,200.,75.,8.,10.,12.,6.);"));
-            Assert.EndsWith("'X',$,0.2,0.075,0.003,0.02,0.005);", step("#1=IFCCSHAPEPROFILEDEF(.AREA.,'C',$,200.,75.,3.,20.,5.,$);"));
+            Assert.EndsWith("'X',$,0.2,0.075,0.008,0.008,0.012,0.006,$);", Described("#1=IFCUSHAPEPROFILEDEF(.AREA.,'U',$,200.,75.,8.,8.,12.,6.,$,$);"));
+            Assert.EndsWith("'X',$,0.1,0.08,0.008,0.012,0.006,$);", Described("#1=IFCLSHAPEPROFILEDEF(.AREA.,'L',$,100.,80.,8.,12.,6.,$,$,$);"));
+            Assert.EndsWith(",0.008,0.01,0.012,0.006);", Described("#1=IFCZSHAPEPROFILEDEF(.AREA.,'Z',$,200.,75.,8.,10.,12.,6.);"));
+            Assert.EndsWith("'X',$,0.2,0.075,0.003,0.02,0.005);", Described("#1=IFCCSHAPEPROFILEDEF(.AREA.,'C',$,200.,75.,3.,20.,5.,$);"));
         }
 
         [Fact]

@@ -628,8 +628,8 @@ namespace ZenviNia.Geometry
         /// subtracted together at the end of the pass. In the first third of the passes, pushes are
         /// scaled by the node's perimeter proximity over the neighbour's maximum. When an edge from
         /// an interior node to a perimeter node is longer than the target, a node is added at the
-        /// target distance along it and stitched into both rings. The last pass also writes residual lines into resid,
-        /// and the perimeter points are added to restraintPts.
+        /// target distance along it and stitched into both rings. The last pass also writes
+        /// residual lines into resid, and the perimeter points are added to restraintPts.
         /// </summary>
         internal static List<LineCurve> curveNetworkEqLengths(List<Curve> curves, int numLoops, Brep target, int maxFaceEdge, double ratio, bool repelFirstIntern, bool repelShort, bool equilTriangle, double targetLen, ref List<Line> resid, double collapseTolerance, ref List<Point3d> restraintPts)
         {
