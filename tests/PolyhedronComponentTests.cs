@@ -128,6 +128,10 @@ namespace ZenviNia.Tests
             List<Brep> kept = Breps(Solve.Run(new Tessellation(), new List<Brep> { Box(2) }, 1.0, (int)Polys.CuboctahedronOctahedron, (int)Arrange.Enclosing, (int)Nature.Planar));
             Assert.InRange(kept.Count, 1, grid - 1);
             Assert.All(kept, c => Assert.True(box.Contains(VolumeMassProperties.Compute(c).Centroid)));
+            // A plane away from the origin moves the lattice, not the shape: the same cells are kept.
+            List<Brep> shifted = Breps(Solve.Run(new Tessellation(), new List<Brep> { Box(2) }, 1.0, (int)Polys.CuboctahedronOctahedron, (int)Arrange.Enclosing, (int)Nature.Planar, new Plane(new Point3d(10, 0, 0), Vector3d.ZAxis)));
+            Assert.Equal(kept.Count, shifted.Count);
+            Assert.All(shifted, c => Assert.True(box.Contains(VolumeMassProperties.Compute(c).Centroid)));
         }
 
         [Fact]

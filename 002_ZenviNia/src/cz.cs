@@ -113,8 +113,11 @@ internal class PatternBuilder {
             validBrepCount = 0;  validBreps = new List<Brep>();
             for (int i = 0; i < lc; i++) {
                 // Null boundaries are dropped here, and validBrepCount counts only the usable
-                // ones, so the tests below never see a null.
-                if (boundaries[i] != null) { validBrepCount++; validBreps.Add(boundaries[i]); }
+                // ones, so the tests below never see a null. The boundaries are given in the
+                // pattern's frame, where the intersection tests place cells by the bare
+                // translation; Enclosing tests centres placed by the full transform, so for it a
+                // copy moved by that transform is kept.
+                if (boundaries[i] != null) { validBrepCount++; Brep b = boundaries[i]; if (arrangement == Arrange.Enclosing && transform.IsValid) { b = b.DuplicateBrep(); b.Transform(transform); } validBreps.Add(b); }
             }
             // Any arrangement other than Enclosing or Intersect keeps AcceptAll even when
             // boundaries are given.

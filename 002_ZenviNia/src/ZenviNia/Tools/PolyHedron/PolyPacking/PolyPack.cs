@@ -153,7 +153,16 @@ namespace ZenviNia.Tools.PolyHedron.PolyPacking
                     if (objs[i] != null)
                     {
                         mLastObj++;
-                        mObjs.Add(objs[i]);
+                        // The objects are given in the packing's frame, where the intersect tests
+                        // place cells by intersectPos; Enclosing tests points placed by orient,
+                        // so for it a copy moved by orient is kept.
+                        Brep obj = objs[i];
+                        if (mArr == Arrange.Enclosing && orient.IsValid)
+                        {
+                            obj = obj.DuplicateBrep();
+                            obj.Transform(orient);
+                        }
+                        mObjs.Add(obj);
                     }
                 }
                 if (mArr == Arrange.Enclosing)
