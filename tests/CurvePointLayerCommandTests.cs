@@ -160,13 +160,15 @@ namespace ZenviNia.Tests
             string output = Typed.Run(Lines(Points("0,0,0", "3,0,0", "0,4,0"),
                 new[] { "ggShearLinePoints", "1 2 3", "0,0,0", "10,0,0", "10,5,0" }));
             Assert.Contains("ggShearLinePoints: Success", output);
-            // Each point keeps its distance from the base times |third|/|second| along the third direction.
-            Vector3d dir = new Vector3d(10, 5, 0);
+            // Each point's distance from the base is multiplied by |third|/|second|: the point on the line to the second
+            // point goes along the third direction, the one across it stays across it, turned the same way.
+            Vector3d dir = new Vector3d(10, 5, 0), across = new Vector3d(-5, 10, 0);
             dir.Unitize();
+            across.Unitize();
             double ratio = Math.Sqrt(125) / 10;
             Assert.Equal(Point3d.Origin, At(1));
             Assert.True((Point3d.Origin + dir * 3 * ratio).DistanceTo(At(2)) < 1e-9);
-            Assert.True((Point3d.Origin + dir * 4 * ratio).DistanceTo(At(3)) < 1e-9);
+            Assert.True((Point3d.Origin + across * 4 * ratio).DistanceTo(At(3)) < 1e-9);
         }
 
         [Fact]

@@ -326,13 +326,20 @@ static class PointCloudTools
         // ratio of 3. Identical base and second points make it divide by zero.
         double ratio = TotalLength / curveLength;
         v.Unitize();
+        // The turn about the base that takes the direction of the second point onto the third.
+        Transform turn = Transform.Rotation(endp - startp, v, startp);
         for (int i = 0; i < go.ObjectCount; i++)
         {
             Point3d oldpt = go.Object(i).Point().Location;
             double nPart = oldpt.DistanceTo(startp);
-            // Each point lands on the ray toward the third point, at its old distance from the
-            // base times ratio, whatever its old direction was.
-            Point3d newpt = startp + v * (nPart * ratio);
+            // Each point keeps its direction from the base, turned with the second point onto the
+            // third, at its old distance times ratio; points on the line to the second point land
+            // on the ray toward the third.
+            Point3d turned = oldpt;
+            turned.Transform(turn);
+            Vector3d dir = turned - startp;
+            dir.Unitize();
+            Point3d newpt = startp + dir * (nPart * ratio);
             doc.Objects.Transform(go.Object(i).ObjectId, Transform.Translation(newpt - oldpt), true);
         }
 
