@@ -249,6 +249,27 @@ namespace ZenviNia.Tests
         }
 
         [Fact]
+        public void SectionTextWithoutSpacesIsSplitOnItsSeparators()
+        {
+            // An I section with plus or cross signs between depth, web, flange and width.
+            Assert.EndsWith("=IFCISHAPEPROFILEDEF(.AREA.,'X',$,0.1,0.2,0.006,0.008,0.,0.,$);", Described("IPE200+6+8+100"));
+            Assert.EndsWith("=IFCISHAPEPROFILEDEF(.AREA.,'X',$,0.1,0.2,0.006,0.008,0.,0.,$);", Described("IPN200X6X8X100"));
+            // Bare numbers (depth, width, flange, web), channels, angles and tubes split on x.
+            Assert.EndsWith("=IFCISHAPEPROFILEDEF(.AREA.,'X',$,0.1,0.2,0.008,0.01,0.,0.,$);", Described("200x100x10x8"));
+            Assert.EndsWith("=IFCUSHAPEPROFILEDEF(.AREA.,'X',$,0.1,0.05,0.005,0.005,0.,0.,$);", Described("U100x50x5"));
+            Assert.EndsWith("=IFCLSHAPEPROFILEDEF(.AREA.,'X',$,0.1,0.075,0.008,0.,0.,$);", Described("L100x75x8"));
+            Assert.EndsWith("=IFCCIRCLEHOLLOWPROFILEDEF(.AREA.,'X',$,0.05,0.005);", Described("HFM100x5"));
+            // Hollow sections after their three-letter prefix, in millimetres: the HSS is 200 by 100 with an 8 mm web
+            // and 10 mm flanges, as the five-value form orders them.
+            Assert.EndsWith("=IFCCIRCLEHOLLOWPROFILEDEF(.AREA.,'X',$,0.05,0.005);", Described("CHS100x5"));
+            var hss = Solve.Run(new ggCreateSectionProperty(), "HSS200x8x10x100", "Steel", "X");
+            var swept = (Brep)Assert.Single(Solve.Out(Solve.Run(new SweepProfile(), Beam(), Goo(hss)), 0));
+            Assert.Equal((200 * 100 - 180 * 84) * 3000.0, VolumeMassProperties.Compute(swept).Volume, 0);
+            // A prefix without dimensions is not recognised.
+            Assert.Contains("not recognised", Errors(Solve.Run(new ggCreateSectionProperty(), "RHS", "Steel", "X")));
+        }
+
+        [Fact]
         public void JDTaperTextReadsAfterThePrefix()
         {
             // Depth 200 with widths 10 and 100 after "JD": swept along the 3000 beam, a trapezoid of 200 x 110 / 2.

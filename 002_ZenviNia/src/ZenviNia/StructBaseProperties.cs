@@ -400,11 +400,12 @@ namespace ZenviNia
               }
               if (defUp.StartsWith("HSS"))
               {
-                splits = defUp.Substring(2).Split("xX".ToCharArray());
+                splits = defUp.Substring(3).Split("xX".ToCharArray());
                 if (splits.Length == 4 || (splits.Length > 4 && splits[4] == "x"))
                 {
+                  // Depth, web, flange, then width, as in the five-value rule further down.
                   return new StructRHSProperties("", double.Parse(splits[0], valleBex.CurrentNumberFormat) * 0.001, double.Parse(splits[3], valleBex.CurrentNumberFormat) * 0.001,
-                    double.Parse(splits[1], valleBex.CurrentNumberFormat) * 0.001, double.Parse(splits[3], valleBex.CurrentNumberFormat) * 0.001);
+                    double.Parse(splits[1], valleBex.CurrentNumberFormat) * 0.001, double.Parse(splits[2], valleBex.CurrentNumberFormat) * 0.001);
                 }
               }
               // 'D' followed by digits is a solid round, with the number taken as the diameter in
@@ -417,7 +418,7 @@ namespace ZenviNia
               }
               if (defUp.StartsWith("CHS") || defUp.StartsWith("Chs") || defUp.StartsWith("Hsc"))
               {
-                splits = defUp.Substring(2).Split("xX".ToCharArray());
+                splits = defUp.Substring(3).Split("xX".ToCharArray());
                 if (splits.Length > 1)
                 {
                   double d = 0, e = 0;
@@ -425,7 +426,7 @@ namespace ZenviNia
                   {
                     if (double.TryParse(splits[1], out e))
                     {
-                      return new StructCHSProperties("", d, e);
+                      return new StructCHSProperties("", d * 0.001, e * 0.001);
                     }
                   }
                 }
@@ -434,7 +435,7 @@ namespace ZenviNia
               // thicknesses.
               if (defUp[0] == 'U' && Char.IsDigit(defUp[1]))
               {
-                string[] max = defUp.Substring(1).Split(" -,.".ToCharArray());
+                string[] max = defUp.Substring(1).Split("xX".ToCharArray());
                 if (max.Length == 3)
                 {
                   double depth = 0;
@@ -451,7 +452,7 @@ namespace ZenviNia
               // the third number is the thickness.
               if (defUp[0] == 'L' && Char.IsDigit(defUp[1]))
               {
-                string[] max = defUp.Substring(1).Split(" -,.".ToCharArray());
+                string[] max = defUp.Substring(1).Split("xX".ToCharArray());
                 if (max.Length == 2)
                 {
                   double depth = 0;
@@ -474,7 +475,7 @@ namespace ZenviNia
               }
               if (defUp.StartsWith("UC", true, System.Globalization.CultureInfo.CurrentCulture))
               {
-                string[] max = defUp.Substring(3).Split(" -,.".ToCharArray());
+                string[] max = defUp.Substring(2).Split("xX".ToCharArray());
                 if (max.Length == 3)
                 {
                   double depth = 0;
@@ -490,7 +491,7 @@ namespace ZenviNia
               // angle that keeps the full text as its name.
               if (defUp.EndsWith("x5", true, System.Globalization.CultureInfo.CurrentCulture))
               {
-                string[] max = defUp.Substring(0, defUp.Length - 2).Split(" -,.".ToCharArray());
+                string[] max = defUp.Substring(0, defUp.Length - 2).Split("xX".ToCharArray());
                 if (max.Length == 2)
                 {
                   double d = 0;
@@ -506,7 +507,7 @@ namespace ZenviNia
               // 0.01 = 0.22 m.
               if (defUp.StartsWith(valleBex.mZ))
               {
-                splits = defUp.Substring(3).Replace(valleBex.mPlus, " -,.").Replace(valleBex.mCross, " -,.").Split(" -,.".ToCharArray());
+                splits = defUp.Substring(3).Replace(valleBex.mPlus, " ").Replace(valleBex.mCross, " ").Split(" -,.".ToCharArray());
                 if (splits.Length == 4)
                 {
                   double d = double.Parse(splits[0], valleBex.CurrentNumberFormat) * 0.001;
@@ -520,7 +521,7 @@ namespace ZenviNia
               // constructor below expects width before thicknesses, so the tokens are reordered.
               if (defUp.StartsWith("IPE"))
               {
-                splits = defUp.Substring(3).Replace(valleBex.mPlus, " -,.").Replace(valleBex.mCross, " -,.").Split(" -,.".ToCharArray());
+                splits = defUp.Substring(3).Replace(valleBex.mPlus, " ").Replace(valleBex.mCross, " ").Split(" -,.".ToCharArray());
                 if (splits.Length == 4)
                 {
                   double d = double.Parse(splits[0], valleBex.CurrentNumberFormat) * 0.001;
@@ -532,7 +533,7 @@ namespace ZenviNia
               }
               if (defUp.StartsWith("IPN"))
               {
-                splits = defUp.Substring(2).Replace(valleBex.mPlus, " -,.").Replace(valleBex.mCross, " -,.").Split(" -,.".ToCharArray());
+                splits = defUp.Substring(3).Replace(valleBex.mPlus, " ").Replace(valleBex.mCross, " ").Split(" -,.".ToCharArray());
                 if (splits.Length == 4)
                 {
                   double d = double.Parse(splits[0], valleBex.CurrentNumberFormat) * 0.001;
@@ -546,7 +547,7 @@ namespace ZenviNia
               // The constructor takes web before flange, which is why tokens 3 and 2 are swapped.
               if (Char.IsDigit(defUp[0]))
               {
-                splits = defUp.Split(" -,.".ToCharArray());
+                splits = defUp.Split("xX".ToCharArray());
                 if (splits.Length == 4)
                 {
                   return new StructIProperties("", double.Parse(splits[0], valleBex.CurrentNumberFormat) * 0.001, double.Parse(splits[1], valleBex.CurrentNumberFormat) * 0.001,
@@ -584,15 +585,15 @@ namespace ZenviNia
               // later rules still get a chance.
               if (defUp.StartsWith("HFM"))
               {
-                splits = defUp.Substring(4).Split(" -,.".ToCharArray());
+                splits = defUp.Substring(3).Split("xX".ToCharArray());
                 if (splits.Length > 1 &&
                     double.TryParse(splits[0], System.Globalization.NumberStyles.Any, valleBex.CurrentNumberFormat, out double d)
                     && double.TryParse(splits[1], System.Globalization.NumberStyles.Any, valleBex.CurrentNumberFormat, out double t))
                   return new StructCHSProperties("", d * 0.001, t * 0.001);
               }
-              if (defUp.StartsWith("CF", true, System.Globalization.CultureInfo.CurrentCulture) && Char.IsDigit(defUp[1]))
+              if (defUp.StartsWith("CF", true, System.Globalization.CultureInfo.CurrentCulture) && Char.IsDigit(defUp[2]))
               {
-                splits = defUp.Substring(1).Split(" -,.".ToCharArray());
+                splits = defUp.Substring(2).Split("xX".ToCharArray());
                 if (splits.Length > 1 &&
                     double.TryParse(splits[0], System.Globalization.NumberStyles.Any, valleBex.CurrentNumberFormat, out double d)
                     && double.TryParse(splits[1], System.Globalization.NumberStyles.Any, valleBex.CurrentNumberFormat, out double t))
@@ -612,10 +613,9 @@ namespace ZenviNia
                 || defUp.StartsWith("UB")
                 )
               {
-                // Any letters after the two-character prefix are skipped up to the first digit. At
-                // least one digit must follow the prefix.
+                // Any letters after the two-character prefix are skipped up to the first digit.
                 int pos = 2;
-                while (!Char.IsDigit(defUp[pos]))
+                while (pos < defUp.Length && !Char.IsDigit(defUp[pos]))
                   pos++;
                 splits = defUp.Substring(pos).Split("xX".ToCharArray());
                 if (splits.Length == 5)
@@ -637,7 +637,7 @@ namespace ZenviNia
               }
               if (defUp.EndsWith("prism"))
               {
-                splits = defUp.Substring(0, defUp.Length - 3).Split(" -,.".ToCharArray());
+                splits = defUp.Substring(0, defUp.Length - 5).Split("xX".ToCharArray());
                 if (splits.Length > 1)
                 {
                   // Parse failures in this form are swallowed, so the text continues to the
