@@ -1145,11 +1145,12 @@ namespace ZenviNia
           else if (profileDef is IfcRectangleHollowProfileDef)
           {
             IfcRectangleHollowProfileDef p = (profileDef as IfcRectangleHollowProfileDef);
-            // Values found in the attached property sets override the wall values taken from the
-            // profile. A value that cannot be cast to double is ignored, so the earlier value is
-            // kept.
+            // Values found in the attached property sets override the wall and inner fillet values
+            // taken from the profile. A value that cannot be cast to double is ignored, so the
+            // earlier value is kept.
             double t1 = p.mWallThickness;
             double t2 = t1;
+            double innerRadius = p.mInnerFilletRadius;
             foreach (IfcProfileProperties profProps in p.HasProperties)
             {
               IfcProperty prop;
@@ -1160,7 +1161,7 @@ namespace ZenviNia
                 {
                   try
                   {
-                    t2 = (double)ip.NominalValue.Value;
+                    innerRadius = (double)ip.NominalValue.Value;
                   }
                   catch
                   {
@@ -1182,7 +1183,7 @@ namespace ZenviNia
                 }
               }
             }
-            return new StructRHSProperties(name, p.mYDim * value, p.mXDim * value, t2 * value, t1 * value, p.mOuterFilletRadius * value, p.mInnerFilletRadius * value);
+            return new StructRHSProperties(name, p.mYDim * value, p.mXDim * value, t2 * value, t1 * value, p.mOuterFilletRadius * value, innerRadius * value);
           }
           else if (profileDef is IfcRoundedRectangleProfileDef)
           {
