@@ -200,6 +200,10 @@ namespace ZenviNia.Tests
             Point3d apex = triangles.SelectMany(Corners).First(p => p.DistanceTo(a) > 1 && p.DistanceTo(b) > 1 && p.DistanceTo(c) > 1);
             Assert.All(new[] { a, b, c }, p => Assert.InRange(p.DistanceTo(apex), 999.5, 1000.5));
             Assert.Empty(All<Point>());
+            // A hundred times smaller the two points, 13 apart, still come back apart for the pick.
+            output = Typed.Run("ggqq", "0,0,0", "10,0,0", "12,8,3", "5,3.01856557,8.11715849");
+            Assert.Contains("#2 Point 5,7.61", output);
+            Assert.Equal(2, All<Brep>().Count);
         }
 
         [Fact]

@@ -449,8 +449,9 @@ namespace ZenviNia.BullAnt
                 Sphere sC = new Sphere(C, d);
                 Circle C1 = Circle.Unset;
                 double tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
-                // The curve-surface tolerance is a fixed 10 units, not the document tolerance.
-                double dTol = 10;
+                // The curve-surface tolerance is the document's, so hits close together on a small
+                // model stay apart.
+                double dTol = tol;
                 Rhino.Geometry.Intersect.SphereSphereIntersection ss = Rhino.Geometry.Intersect.Intersection.SphereSphere(sA, sB, out C1);
                 if (ss == Rhino.Geometry.Intersect.SphereSphereIntersection.Circle)
                 {
