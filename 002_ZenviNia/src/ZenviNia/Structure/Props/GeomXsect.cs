@@ -570,17 +570,30 @@ namespace ZenviNia.Structure.Props
         {
             if (sectionBrep != null)
                 sectionBrep.Transform(xform);
+            if (plainSectionBrep != null)
+                plainSectionBrep.Transform(xform);
             if (cappedFilletBrep != null)
                 cappedFilletBrep.Transform(xform);
             if (filletBrep != null)
                 filletBrep.Transform(xform);
+            if (cappedBrep != null)
+                cappedBrep.Transform(xform);
+            if (plainBrep != null)
+                plainBrep.Transform(xform);
             if (cappedFilletMesh != null)
                 cappedFilletMesh.Transform(xform);
             if (filletMesh != null)
                 filletMesh.Transform(xform);
+            if (cappedMesh != null)
+                cappedMesh.Transform(xform);
+            if (plainMesh != null)
+                plainMesh.Transform(xform);
             if (OuterCurves != null)
                 for (int i = 0; i < OuterCurves.Count; i++)
                     OuterCurves[i].Transform(xform);
+            if (InnerCurves != null)
+                for (int i = 0; i < InnerCurves.Count; i++)
+                    InnerCurves[i].Transform(xform);
             return true;
         }
     }
