@@ -293,7 +293,8 @@ namespace ZenviNia.Geometry
     /// <summary>
     /// The path is a straight line on planar faces. On a curved face it is the intersection of the
     /// face with a plane through both points and the surface normal at the midpoint, trimmed
-    /// between them and running from start.
+    /// between them and running from start; where that plane cuts no curve from the face, the
+    /// straight line is kept.
     /// </summary>
     internal Rhino.Geometry.Curve crvShortPath( Rhino.Geometry.Point3d start, Rhino.Geometry.Point3d finish )
     {
@@ -308,7 +309,9 @@ namespace ZenviNia.Geometry
         Rhino.Geometry.Curve[] crv ;
         Rhino.Geometry.Point3d[] pts ;
         Rhino.Geometry.Intersect.Intersection.BrepPlane( mBrepFace.DuplicateFace( false ), plane, mTol, out crv, out pts ) ;
-        // Only the first intersection curve is used.
+        // Only the first intersection curve is used; with none the straight line stays.
+        if ( crv == null || crv.Length == 0 )
+          return rv ;
         rv = crv[ 0 ] ;
         rv.ClosestPoint( start, out v ) ;
         rv.ClosestPoint( finish, out u ) ;
