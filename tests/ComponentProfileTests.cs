@@ -225,6 +225,10 @@ namespace ZenviNia.Tests
         private static string Described(string text) =>
             Assert.IsAssignableFrom<ZenviNia.Structure.Props.StructPropSec>(Assert.Single(Solve.Out(Solve.Run(new ggCreateSectionProperty(), text, "Steel", "X"), 0))).Profile.StringSTEP();
 
+        // The volume of a section property made from a section text, swept along the 3000 beam.
+        private static double SweptVolume(string text) =>
+            VolumeMassProperties.Compute((Brep)Assert.Single(Solve.Out(Solve.Run(new SweepProfile(), Beam(), Goo(Solve.Run(new ggCreateSectionProperty(), text, "Steel", "X"))), 0))).Volume;
+
         [Fact]
         public void SectionTextInInchesOrFeet()
         {
@@ -262,9 +266,7 @@ namespace ZenviNia.Tests
             // Hollow sections after their three-letter prefix, in millimetres: the HSS is 200 by 100 with an 8 mm web
             // and 10 mm flanges, as the five-value form orders them.
             Assert.EndsWith("=IFCCIRCLEHOLLOWPROFILEDEF(.AREA.,'X',$,0.05,0.005);", Described("CHS100x5"));
-            var hss = Solve.Run(new ggCreateSectionProperty(), "HSS200x8x10x100", "Steel", "X");
-            var swept = (Brep)Assert.Single(Solve.Out(Solve.Run(new SweepProfile(), Beam(), Goo(hss)), 0));
-            Assert.Equal((200 * 100 - 180 * 84) * 3000.0, VolumeMassProperties.Compute(swept).Volume, 0);
+            Assert.Equal((200 * 100 - 180 * 84) * 3000.0, SweptVolume("HSS200x8x10x100"), 0);
             // A prefix without dimensions is not recognised.
             Assert.Contains("not recognised", Errors(Solve.Run(new ggCreateSectionProperty(), "RHS", "Steel", "X")));
         }
@@ -273,9 +275,7 @@ namespace ZenviNia.Tests
         public void JDTaperTextReadsAfterThePrefix()
         {
             // Depth 200 with widths 10 and 100 after "JD": swept along the 3000 beam, a trapezoid of 200 x 110 / 2.
-            var sec = Solve.Run(new ggCreateSectionProperty(), "JD200x10x100", "Steel", "X");
-            var swept = (Brep)Assert.Single(Solve.Out(Solve.Run(new SweepProfile(), Beam(), Goo(sec)), 0));
-            Assert.Equal(200 * 110 / 2 * 3000.0, VolumeMassProperties.Compute(swept).Volume, 0);
+            Assert.Equal(200 * 110 / 2 * 3000.0, SweptVolume("JD200x10x100"), 0);
         }
 
         [Fact]
